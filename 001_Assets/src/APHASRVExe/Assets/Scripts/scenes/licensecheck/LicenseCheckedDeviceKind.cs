@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public static class LicenseCheckedDeviceKindHelpers {
+        public static LicenseCheckedDeviceKind AutoDetect() {
+		               return LicenseCheckedDeviceKind.WidowsExe;
+	}
+}

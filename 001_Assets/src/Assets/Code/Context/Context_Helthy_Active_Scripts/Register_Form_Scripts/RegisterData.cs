@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public static class RegisterData
+{
+    public static string EmailPrefillValue = "";
+    public static string PasswordPrefillValue = "";
+}

@@ -1,0 +1,6 @@
+public class VISAPreCalcTriple
+{
+    public int level;
+    public int randSeed;
+    public int minSteps;
+}

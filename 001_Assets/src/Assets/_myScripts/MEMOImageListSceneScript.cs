@@ -1,0 +1,241 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using MEMODataStructures;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MEMOImageListSceneScript : MonoBehaviour
+{
+    public GameObject messagePanel;
+    public GameObject notSavedPanel;
+    public Button messagePanelButton;
+    public TMPro.TMP_Text headlineText;
+    public TMPro.TMP_Text messageText;
+    public TMPro.TMP_Text debugText;
+
+    public GameObject collectionButtonsPanelPrefab;
+    public GameObject deleteCollectionPanel;
+
+    public CanvasGroup editButton;
+    public CanvasGroup newButton;
+    public CanvasGroup deleteButton;
+    public CanvasGroup saveButton;
+
+    public RectTransform buttonList;
+    public Scrollbar buttonListScrollBar;
+    public ScrollRect scrollWindowPanel;
+
+    List<GameObject> buttonsInList;
+    bool dataHasBeenChanged;
+
+    const string LAST_CHOOSEN_BUTTON_IN_MEMO_TASK_LIST = "LastChoosenButtonInMEMOTaskList";
+
+    int LastChoosenButtonInList
+    {
+        get {
+            int btnIdx = HaPlayerPrefs.GetInt(LAST_CHOOSEN_BUTTON_IN_MEMO_TASK_LIST);
+            if (btnIdx < 0 || (buttonsInList != null && btnIdx >= buttonsInList.Count)) btnIdx = 0;
+            return btnIdx;
+        }
+        set { HaPlayerPrefs.SetInt(LAST_CHOOSEN_BUTTON_IN_MEMO_TASK_LIST, value); }
+    }
+
+    TextParser TP
+    {
+        get { return TextParser.Instance; }
+    }
+
+    int todayDeletedItemsCount;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        if (SceneFader.instance == null) return;
+
+        SceneFader.instance.ReplaceSceneToReturn("MEMOEditContainerDescription");
+
+        TP.InitalizeScene("MEMO", true, TextParser.TTSButtonKind.Visible);
+
+        headlineText.text = string.Format("<size=45>My Life</size>: Bilderliste\n{0}", MEMODataSaver.instance.editImageContainer.ImageContainerTitle);
+
+        FillButtonList();
+
+        dataHasBeenChanged = false;
+
+        debugText.gameObject.SetActive(Debug.isDebugBuild);
+    }
+
+    void FillButtonList()
+    {
+        foreach (RectTransform child in buttonList) GameObject.Destroy(child.gameObject);
+
+        todayDeletedItemsCount = 0;
+
+        buttonsInList = new List<GameObject>();
+        List<MEMOImageData> allListItems = MEMODataSaver.instance.editImageContainer.MEMOImageDatas;
+
+        if (allListItems.Count > 0)
+        {
+            foreach (MEMODataStructures.MEMOImageData mimd in allListItems)
+            {
+                GameObject scrollTextItem = Instantiate(collectionButtonsPanelPrefab);
+                scrollTextItem.transform.SetParent(buttonList, false);
+
+                scrollTextItem.gameObject.GetComponent<MEMOCollectionButtonScript>().SetButtonData(mimd);
+
+                buttonsInList.Add(scrollTextItem);
+            }
+
+            for (int i = 0; i < buttonsInList.Count; ++i)
+            {
+                MEMOCollectionButtonScript mcbs = buttonsInList[i].gameObject.GetComponent<MEMOCollectionButtonScript>();
+
+                if (i == 0) mcbs.upButton.gameObject.SetActive(false);
+                if (i == buttonsInList.Count - 1) mcbs.downButton.gameObject.SetActive(false);
+
+                int localListIdx = i;
+
+                mcbs.upButton.onClick.AddListener(() => { OnListUpButtonClicked(localListIdx); });
+                mcbs.downButton.onClick.AddListener(() => { OnListDownButtonClicked(localListIdx); });
+                mcbs.collectionButton.onClick.AddListener(() => { OnListButtonClicked(localListIdx); });
+            }
+
+            OnListButtonClicked(LastChoosenButtonInList);
+        }
+        EnableContinueButtons();
+    }
+
+    IEnumerator SelectButtonInScrolllist(int bntIdx)
+    {
+        yield return null;
+
+        if (buttonsInList.Count > 1 && bntIdx >= 0 && bntIdx < buttonsInList.Count)
+        {
+            float normalizedPosition = bntIdx / (float)(buttonsInList.Count - 1f);
+            scrollWindowPanel.verticalNormalizedPosition = 1f - normalizedPosition;
+        }
+    }
+    void OnListUpButtonClicked(int listIdx)
+    {
+        LastChoosenButtonInList = listIdx - 1;
+
+        MEMODataSaver.MoveUpDown(MEMODataSaver.instance.editImageContainer.MEMOImageDatas, listIdx, true);
+
+        FillButtonList();
+        dataHasBeenChanged = true;
+    }
+
+    void OnListDownButtonClicked(int listIdx)
+    {
+        LastChoosenButtonInList = listIdx + 1;
+
+        MEMODataSaver.MoveUpDown(MEMODataSaver.instance.editImageContainer.MEMOImageDatas, listIdx, false);
+
+        FillButtonList();
+        dataHasBeenChanged = true;
+    }
+
+    DateTime lastClickTime = DateTime.MinValue;
+    void OnListButtonClicked(int listIdx)
+    {
+        if (LastChoosenButtonInList == listIdx && lastClickTime.AddMilliseconds(600) > DateTime.Now)
+        {
+            // double click
+            OnEditButtonClicked();
+            return;
+        }
+
+        if (listIdx >= 0 && listIdx < buttonsInList.Count)
+        {
+            MEMODataSaver.instance.currentImageData = buttonsInList[listIdx].gameObject.GetComponent<MEMOCollectionButtonScript>().myMEMOImageData;
+            debugText.text = MEMODataSaver.instance.currentImageData.ImageTitle;
+
+            for (int i = 0; i < buttonsInList.Count; i++)
+            {
+                Button currButton = buttonsInList[i].gameObject.GetComponent<MEMOCollectionButtonScript>().collectionButton;
+
+                ColorBlock buttonColors = currButton.colors;
+
+                if (listIdx != i) buttonColors.normalColor = Color.white;
+                else buttonColors.normalColor = GlobalConst.HACOLOR_GREEN_QUARTER;
+
+                currButton.colors = buttonColors;
+            }
+
+            StartCoroutine(SelectButtonInScrolllist(listIdx));
+
+            LastChoosenButtonInList = listIdx;
+            lastClickTime = DateTime.Now;
+        }
+        EnableContinueButtons();
+    }
+
+    void EnableContinueButtons()
+    {
+        editButton.interactable = (buttonsInList.Count > 0);
+        editButton.alpha = editButton.interactable ? 1 : 0;
+
+        newButton.interactable = true;
+        newButton.alpha = 1;
+
+        deleteButton.interactable = editButton.interactable;
+        deleteButton.alpha = deleteButton.interactable ? 1 : 0;
+
+        saveButton.interactable = editButton.interactable || todayDeletedItemsCount > 0;
+        saveButton.alpha = saveButton.interactable ? 1 : 0;
+    }
+
+    public void OnDeleteYesButtonClicked()
+    {
+        ++todayDeletedItemsCount;
+
+        List<MEMOImageData> MEMOImageDatas = MEMODataSaver.instance.editImageContainer.MEMOImageDatas;
+        MEMOImageData deleteImageData = MEMODataSaver.instance.currentImageData;
+        MEMOImageDatas.Remove(deleteImageData);
+
+        if (LastChoosenButtonInList == buttonsInList.Count)
+        {
+            --LastChoosenButtonInList;
+        }
+
+        FillButtonList();
+
+        deleteCollectionPanel.SetActive(false);
+        dataHasBeenChanged = true;
+    }
+
+    public void OnEditButtonClicked()
+    {
+        MEMODataSaver.instance.editImageData = new MEMOImageData(MEMODataSaver.instance.currentImageData);
+        SceneFader.instance.LoadScene("MEMOEditImageData");
+    }
+
+    public void OnNewButtonClicked()
+    {
+        MEMODataSaver.instance.editImageData = null;
+        SceneFader.instance.LoadScene("MEMOEditImageData");
+    }
+
+    public void OnSaveButtonClicked()
+    {
+        SceneFader.instance.LoadScene("MEMOEditContainerDescription");
+    }
+
+    public void OnBackButtonClicked()
+    {
+        if (dataHasBeenChanged)
+        {
+            notSavedPanel.SetActive(true);
+        }
+        else
+        {
+            SceneFader.instance.LoadSceneBefore(null, true);
+        }
+    }
+
+    public void OnSaveNoButtonClicked()
+    {
+        SceneFader.instance.LoadSceneBefore(null, true);
+    }
+}

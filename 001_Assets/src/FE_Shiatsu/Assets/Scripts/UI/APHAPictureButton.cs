@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using UnityEngine.UI;
+using static ObdaRo;
+
+public class APHAPictureButton : Button
+{
+  public string pictureName;
+  public bool allPicturesDownloadedAlready = false;
+  public ImgTilesForWord pictures;
+  public List<ImgTile> imgTiles = new List<ImgTile>();
+}

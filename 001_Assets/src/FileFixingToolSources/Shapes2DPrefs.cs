@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Shapes2DPrefs : ScriptableObject {
+
+    public float pixelsPerUnit = 100f;
+    
+}

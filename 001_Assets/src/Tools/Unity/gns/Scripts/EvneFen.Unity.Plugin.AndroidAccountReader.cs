@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace EvneFen.Unity.Plugin {
+    public class AndroidAccountReader {
+
+        public AndroidAccountReader() {
+        }
+    }
+}

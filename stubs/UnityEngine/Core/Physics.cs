@@ -1,0 +1,75 @@
+// Stand-in for UnityEngine physics (Physics, colliders, Rigidbody2D) and WebCamTexture: nothing is simulated, ray casts hit nothing.
+namespace UnityEngine
+{
+    public enum ForceMode2D { Force, Impulse }
+    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
+
+    public partial struct RaycastHit
+    {
+        public Collider collider { get; set; }
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Transform transform => collider?.transform;
+    }
+
+    public static partial class Physics
+    {
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction) => false;
+        public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
+    }
+
+    public partial class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+    }
+    public partial class BoxCollider : Collider
+    {
+        public Vector3 size { get; set; } = Vector3.one;
+        public Vector3 center { get; set; }
+    }
+
+    public sealed partial class Rigidbody2D : Component
+    {
+        public Vector2 velocity { get; set; }
+        public float angularVelocity { get; set; }
+        public float gravityScale { get; set; } = 1f;
+        public float mass { get; set; } = 1f;
+        public bool simulated { get; set; } = true;
+        public RigidbodyType2D bodyType { get; set; }
+        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
+        public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
+        public void AddForce(Vector2 force, ForceMode2D mode) { velocity += mode == ForceMode2D.Impulse ? force / mass : force * Time.fixedDeltaTime / mass; }
+    }
+
+    public partial struct WebCamDevice
+    {
+        public string name { get; set; }
+        public bool isFrontFacing { get; set; }
+    }
+    public sealed partial class WebCamTexture : Texture
+    {
+        public static WebCamDevice[] devices => new WebCamDevice[0];
+        public WebCamTexture() { }
+        public WebCamTexture(string deviceName) { this.deviceName = deviceName; }
+        public WebCamTexture(int w, int h) { }
+        public WebCamTexture(string deviceName, int w, int h) { this.deviceName = deviceName; }
+        public string deviceName { get; set; }
+        public bool isPlaying { get; private set; }
+        public bool didUpdateThisFrame => false;
+        public int videoRotationAngle => 0;
+        public bool videoVerticallyMirrored => false;
+        public float requestedFPS { get; set; }
+        public int requestedWidth { get; set; }
+        public int requestedHeight { get; set; }
+        public void Play() { }
+        public void Pause() { }
+        public void Stop() { isPlaying = false; }
+        public Color32[] GetPixels32() => new Color32[0];
+        public Color[] GetPixels() => new Color[0];
+    }
+}

@@ -1,0 +1,29 @@
+// Stand-in for UnityEngine.Random: a seeded generator.
+namespace UnityEngine
+{
+    public static partial class Random
+    {
+        static System.Random s_Rng = new System.Random();
+        static int s_Seed = System.Environment.TickCount;
+        public partial struct State { internal int seed; }
+        public static int seed { get => s_Seed; set => InitState(value); }
+        public static State state { get => new State { seed = s_Seed }; set => InitState(value.seed); }
+        public static void InitState(int seed) { s_Seed = seed; s_Rng = new System.Random(seed); }
+        public static float value => (float)s_Rng.NextDouble();
+        public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : s_Rng.Next(minInclusive, maxExclusive);
+        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)s_Rng.NextDouble() * (maxInclusive - minInclusive);
+        public static Vector2 insideUnitCircle { get { var a = value * 2 * Mathf.PI; var r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
+        public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1); return v; } }
+        public static Vector3 onUnitSphere => insideUnitSphere.normalized;
+        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
+        public static Color ColorHSV() => ColorHSV(0, 1, 0, 1, 0, 1, 1, 1);
+        public static Color ColorHSV(float hMin, float hMax) => ColorHSV(hMin, hMax, 0, 1, 0, 1, 1, 1);
+        public static Color ColorHSV(float hMin, float hMax, float sMin, float sMax) => ColorHSV(hMin, hMax, sMin, sMax, 0, 1, 1, 1);
+        public static Color ColorHSV(float hMin, float hMax, float sMin, float sMax, float vMin, float vMax) => ColorHSV(hMin, hMax, sMin, sMax, vMin, vMax, 1, 1);
+        public static Color ColorHSV(float hMin, float hMax, float sMin, float sMax, float vMin, float vMax, float aMin, float aMax)
+        {
+            var c = Color.HSVToRGB(Mathf.Lerp(hMin, hMax, value), Mathf.Lerp(sMin, sMax, value), Mathf.Lerp(vMin, vMax, value), true);
+            c.a = Mathf.Lerp(aMin, aMax, value); return c;
+        }
+    }
+}

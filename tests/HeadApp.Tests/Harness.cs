@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// One user session: a fresh data folder, the engine reset, the server stand-in running on loopback,
+// and the Player started at LoginScene, driven by its typed commands.
+public sealed class Session : IDisposable
+{
+    static bool serverStarted;
+    public readonly HeadAppPlayer Player;
+    public readonly string DataDir;
+    public string Last = "";
+
+    public Session(string dataDir = null, bool fresh = true)
+    {
+        if (!serverStarted) { HeadAppServer.Start(); serverStarted = true; }
+        DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "headapp-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(DataDir);
+        Environment.SetEnvironmentVariable("HEADAPP_DATA", DataDir);
+        UnityEngine.PlayerHost.ResetAll();
+        Player = new HeadAppPlayer();
+        Last = Player.Start();
+    }
+
+    public string Do(string command)
+    {
+        Last = Player.Execute(command, out _);
+        return Last;
+    }
+
+    public string Show() { return Do("show"); }
+
+    public void Dispose() { UnityEngine.PlayerHost.ResetAll(); }
+}

@@ -13,6 +13,12 @@ public static class APHAConst {
 		{area = aArea; exerciseNo = aExerciseNo; gamePoints = aGamePoints;}
 	}
 
+	// exercise numbers with their own layout in Area1Exercise7Script (Sequences 1: syllables, Words 7: images)
+	public static class ExerciseType {
+		public const int SyllablesMix = 1;
+		public const int ImageAssociation = 7;
+	}
+
 	public enum TargetArea {
 		Words,
 		Sentences,

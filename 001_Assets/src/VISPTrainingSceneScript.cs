@@ -31,7 +31,7 @@ public class VISPTrainingSceneScript : MonoBehaviour
     public Canvas myCanvas = null;
     public UnsplashImageLoader unsplashImageLoader;
 
-    public HeadappInputModule keyboardInput;
+    public EvnorioInputModule keyboardInput;
 
     public TMP_InputField levelInputField;
     public GameObject restartLevelButton;

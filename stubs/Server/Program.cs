@@ -53,7 +53,7 @@ public static partial class HeadAppServer
 
     static HeadAppServer()
     {
-        RegisterUsers(); RegisterTraining(); RegisterImages(); RegisterMemo(); RegisterPurchases(); RegisterTranslations();
+        RegisterUsers(); RegisterTraining(); RegisterImages(); RegisterMemo(); RegisterPurchases(); RegisterTranslations(); RegisterVIWO();
     }
 
     static void Route(string path, Func<Req, Resp> h) { exact[path] = h; }

@@ -14,7 +14,7 @@ public class PointsTextMover : MonoBehaviour
 
     TextParser TP { get => TextParser.Instance; }
 
-    public IEnumerator showPointsAnim(Vector3 sourcePos, Vector3 destPos, int newPoints, int totalPoints, float animationDuration, UnityEngine.Object totalPointsText, int level, bool destroyOnEnd = false)
+    public IEnumerator showPointsAnim(Vector3 sourcePos, Vector3 destPos, int newPoints, int totalPoints, float animationDuration, UnityEngine.Object totalPointsText, int level = -1, bool destroyOnEnd = false)
     {
         if (newPoints != 0)
         {

@@ -1,6 +1,6 @@
 using ObdaRo;
 using static ObdaRo.General;
-using ObdaRo.Purchases;
+using static ObdaRo.Purchases;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -38,12 +38,12 @@ public class PurchasePrices
         }
     }
 
-    public static string GetHeadAppPrice(bool homeVersion, ObdaRo.Purchases.Currency currency, bool invoiceCharge, ObdaRo.InAppPurchase.ProductKind productKind, PurchaseRegion purchaseRegion)
+    public static string GetHeadAppPrice(bool homeVersion, ObdaRo.Purchases.Currency currency, bool invoiceCharge, InAppPurchase.ProductKind productKind, PurchaseRegion purchaseRegion)
     {
         return GetHeadAppPriceString(GetHeadAppPriceInt(homeVersion, currency, invoiceCharge, productKind, purchaseRegion), currency);
     }
 
-    static int GetHeadAppPriceInt(bool homeVersion, ObdaRo.Purchases.Currency currency, bool invoiceCharge, ObdaRo.InAppPurchase.ProductKind productKind, PurchaseRegion purchaseRegion)
+    static int GetHeadAppPriceInt(bool homeVersion, ObdaRo.Purchases.Currency currency, bool invoiceCharge, InAppPurchase.ProductKind productKind, PurchaseRegion purchaseRegion)
     {
         if (homeVersion)
         {

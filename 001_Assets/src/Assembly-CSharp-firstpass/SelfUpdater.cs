@@ -4,6 +4,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Collections;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 using static ObdaRo.General;
 

@@ -26,7 +26,7 @@ public class QandAScene : MonoBehaviour
     public GameObject questionTextPanel;
 
     public Button answerButtonPrefab;
-    public EvnoRioButton continueButton;
+    public HeadAppButton continueButton;
 
     public GridLayoutGroup cheatPanelLayout;
     public RawImage[] screenShots;

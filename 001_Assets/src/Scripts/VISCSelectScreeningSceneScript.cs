@@ -32,7 +32,7 @@ public class VISCSelectScreeningSceneScript : MonoBehaviour
 	public TextMeshProUGUI totalDurationLabel;
 	public TextMeshProUGUI soundOnOffIconText;
 	public TextMeshProUGUI explanationText;
-	public EvnoRioButton continueButton;
+	public HeadAppButton continueButton;
 	public Toggle[] genderToggles;
 	public TMP_InputField firstnameInputfield;
 	public TMP_InputField yobInputfield;

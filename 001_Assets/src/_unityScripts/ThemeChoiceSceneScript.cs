@@ -22,7 +22,7 @@ public class ThemeChoiceSceneScript : MonoBehaviour
     [SerializeField] private Sprite onCheck;
     [SerializeField] private Sprite offCheck;
     [SerializeField] private TMP_Text beautifulPicturesText;
-    [SerializeField] private HeadappInputModule keyboardInput;
+    [SerializeField] private EvnorioInputModule keyboardInput;
 
     [NonSerialized] int headappClickCount = 0;
     DateTime lastHeadAppClickTime = DateTime.MinValue;

@@ -361,6 +361,11 @@ namespace ObdaRo {
 			}
 		}
 
+		public static IEnumerator wwwGetRequestJSONResponse<T>(string url, Action<T> successCallback, Action<ConnectionError> failCallback = null)
+		{
+			return wwwGetRequestJSONResponse(url, json => successCallback(json is T t ? t : JsonMapper.ToObject<T>(JsonMapper.ToJson(json))), failCallback);
+		}
+
 		public static IEnumerator wwwGetRequestJSONResponse(
 			string url,
 			Action<JsonData> successCallback,

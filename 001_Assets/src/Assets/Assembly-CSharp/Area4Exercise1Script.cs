@@ -1,6 +1,6 @@
-using APHAConst;
+using static APHAConst;
 using HAExtensionMethods;
-using HA_UI;
+using static HA_UI_Helpers;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -2,10 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using static ObdaRo.Purchases;
 
 public class InAppPurchase : MonoBehaviour, IStoreListener
 {
-    public enum ProductKind { EvnoRio, NeuroVitalis, HAandNV, None };
+    public enum ProductKind { EvnoRio, HeadApp = EvnoRio, NeuroVitalis, HAandNV, None };
     public enum PurchaseKind { EvnoRio_Onetime_Pat_2020, NeuroVitalis_Onetime_Pat_2020, HAandNV_Onetime_Pat_2020, HAandNV_Onetime_Pat_Intl_202202, Unknown };
     public enum SubscriptionKind { EvnoRio_Abo_Pat_2020, NeuroVitalis_Abo_Pat_2020, HAandNV_Abo_Pat_2020, HAandNV_Abo_Pat_Intl_202202,
         EvnoRio_Abo_Thera_2020, NeuroVitalis_Abo_Thera_2020, HAandNV_Abo_Thera_2020, HAandNV_Abo_Thera_Intl_202202, Unknown };
@@ -16,10 +17,10 @@ public class InAppPurchase : MonoBehaviour, IStoreListener
     {
         switch (pk)
         {
-            case PurchaseKind.EvnoRio_Onetime_Pat_2020: return "EvnoRioHomePurchaseB";
-            case PurchaseKind.NeuroVitalis_Onetime_Pat_2020: return "EvnoRioHomePurchaseC";
-            case PurchaseKind.HAandNV_Onetime_Pat_2020: return "EvnoRioHomePurchaseD";
-            case PurchaseKind.HAandNV_Onetime_Pat_Intl_202202: return "EvnoRioHomePurchaseE";
+            case PurchaseKind.EvnoRio_Onetime_Pat_2020: return "HeadAppHomePurchaseB";
+            case PurchaseKind.NeuroVitalis_Onetime_Pat_2020: return "HeadAppHomePurchaseC";
+            case PurchaseKind.HAandNV_Onetime_Pat_2020: return "HeadAppHomePurchaseD";
+            case PurchaseKind.HAandNV_Onetime_Pat_Intl_202202: return "HeadAppHomePurchaseE";
             default: throw new System.Exception(string.Format("No FF Name found for {0}", pk.ToString()));
         }
     }

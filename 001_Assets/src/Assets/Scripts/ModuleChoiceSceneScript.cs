@@ -80,7 +80,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
     private Slider durationSlider;
 
     [SerializeField]
-    private EvnoRioButton minusOneMonthButton, plusOneMonthButton;
+    private HeadAppButton minusOneMonthButton, plusOneMonthButton;
 
     [SerializeField]
     private GameObject moduleChoicePanel, newModuleChoicePanel, therapyPlanPanel, bottomPanel;
@@ -487,12 +487,12 @@ public class ModuleChoiceSceneScript : MonoBehaviour
 
     void ActivateMessagePanel(string msg, bool buyButton, bool optionsText)
     {
-        EvnoRioButton.ButtonDescription[] buttons = null;
+        HeadAppButton.ButtonDescription[] buttons = null;
         if (buyButton)
         {
             var btnText = optionsText ? TP.GetValue("Message Panel Buy Button") : TP.GetValue("Message Panel Button Manager");
-            buttons = new EvnoRioButton.ButtonDescription[] {
-                new EvnoRioButton.ButtonDescription(SHOPPING_BASKET_ICON, btnText,0, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, OnMessagePanelBuyButtonClicked)
+            buttons = new HeadAppButton.ButtonDescription[] {
+                new HeadAppButton.ButtonDescription(SHOPPING_BASKET_ICON, btnText,0, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, OnMessagePanelBuyButtonClicked)
             };
         }
         messagePanel.ShowMessage(msg, true, buttons);
@@ -627,7 +627,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
 
     public void OnBuyLicenseButtonClicked()
     {
-        if (UserDataSaver.instance.ShouldShowEvnoRioSubsscriptionManager())
+        if (UserDataSaver.instance.ShouldShowHeadAppSubsscriptionManager())
         {
             SceneFader.instance.LoadScene("SubscriptionsManagerScene");
         }
@@ -643,7 +643,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
         messagePanel.gameObject.SetActive(false);
         if (loggedinUser.userKind == HA_UserKind.ukTherapist)
         {
-            if (UserDataSaver.instance.ShouldShowEvnoRioSubsscriptionManager())
+            if (UserDataSaver.instance.ShouldShowHeadAppSubsscriptionManager())
             {
                 SceneFader.instance.LoadScene("SubscriptionsManagerScene");
             }
@@ -749,9 +749,9 @@ public class ModuleChoiceSceneScript : MonoBehaviour
                 if (ScreeingMessageSwithOffDate < DateTime.MinValue && !atleastOneScreening && !choosenUser.patient.UseTherapyPlan && (!limitedModuleAccess || choosenUser.patient.IsInAccessibleModules(HA_TrainModule.VISC)))
                 {
                     completeScreenPanel.SetActive(false);
-                    var btnList = new EvnoRioButton.ButtonDescription[] {
-                        new EvnoRioButton.ButtonDescription(CHECK_ICON, TP.GetValue("DoScreeningBtn" ),0, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, () => { SceneFader.instance.LoadScene("VISCSelectScreeningScene");}),
-                        new EvnoRioButton.ButtonDescription(CONTINUE_ICON, TP.GetValue("NoScreeningBtn" ),0, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, () =>
+                    var btnList = new HeadAppButton.ButtonDescription[] {
+                        new HeadAppButton.ButtonDescription(CHECK_ICON, TP.GetValue("DoScreeningBtn" ),0, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, () => { SceneFader.instance.LoadScene("VISCSelectScreeningScene");}),
+                        new HeadAppButton.ButtonDescription(CONTINUE_ICON, TP.GetValue("NoScreeningBtn" ),0, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, () =>
                         {
                             messagePanel.gameObject.SetActive(false);
                             TP.Silence();

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using TMPro;
 using LitJson;
-using GlobalConst;
+using static GlobalConst;
 
 public class ShortUserID { 
 	private string data;

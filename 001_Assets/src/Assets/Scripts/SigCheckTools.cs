@@ -43,18 +43,31 @@ public class SigCheckTools {
     public static IEnumerator VerifyRSASig(byte[] hashOfDataToBeVerified, byte[] rsaPkcs15Sig, System.Action<bool> callback) {
         foreach (var key in rsaPubKeys) {
 	        yield return null;
+	        bool ok = VerifyWithKey(key, hashOfDataToBeVerified, rsaPkcs15Sig);
+	        yield return null;
+	        if (ok) {
+	            callback(true);
+	            yield break;
+	        }
+        }
+        callback(false);
+    }
+
+    // A key that cannot be used (such as a placeholder) verifies nothing.
+    static bool VerifyWithKey(RSAParameters key, byte[] hash, byte[] sig) {
+        if (hash == null || sig == null) return false;
+        try {
 	        using (var rsa = new RSACryptoServiceProvider()) {
 	            rsa.ImportParameters(key);
 	            var RSADeformatter = new RSAPKCS1SignatureDeformatter(rsa);
 	            RSADeformatter.SetHashAlgorithm("SHA256");
-	            yield return null;
-	            if (RSADeformatter.VerifySignature(hashOfDataToBeVerified, rsaPkcs15Sig)) {
-	                callback(true);
-	                yield break;
-	            }
+	            return RSADeformatter.VerifySignature(hash, sig);
 	        }
+        } catch (CryptographicException) {
+            return false;
+        } catch (System.ArithmeticException) {
+            return false;
         }
-        callback(false);
     }
 
     public static IEnumerator IsFileRsaSigOk(string filePath, byte[] rsaPkcs15Sig, System.Action<bool> callback) {

@@ -156,7 +156,7 @@ public static class VISEConst
     /// <summary>
     /// VISE_Difficulty
     /// </summary>
-    public enum VISE_Difficulty { Basics, Easy, Medium, Hard, Crazy, Unknown }
+    public enum VISE_Difficulty { Basics, Easy, Medium, Hard, Crazy, Unknown, Resume = Unknown } // Resume: the startup scene's sixth difficulty button
 
     /// <summary>
     /// VISE_Playmode

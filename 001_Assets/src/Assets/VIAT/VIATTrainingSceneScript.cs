@@ -23,7 +23,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
     public Button endPauseButton;
     public Canvas myCanvas;
     public UnsplashImageLoader unsplashImageLoader;
-    public HeadappInputModule keyboardInput;
+    public EvnorioInputModule keyboardInput;
     public TMP_InputField levelInputField;
     public GameObject restartLevelButton;
     public InstructionPanelScript instructionPanel;

@@ -1,4 +1,3 @@
-using HAUI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,9 +7,8 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;
 using DG.Tweening;
-using static HAUI.HA_UI_Helpers;
+using static HA_UI_Helpers;
 using HAExtensionMethods;
-using RectExtensions;
 
 public class TMPMessagePanel : MonoBehaviour {    
     RectTransform textPanelRT; 
@@ -23,21 +21,28 @@ public class TMPMessagePanel : MonoBehaviour {
     bool spaceOrReturnIsPressed;
     TextParser TP { get { return TextParser.Instance; } }
 
-    public void FadeMessage(string theMessage, bool speakText, 
-        HeadAppButton.ButtonDescription[] btnDescriptions, float fadeTime, float autoContinueDuration = 0, int maxTextFontSize = 0, int maxButtonFontSize = 0, 
-        TextAlignmentOptions alignment = TextAlignmentOptions.Center) {
+    public void FadeMessage(string theMessage, bool speakText = true, 
+        HeadAppButton.ButtonDescription[] btnDescriptions = null, float fadeTime = 0.5f, float autoContinueDuration = 0, int maxTextFontSize = 0, int maxButtonFontSize = 0, 
+        TextAlignmentOptions alignment = TextAlignmentOptions.Center, bool highlightTextParts = false) {
         canvasGroup = gameObject.GetComponent<CanvasGroup>();
         if(canvasGroup == null) canvasGroup = gameObject.AddComponent<CanvasGroup>(); 
         canvasGroup.alpha = fadeTime > 0 ? 0 : 1;
         if (fadeTime < 0) fadeTime = 0;
         fadeDuration = fadeTime;
-        ShowMessage(theMessage, speakText, btnDescriptions, autoContinueDuration, maxTextFontSize, maxButtonFontSize, alignment);
+        ShowMessage(theMessage, speakText, btnDescriptions, autoContinueDuration, maxTextFontSize, maxButtonFontSize, alignment, highlightTextParts);
         StartFadeIn();
     }
-    public void ShowMessage(string theMessage, bool speakText, 
-        HeadAppButton.ButtonDescription[] btnDescriptions, 
+    public void ShowMessage(string theMessage, bool speakText = true, 
+        HeadAppButton.ButtonDescription[] btnDescriptions = null, 
         float autoContinueDuration = 0, int maxTextFontSize = 0, int maxButtonFontSize = 0,
-        TextAlignmentOptions alignment = TextAlignmentOptions.Center) {
+        TextAlignmentOptions alignment = TextAlignmentOptions.Center,
+        bool highlightTextParts = false, float delay = 0, HeadAppButton.ButtonDescription[] buttons = null, System.Enum assessmentType = null,
+        float spacing = 0, int titleFS = 0, int subFS = 0) {
+        // other callers' names: buttons = btnDescriptions; delay = seconds until the message closes itself; titleFS/subFS = text/button font sizes
+        if (titleFS > 0) maxTextFontSize = titleFS;
+        if (subFS > 0) maxButtonFontSize = subFS;
+        if (btnDescriptions == null) btnDescriptions = buttons;
+        if (delay > 0 && autoContinueDuration <= 0) autoContinueDuration = delay;
 
         Debug.Log("ShowMessage: " + theMessage);
         fadeIn = false; fadeOut = false;
@@ -76,6 +81,7 @@ public class TMPMessagePanel : MonoBehaviour {
         VerticalLayoutGroup vlg = gameObject.GetComponent<VerticalLayoutGroup>();
         if (vlg == null) vlg = gameObject.AddComponent<VerticalLayoutGroup>();
         vlg.childControlWidth = true; vlg.childControlHeight = true;
+        vlg.spacing = spacing;
 
         float buttonSideLength = 100;
         vlg.padding.top = (int)buttonSideLength / 10;
@@ -97,7 +103,7 @@ public class TMPMessagePanel : MonoBehaviour {
         TP.Silence();
         //Message Text
         Vector2 tpSize = textPanelRT.sizeDelta;
-        TextMeshProUGUI tmpText = CreateTMP(textPanelRT.gameObject, "Message Text", theMessage, default, tpSize, false, false, maxTextFontSize, alignment);
+        TextMeshProUGUI tmpText = CreateTMP(textPanelRT.gameObject, "Message Text", highlightTextParts ? HighlightTextParts(theMessage) : theMessage, default, tpSize, false, false, maxTextFontSize, alignment);
         tmpText.margin = new Vector4(tpSize.x * 0.1f, tpSize.y * 0.1f, tpSize.x * 0.1f, tpSize.y * 0.1f);
         messageTextRT = tmpText.gameObject.GetComponent<RectTransform>();
 
@@ -140,6 +146,13 @@ public class TMPMessagePanel : MonoBehaviour {
         
         oldPanelSize = Vector2.zero;
         if(speakText && TP != null && SpeechAllowed) TP.AddTextToSpeakList(msgToSpeak);
+    }
+
+    // The bold parts of the message also get the brand colour.
+    static string HighlightTextParts(string text) {
+        if (string.IsNullOrEmpty(text)) return text;
+        string color = "<color=#" + ColorCalc.HexString(HABranding.mainColor) + ">";
+        return text.Replace(TextParser.BOLD_START_MARKER, TextParser.BOLD_START_MARKER + color).Replace(TextParser.BOLD_END_MARKER, "</color>" + TextParser.BOLD_END_MARKER);
     }
 
     IEnumerator SelectAfterSpaceOrReturnKeyUp(HeadAppButton btn, bool waitForSpeechFinished) {   

@@ -2,7 +2,6 @@ using LitJson;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ObdaRo = InternalTools_HelpersAndWrappers.HelpersAndWrappers;
 
 namespace MEMODataStructures
 {

@@ -4,7 +4,7 @@ using System.Globalization;
 using LitJson;
 using System.Collections;
 using UnityEngine;
-using GlobalConst;
+using static GlobalConst;
 using ObdaRo;
 
 public class TherapyPlanData
@@ -391,6 +391,7 @@ public class TherapyPlanData
     {
         private bool needsSaving;
         private int trainDuration;
+        public enum AssessmentType { Normal, Screening }
         public const int AUTOMATIC_LEVEL_CHOICE = -2;
         public const int PAT_CHOOSES_LEVEL = -1;
         private int levelChoice;

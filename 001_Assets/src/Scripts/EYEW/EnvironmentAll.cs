@@ -248,6 +248,7 @@ public class EnvironmentAll : MonoBehaviour
 	public IEnumerator EndMemorize(float afterSeconds)
 	{
 		memorizeEndTime = DateTime.Now.AddSeconds(afterSeconds);
+		float memorizeEndGameTime = Time.time + afterSeconds; // the scene's own clock (its animations and waits run on it)
 
 		bool wasHelpDisplayed = false; // prevent loading new scene while help seen
 		do
@@ -255,7 +256,7 @@ public class EnvironmentAll : MonoBehaviour
 			yield return new WaitForSeconds(1f);
 			wasHelpDisplayed = FindObjectOfType(typeof (TranslationPanelScript)) != null;
 		}
-		while (wasHelpDisplayed || memorizeEndTime > DateTime.Now);
+		while (wasHelpDisplayed || memorizeEndGameTime > Time.time);
 
 		SceneFader.instance.LoadScene("EYEWQandAScene");
 	}

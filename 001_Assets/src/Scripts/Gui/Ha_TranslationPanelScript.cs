@@ -75,7 +75,7 @@ public class TranslationPanelScript : MonoBehaviour
     List<Dictionary<string, TextScene>> sceneDictionaries;
     List<Dictionary<string, TextPool>> poolDictionaries;
 
-    HeadappInputModule headappInputModule;
+    EvnorioInputModule headappInputModule;
 
     private string CURRENT_SHOWN_SOURCE_LANGUAGE = "CURRENT_SHOWN_SOURCE_LANGUAGE";
 
@@ -89,7 +89,7 @@ public class TranslationPanelScript : MonoBehaviour
 
     private void Start()
     {
-        headappInputModule = (HeadappInputModule)FindObjectOfType(typeof(HeadappInputModule));
+        headappInputModule = (EvnorioInputModule)FindObjectOfType(typeof(EvnorioInputModule));
 
         if (headappInputModule)
         {

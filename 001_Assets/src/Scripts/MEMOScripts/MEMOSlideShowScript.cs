@@ -15,16 +15,16 @@ public class MEMOSlideShowScript : MEMOAllTrainingScript
 
 
     public GameObject imageTextPanel;
-    public EvnoRioButton toLeftButton;
+    public HeadAppButton toLeftButton;
 
-    private EvnoRioButton toRightButton;
+    private HeadAppButton toRightButton;
     private int currentImageToShow;
 
 
     void Start()
     {
         base.Start();
-        toRightButton = continueButton.gameObject.GetComponent<EvnoRioButton>();
+        toRightButton = continueButton.gameObject.GetComponent<HeadAppButton>();
 
         showTextToggle.isOn = ShowText;
         autoContinueToggle.isOn = AutoContinue;
@@ -130,9 +130,9 @@ public class MEMOSlideShowScript : MEMOAllTrainingScript
             toRightButton.interactable = false;
 
             string message = string.Format(TP.GetValue("TrainingEnds"), CurrentParam.NumLearningRounds);
-            EvnoRioButton.ButtonDescription[] buttons = new EvnoRioButton.ButtonDescription[] {
-                    new EvnoRioButton.ButtonDescription(GlobalConst.SYNC_ICON, TP.GetValue("AgainBtn"),0f,EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, () =>{ StartTraining();}),
-                    new EvnoRioButton.ButtonDescription(GlobalConst.PROHIBIT_ICON, TP.GetValue("EndBtn"),0f,EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, () =>{SceneFader.instance.LoadSceneBefore(null,true);})};
+            HeadAppButton.ButtonDescription[] buttons = new HeadAppButton.ButtonDescription[] {
+                    new HeadAppButton.ButtonDescription(GlobalConst.SYNC_ICON, TP.GetValue("AgainBtn"),0f,HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, () =>{ StartTraining();}),
+                    new HeadAppButton.ButtonDescription(GlobalConst.PROHIBIT_ICON, TP.GetValue("EndBtn"),0f,HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, () =>{SceneFader.instance.LoadSceneBefore(null,true);})};
             messagePanel.ShowMessage(message, true, buttons);
             
 

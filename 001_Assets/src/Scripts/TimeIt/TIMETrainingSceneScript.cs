@@ -40,9 +40,9 @@ public class TIMETrainingSceneScript : MonoBehaviour
     public TextMeshProUGUI countdownText;
 
     public RectTransform coin;            // the image of a coin
-    public EvnoRioButton gameBackButton;      // a button to end the training
-    public EvnoRioButton pauseButton;
-    public EvnoRioButton gameContinueButton;  // a button to change the training scene, enabled after a result was clicked
+    public HeadAppButton gameBackButton;      // a button to end the training
+    public HeadAppButton pauseButton;
+    public HeadAppButton gameContinueButton;  // a button to change the training scene, enabled after a result was clicked
     public Button endPauseButton;
     public Button finishedButton;             // a button to be clicked when a time is to enter
     public TextMeshProUGUI timeToSetText;     // a true/false text
@@ -675,8 +675,8 @@ public class TIMETrainingSceneScript : MonoBehaviour
     /// <param name="autoContDuration">Duration in seconds how long the text is a wait-state.</param>
     private void SpeakMessageText(string text, float autoContDuration)
     {
-        EvnoRioButton.ButtonDescription buttonDescription = new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, autoContDuration, EvnoRioButton.ButtonDescription.AutoContinueKind.AKimmediate, EvnoRioButton.ButtonDescription.Branding.Branded, OnGameContinueButtonClicked);
-        EvnoRioButton.ButtonDescription[] buttonDescriptions = new EvnoRioButton.ButtonDescription[1] { buttonDescription };
+        HeadAppButton.ButtonDescription buttonDescription = new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, autoContDuration, HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate, HeadAppButton.ButtonDescription.Branding.Branded, OnGameContinueButtonClicked);
+        HeadAppButton.ButtonDescription[] buttonDescriptions = new HeadAppButton.ButtonDescription[1] { buttonDescription };
 
         messagePanel.ShowMessage(text, true, buttonDescriptions);
     }
@@ -727,7 +727,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
 
     public static bool IsLevelChange(HA_LevelChangeKind levelChangeKind)
     {
-        return levelChangeKind >= HA_LevelChangeKind.ckLevelUp_OnSameDiff;
+        return levelChangeKind >= HA_LevelChangeKind.lckLevelUpNum;
     }
 
     /// <summary> Saves the current actions per minute into the datasaver

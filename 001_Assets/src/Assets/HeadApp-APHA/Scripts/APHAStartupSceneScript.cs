@@ -13,7 +13,7 @@ public class APHAStartupSceneScript : MonoBehaviour
     public Toggle limitDurationToggle, showImagesToggle;
     public TMP_Text limitDurationLabel, numTasksLabel;
     public Slider durationSlider, numTasksSlider;
-    public HeadappInputModule keyboardInput;
+    public EvnorioInputModule keyboardInput;
 
     public RectTransform groupButtonsPanel;
     public TMP_Text headlineText;

@@ -97,8 +97,8 @@ public class VIMECardScript : MonoBehaviour {
     public void InitializeImage(VIMECard aCard, int aScriptPosIdx, int aDeckNo,
                                 float aFlipDuration,
                                 Func<VIMECardScript, IEnumerator> onVisibleAction,
-                                Action<VIMECardScript> onClickedAction,
-                                Action<VIMECardScript> onRoundBtnClickedAction) {
+                                Action<VIMECardScript> onClickedAction = null,
+                                Action<VIMECardScript> onRoundBtnClickedAction = null) {
         card = aCard;
         scriptPosIdx = aScriptPosIdx;
         deckNo = aDeckNo;

@@ -97,6 +97,9 @@ public class CommonAreaExerciseScript
 		errAndWarnList = new List<string>();
 	}
 
+	// the exercises were MonoBehaviours once and still call Destroy unqualified
+	public static void Destroy(UnityEngine.Object obj) { UnityEngine.Object.Destroy(obj); }
+
 	public virtual void ShowExercise()
 	{
 		Debug.LogError("CommonAreaExerciseScript ShowExercise isn't overridden");

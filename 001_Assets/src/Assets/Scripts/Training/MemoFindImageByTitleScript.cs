@@ -12,7 +12,7 @@ public class MEMOFindImageByTitleScript : MEMOAllTrainingScript
 	// ------------------------------ InGame References ------------------------------
 	[SerializeField] private TextMeshProUGUI titleLabel;
 	[SerializeField] private GameObject[] clickableImagePanels; // to set unnecessary photos inactive if less than 4 images were defined
-	[SerializeField] private EvnoRioButton[] clickableImageButtons;	// reference to change colorization within methods
+	[SerializeField] private HeadAppButton[] clickableImageButtons;	// reference to change colorization within methods
 	[SerializeField] private Image[] clickableImages;
 
 	// ------------------------------ System Values ------------------------------
@@ -147,10 +147,10 @@ public class MEMOFindImageByTitleScript : MEMOAllTrainingScript
 			endMSG += "\n\n" + string.Format(TP.GetValue("TrainingEnds"));
 
 												// icon / text / wait sec / autoContinue / branding / action
-			EvnoRioButton.ButtonDescription[] btnRow = new EvnoRioButton.ButtonDescription[]
+			HeadAppButton.ButtonDescription[] btnRow = new HeadAppButton.ButtonDescription[]
 											  {
-												  new EvnoRioButton.ButtonDescription(GlobalConst.SYNC_ICON, TP.GetValueModule("MEMOSlideShow", "AgainBtn"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, delegate { StartTraining(); }),
-												  new EvnoRioButton.ButtonDescription(GlobalConst.PROHIBIT_ICON, TP.GetValueModule("MEMOSlideShow", "EndBtn"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, delegate { SceneFader.instance.LoadSceneBefore(); })
+												  new HeadAppButton.ButtonDescription(GlobalConst.SYNC_ICON, TP.GetValueModule("MEMOSlideShow", "AgainBtn"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, delegate { StartTraining(); }),
+												  new HeadAppButton.ButtonDescription(GlobalConst.PROHIBIT_ICON, TP.GetValueModule("MEMOSlideShow", "EndBtn"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, delegate { SceneFader.instance.LoadSceneBefore(); })
 											  };
 			messagePanel.ShowMessage(endMSG, true, btnRow, 0.0f, 0, 0,
 										  TMPro.TextAlignmentOptions.Center);

@@ -12,7 +12,7 @@ public class MEMOFindTitleByImageScript : MEMOAllTrainingScript
 	// ------------------------------ InGame References ------------------------------
 	[SerializeField] private TextMeshProUGUI questionText;	// Question
 	[SerializeField] private GameObject[] clickableAnswerPanels; // to set unnecessary answers inactive if less than 4 titles were defined
-	[SerializeField] private EvnoRioButton[] clickableAnswerButtons;	// reference to change colorization within methods
+	[SerializeField] private HeadAppButton[] clickableAnswerButtons;	// reference to change colorization within methods
 	[SerializeField] private TextMeshProUGUI[] clickableText;
 	[SerializeField] private Image theImage;	// image to be shown for question
 
@@ -150,10 +150,10 @@ public class MEMOFindTitleByImageScript : MEMOAllTrainingScript
 			endMSG += "\n\n" + string.Format(TP.GetValueModule("MEMOFindImageByTitle", "TrainingEnds"));
 
 														// icon / text / wait sec / autoContinue / branding / action
-			EvnoRioButton.ButtonDescription[] btnRow = new EvnoRioButton.ButtonDescription[]
+			HeadAppButton.ButtonDescription[] btnRow = new HeadAppButton.ButtonDescription[]
 											  {
-												  new EvnoRioButton.ButtonDescription(GlobalConst.SYNC_ICON, TP.GetValueModule("MEMOSlideShow", "AgainBtn"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, delegate { StartTraining(); }),
-												  new EvnoRioButton.ButtonDescription(GlobalConst.PROHIBIT_ICON, TP.GetValueModule("MEMOSlideShow", "EndBtn"), 0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, delegate { SceneFader.instance.LoadSceneBefore(); })
+												  new HeadAppButton.ButtonDescription(GlobalConst.SYNC_ICON, TP.GetValueModule("MEMOSlideShow", "AgainBtn"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, delegate { StartTraining(); }),
+												  new HeadAppButton.ButtonDescription(GlobalConst.PROHIBIT_ICON, TP.GetValueModule("MEMOSlideShow", "EndBtn"), 0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, delegate { SceneFader.instance.LoadSceneBefore(); })
 											  };
 			messagePanel.ShowMessage(endMSG, true, btnRow, 0.0f, 0, 0,
 										  TMPro.TextAlignmentOptions.Center);

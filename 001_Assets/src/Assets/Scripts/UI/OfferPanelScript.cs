@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using TMPro;
 using System;
+using static ObdaRo.Purchases;
 using DG.Tweening;
 
 public class OfferPanelScript : MonoBehaviour {

@@ -19,7 +19,7 @@ public class PlanScreeningSetupPanelScript : MonoBehaviour {
         OnChangedCallback=callback;
         VISC_AllSessionsOverview overviews=UserDataSaver.instance.screeningResultsSummary;
         for (int i=0;i<VISCConst.NUM_SCREENINGS;i++) {
-            if ((i==(int)VISCConst.VISCScreenings.WordFinder) && (GlobalConst.VISC_WORDFINDER_TRANSLATED.IndexOf(language)<0)) {
+            if ((i==(int)VISCConst.VISCScreenings.WordFinding) && (GlobalConst.VISC_WORDFINDER_TRANSLATED.IndexOf(language)<0)) {
                 screeningToggles[i].transform.parent.gameObject.SetActive(false);
                 useScreening[i]=false;
             } else {

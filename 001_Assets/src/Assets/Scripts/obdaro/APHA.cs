@@ -86,6 +86,9 @@ namespace ObdaRo
                 case GlobalConst.HA_TrainModule.APH0:
                     train = "APHA";
                     break;
+                case GlobalConst.HA_TrainModule.APH1:
+                case GlobalConst.HA_TrainModule.APH2:
+                case GlobalConst.HA_TrainModule.APH3:
                 case GlobalConst.HA_TrainModule.APHP0:
                 case GlobalConst.HA_TrainModule.APHQ0:
                 case GlobalConst.HA_TrainModule.APHR0:

@@ -49,10 +49,18 @@ namespace ObdaRo
         TOO_HIGH_RELEASE_NR,
         APHB_LICENSE_CEASED,
         CLOSE_INFORM_MSG,
+        UnknownEMail,
+        OtherConnectionProblem,
+        UnknownSelfTrainingLoginID,
+        Success = GOOD,
+        LoginSuccessful = GOOD,
+        LoggedIn = GOOD,
+        WrongPassword = WRONG_PWD,
     }
 
     public class LoginResult
     {
+        public static class Status { public const LoginResultStatus success = LoginResultStatus.Success; }
         public LoginResultStatus status;
         public HA_User user;
         public string detailedErrorMsg;

@@ -1,4 +1,4 @@
-using CursorControl;
+using static CursorControl;
 using Shapes2D;
 using System;
 using System.Collections.Generic;

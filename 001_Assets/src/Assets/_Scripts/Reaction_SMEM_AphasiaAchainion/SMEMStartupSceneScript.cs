@@ -37,7 +37,7 @@ public class SMEMStartupSceneScript : MonoBehaviour
 
 	public CanvasGroup[] aphasieDontShow;
 
-	public HeadappInputModule keyboardInput;
+	public EvnorioInputModule keyboardInput;
 	public Button[] difficultyButtons;
 
 	RectTransform hardButtonRT;

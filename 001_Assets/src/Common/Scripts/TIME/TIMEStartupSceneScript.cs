@@ -199,12 +199,12 @@ public class TIMEStartupSceneScript : MonoBehaviour
         if (DataSaver.showGiftPoints && UserDataSaver.instance.choosenUser.patient.UseGamepoints)
         {
             string message = string.Format(TP.GetValueModuleGlobal("GotGiftPoints"), DataSaver.GiftGamePoints);
-            EvnoRioButton.ButtonDescription[] buttons = new EvnoRioButton.ButtonDescription[]
+            HeadAppButton.ButtonDescription[] buttons = new HeadAppButton.ButtonDescription[]
             {
-                new EvnoRioButton.ButtonDescription(
+                new HeadAppButton.ButtonDescription(
                     GlobalConst.CHECK_ICON,
-                    autoContinueKind: EvnoRioButton.ButtonDescription.AutoContinueKind.AKimmediate,
-                    branding: EvnoRioButton.ButtonDescription.Branding.Branded,
+                    autoContinueKind: HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate,
+                    branding: HeadAppButton.ButtonDescription.Branding.Branded,
                     unityAction: () => OnMessagePanelButtonClicked())
             };
 

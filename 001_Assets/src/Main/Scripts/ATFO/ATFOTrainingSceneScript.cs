@@ -42,7 +42,7 @@ public class ATFOTrainingSceneScript: MonoBehaviour
 
     public Button[] setImgToDiffBtns; // to allow only when debugging
     public UnsplashImageLoader unsplashImageLoader;
-    public HeadappInputModule keyboardInput;
+    public EvnorioInputModule keyboardInput;
     public TMP_InputField ifCriticalComment;
 
     // SCENE INTERNALS

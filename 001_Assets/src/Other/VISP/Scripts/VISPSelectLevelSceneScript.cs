@@ -11,7 +11,7 @@ public class VISPSelectLevelSceneScript : MonoBehaviour
 
   [SerializeField] private Button levelSelectButtonPrefab;
   [SerializeField] private RectTransform levelSelectButtonsPanel;
-  [SerializeField] private HeadappInputModule keyboardInput;
+  [SerializeField] private EvnorioInputModule keyboardInput;
   [SerializeField] private Toggle durationToggle;
   [SerializeField] private TextMeshProUGUI durationToggleLabel;
   [SerializeField] private Slider durationSlider;

@@ -4,7 +4,7 @@ using UnityEngine;
 using DG.Tweening;
 using System;
 using System.Collections;
-using GlobalConst;
+using static GlobalConst;
 using Random = UnityEngine.Random;
 
 

@@ -1,4 +1,3 @@
-using CollectionExtensions;
 using DG.Tweening;
 using HAExtensionMethods;
 using ObdaRo;
@@ -64,7 +63,7 @@ public class APHATrainingSceneScript : MonoBehaviour
 	private bool                  trainingDurationIsOver = false;
 
 	private Button         gameBackButtonCurrent;
-	private EvnoRioButton  gameContinueButtonCurrent;
+	private HeadAppButton  gameContinueButtonCurrent;
 	private TextMeshProUGUI scoreTextCurrent;
 	private RectTransform  currentCoinRT;
 	
@@ -373,14 +372,14 @@ public class APHATrainingSceneScript : MonoBehaviour
 		if (useLeft)
 		{
 			gameBackButtonCurrent = rightGameBackButton;
-			gameContinueButtonCurrent = (EvnoRioButton)leftGameContinueButton;
+			gameContinueButtonCurrent = (HeadAppButton)leftGameContinueButton;
 			scoreTextCurrent = scoreTextLeft;
 			currentCoinRT = coinLeft.GetComponent<RectTransform>();
 		}
 		else
 		{
 			gameBackButtonCurrent = leftGameBackButton;
-			gameContinueButtonCurrent = (EvnoRioButton)rightGameContinueButton;
+			gameContinueButtonCurrent = (HeadAppButton)rightGameContinueButton;
 			scoreTextCurrent = scoreTextRight;
 			currentCoinRT = coinRight.GetComponent<RectTransform>();
 		}

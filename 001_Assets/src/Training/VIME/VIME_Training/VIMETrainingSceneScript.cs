@@ -25,7 +25,7 @@ public class VIMETrainingSceneScript : MonoBehaviour
    [SerializeField] private Button endPauseButton;
    [SerializeField] private Canvas myCanvas;
    [SerializeField] private UnsplashImageLoader unsplashImageLoader;
-   [SerializeField] private HeadappInputModule keyboardInput;
+   [SerializeField] private EvnorioInputModule keyboardInput;
    [SerializeField] private TMP_InputField levelInputField;
    [SerializeField] private GameObject restartLevelButton;
    [SerializeField] protected GameObject pointsTextMoverPrefab;

@@ -6,7 +6,7 @@ namespace ObdaRo
         {
             switch (trainAPIApiNameHint)
             {
-                case SMEM_GameMode.SortComplete: return "SMEM";
+                case SMEM_GameMode.gmStandard: return "SMEM";
                 default: return "CMEM";
             }
         }

@@ -51,7 +51,7 @@ public static class HA_UI_Helpers
 		return rectrT;
 	}
 
-	public static Vector2 GetCenterScreenCoors(GameObject go)
+	public static Vector2 GetCenterScreenCoors(this GameObject go)
 	{
 		if (go == null) throw new ArgumentException("Parameter cannot be null", "go");
 		RectTransform rt = go.GetComponent<RectTransform>();
@@ -210,11 +210,13 @@ public static class HA_UI_Helpers
 		bool withSpeakButton,
 		bool withPictureButton,
 		int maxFontSize,
-		TextAlignmentOptions aAlignment,
+		TextAlignmentOptions aAlignment = TextAlignmentOptions.Center,
 		FontStyles aFontStyle = FontStyles.Normal,
 		bool fitContent = false,
 		string aPictureName = null,
-		bool fitParent = false
+		bool fitParent = false,
+		bool? enableAutoSizing = null,
+		string atRuntimeToUpdatePivot = null
 	)
 	{
 		try
@@ -230,7 +232,8 @@ public static class HA_UI_Helpers
 			TextMeshProUGUI TMPtext = rectT.gameObject.AddComponent<TextMeshProUGUI>();
 			TMPtext.font = TP.allTMPsFont;
 			TMPtext.color = new Color32(50, 50, 50, 255);
-			TMPtext.enableAutoSizing = !fitContent;
+			TMPtext.enableAutoSizing = enableAutoSizing ?? !fitContent;
+			if (atRuntimeToUpdatePivot != null) rectT.pivot = new Vector2(0.5f, 0.5f);
 			TMPtext.fontSizeMax = maxFontSize;
 			TMPtext.fontSizeMin = 5;
 			TMPtext.fontSize = maxFontSize;
@@ -748,8 +751,9 @@ public static class HA_UI_Helpers
 	public static Image CreateImage(
 		GameObject aParent, string aName, Sprite aSprite,
 		Vector2 topLeft, Vector2 aSize,
-		Color aColor, bool simple, Shape.UserProps shapeProps = null)
+		Color color, bool simple = false, Shape.UserProps shapeProps = null)
 	{
+		Color aColor = color;
 		RectTransform rT = CreateRectTransform(aParent, aName, topLeft, aSize);
 		Image img = rT.gameObject.AddComponent<Image>();
 		//
@@ -784,6 +788,10 @@ public static class HA_UI_Helpers
 	{
 		return CreateImage(aParent, aName, GetResourceSprite(aResName, "Sprites/Main/Elements/Buttons"),
 			topLeft, aSize, aColor, simple);
+	}
+	public static Image CreateImage(GameObject aParent, string aName, Sprite aSprite, Vector2 topLeft, Vector2 aSize)
+	{
+		return CreateImage(aParent, aName, aSprite, topLeft, aSize, Color.white, false);
 	}
 	public static Sprite GetResourceSprite(string aResName, string spriteAtlasName = "Sprites/Main/Elements/Buttons")
 	{
@@ -877,7 +885,7 @@ public static class HA_UI_Helpers
 		bool shaddow,
 		Sprite aSprite,
 		UnityAction onButtonClick,
-		string aPictureName
+		string aPictureName = null
 	)
 	{
 		if (aSprite == null)
@@ -1230,7 +1238,7 @@ public static class HA_UI_Helpers
 	}
 	#endregion
 	#region add autoContinueButton Script
-	public static AutoContinueButton AddAutoContinueToButton(GameObject toBtn, bool fillRadial, bool withStopBtn = true,
+	public static AutoContinueButton AddAutoContinueToButton(this GameObject toBtn, bool fillRadial = false, bool withStopBtn = true,
 		int stopBtnSize = 50, bool stopBtnAtLeftBorder = true)
 	{
 		AutoContinueButton acBtn = toBtn.GetComponent<AutoContinueButton>();
@@ -1291,7 +1299,7 @@ public static class HA_UI_Helpers
 	}
 
 	public static void DrawColorGradientProgressIndicator(
-		RectTransform aParent, int positivePoints, int negativePoints, int currentPoints, bool horizontal
+		RectTransform aParent, int positivePoints, int negativePoints, int currentPoints, bool horizontal = true
 	)
 	{
 		negativePoints = Mathf.Abs(negativePoints);
@@ -1388,6 +1396,78 @@ public static class HA_UI_Helpers
 			rt.SetPosition(toRelaxed);
 			progressIndicatorImage.sprite = colorGradient;
 		}
+	}
+	#endregion
+
+	#region other callers' parameter names
+	// CreateTMP as called with overflow/wordWrapping/fontSize/alignment (or alignOptions, wordWrap, raycastTarget).
+	public static TextMeshProUGUI CreateTMP(
+		GameObject aParent, string aName, string aText,
+		Vector2 topLeft, Vector2 aSize,
+		bool overflow = false,
+		bool wordWrapping = true,
+		float fontSize = 30,
+		TextAlignmentOptions alignment = TextAlignmentOptions.Center,
+		FontStyles fontStyle = FontStyles.Normal,
+		bool fitContent = false,
+		string aPictureName = null,
+		TextAlignmentOptions? alignOptions = null,
+		bool? wordWrap = null,
+		bool raycastTarget = false)
+	{
+		TextMeshProUGUI t = CreateTMP(aParent, aName, aText, topLeft, aSize, false, !string.IsNullOrEmpty(aPictureName),
+			Mathf.RoundToInt(fontSize), alignOptions ?? alignment, fontStyle, fitContent, aPictureName);
+		if (t == null) return null;
+		t.enableWordWrapping = wordWrap ?? wordWrapping;
+		if (overflow)
+		{
+			t.enableAutoSizing = false;
+			t.overflowMode = TextOverflowModes.Overflow;
+		}
+		t.raycastTarget = raycastTarget;
+		return t;
+	}
+
+	// CreateHeadAppButton as called with overflow/wordWrapping/fontSize/alignment/textColor and a click action.
+	public static HeadAppButton CreateHeadAppButton(
+		GameObject aParent, string aName, string aText,
+		Vector2 topLeft, Vector2 aSize,
+		bool overflow = false,
+		bool wordWrapping = false,
+		float fontSize = 50,
+		TextAlignmentOptions alignment = TextAlignmentOptions.Center,
+		Color? textColor = null,
+		bool interactable = true,
+		Sprite buttonImage = null,
+		UnityAction onClickAction = null,
+		UnityAction clickAction = null,
+		UnityAction aAction = null,
+		TextAlignmentOptions? alignOptions = null,
+		Color? fontColor = null)
+	{
+		HeadAppButton b = CreateHeadAppButton(aParent, aName, aText, topLeft, aSize, false, false, Mathf.RoundToInt(fontSize),
+			alignOptions ?? alignment, Color.white, false, buttonImage, onClickAction ?? clickAction ?? aAction, null);
+		TextMeshProUGUI t = b.GetComponentInChildren<TextMeshProUGUI>();
+		if (t != null)
+		{
+			if ((textColor ?? fontColor).HasValue) t.color = (textColor ?? fontColor).Value;
+			t.enableWordWrapping = wordWrapping;
+			if (overflow)
+			{
+				t.enableAutoSizing = false;
+				t.overflowMode = TextOverflowModes.Overflow;
+			}
+		}
+		b.interactable = interactable;
+		return b;
+	}
+
+	// AddAutoContinueToButton as called with start/startOnFingerlift/buttonFontsize: the timer runs from the start or once enabled by the caller.
+	public static AutoContinueButton AddAutoContinueToButton(this GameObject toBtn, bool start, bool startOnFingerlift, float buttonFontsize)
+	{
+		AutoContinueButton acBtn = AddAutoContinueToButton(toBtn, false, true, Mathf.RoundToInt(buttonFontsize), true);
+		acBtn.enabled = start;
+		return acBtn;
 	}
 	#endregion
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using LitJson;
-using GlobalConst;
+using static GlobalConst;
 
 public class Session_Result_Overview : IComparable<Session_Result_Overview> {
 

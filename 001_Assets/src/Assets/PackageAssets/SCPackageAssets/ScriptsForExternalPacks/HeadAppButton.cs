@@ -8,7 +8,7 @@ public class HeadAppButton : Button
 {
 	public class ButtonDescription
 	{
-		public enum AutoContinueKind {AKmanual, AKafterInstruction, AKimmediate};
+		public enum AutoContinueKind {AKmanual, AKafterInstruction, AKimmediate, AKnone = AKmanual};
 		public enum Branding {NoColorChange, Branded, Frameless};
 		
 		public int icon;
@@ -20,19 +20,32 @@ public class HeadAppButton : Button
 		
 		public ButtonDescription(
 			int aIcon,
-			string aButtonText,
-			float aAutoContinueDuration,
-			AutoContinueKind aAutoContinueKind,
-			Branding aBranding,
-			UnityEngine.Events.UnityAction aOnButtonClick)
+			string aButtonText = null,
+			float aAutoContinueDuration = 0f,
+			AutoContinueKind autoContinueKind = AutoContinueKind.AKmanual,
+			Branding branding = Branding.Branded,
+			UnityEngine.Events.UnityAction onButtonClick = null)
 		{
 			icon = aIcon;
 			buttonText = aButtonText;
 			autoContinueDuration = aAutoContinueDuration;
-			autoContinueKind = aAutoContinueKind;
-			branding = aBranding;
-			onButtonClick = aOnButtonClick;
+			this.autoContinueKind = autoContinueKind;
+			this.branding = branding;
+			this.onButtonClick = onButtonClick;
 		} // end of constructor
+
+		// the same, as other callers name the click action (callback:, optAction:, unityAction:)
+		public ButtonDescription(int aIcon, string aButtonText, float aAutoContinueDuration, AutoContinueKind autoContinueKind,
+			UnityEngine.Events.UnityAction callback, Branding branding = Branding.Branded)
+			: this(aIcon, aButtonText, aAutoContinueDuration, autoContinueKind, branding, callback) { }
+
+		public ButtonDescription(int aIcon, string aButtonText = null, UnityEngine.Events.UnityAction optAction = null,
+			AutoContinueKind autoContinueKind = AutoContinueKind.AKmanual, float aAutoContinueDuration = 0f, Branding branding = Branding.Branded)
+			: this(aIcon, aButtonText, aAutoContinueDuration, autoContinueKind, branding, optAction) { }
+
+		public ButtonDescription(int aIcon, AutoContinueKind autoContinueKind, Branding branding, UnityEngine.Events.UnityAction unityAction,
+			string aButtonText = null, float aAutoContinueDuration = 0f)
+			: this(aIcon, aButtonText, aAutoContinueDuration, autoContinueKind, branding, unityAction) { }
 	} // end of class ButtonDescription
 		
 	private TextMeshProUGUI iconText = null;

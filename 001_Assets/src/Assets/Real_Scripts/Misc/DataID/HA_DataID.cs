@@ -30,6 +30,13 @@ public class HA_DataID: IEquatable<HA_DataID> {
 	} // end of HA_DataID constructor
 
 
+	public HA_DataID(string idString){
+
+		val = idString ?? string.Empty;
+
+	} // end of HA_DataID constructor
+
+
 	public HA_DataID(LitJson.JsonData singleIDStringInJson){
 
 		val = (string) singleIDStringInJson; 

@@ -10,14 +10,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using APHAConst;
-using static APHARead.APHARead;
-using static APHANet.APHANet;
-using static CircleIslandsConst;
+using static APHAConst;
 using static GlobalConst;
-using static LocalConst;
-using static ScoreCalculation;
-using static ScoreCourseScript;
 
 public class Area2Exercise1Script : CommonAreaExerciseScript {
 

@@ -351,7 +351,7 @@ public class HA_ATFO_Result : TrainingResult<HA_ATFO_Param, int>
 
     public ATFO_PuzzleLevelStars puzzleLevelStars { get; private set; }
 
-    public int numPuzzDiff { get { return Param.AphasiaMode == APHAConst.AphasiaMode.BAUMUEBUNGEN_MODE ? 4 : 2; } }
+    public int numPuzzDiff { get { return Param.AphasiaMode == ATFO_AphasiaMode.amImageImage ? 4 : 2; } }
 
     public string TaskImgId { get; private set; }
 

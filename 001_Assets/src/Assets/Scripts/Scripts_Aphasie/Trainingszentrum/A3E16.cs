@@ -280,7 +280,7 @@ public class Area3Exercise16Script : CommonAreaExerciseScript
         directionsText = HA_UI_Helpers.CreateTMP(playAreaRT.gameObject, "DirectionsText", TP.GetValueModule("APHATrainingScene", directionsMarker, -1, areaMarker),
             directionsAreaPos, directionsAreaSize, true, false, 30, TextAlignmentOptions.Center);
 
-        finishedButton = HA_UI_Helpers.CreateEvnoRioButton(playAreaRT.gameObject, "FinishedButton", TP.GetValue("Finished", -1), finishedButtonPos,
+        finishedButton = HA_UI_Helpers.CreateHeadAppButton(playAreaRT.gameObject, "FinishedButton", TP.GetValue("Finished", -1), finishedButtonPos,
                         finishedButtonSize, false, false, 50, TextAlignmentOptions.Center, Color.white, true, null, OnFinishedButtonClicked);
         HABranding.BrandSelectable(finishedButton);                  
         autoContinue = HA_UI_Helpers.AddAutoContinueToButton(finishedButton.gameObject, false, true, 50, true);
@@ -364,7 +364,7 @@ public class Area3Exercise16Script : CommonAreaExerciseScript
                 if (idx < CurrentVariant.numWords)
                 {
                     usedSize = wordsLinePosition + new Vector2(col * (btnSize.x + BUTTON_BORDER), 0);
-                    Image img = HA_UI_Helpers.CreateImage(playAreaRT.gameObject, DROP_TARGET_IMG_NAME + CurrentVariant.idxs[idx], TP.evnoRioBgElements,
+                    Image img = HA_UI_Helpers.CreateImage(playAreaRT.gameObject, DROP_TARGET_IMG_NAME + CurrentVariant.idxs[idx], TP.headAppBgElements,
                         usedSize, btnSize, dropTargetImageColor);
                     dropTargetImages.Add(img);
                 }
@@ -395,7 +395,7 @@ public class Area3Exercise16Script : CommonAreaExerciseScript
                     string toEmerge = CurrentVariant.mixedWords[idx];
                     usedSize = wordsLinePosition + new Vector2(col * (btnSize.x + BUTTON_BORDER), 0);
                     // fill images
-                    Image img = HA_UI_Helpers.CreateImage(playAreaRT.gameObject, DRAG_IMG_NAME + toEmerge, TP.evnoRioBgElements,
+                    Image img = HA_UI_Helpers.CreateImage(playAreaRT.gameObject, DRAG_IMG_NAME + toEmerge, TP.headAppBgElements,
                         usedSize, btnSize, Color.white);
                     dragSourceImages.Add(img);
                     string txt = toEmerge;

@@ -175,7 +175,7 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
 
         workAreaFontSize = 30;
         HA_UI_Helpers.CreateTMP(HA_UI_Helpers.CreateImage(playAreaRT!.gameObject, "Pattern",
-                                                            TP.evnoRioBgElements,
+                                                            TP.headAppBgElements,
                                                             patternCoors, patternSize, new Color32(255, 255, 255, 127)).gameObject,
                                 "PatternText",
             string.Format(TP.GetValueModule(C.APHATrainingScene, patternMarker, areaMarker: areaMarker), CurrentVariant!.groupName),
@@ -183,7 +183,7 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
             overflow: true, wordWrapping: false, fontSize: workAreaFontSize, TextAlignmentOptions.Center);
 
         //4) finished button
-        finishedButton = HA_UI_Helpers.CreateEvnoRioButton(playAreaRT!.gameObject, "FinishedButton",
+        finishedButton = HA_UI_Helpers.CreateHeadAppButton(playAreaRT!.gameObject, "FinishedButton",
                     TP.GetValue(C.Finished),
                     footerCoors, footerSize,
                     overflow: false, wordWrapping: false, 50, TextAlignmentOptions.Center, Color.white,
@@ -273,7 +273,7 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
             {
                 string id = CurrentVariant.mixedLetters![pos2].ToString();
                 Image bg = HA_UI_Helpers.CreateImage(playAreaRT!.gameObject, DRAG_IMG_NAME + id,
-                        TP.evnoRioBgElements,
+                        TP.headAppBgElements,
                         pos, elementSize);
                 dragSourceImages.Add(bg);
                 HA_UI_Helpers.CreateTMP(bg.gameObject,
@@ -381,7 +381,7 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
                     {
                         string dt = w[i].ToString();
                         Image bg = HA_UI_Helpers.CreateImage(playAreaRT!.gameObject, DROP_TARGET_IMG_NAME + dt,
-                                                                TP.evnoRioBgElements,
+                                                                TP.headAppBgElements,
                                                                 pos, elementSize, dropTargetImageColor);
                         if (wordIdxs == null)
                         {

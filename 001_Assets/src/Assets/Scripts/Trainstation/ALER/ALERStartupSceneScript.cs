@@ -1,5 +1,5 @@
 using System.Collections;
-using EvnoRio;
+// using EvnoRio; (namespace not in this source; nothing of it is used)
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -308,8 +308,8 @@ public class ALERStartupSceneScript : MonoBehaviour
         if (ALERDataSaver.instance.showGiftPoints && UserDataSaver.instance.choosenUser.patient.UseGamepoints)
         {
             var giftPointMessage = string.Format(TP.GetValueModuleGlobal("GotGiftPoints"), ALERDataSaver.instance.GiftGamePoints);
-            EvnoRioButton.ButtonDescription[] giftPointMessageButtonDescriptions = { new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 20f,
-                    EvnoRioButton.ButtonDescription.AutoContinueKind.AKimmediate, EvnoRioButton.ButtonDescription.Branding.Branded, OnMessagePanelButtonClicked)};
+            HeadAppButton.ButtonDescription[] giftPointMessageButtonDescriptions = { new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 20f,
+                    HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate, HeadAppButton.ButtonDescription.Branding.Branded, OnMessagePanelButtonClicked)};
 
             messagePanel.ShowMessage(giftPointMessage, true, giftPointMessageButtonDescriptions);
             ALERDataSaver.instance.showGiftPoints = false;

@@ -103,7 +103,7 @@ public class VIATItem {
     }//fillColor
     //===============================================================
 	// constructor used by VIAT_Designer
-	public VIATItem(Shapes2D.ShapeType aShapeType, Shapes2D.PolygonPreset aPolygonPreset, Shapes2D.FillType aFillType, int aFillColorIdx, bool aIsTarget){
+	public VIATItem(Shapes2D.ShapeType aShapeType, Shapes2D.PolygonPreset aPolygonPreset, Shapes2D.FillType aFillType, int aFillColorIdx, bool aIsTarget = false){
 		shapeType = aShapeType;
 		polygonPreset = aPolygonPreset;
 		fillType = aFillType;

@@ -35,7 +35,7 @@ public class VISCWordPairsScript : MonoBehaviour
     private GameObject anserBtnPrefab;
 
     [SerializeField]
-    private EvnoRioButton continueButton;
+    private HeadAppButton continueButton;
 
     private RectTransform wpGridRT;
 
@@ -71,7 +71,7 @@ public class VISCWordPairsScript : MonoBehaviour
 
     private Vector2 wpGridSize = Vector2.zero;
 
-    List<EvnoRioButton> btns;
+    List<HeadAppButton> btns;
 
     private void Start()
     {
@@ -373,27 +373,27 @@ public class VISCWordPairsScript : MonoBehaviour
 
         wpSearchText.transform.parent.gameObject.GetComponent<Shape>().settings.fillColor = ColorCalc.SetSaturation(HABranding.mainColor, 0.1f);
 
-        btns = new List<EvnoRioButton>();
+        btns = new List<HeadAppButton>();
         for (int i = 0; i < btnTexts.Count; i++)
         {
             GameObject newGO = Instantiate(anserBtnPrefab, wpGrid.transform);
             newGO.name = btnTexts[i];
-            EvnoRioButton newBtn = newGO.GetComponent<EvnoRioButton>();
+            HeadAppButton newBtn = newGO.GetComponent<HeadAppButton>();
 
             btns.Add(newBtn);
 
             HABranding.BrandSelectable(newBtn);
 
-            EvnoRioButton.ButtonDescription hbd = new EvnoRioButton.ButtonDescription(
+            HeadAppButton.ButtonDescription hbd = new HeadAppButton.ButtonDescription(
                 0,
                 btnTexts[i],
                 0f,
-                EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual,
-                EvnoRioButton.ButtonDescription.Branding.Branded,
+                HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual,
+                HeadAppButton.ButtonDescription.Branding.Branded,
 
                 delegate()
                 {
-                    foreach(EvnoRioButton btn in btns)
+                    foreach(HeadAppButton btn in btns)
                     {
                         HABranding.BrandSelectable(btn);
                     }
@@ -453,7 +453,7 @@ public class VISCWordPairsScript : MonoBehaviour
 
                 float fontToBoundsFactor = 2.3f;
                 wpSearchText.fontSizeMax = cellHeight / fontToBoundsFactor;
-                foreach (EvnoRioButton btn in btns)
+                foreach (HeadAppButton btn in btns)
                 {
                     btn.MaxButtonTextFontSize = cellHeight / fontToBoundsFactor;
                 }

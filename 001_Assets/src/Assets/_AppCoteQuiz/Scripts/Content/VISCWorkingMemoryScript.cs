@@ -29,7 +29,7 @@ public class VISCWorkingMemoryScript : MonoBehaviour
     private GridLayoutGroup wmGrid;
 
     [SerializeField]
-    private EvnoRioButton continueButton;
+    private HeadAppButton continueButton;
 
     [SerializeField]
     private Image step1Image;

@@ -159,12 +159,12 @@ public class VIMESelectLevelSceneScript : MonoBehaviour
                 instructionPanel.ShowInstructionText(text,
                 InstructionPanelScript.HeadlineKind.HKinformation,
                 UserDataSaver.instance.choosenUser.patient.speech == "ko-KR",
-                new EvnoRioButton.ButtonDescription(
+                new HeadAppButton.ButtonDescription(
                     GlobalConst.CHECK_ICON,
                     TP.GetValueModuleGlobal("Continue Button"),
                     10f,
-                    EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction,
-                    EvnoRioButton.ButtonDescription.Branding.Branded,
+                    HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction,
+                    HeadAppButton.ButtonDescription.Branding.Branded,
                     () =>
                     {
                         VIMEDataSaver.instance.showGiftPoints = false;

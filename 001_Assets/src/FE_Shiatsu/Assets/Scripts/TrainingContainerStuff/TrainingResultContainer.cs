@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static ObdaRo;
+using ObdaRo;
 
 public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgsType, TrainingResultFactoryType, WWWHelperType, 
                                      ParamExtraArgsType, TrainApiNameReturnerType, TrainAPIApiNameHintType>
@@ -17,28 +17,45 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
 
   bool InSaveAll;
   HA_DataID sessionID = new HA_DataID();
+  HA_Patient patient;
+  // results already sent: each result is saved once (the first one starts the session)
+  HashSet<ResultType> savedResults = new HashSet<ResultType>();
 
   public IEnumerator SaveAlleUnsaved(int currentSessionsTotalGamePoints, TrainAPIApiNameHintType trainAPIApiNameHint)
   {
-    foreach (var res in Results)
+    // one save at a time, so the first result of a session is saved before the others ask for the session
+    while (InSaveAll)
+      yield return null;
+    InSaveAll = true;
+    try
     {
-      if (!res.IsSaved) 
+    foreach (var res in Results.ToArray())
+    {
+      if (savedResults.Contains(res) || !res.NeedsSaving())
+        continue;
+      savedResults.Add(res);
+      if (sessionID.IsUnset()) 
       {
-        yield return new WWWHelperType().SaveTrainingResult(res, currentSessionsTotalGamePoints, 
-          sessionID, (HA_DataID newSessionID, HA_DataID newResultID, bool BadParallelSessionDetected) => 
+        yield return new WWWHelperType().SaveNewSession(res, currentSessionsTotalGamePoints, 
+          patient, trainAPIApiNameHint, (HA_DataID newSessionID, HA_DataID newResultID, bool BadParallelSessionDetected) => 
           {
             sessionID = newSessionID;
             res.SetIDAfterSave(newResultID, sessionID);
-          }, trainAPIApiNameHint, null);
+          });
       }
       else
       {
-        yield return new WWWHelperType().UpdateTrainingResult(res, currentSessionsTotalGamePoints,
+        yield return new WWWHelperType().SaveResult(res, patient, trainAPIApiNameHint,
           (HA_DataID newResultID, bool BadParallelSessionDetected) =>
           {
             res.SetIDAfterSave(newResultID, sessionID);
-          }, trainAPIApiNameHint, null);
+          });
       }
+    }
+    }
+    finally
+    {
+      InSaveAll = false;
     }
   }
 
@@ -46,6 +63,7 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
   {
     if (aParam == null)
       throw new NullReferenceException("param can't be null here");
+    patient = aPatient;
     ResultType result = new TrainingResultFactoryType().BuildResult(aPatient, aParam, UserDataSaver.instance.startPlanDayEntry,
       UserDataSaver.instance.startPlanEntry, constructorExtraArgs);
 
@@ -111,6 +129,7 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
   public void OnlyKeepResultsForThisPatient(HA_Patient patient)
   {
     Results.RemoveAll(res => !res.IsAssociatedWithPatient(patient));
+    savedResults.RemoveWhere(res => !Results.Contains(res));
   }
 
   public void ForceTrainingSessionRestart()

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine.UI;
-using static ObdaRo;
+using ObdaRo;
 
 public class APHAPictureButton : Button
 {

@@ -10,7 +10,7 @@ public class VIATSelectLevelSceneScript : MonoBehaviour
 {
     public Button levelSelectButtonPrefab;
     public RectTransform levelSelectButtonsPanel;
-    public HeadappInputModule keyboardInput;
+    public EvnorioInputModule keyboardInput;
 
     public Toggle durationToggle;
     public Toggle stopToggle;

@@ -9,7 +9,6 @@ using System.Collections;
 using Heuristic.WebImageNS;
 using Shapes2D;
 using HAExtensionMethods;
-using ContentModules;
 using DG.Tweening;
 
 public class Area1Exercise7Script : CommonAreaExerciseScript

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Shapes2D;
 using TMPro;
 using UnityEngine.Events;
-using HeadApp;
 using static HA_UI_Helpers;
 
 using static GlobalConst;

@@ -5,7 +5,7 @@ using UnityEngine;
 using ChangeTracked;
 using LitJson;
 using ObdaRo;
-using TherapyPlanData;
+using static TherapyPlanData;
 
 public class HA_VISA_Result : TrainingResult<HA_VISA_Param, int>
 {

@@ -1,4 +1,5 @@
 using System;
+using static ObdaRo.Purchases;
 
 namespace ObdaRo
 {

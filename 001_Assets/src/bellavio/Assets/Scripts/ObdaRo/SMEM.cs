@@ -31,9 +31,9 @@ namespace ObdaRo {
 				}
 				HA_SMEM_Param Param_Val;
 				if( jsonData.Keys.Contains("Param") ){
-					Param_Val = new HA_SMEM_Param(jsonData["Param"], SMEM_GameMode.gmStandard, patient);
+					Param_Val = new HA_SMEM_Param(jsonData["Param"], HA_SMEM_Param.TrainModule2SMEMGameMode(train), patient);
 				}else{
-					Param_Val = new HA_SMEM_Param(patient, SMEM_GameMode.gmStandard);
+					Param_Val = new HA_SMEM_Param(patient, HA_SMEM_Param.TrainModule2SMEMGameMode(train));
 				}
 				SMEM_PuzzleLevelStars PuzzleLevelStars_Val;
 				if( jsonData.Keys.Contains("PuzzleLevelStars") ){

@@ -25,7 +25,7 @@ public class VISEStartupSceneScript : MonoBehaviour {
 	public Slider percentageMathSlider;
 	public Slider percentageMoneySlider;
 	public Slider percentageRotationSlider;
-	public HeadappInputModule keyboardInput;
+	public EvnorioInputModule keyboardInput;
 	public UnityEngine.UI.Button[] difficultyButtons;
 	public RectTransform difficultyButtonsPanel;
 	public TMP_Text headlineText;

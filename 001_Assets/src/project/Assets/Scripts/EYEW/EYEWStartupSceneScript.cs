@@ -16,7 +16,7 @@ public class EYEWStartupSceneScript : MonoBehaviour {
 	public Toggle limitDurationToggle;
 	public Toggle allowDontKnowToggle;
 	public Sprite[] soundButtonSprites;
-	public HeadappInputModule keyboardInput;
+	public EvnorioInputModule keyboardInput;
 
 	public Button[] difficultyButtons;
 	Button resumeButton;

@@ -460,15 +460,15 @@ public class MEMOStartupSceneScript : MonoBehaviour
         string currentTitle = imgContainer.ImageContainerTitle;
         string msg = string.Format(TP.GetValue("MsgNewAlbum"), currentTitle);
         string msgCopy = string.Format(TP.GetValue("CopyButton"), currentTitle);
-        EvnoRioButton.ButtonDescription[] buttonDescrList =
+        HeadAppButton.ButtonDescription[] buttonDescrList =
         {
-                                new EvnoRioButton.ButtonDescription(GlobalConst.EMPTY_FILE_ICON, TP.GetValue("EmptyButton"),0,
-                                     EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual,
+                                new HeadAppButton.ButtonDescription(GlobalConst.EMPTY_FILE_ICON, TP.GetValue("EmptyButton"),0,
+                                     HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual,
                                      callback: callback
                                      ),
 
-                                 new EvnoRioButton.ButtonDescription(GlobalConst.COPY_ICON, msgCopy,0,
-                                     EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual,
+                                 new HeadAppButton.ButtonDescription(GlobalConst.COPY_ICON, msgCopy,0,
+                                     HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual,
                                      callback: () =>
                                      {
                                          SaveContainerSort();
@@ -482,8 +482,8 @@ public class MEMOStartupSceneScript : MonoBehaviour
                                          SceneFader.instance.LoadScene("MEMOEditContainerDescription");
                                     }),
 
-                                 new EvnoRioButton.ButtonDescription(GlobalConst.PROHIBIT_ICON,TP.GetValue("AbortButton"),0,
-                                     EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual,
+                                 new HeadAppButton.ButtonDescription(GlobalConst.PROHIBIT_ICON,TP.GetValue("AbortButton"),0,
+                                     HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual,
                                      callback:() => {messagePanel.gameObject.SetActive(false);} )
         };
         messagePanel.ShowMessage(msg, false, buttonDescrList, 0);
@@ -497,10 +497,10 @@ public class MEMOStartupSceneScript : MonoBehaviour
         {
             useButton.gameObject.SetActive(false);
             string msg = string.Format(TP.GetValueModuleGlobal("GotGiftPoints"), DataSaver.GiftGamePoints);
-            EvnoRioButton.ButtonDescription[] buttonDescrList =
+            HeadAppButton.ButtonDescription[] buttonDescrList =
             {
-                                new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 0,
-                                    EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual,
+                                new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 0,
+                                    HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual,
                                     callback: () => { DataSaver.showGiftPoints = false;
                                                      SceneFader.instance.LoadScene("MEMOStartTraining"); })
             };

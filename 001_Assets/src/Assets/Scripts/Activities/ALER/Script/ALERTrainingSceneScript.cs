@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using TMPro;
 using System;
 using System.Collections.Generic;
-using HA.Tools;
+// using HA.Tools; (namespace not in this source; nothing of it is used)
 using Shapes2D;
 using HAExtensionMethods;
 
@@ -29,7 +29,7 @@ public class ALERTrainingSceneScript : MonoBehaviour
     private List<CardFlyInfo> cardFlyInfos = new List<CardFlyInfo>();
     private bool trainingDurationIsOver;
     private Button gameBackButtonCurrent;
-    private EvnoRioButton gameContinueButtonCurrent;
+    private HeadAppButton gameContinueButtonCurrent;
     private TextMeshProUGUI scoreTextCurrent;
     private Button playAreaButton;
     public int currentMaxReactionTime;
@@ -161,13 +161,13 @@ public class ALERTrainingSceneScript : MonoBehaviour
         if (neglectSide == HA_NeglectSide.nsRight)
         {
             gameBackButtonCurrent = rightGameBackButton;
-            gameContinueButtonCurrent = (EvnoRioButton)leftGameContinueButton;
+            gameContinueButtonCurrent = (HeadAppButton)leftGameContinueButton;
             scoreTextCurrent = scoreTextLeft;
         }
         else
         {
             gameBackButtonCurrent = leftGameBackButton;
-            gameContinueButtonCurrent = (EvnoRioButton)rightGameContinueButton;
+            gameContinueButtonCurrent = (HeadAppButton)rightGameContinueButton;
             scoreTextCurrent = scoreTextRight;
         }
         scoreTextCurrent.text = ALERDataSaver.instance.GamePoints.ToString();

@@ -22,7 +22,7 @@ public class VIWOStartupSceneScript : MonoBehaviour
     public Image moduleIconImage;
 
     public TextMeshProUGUI numStarsLabel;
-    public HeadappInputModule keyboardInput;
+    public EvnorioInputModule keyboardInput;
     public FlexibleGridLayout levelSelectButtonsPanel;
     public Button levelSelectButtonPrefab;
     List<Button> levelButtons;

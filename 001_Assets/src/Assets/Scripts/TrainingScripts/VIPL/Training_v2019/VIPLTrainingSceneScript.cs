@@ -30,7 +30,7 @@ public class VIPLTrainingSceneScript : MonoBehaviour
     public Button endPauseButton;
     public Canvas myCanvas;
     public UnsplashImageLoader unsplashImageLoader;
-    public HeadappInputModule keyboardInput;
+    public EvnorioInputModule keyboardInput;
     public TMP_InputField levelInputField;
     public GameObject restartLevelButton;
     public GameObject taskPanelPrefab;

@@ -153,7 +153,7 @@ public class MEMOSortImagesScript : MEMOAllTrainingScript {
 
         for (int i = 0; i < numImages; i++) {
             bool isSpacer = i == 0 || i == numImages - 1;
-            Image frameImage = HA_UI_Helpers.CreateImage(imageButtonListRT.gameObject, i.ToString(), isSpacer ? null : TextParser.Instance.evnoRioBgElements, Vector2.zero, new Vector2(100f, 100f), isSpacer ? (Color)new Color32(0, 0, 0, 0) : Color.white, false);
+            Image frameImage = HA_UI_Helpers.CreateImage(imageButtonListRT.gameObject, i.ToString(), isSpacer ? null : TextParser.Instance.headAppBgElements, Vector2.zero, new Vector2(100f, 100f), isSpacer ? (Color)new Color32(0, 0, 0, 0) : Color.white, false);
             frameImages.Add(frameImage);
             RectTransform frameImageRT = frameImage.gameObject.GetComponent<RectTransform>();
             frameImageRTs.Add(frameImageRT);
@@ -450,7 +450,7 @@ public class MEMOSortImagesScript : MEMOAllTrainingScript {
 
     IEnumerator MakeCoinsFly() {
         int oldTotal = currentResult.GamePoints + DataSaver.GamePoints;
-        Canvas parentCanvas = coinLeft.GetCanvas();
+        Canvas parentCanvas = coinLeft.GetCanvas().GetComponent<Canvas>();
         for (int frameNo = 1; frameNo < frameImages.Count - 1; frameNo++) {
             int addPoints = MEMOConst.SORT_CORRECT_POINTS;
             if (!imageAtCorrectPosition(frameNo - 1)) {

@@ -167,8 +167,8 @@ public class VIPLSelectLevelSceneScript : MonoBehaviour
                 centerPanelShadow.SetActive(false);
                 string text = string.Format(TP.GetValueModuleGlobal("GotGiftPoints"), VIPLDataSaver.instance.GiftGamePoints);
                 instructionPanel.ShowInstructionText(text, InstructionPanelScript.HeadlineKind.HKinformation, 
-                    UserDataSaver.instance.choosenUser.patient.speech == "ko-KR", new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, TP.GetValueModuleGlobal("Continue Button"), 
-                    10.0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded, delegate 
+                    UserDataSaver.instance.choosenUser.patient.speech == "ko-KR", new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, TP.GetValueModuleGlobal("Continue Button"), 
+                    10.0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded, delegate 
                     {
                         VIPLDataSaver.instance.showGiftPoints = false;
                         SceneFader.instance.LoadScene("VIPLTrainingScene");

@@ -23,7 +23,7 @@ public class SMEMTrainingSceneScript : MonoBehaviour
     public TextMeshProUGUI memorizeText;
     public RectTransform coin;
     public Button backButton;
-    public EvnoRioButton continueButton;
+    public HeadAppButton continueButton;
     public Button pauseButton;
     public Button endPauseButton;
     [SerializeField]
@@ -182,7 +182,7 @@ public class SMEMTrainingSceneScript : MonoBehaviour
         foreach (var idx in idxs) {
             string title = titles[idx];
             if (idx == lastDisplayedImgSet.GetDifficultyIdx()) title = ">" + title + "<";
-            setImgToDiffBtns[idx].GetComponentInChildren<TextMeshProUGUI>().text = title;
+            setImgToDiffBtns[idx].GetComponentInChildren<TextMeshProUGUI>(true).text = title; // the buttons are hidden (Start)
         }
     }
 
@@ -937,12 +937,12 @@ public class SMEMTrainingSceneScript : MonoBehaviour
         HA_LevelChangeKind levelChangeKind = ds.SwitchDifficulies_SaveResult(currentResult, trainingDurationIsOver, out percentReached);
         StartCoroutine(ShowGoldenStars());
         if (!trainingDurationIsOver) {
-            EvnoRioButton.ButtonDescription[] buttonsToShow = null;
+            HeadAppButton.ButtonDescription[] buttonsToShow = null;
             string text = string.Empty;
             if (ShouldAskRemainSameLevelQuestion(levelChangeKind, currentResult)) {
-                buttonsToShow = new EvnoRioButton.ButtonDescription[2] {
-                    new EvnoRioButton.ButtonDescription(0, TP.GetValue("SameLevelButtonText"), 0.0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, () => OnSameLevelButtonClicked()),
-                    new EvnoRioButton.ButtonDescription(0, TP.GetValue("NextLevelButtonText"), 0.0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded, () => OnNextLevelButtonClicked())
+                buttonsToShow = new HeadAppButton.ButtonDescription[2] {
+                    new HeadAppButton.ButtonDescription(0, TP.GetValue("SameLevelButtonText"), 0.0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, () => OnSameLevelButtonClicked()),
+                    new HeadAppButton.ButtonDescription(0, TP.GetValue("NextLevelButtonText"), 0.0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded, () => OnNextLevelButtonClicked())
                 };
                 text = TP.GetValue("Message7 Text");
             }
@@ -952,13 +952,13 @@ public class SMEMTrainingSceneScript : MonoBehaviour
                 text = string.Format(TP.GetValue(CurrentPatient.UseGamepoints ? "PercentPointsReached" : "PercentReached") + "\n\n", Mathf.RoundToInt(percentReached), ds.GamePoints);
                 if (levelChangeKind == HA_LevelChangeKind.lckMaxReached && currentResult.CurrentDifficulty == 1 && !CurrentPatient.UseTherapyPlan) {
                     text += TP.GetValue("MsgTopAtAphasiaMode");
-                    buttonsToShow = new EvnoRioButton.ButtonDescription[2] {
-                        new EvnoRioButton.ButtonDescription(0, TP.GetValue("Stay Aphasia Button Text"), 0.0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKmanual, EvnoRioButton.ButtonDescription.Branding.Branded, () => OnGameContinueButtonClicked()),
-                        new EvnoRioButton.ButtonDescription(0, TP.GetValue("Leave Aphasia Button Text"), 0.0f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded, () => OnLeaveAphasiaButtonClicked())
+                    buttonsToShow = new HeadAppButton.ButtonDescription[2] {
+                        new HeadAppButton.ButtonDescription(0, TP.GetValue("Stay Aphasia Button Text"), 0.0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKmanual, HeadAppButton.ButtonDescription.Branding.Branded, () => OnGameContinueButtonClicked()),
+                        new HeadAppButton.ButtonDescription(0, TP.GetValue("Leave Aphasia Button Text"), 0.0f, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded, () => OnLeaveAphasiaButtonClicked())
                     };
                 } else {
                     text += TP.GetValue(LEVELCHANGE_MARKER_NAMES[(int)levelChangeKind]);
-                    buttonsToShow = new EvnoRioButton.ButtonDescription[1] { new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 5f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKafterInstruction, EvnoRioButton.ButtonDescription.Branding.Branded, () => OnGameContinueButtonClicked()) };
+                    buttonsToShow = new HeadAppButton.ButtonDescription[1] { new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 5f, HeadAppButton.ButtonDescription.AutoContinueKind.AKafterInstruction, HeadAppButton.ButtonDescription.Branding.Branded, () => OnGameContinueButtonClicked()) };
                 }
             } else {
                 OnGameContinueButtonClicked();
@@ -1024,8 +1024,8 @@ public class SMEMTrainingSceneScript : MonoBehaviour
         while (DateTime.Now < ds.TrainingEndTime) yield return new WaitForSeconds(1f);
         WriteDebugLog("training duration: time is over");
         trainingDurationIsOver = true;
-        EvnoRioButton.ButtonDescription[] buttonsToShow = new EvnoRioButton.ButtonDescription[1] {
-            new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 30f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKimmediate, EvnoRioButton.ButtonDescription.Branding.Branded, () => OnGameContinueButtonClicked())
+        HeadAppButton.ButtonDescription[] buttonsToShow = new HeadAppButton.ButtonDescription[1] {
+            new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 30f, HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate, HeadAppButton.ButtonDescription.Branding.Branded, () => OnGameContinueButtonClicked())
         };
         messagePanel.ShowMessage(TP.GetValue("Instruction Training Ends"), true, buttonsToShow, 30f);
         EndAquiHintAnimation();

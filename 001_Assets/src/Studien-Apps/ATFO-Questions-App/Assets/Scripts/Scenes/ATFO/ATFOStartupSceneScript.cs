@@ -269,7 +269,7 @@ public class ATFOStartupSceneScript : MonoBehaviour
         if (ATFODataSaver.instance.showGiftPoints && UserDataSaver.instance.choosenUser.patient.UseGamepoints)
         {
             string text = string.Format(TP.GetValueModuleGlobal("GotGiftPoints"), ATFODataSaver.instance.GiftGamePoints);
-            EvnoRioButton.ButtonDescription[] buttonDescriptions = new EvnoRioButton.ButtonDescription[] { new EvnoRioButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 20f, EvnoRioButton.ButtonDescription.AutoContinueKind.AKimmediate, EvnoRioButton.ButtonDescription.Branding.Branded, OnMessagePanelButtonClicked) };
+            HeadAppButton.ButtonDescription[] buttonDescriptions = new HeadAppButton.ButtonDescription[] { new HeadAppButton.ButtonDescription(GlobalConst.CHECK_ICON, null, 20f, HeadAppButton.ButtonDescription.AutoContinueKind.AKimmediate, HeadAppButton.ButtonDescription.Branding.Branded, OnMessagePanelButtonClicked) };
             messagePanel.ShowMessage(text, true, buttonDescriptions);
             ATFODataSaver.instance.showGiftPoints = false;
         }

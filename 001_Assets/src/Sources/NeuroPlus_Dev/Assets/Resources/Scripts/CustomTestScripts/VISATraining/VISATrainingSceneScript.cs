@@ -23,7 +23,7 @@ public class VISATrainingSceneScript : MonoBehaviour {
     public UnityEngine.UI.Button endPauseButton;
     public Canvas myCanvas;
     public UnsplashImageLoader unsplashImageLoader;
-    public HeadappInputModule keyboardInput;
+    public EvnorioInputModule keyboardInput;
     public TMP_InputField levelInputField;
     public GameObject restartLevelButton;
     public GameObject leftPauseBtnPanel;

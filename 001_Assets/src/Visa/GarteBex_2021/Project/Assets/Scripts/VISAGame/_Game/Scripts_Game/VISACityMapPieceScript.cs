@@ -1,4 +1,4 @@
-using ColorCalc;
+using static ColorCalc;
 using DG.Tweening;
 using Shapes2D;
 using System;
@@ -167,7 +167,7 @@ public class VISACityMapPieceScript : MonoBehaviour, IBeginDragHandler, IDragHan
 
         for (int pos = 0; pos < card.connections.Length; pos++)
         {
-            if (card.connections[pos] != CityMapCard.ConnectionKind.noWay)
+            if (card.connections[pos] != CityMapCard.ConnectionKind.noConnected)
             {
                 switch (pos)
                 {
@@ -295,28 +295,28 @@ public class VISACityMapPieceScript : MonoBehaviour, IBeginDragHandler, IDragHan
     {
         var tempCard = new CityMapCard(card);
 
-        if (originCard.CompareConnections(tempCard, keepEmptyMapCards:false))
+        if (originCard.CompareConnections(tempCard, exact: false))
         {
             return 0;
         }
         tempCard.RotateConnections(90);
-        if (originCard.CompareConnections(tempCard, keepEmptyMapCards: false))
+        if (originCard.CompareConnections(tempCard, exact: false))
         {
             return 90;
         }
         tempCard.RotateConnections(90);
-        if (originCard.CompareConnections(tempCard, keepEmptyMapCards: false))
+        if (originCard.CompareConnections(tempCard, exact: false))
         {
             return 180;
         }
         tempCard = new CityMapCard(card);
         tempCard.RotateConnections(-90);
-        if (originCard.CompareConnections(tempCard, keepEmptyMapCards: false))
+        if (originCard.CompareConnections(tempCard, exact: false))
         {
             return -90;
         }
         tempCard.RotateConnections(-90);
-        if (originCard.CompareConnections(tempCard, keepEmptyMapCards: false))
+        if (originCard.CompareConnections(tempCard, exact: false))
         {
             return -180;
         }

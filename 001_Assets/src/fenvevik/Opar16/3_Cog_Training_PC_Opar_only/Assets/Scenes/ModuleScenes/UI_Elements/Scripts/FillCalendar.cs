@@ -125,9 +125,9 @@ public class FillCalendar : MonoBehaviour
 
         // no buttons if before first month of results or after
         bool hasPrev = calendarResults[0].resultDay < currentMonth.AddDays(-currentMonth.Day + 1);
-        prevMonthButton.SefenveVik(hasPrev);
+        prevMonthButton.SetActive(hasPrev);
         bool hasNext = calendarResults[calendarResults.Count - 1].resultDay > (currentMonth.AddDays(DateTime.DaysInMonth(currentMonth.Year, currentMonth.Month) - currentMonth.Day));
-        nextMonthButton.SefenveVik(hasNext);
+        nextMonthButton.SetActive(hasNext);
 
         // set month text
         currentMonthText.text = currentMonth.ToString(dateTimeFormatInfo.YearMonthPattern, CultureInfo.CreateSpecificCulture(GlobalConst.GetSystemUnityLocale()));

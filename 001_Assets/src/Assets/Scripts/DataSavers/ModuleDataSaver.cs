@@ -1,0 +1,189 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// Common part of the fifteen module data savers: a singleton that lives across scenes, holds the
+// chosen patient's module state (param, level, points, results) and forgets it on logout.
+public abstract class ModuleDataSaver<TSelf> : MonoBehaviour where TSelf : ModuleDataSaver<TSelf>
+{
+    public static TSelf instance { get; private set; }
+
+    // star/level rules shared by the modules
+    public const float CORRECT_PERCENT_STAR_UP = 80f;
+    public const float CORRECT_PERCENT_STAR_DOWN = 50f;
+
+    public int level;
+    public int GamePoints;
+    public int GiftGamePoints;
+    public bool showGiftPoints;
+    public DateTime lastTimeOfLevelChange = DateTime.MinValue;
+    // points not yet sent with a session (the gift points of the first start)
+    protected int pendingSessionGamePoints;
+    // patient whose data is loaded; null after logout
+    protected HA_DataID loadedForPatient;
+    DateTime sessionStartTime = DateTime.MinValue;
+
+    public const int GIFT_GAME_POINTS = 100;
+
+    protected virtual void Awake()
+    {
+        if (instance != null && instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        instance = (TSelf)this;
+        DontDestroyOnLoad(gameObject);
+    }
+
+    protected virtual void OnDestroy()
+    {
+        if (instance == this)
+            instance = null;
+    }
+
+    protected static HA_Patient CurrentPatient
+    {
+        get
+        {
+            var uds = UserDataSaver.instance;
+            return uds != null && uds.choosenUser != null ? uds.choosenUser.patient : null;
+        }
+    }
+
+    protected static HA_User CurrentUser
+    {
+        get { return UserDataSaver.instance != null ? UserDataSaver.instance.choosenUser : null; }
+    }
+
+    // true if the module data must be (re)loaded for the chosen patient
+    protected bool NeedsLoading()
+    {
+        var p = CurrentPatient;
+        return p != null && (loadedForPatient == null || loadedForPatient != p.patientID);
+    }
+
+    protected void MarkLoaded(int gamePointsFromServer)
+    {
+        loadedForPatient = CurrentPatient != null ? CurrentPatient.patientID : null;
+        GamePoints = gamePointsFromServer;
+        sessionStartTime = DateTime.MinValue;
+        lastTimeOfLevelChange = DateTime.MinValue;
+        GiftGamePoints = 0;
+        showGiftPoints = false;
+        pendingSessionGamePoints = 0;
+        // a patient's first start in the module gets gift points, sent with the first session
+        if (gamePointsFromServer == 0)
+        {
+            GiftGamePoints = GIFT_GAME_POINTS;
+            GamePoints += GiftGamePoints;
+            pendingSessionGamePoints += GiftGamePoints;
+            showGiftPoints = true;
+        }
+    }
+
+    // minutes of the current param; <= 0 means no limit
+    protected abstract int CurrentTrainDuration { get; }
+
+    // the session starts with the first result; the planned duration of a therapy-plan entry wins
+    public virtual DateTime TrainingEndTime
+    {
+        get
+        {
+            int minutes = CurrentTrainDuration;
+            if (UserDataSaver.instance != null && UserDataSaver.instance.startTrainingWithPlannedDuration != 0)
+                minutes = UserDataSaver.instance.startTrainingWithPlannedDuration;
+            if (minutes <= 0)
+                return DateTime.MaxValue;
+            DateTime start = FirstStartTime;
+            if (start == DateTime.MinValue)
+                start = sessionStartTime != DateTime.MinValue ? sessionStartTime : DateTime.Now;
+            return start.AddMinutes(minutes);
+        }
+    }
+
+    public virtual DateTime FirstStartTime { get { return sessionStartTime; } }
+
+    protected void NoteSessionStart()
+    {
+        if (sessionStartTime == DateTime.MinValue)
+            sessionStartTime = DateTime.Now;
+    }
+
+    protected void ResetSessionStart() { sessionStartTime = DateTime.MinValue; }
+
+    protected int TakePendingSessionGamePoints()
+    {
+        int p = pendingSessionGamePoints;
+        pendingSessionGamePoints = 0;
+        return p;
+    }
+
+    // Star bookkeeping: a good result adds a star, a bad one takes one; a full row of stars
+    // moves a level (or difficulty) up, an empty one down.
+    public static HA_LevelChangeKind StarLevelStep(ref int stars, ref int lvl, ref int diff, int starsPerLevel, int numLevels,
+        int numDiffs, float correctPercent, float upPercent = CORRECT_PERCENT_STAR_UP, float downPercent = CORRECT_PERCENT_STAR_DOWN)
+    {
+        if (starsPerLevel < 1)
+            starsPerLevel = 1;
+        if (correctPercent >= upPercent)
+        {
+            stars++;
+            if (stars < starsPerLevel)
+                return HA_LevelChangeKind.lckStarUp;
+            if (lvl < numLevels - 1)
+            {
+                lvl++;
+                stars = 0;
+                return HA_LevelChangeKind.lckLevelUpNum;
+            }
+            if (diff < numDiffs - 1)
+            {
+                diff++;
+                lvl = 0;
+                stars = 0;
+                return HA_LevelChangeKind.lckDiffUp;
+            }
+            stars = starsPerLevel - 1;
+            return HA_LevelChangeKind.lckMaxReached;
+        }
+        if (correctPercent < downPercent)
+        {
+            stars--;
+            if (stars >= 0)
+                return HA_LevelChangeKind.lckStarDown;
+            if (lvl > 0)
+            {
+                lvl--;
+                stars = starsPerLevel / 2;
+                return HA_LevelChangeKind.lckLevelDown;
+            }
+            if (diff > 0)
+            {
+                diff--;
+                lvl = numLevels - 1;
+                stars = starsPerLevel / 2;
+                return HA_LevelChangeKind.lckDiffDown;
+            }
+            stars = 0;
+            return HA_LevelChangeKind.lckMinReached;
+        }
+        return HA_LevelChangeKind.lckStay;
+    }
+
+    public static bool IsLevelChange(HA_LevelChangeKind kind) { return kind >= HA_LevelChangeKind.lckLevelUpNum; }
+
+    // logout: forget everything about the patient
+    public virtual void HandleLogout()
+    {
+        StopAllCoroutines();
+        loadedForPatient = null;
+        level = 0;
+        GamePoints = 0;
+        GiftGamePoints = 0;
+        showGiftPoints = false;
+        pendingSessionGamePoints = 0;
+        lastTimeOfLevelChange = DateTime.MinValue;
+        sessionStartTime = DateTime.MinValue;
+    }
+}

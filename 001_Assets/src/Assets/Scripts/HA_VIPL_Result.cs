@@ -1,0 +1,73 @@
+using System;
+using LitJson;
+
+// One VIPL trial (plan a day): dates to place and wrong time/duration/connection errors.
+public class HA_VIPL_Result : TrainingResultBase<HA_VIPL_Param, int>
+{
+    public int CurrentLevel { get; private set; }
+    readonly VIPL_FinishedLevel FinishedLevel;
+    int trialNo;
+    int numDates;
+    int numErrors;
+    int numWrongTimeErrors;
+    int numWrongDurationErrors;
+    int numWrongConnectionErrors;
+
+    public HA_VIPL_Result(HA_Patient aPatient, HA_VIPL_Param aParam, TherapyPlanData.TherapyPlanDayEntry dayEntry,
+        TherapyPlanData.TherapyPlanEntry entry, int aCurrentLevel, VIPL_FinishedLevel aFinishedLevel)
+        : base(aPatient, aParam, dayEntry, entry)
+    {
+        CurrentLevel = aCurrentLevel;
+        FinishedLevel = new VIPL_FinishedLevel();
+        if (aFinishedLevel != null)
+            FinishedLevel.SetAllValues(aFinishedLevel);
+    }
+
+    public int TrialNo { get { return trialNo; } set { Set(ref trialNo, value); } }
+    public int NumDates { get { return numDates; } set { Set(ref numDates, value); } }
+    public int NumErrors { get { return numErrors; } set { Set(ref numErrors, value); } }
+    public int NumWrongTimeErrors { get { return numWrongTimeErrors; } set { Set(ref numWrongTimeErrors, value); } }
+    public int NumWrongDurationErrors { get { return numWrongDurationErrors; } set { Set(ref numWrongDurationErrors, value); } }
+    public int NumWrongConnectionErrors { get { return numWrongConnectionErrors; } set { Set(ref numWrongConnectionErrors, value); } }
+
+    public override int GetLevel() { return CurrentLevel; }
+    public override float GetCorrectPercent() { return NumDates > 0 ? Math.Max(0f, 100f - 100f * NumErrors / NumDates) : (NumErrors == 0 ? 100f : 0f); }
+
+    static HA_VIPL_Result()
+    {
+        JsonMapper.RegisterExporter<HA_VIPL_Result>((r, w) =>
+        {
+            w.WriteObjectStart();
+            r.WriteCommon(w);
+            w.WritePropertyName("TrialNo"); w.Write(r.TrialNo);
+            w.WritePropertyName("NumDates"); w.Write(r.NumDates);
+            w.WritePropertyName("NumErrors"); w.Write(r.NumErrors);
+            w.WritePropertyName("NumWrongTimeErrors"); w.Write(r.NumWrongTimeErrors);
+            w.WritePropertyName("NumWrongDurationErrors"); w.Write(r.NumWrongDurationErrors);
+            w.WritePropertyName("NumWrongConnectionErrors"); w.Write(r.NumWrongConnectionErrors);
+            w.WritePropertyName("FinishedLevel"); r.FinishedLevel.ToJson(w);
+            w.WriteObjectEnd();
+        });
+    }
+}
+
+public class VIPL_ResultConstructorArgs
+{
+    public int CurrentLevel { get; private set; }
+    public VIPL_FinishedLevel FinishedLevel { get; private set; }
+    public VIPL_ResultConstructorArgs(int _CurrentLevel, VIPL_FinishedLevel _FinishedLevel) { CurrentLevel = _CurrentLevel; FinishedLevel = _FinishedLevel; }
+}
+
+public class VIPL_ResultFactory : TrainingResultFactory<HA_VIPL_Result, HA_VIPL_Param, VIPL_ResultConstructorArgs, int>
+{
+    public HA_VIPL_Result BuildResult(HA_Patient aPatient, HA_VIPL_Param aParam, TherapyPlanData.TherapyPlanDayEntry dayEntry,
+        TherapyPlanData.TherapyPlanEntry entry, VIPL_ResultConstructorArgs a)
+    {
+        return new HA_VIPL_Result(aPatient, aParam, dayEntry, entry, a.CurrentLevel, a.FinishedLevel);
+    }
+}
+
+public class HA_VIPL_Result_Container : TrainingResultContainer<HA_VIPL_Result, HA_VIPL_Param, VIPL_ResultConstructorArgs, VIPL_ResultFactory,
+    ObdaRo.VIPL, int, ObdaRo.VIPLTrainNameReturner, int>
+{
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// VISE (visual search): param, difficulty/level, stars per level, the three picture pools, results.
+public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver>
+{
+    public HA_VISE_Param current_VISE_Param;
+    public VISEConst.VISE_Difficulty difficulty = VISEConst.VISE_Difficulty.Basics;
+    public VISE_PuzzleLevelStars puzzleLevelStars = new VISE_PuzzleLevelStars();
+    public ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE imagesToMatchPool { get; set; }
+    public ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE imagesToRotatePool { get; set; }
+    public ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE imagesForCrazyPool { get; set; }
+    HA_VISE_Result_Container results = new HA_VISE_Result_Container();
+
+    protected override int CurrentTrainDuration { get { return current_VISE_Param != null ? current_VISE_Param.TrainDuration : 0; } }
+    public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
+
+    public int GetPuzzleLevelStars(VISEConst.VISE_Difficulty aDifficulty, int aLevel)
+    {
+        if (aDifficulty < VISEConst.VISE_Difficulty.Basics || aDifficulty >= VISEConst.VISE_Difficulty.Unknown || aLevel < 0 || aLevel >= VISEConst.NUM_LEVELS_PER_DIFF)
+            return -1;
+        return puzzleLevelStars[(int)aDifficulty, aLevel];
+    }
+
+    public int CurrentPuzzleLevelStars
+    {
+        get { return GetPuzzleLevelStars(difficulty, level); }
+        set
+        {
+            if (GetPuzzleLevelStars(difficulty, level) != -1 || value >= 0)
+                if (difficulty >= VISEConst.VISE_Difficulty.Basics && difficulty < VISEConst.VISE_Difficulty.Unknown && level >= 0 && level < VISEConst.NUM_LEVELS_PER_DIFF)
+                    puzzleLevelStars.SetValue((int)difficulty, level, Math.Max(-1, value));
+        }
+    }
+
+    public IEnumerator InitializeCurrentValues(Action onLoaded)
+    {
+        var patient = CurrentPatient;
+        if (NeedsLoading())
+        {
+            HA_VISE_Param param = null;
+            int points = 0;
+            VISE_PuzzleLevelStars stars = null;
+            yield return ObdaRo.VISE.GetTrainingContinueData(patient, (p, gp, s) => { param = p; points = gp; stars = s; });
+            current_VISE_Param = param ?? new HA_VISE_Param(patient);
+            puzzleLevelStars = stars ?? new VISE_PuzzleLevelStars();
+            results = new HA_VISE_Result_Container();
+            imagesToMatchPool = imagesToRotatePool = imagesForCrazyPool = null;
+            difficulty = VISEConst.VISE_Difficulty.Basics;
+            level = -1;   // the startup scene picks the start level
+            MarkLoaded(points);
+        }
+        if (current_VISE_Param == null && patient != null)
+            current_VISE_Param = new HA_VISE_Param(patient);
+        if (onLoaded != null)
+            onLoaded();
+    }
+
+    public void UpdateCurrentParam(HA_VISE_Param newParam) { current_VISE_Param = newParam; }
+
+    public void SaveParamsToDatabase(HA_VISE_Param newParam)
+    {
+        current_VISE_Param = newParam;
+        StartCoroutine(SaveParam(newParam, true));
+    }
+
+    IEnumerator SaveParam(HA_VISE_Param param, bool markActive = false)
+    {
+        if (param == null)
+            yield break;
+        bool isNew = param.NeedsSaving();
+        if (param.NeedsSaving())
+            yield return new ObdaRo.VISE().SaveParam(param, 0, param.SetIDAfterSave);
+        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
+            yield return new ObdaRo.VISE().MarkParamAsActive(CurrentUser, param, 0, () => { });
+    }
+
+    public HA_VISE_Result CreateAndAppendResult(ObdaRo.IImgSet taskImg)
+    {
+        NoteSessionStart();
+        if (level < 0)
+            level = 0;
+        if (CurrentPuzzleLevelStars < 0)
+            CurrentPuzzleLevelStars = 0;
+        return results.CreateAndAppendResult(CurrentPatient, current_VISE_Param, new VISE_ResultConstructorArgs(difficulty, level, taskImg, puzzleLevelStars));
+    }
+
+    public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_VISE_Result result, bool trainingDurationIsOver, out float percentReached)
+    {
+        percentReached = result.GetCorrectPercent();
+        int stars = Math.Max(0, CurrentPuzzleLevelStars), lvl = level, diff = (int)difficulty;
+        var kind = StarLevelStep(ref stars, ref lvl, ref diff, current_VISE_Param.StarsPerLevel, VISEConst.NUM_LEVELS_PER_DIFF, VISEConst.NUM_PUZZ_DIFF,
+            percentReached, VISEConst.CORRECT_PERCENT_STAR_UP, VISEConst.CORRECT_PERCENT_STAR_DOWN);
+        if (lvl != level || diff != (int)difficulty)
+        {
+            CurrentPuzzleLevelStars = kind == HA_LevelChangeKind.lckLevelUpNum || kind == HA_LevelChangeKind.lckDiffUp ? current_VISE_Param.StarsPerLevel : 0;
+            difficulty = (VISEConst.VISE_Difficulty)diff;
+            level = lvl;
+            lastTimeOfLevelChange = DateTime.Now;
+        }
+        CurrentPuzzleLevelStars = stars;
+        result.SetPuzzleLevelStar(difficulty, level, stars);
+        result.IsResultBeforeLevelchange = IsLevelChange(kind);
+        GamePoints += result.GamePoints;
+        StartCoroutine(SaveResults());
+        return kind;
+    }
+
+    public IEnumerator SaveResults()
+    {
+        yield return SaveParam(current_VISE_Param);
+        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+    }
+
+    public void ForceTrainingSessionRestart()
+    {
+        var old = results;
+        results = new HA_VISE_Result_Container();
+        ResetSessionStart();
+        StartCoroutine(SaveOld(old));
+    }
+
+    IEnumerator SaveOld(HA_VISE_Result_Container old)
+    {
+        yield return SaveParam(current_VISE_Param);
+        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+    }
+
+    public override void HandleLogout()
+    {
+        base.HandleLogout();
+        current_VISE_Param = null;
+        difficulty = VISEConst.VISE_Difficulty.Basics;
+        puzzleLevelStars = new VISE_PuzzleLevelStars();
+        imagesToMatchPool = imagesToRotatePool = imagesForCrazyPool = null;
+        results = new HA_VISE_Result_Container();
+    }
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// VIWO (card games VIW0..VIW4): param of the game, game (difficulty) and level, stars, answer counts, results.
+public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver>
+{
+    public const int NUM_GAMES = 5;
+    public HA_VIWO_Param current_VIWO_Param;
+    // the game: 0..4 for VIW0..VIW4
+    public int difficulty;
+    public VIWO_PuzzleLevelStars puzzleLevelStars = new VIWO_PuzzleLevelStars();
+    // an earlier end set by the training scene (MaxValue: none)
+    public DateTime overlapTrainingEndTime = DateTime.MaxValue;
+    public int numCorrectAnswers, numIncorrectAnswers, numAnswersInbetween;
+    GlobalConst.HA_TrainModule loadedModule = GlobalConst.HA_TrainModule.Unknown;
+    HA_VIWO_Result_Container results = new HA_VIWO_Result_Container();
+
+    public static GlobalConst.HA_TrainModule GameModule(int game)
+    {
+        return (GlobalConst.HA_TrainModule)Enum.Parse(typeof(GlobalConst.HA_TrainModule), "VIW" + Mathf.Clamp(game, 0, NUM_GAMES - 1));
+    }
+
+    static int GameOfModule(GlobalConst.HA_TrainModule module)
+    {
+        string name = module.ToString();
+        return name.StartsWith("VIW") && name.Length == 4 && char.IsDigit(name[3]) ? name[3] - '0' : -1;
+    }
+
+    protected override int CurrentTrainDuration { get { return current_VIWO_Param != null ? current_VIWO_Param.TrainDuration : 0; } }
+    public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
+    public override DateTime TrainingEndTime
+    {
+        get { var t = base.TrainingEndTime; return overlapTrainingEndTime < t ? overlapTrainingEndTime : t; }
+    }
+
+    public int CurrentPuzzleLevelStars
+    {
+        get { return puzzleLevelStars[difficulty, level]; }
+        set { puzzleLevelStars[difficulty, level] = value; }
+    }
+
+    // highest level of the current game whose row of stars was filled, -1 if none
+    public int CurrentFinishedLevel
+    {
+        get
+        {
+            int spl = current_VIWO_Param != null ? current_VIWO_Param.StarsPerLevel : int.MaxValue;
+            int finished = -1;
+            for (int l = 0; l < VIWO_PuzzleLevelStars.MAX_LEVELS; l++)
+                if (puzzleLevelStars[difficulty, l] >= spl)
+                    finished = l;
+            return finished;
+        }
+    }
+
+    public void ResetNumAnswers() { numCorrectAnswers = numIncorrectAnswers = numAnswersInbetween = 0; }
+
+    public float CorrectAnswersPercent()
+    {
+        int all = numCorrectAnswers + numIncorrectAnswers + numAnswersInbetween;
+        return all > 0 ? 100f * numCorrectAnswers / all : 0f;
+    }
+
+    IEnumerator LoadModule(GlobalConst.HA_TrainModule module)
+    {
+        var patient = CurrentPatient;
+        HA_VIWO_Param param = null;
+        int points = 0;
+        VIWO_PuzzleLevelStars stars = null;
+        yield return ObdaRo.VIWO.GetTrainingContinueData(module, patient, (p, gp, s) => { param = p; points = gp; stars = s; });
+        bool newPatient = NeedsLoading();
+        current_VIWO_Param = param ?? new HA_VIWO_Param(patient, module);
+        if (stars != null)
+            puzzleLevelStars = stars;
+        if (newPatient)
+        {
+            results = new HA_VIWO_Result_Container();
+            MarkLoaded(points);
+        }
+        else
+            GamePoints = points;   // the points of the game now played
+        loadedModule = module;
+    }
+
+    public IEnumerator InitializeCurrentValues(Action onLoaded)
+    {
+        var module = UserDataSaver.instance != null ? UserDataSaver.instance.currentTrainModule : GlobalConst.HA_TrainModule.VIW0;
+        if (GameOfModule(module) < 0)
+            module = GameModule(difficulty);
+        if (NeedsLoading() || module != loadedModule)
+        {
+            yield return LoadModule(module);
+            difficulty = GameOfModule(module);
+            level = -1;   // the startup scene picks the start level
+            ResetNumAnswers();
+        }
+        if (current_VIWO_Param == null && CurrentPatient != null)
+            current_VIWO_Param = new HA_VIWO_Param(CurrentPatient, module);
+        if (onLoaded != null)
+            onLoaded();
+    }
+
+    public void UpdateCurrentParam(HA_VIWO_Param newParam) { current_VIWO_Param = newParam; }
+
+    public void SaveParamsToDatabase(HA_VIWO_Param newParam)
+    {
+        current_VIWO_Param = newParam;
+        StartCoroutine(SaveParam(newParam, true));
+    }
+
+    IEnumerator SaveParam(HA_VIWO_Param param, bool markActive = false)
+    {
+        if (param == null)
+            yield break;
+        bool isNew = param.NeedsSaving();
+        if (param.NeedsSaving())
+            yield return new ObdaRo.VIWO().SaveParam(param, param.TrainModule, param.SetIDAfterSave);
+        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
+            yield return new ObdaRo.VIWO().MarkParamAsActive(CurrentUser, param, param.TrainModule, () => { });
+    }
+
+    // a new result of the current game; the param of that game is loaded first if the game changed
+    public IEnumerator CreateAndAppendResult(Action<HA_VIWO_Result> callback)
+    {
+        var module = GameModule(difficulty);
+        if (current_VIWO_Param == null || current_VIWO_Param.TrainModule != module)
+            yield return LoadModule(module);
+        if (level < 0)
+            level = 0;
+        if (CurrentPuzzleLevelStars < 0)
+            CurrentPuzzleLevelStars = 0;
+        NoteSessionStart();
+        var result = results.CreateAndAppendResult(CurrentPatient, current_VIWO_Param,
+            new VIWO_ResultConstructorArgs(module, difficulty, level, puzzleLevelStars));
+        if (callback != null)
+            callback(result);
+    }
+
+    // the scene decides the level change; the result is kept and sent
+    public void SaveResult(HA_LevelChangeKind levelChangeKind, HA_VIWO_Result result, bool trainingDurationIsOver)
+    {
+        result.LevelChange = levelChangeKind;
+        GamePoints += result.GamePoints;
+        if (IsLevelChange(levelChangeKind))
+            lastTimeOfLevelChange = DateTime.Now;
+        StartCoroutine(Save_VIWO_Result());
+    }
+
+    public IEnumerator Save_VIWO_Result()
+    {
+        var param = current_VIWO_Param;
+        yield return SaveParam(param);
+        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), param != null ? param.TrainModule : GameModule(difficulty));
+    }
+
+    public void ForceTrainingSessionRestart()
+    {
+        var old = results;
+        results = new HA_VIWO_Result_Container();
+        ResetSessionStart();
+        overlapTrainingEndTime = DateTime.MaxValue;
+        StartCoroutine(SaveOld(old, current_VIWO_Param));
+    }
+
+    IEnumerator SaveOld(HA_VIWO_Result_Container old, HA_VIWO_Param param)
+    {
+        yield return SaveParam(param);
+        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), param != null ? param.TrainModule : GameModule(difficulty));
+    }
+
+    public override void HandleLogout()
+    {
+        base.HandleLogout();
+        current_VIWO_Param = null;
+        difficulty = 0;
+        puzzleLevelStars = new VIWO_PuzzleLevelStars();
+        overlapTrainingEndTime = DateTime.MaxValue;
+        loadedModule = GlobalConst.HA_TrainModule.Unknown;
+        ResetNumAnswers();
+        results = new HA_VIWO_Result_Container();
+    }
+}

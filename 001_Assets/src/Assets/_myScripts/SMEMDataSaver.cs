@@ -1,0 +1,159 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// SMEM/CMEM (memory pairs): param of the chosen game mode, difficulty/level, stars per level, picture pools, results.
+public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver>
+{
+    public HA_SMEM_Param current_SMEM_Param;
+    public int difficulty;
+    public SMEM_PuzzleLevelStars puzzleLevelStars = new SMEM_PuzzleLevelStars();
+    // [0]: pictures without labels, [1]: pictures with labels
+    public ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[] imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
+    public bool SpeechIsOn { get; set; } = true;
+    // seconds a card needs to turn or fade
+    public float TurnFadeDuration = 0.4f;
+    GlobalConst.HA_TrainModule loadedModule = GlobalConst.HA_TrainModule.Unknown;
+    HA_SMEM_Result_Container results = new HA_SMEM_Result_Container();
+
+    SMEM_GameMode GameMode { get { return current_SMEM_Param != null ? current_SMEM_Param.GameMode : SMEM_GameMode.gmStandard; } }
+    static GlobalConst.HA_TrainModule RequestedModule
+    {
+        get
+        {
+            return UserDataSaver.instance != null && UserDataSaver.instance.currentTrainModule == GlobalConst.HA_TrainModule.CMEM
+                ? GlobalConst.HA_TrainModule.CMEM : GlobalConst.HA_TrainModule.SMEM;
+        }
+    }
+
+    protected override int CurrentTrainDuration { get { return current_SMEM_Param != null ? current_SMEM_Param.TrainDuration : 0; } }
+    public override DateTime FirstStartTime { get { return results.FirstStartTime_SMEM_CMEM(GameMode); } }
+
+    public int GetPuzzleLevelStars(SMEM_GameMode gameMode, int aDifficulty, int aLevel)
+    {
+        if (aDifficulty < 0 || aDifficulty >= SMEMConst.NUM_PUZZ_DIFF || aLevel < 0 || aLevel >= SMEMConst.NUM_LEVELS_PER_DIFF)
+            return -1;
+        return puzzleLevelStars[(int)gameMode, aDifficulty, aLevel];
+    }
+
+    public int CurrentPuzzleLevelStars
+    {
+        get { return GetPuzzleLevelStars(GameMode, difficulty, level); }
+        set
+        {
+            if (difficulty >= 0 && difficulty < SMEMConst.NUM_PUZZ_DIFF && level >= 0 && level < SMEMConst.NUM_LEVELS_PER_DIFF)
+                puzzleLevelStars.SetValue((int)GameMode, difficulty, level, Math.Max(-1, value));
+        }
+    }
+
+    public IEnumerator InitializeCurrentValues(Action onLoaded)
+    {
+        var patient = CurrentPatient;
+        var module = RequestedModule;
+        if (NeedsLoading() || module != loadedModule)
+        {
+            HA_SMEM_Param param = null;
+            int points = 0;
+            SMEM_PuzzleLevelStars stars = null;
+            yield return ObdaRo.SMEM_CMEM.GetTrainingContinueData(patient, module, (p, gp, s) => { param = p; points = gp; stars = s; });
+            current_SMEM_Param = param ?? new HA_SMEM_Param(patient, HA_SMEM_Param.TrainModule2SMEMGameMode(module));
+            puzzleLevelStars = stars ?? new SMEM_PuzzleLevelStars();
+            if (NeedsLoading())
+            {
+                results = new HA_SMEM_Result_Container();
+                imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
+            }
+            difficulty = 0;
+            level = 0;
+            loadedModule = module;
+            MarkLoaded(points);
+        }
+        if (current_SMEM_Param == null && patient != null)
+            current_SMEM_Param = new HA_SMEM_Param(patient, HA_SMEM_Param.TrainModule2SMEMGameMode(module));
+        if (onLoaded != null)
+            onLoaded();
+    }
+
+    public void UpdateCurrentParam(HA_SMEM_Param newParam) { current_SMEM_Param = newParam; }
+
+    public void SaveParamsToDatabase(HA_SMEM_Param newParam)
+    {
+        current_SMEM_Param = newParam;
+        StartCoroutine(SaveParam(newParam, true));
+    }
+
+    IEnumerator SaveParam(HA_SMEM_Param param, bool markActive = false)
+    {
+        if (param == null)
+            yield break;
+        bool isNew = param.NeedsSaving();
+        if (param.NeedsSaving())
+            yield return new ObdaRo.SMEM_CMEM().SaveParam(param, param.GameMode, param.SetIDAfterSave);
+        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
+            yield return new ObdaRo.SMEM_CMEM().MarkParamAsActive(CurrentUser, param, param.GameMode, () => { });
+    }
+
+    public HA_SMEM_Result CreateAndAppendResult(ObdaRo.IImgSet taskImg)
+    {
+        NoteSessionStart();
+        if (CurrentPuzzleLevelStars < 0)
+            CurrentPuzzleLevelStars = 0;
+        return results.CreateAndAppendResult(CurrentPatient, current_SMEM_Param,
+            new SMEM_ResultConstructorArgs(difficulty, level, taskImg, puzzleLevelStars, GameMode));
+    }
+
+    public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_SMEM_Result result, bool trainingDurationIsOver, out float percentReached)
+    {
+        percentReached = result.GetCorrectPercent();
+        var param = current_SMEM_Param;
+        int stars = Math.Max(0, CurrentPuzzleLevelStars), lvl = level, diff = difficulty;
+        var kind = StarLevelStep(ref stars, ref lvl, ref diff, param.StarsPerLevel, SMEMConst.NUM_LEVELS_PER_DIFF, result.numPuzzDiff,
+            percentReached, SMEMConst.CORRECT_PERCENT_STAR_UP, SMEMConst.CORRECT_PERCENT_STAR_DOWN);
+        if (lvl != level || diff != difficulty)
+        {
+            puzzleLevelStars.SetValue((int)GameMode, difficulty, level,
+                kind == HA_LevelChangeKind.lckLevelUpNum || kind == HA_LevelChangeKind.lckDiffUp ? param.StarsPerLevel : 0);
+            difficulty = diff;
+            level = lvl;
+            lastTimeOfLevelChange = DateTime.Now;
+        }
+        CurrentPuzzleLevelStars = stars;
+        result.SetPuzzleLevelStar(GameMode, difficulty, level, stars);
+        result.IsResultBeforeLevelchange = IsLevelChange(kind);
+        GamePoints += result.GamePoints;
+        StartCoroutine(SaveResults());
+        return kind;
+    }
+
+    public IEnumerator SaveResults()
+    {
+        yield return SaveParam(current_SMEM_Param);
+        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), GameMode);
+    }
+
+    public void ForceTrainingSessionRestart()
+    {
+        var old = results;
+        results = new HA_SMEM_Result_Container();
+        ResetSessionStart();
+        StartCoroutine(SaveOld(old, GameMode));
+    }
+
+    IEnumerator SaveOld(HA_SMEM_Result_Container old, SMEM_GameMode gameMode)
+    {
+        yield return SaveParam(current_SMEM_Param);
+        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), gameMode);
+    }
+
+    public override void HandleLogout()
+    {
+        base.HandleLogout();
+        current_SMEM_Param = null;
+        difficulty = 0;
+        puzzleLevelStars = new SMEM_PuzzleLevelStars();
+        imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
+        loadedModule = GlobalConst.HA_TrainModule.Unknown;
+        SpeechIsOn = true;
+        results = new HA_SMEM_Result_Container();
+    }
+}

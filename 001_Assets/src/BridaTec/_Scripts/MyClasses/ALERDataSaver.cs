@@ -1,0 +1,148 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+// ALER (alertness, reaction): param, difficulty/level, highest finished level per difficulty, results.
+public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver>
+{
+    public HA_ALER_Param current_ALER_Param;
+    public int difficulty = -1;
+    public ALER_FinishedLevel finishedLevel = new ALER_FinishedLevel();
+    HA_ALER_Result_Container results = new HA_ALER_Result_Container();
+
+    protected override int CurrentTrainDuration { get { return current_ALER_Param != null ? current_ALER_Param.TrainDuration : 0; } }
+    public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
+
+    // highest finished level of the current difficulty, -1 if none
+    public int CurrentFinishedLevel
+    {
+        get { return difficulty >= 0 && difficulty < ALERConst.NUM_DIFF ? finishedLevel[difficulty] : -1; }
+    }
+
+    public IEnumerator InitializeCurrentValues(Action onLoaded)
+    {
+        var patient = CurrentPatient;
+        if (NeedsLoading())
+        {
+            HA_ALER_Param param = null;
+            int points = 0;
+            ALER_FinishedLevel finished = null;
+            yield return ObdaRo.ALER.GetTrainingContinueData(patient, (p, gp, f) => { param = p; points = gp; finished = f; });
+            current_ALER_Param = param ?? new HA_ALER_Param(patient);
+            finishedLevel = finished ?? new ALER_FinishedLevel();
+            results = new HA_ALER_Result_Container();
+            difficulty = -1;
+            level = -1;   // the startup scene picks the start level
+            MarkLoaded(points);
+        }
+        if (current_ALER_Param == null && patient != null)
+            current_ALER_Param = new HA_ALER_Param(patient);
+        if (onLoaded != null)
+            onLoaded();
+    }
+
+    public void UpdateCurrentParam(HA_ALER_Param newParam) { current_ALER_Param = newParam; }
+
+    public void SaveParamsToDatabase(HA_ALER_Param newParam)
+    {
+        current_ALER_Param = newParam;
+        StartCoroutine(SaveParam(newParam, true));
+    }
+
+    IEnumerator SaveParam(HA_ALER_Param param, bool markActive = false)
+    {
+        if (param == null)
+            yield break;
+        bool isNew = param.NeedsSaving();
+        if (param.NeedsSaving())
+            yield return new ObdaRo.ALER().SaveParam(param, 0, param.SetIDAfterSave);
+        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
+            yield return new ObdaRo.ALER().MarkParamAsActive(CurrentUser, param, 0, () => { });
+    }
+
+    public HA_ALER_Result CreateAndAppendResult()
+    {
+        NoteSessionStart();
+        if (difficulty < 0)
+            difficulty = 0;
+        if (level < 0)
+            level = 0;
+        return results.CreateAndAppendResult(CurrentPatient, current_ALER_Param, new ALER_ResultConstructorArgs(difficulty, level, finishedLevel));
+    }
+
+    // a good task finishes the level and moves up, a bad one moves down
+    public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_ALER_Result result)
+    {
+        float percent = result.GetCorrectPercent();
+        HA_LevelChangeKind kind = HA_LevelChangeKind.lckStay;
+        if (percent >= CORRECT_PERCENT_STAR_UP)
+        {
+            if (finishedLevel[difficulty] < level)
+                finishedLevel[difficulty] = level;
+            if (level < ALERConst.NUM_LEVELS_PER_DIFF - 1)
+            {
+                level++;
+                kind = HA_LevelChangeKind.lckLevelUpNum;
+            }
+            else if (difficulty < ALERConst.NUM_DIFF - 1)
+            {
+                difficulty++;
+                level = 0;
+                kind = HA_LevelChangeKind.lckDiffUp;
+            }
+            else
+                kind = HA_LevelChangeKind.lckMaxReached;
+        }
+        else if (percent < CORRECT_PERCENT_STAR_DOWN)
+        {
+            if (level > 0)
+            {
+                level--;
+                kind = HA_LevelChangeKind.lckLevelDown;
+            }
+            else if (difficulty > 0)
+            {
+                difficulty--;
+                level = ALERConst.NUM_LEVELS_PER_DIFF - 1;
+                kind = HA_LevelChangeKind.lckDiffDown;
+            }
+            else
+                kind = HA_LevelChangeKind.lckMinReached;
+        }
+        result.SetFinishedLevelValues(finishedLevel);
+        if (kind != HA_LevelChangeKind.lckStay)
+            lastTimeOfLevelChange = DateTime.Now;
+        GamePoints += result.GamePoints;
+        StartCoroutine(SaveResults());
+        return kind;
+    }
+
+    public IEnumerator SaveResults()
+    {
+        yield return SaveParam(current_ALER_Param);
+        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+    }
+
+    public void ForceTrainingSessionRestart()
+    {
+        var old = results;
+        results = new HA_ALER_Result_Container();
+        ResetSessionStart();
+        StartCoroutine(SaveOld(old));
+    }
+
+    IEnumerator SaveOld(HA_ALER_Result_Container old)
+    {
+        yield return SaveParam(current_ALER_Param);
+        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+    }
+
+    public override void HandleLogout()
+    {
+        base.HandleLogout();
+        current_ALER_Param = null;
+        difficulty = -1;
+        finishedLevel = new ALER_FinishedLevel();
+        results = new HA_ALER_Result_Container();
+    }
+}

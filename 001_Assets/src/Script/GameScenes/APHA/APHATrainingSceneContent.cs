@@ -1,0 +1,48 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using static APHAStartupSceneContent;
+
+// What the APHATrainingScene file holds and no script creates: the canvas (found by name) over the screen with the play area,
+// each side button, score and coin in its own panel (the scene shows or hides the panels), the continue buttons as
+// HeadAppButtons, the message text in the message panel, the star prefab put aside.
+public class APHATrainingSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = FindObjectOfType<APHATrainingSceneScript>();
+        if (s == null)
+            return;
+        Transform root = s.transform;
+        s.myCanvas.gameObject.name = "Canvas";
+        Stretch(s.myCanvas.GetComponent<RectTransform>());
+        s.playArea.transform.SetParent(s.myCanvas.transform, false);
+        Stretch(s.playArea.GetComponent<RectTransform>());
+        if (s.playArea.GetComponent<CanvasGroup>() == null)
+            s.playArea.AddComponent<CanvasGroup>();
+        s.leftGameContinueButton = ContinueButton(s.leftGameContinueButton, "leftGameContinueButton");
+        s.rightGameContinueButton = ContinueButton(s.rightGameContinueButton, "rightGameContinueButton");
+        foreach (Component c in new Component[] { s.leftGameBackButton, s.leftGameContinueButton, s.leftPauseButton, s.rightGameBackButton,
+                     s.rightGameContinueButton, s.rightPauseButton, s.scoreTextLeft, s.scoreTextRight })
+            c.transform.SetParent(Panel(s.myCanvas.transform, c.name + " Panel"), false);
+        s.coinLeft.transform.SetParent(Panel(s.myCanvas.transform, "coinLeft Panel"), false);
+        s.coinRight.transform.SetParent(Panel(s.myCanvas.transform, "coinRight Panel"), false);
+        s.starsPanel.transform.SetParent(s.myCanvas.transform, false);
+        s.messagePanel.transform.SetParent(s.myCanvas.transform, false);
+        s.messageText.transform.SetParent(s.messagePanel.transform, false);
+        s.starImagePrefab.gameObject.SetActive(false);
+    }
+
+    // the scene's continue buttons are HeadAppButtons (the script takes them as such)
+    static Button ContinueButton(Button synthesized, string name)
+    {
+        if (synthesized is HeadAppButton)
+            return synthesized;
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(synthesized.transform.parent, false);
+        HeadAppButtonParts(go);
+        var hab = go.AddComponent<HeadAppButton>();
+        Destroy(synthesized.gameObject);
+        return hab;
+    }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+// EYEW (eyewitness): param, difficulty, the current scene's result and questions, scenes seen this session.
+public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver>
+{
+    public enum DifficultyLevel { Easy, Medium, Hard }
+
+    public HA_EYEW_Param CurrentParam;
+    public int difficulty;
+    public HA_EYEW_Result CurrentResult;
+    public List<QuestionsAndAnswers> questionsAndAnswers = new List<QuestionsAndAnswers>();
+    // answers in a row: good ones move the difficulty up, bad ones down (counted by the Q&A scene)
+    public int counterLevelUp;
+    public int counterLevelDown;
+    HA_EYEW_Result_Container results = new HA_EYEW_Result_Container();
+
+    // TrainDuration counts scenes, not minutes
+    protected override int CurrentTrainDuration { get { return 0; } }
+    public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
+
+    public IEnumerator InitializeCurrentValues(Action onLoaded)
+    {
+        var patient = CurrentPatient;
+        if (NeedsLoading())
+        {
+            HA_EYEW_Param param = null;
+            int points = 0;
+            yield return ObdaRo.EYEW.GetTrainingContinueData(patient, (p, gp) => { param = p; points = gp; });
+            CurrentParam = param ?? new HA_EYEW_Param(patient);
+            results = new HA_EYEW_Result_Container();
+            CurrentResult = null;
+            difficulty = 0;
+            counterLevelUp = counterLevelDown = 0;
+            MarkLoaded(points);
+        }
+        if (CurrentParam == null && patient != null)
+            CurrentParam = new HA_EYEW_Param(patient);
+        if (onLoaded != null)
+            onLoaded();
+    }
+
+    public void UpdateCurrentParam(HA_EYEW_Param newParam) { CurrentParam = newParam; }
+
+    public void SaveParamsToDatabase(HA_EYEW_Param newParam)
+    {
+        CurrentParam = newParam;
+        StartCoroutine(SaveParam(newParam, true));
+    }
+
+    IEnumerator SaveParam(HA_EYEW_Param param, bool markActive = false)
+    {
+        if (param == null)
+            yield break;
+        bool isNew = param.NeedsSaving();
+        if (param.NeedsSaving())
+            yield return new ObdaRo.EYEW().SaveParam(param, 0, param.SetIDAfterSave);
+        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
+            yield return new ObdaRo.EYEW().MarkParamAsActive(CurrentUser, param, 0, () => { });
+    }
+
+    // scenes shown in this session (one result each)
+    public int NumEYEWScenesSeen() { return results.Count(); }
+
+    // a new scene of that difficulty (the same scene again if repeat), then the environment scene
+    public void LoadRandomEnvironment(int aDifficulty, bool repeat)
+    {
+        difficulty = Mathf.Clamp(aDifficulty, (int)DifficultyLevel.Easy, (int)DifficultyLevel.Hard);
+        int seed = repeat && CurrentResult != null ? CurrentResult.RandSeed : new System.Random().Next(1, int.MaxValue);
+        if (CurrentResult != null)
+            GamePoints += CurrentResult.GamePoints;
+        NoteSessionStart();
+        CurrentResult = results.CreateAndAppendResult(CurrentPatient, CurrentParam, new EYEW_ResultConstructorArgs(difficulty, seed));
+        CurrentResult.StartDT = DateTime.Now;
+        questionsAndAnswers.Clear();
+        SceneFader.instance.LoadScene("EYEWEnvironmentAll");
+    }
+
+    // the same value for the same name within one scene, so a repeated scene looks the same
+    public int RandomRange(string valName, int minVal, int maxVal)
+    {
+        if (maxVal <= minVal)
+            return minVal;
+        int hash = 17;
+        foreach (char c in valName ?? "")
+            hash = unchecked(hash * 31 + c);
+        int seed = unchecked((CurrentResult != null ? CurrentResult.RandSeed : 0) ^ hash);
+        return new System.Random(seed).Next(minVal, maxVal);
+    }
+
+    public void SaveAll()
+    {
+        StartCoroutine(SaveResults());
+    }
+
+    public IEnumerator SaveResults()
+    {
+        yield return SaveParam(CurrentParam);
+        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+    }
+
+    public void ForceTrainingSessionRestart()
+    {
+        var old = results;
+        results = new HA_EYEW_Result_Container();
+        CurrentResult = null;
+        ResetSessionStart();
+        StartCoroutine(SaveOld(old));
+    }
+
+    IEnumerator SaveOld(HA_EYEW_Result_Container old)
+    {
+        yield return SaveParam(CurrentParam);
+        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+    }
+
+    public override void HandleLogout()
+    {
+        base.HandleLogout();
+        CurrentParam = null;
+        CurrentResult = null;
+        difficulty = 0;
+        counterLevelUp = counterLevelDown = 0;
+        questionsAndAnswers.Clear();
+        results = new HA_EYEW_Result_Container();
+    }
+}

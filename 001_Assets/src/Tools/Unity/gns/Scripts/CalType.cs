@@ -1,0 +1,5 @@
+namespace TimeItCalendar
+{
+    // kind of a TIME calendar task: a week (CW with hours) or a month (days)
+    public enum CalType { unset, weekly, monthly }
+}

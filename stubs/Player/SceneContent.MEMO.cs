@@ -1,0 +1,217 @@
+// The Unity player's part: objects the MEMO scene files and prefabs hold that their scripts reach through arrays,
+// prefab children found by name, fixed rows and button listeners (task buttons, usage toggles, the album row prefab,
+// the editor's question rows, the training's image/answer buttons). Each class is a scene root listed before the
+// scene's own script in the scene table, so its Awake runs first. Rows the scripts clone under one name get their
+// place in the name (as the user tells them apart by place), so the player's paths reach each of them.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using TMPro;
+
+static class MEMOSceneContent
+{
+    public static Transform Of(MonoBehaviour s, string field)
+    {
+        var v = SceneContent.Get(s, field);
+        return v is GameObject g ? g.transform : ((Component)v).transform;
+    }
+
+    // the continue button of the trainings (an AutoContinueButton) clicks the scene's OnContinueButtonClicked
+    public static void Continue(MonoBehaviour s)
+    {
+        var cont = (Component)SceneContent.Get(s, "continueButton");
+        cont.gameObject.GetComponent<Button>().onClick.AddListener(SceneContent.Call(s, "OnContinueButtonClicked"));
+    }
+
+    public static T Add<T>(Transform parent, string name) where T : Component
+    {
+        return SceneContent.Child(parent, name).gameObject.AddComponent<T>();
+    }
+
+    // buttons of one kind (a HeadAppButton each, as the scene has) under parent: showing an image, or with a label
+    public static Button[] Buttons(Transform parent, Type kind, string[] names, UnityAction click, bool withImage)
+    {
+        return names.Select(n =>
+        {
+            var go = SceneContent.Child(parent, n).gameObject;
+            if (withImage) go.AddComponent<Image>();
+            var b = (Button)go.AddComponent(kind);
+            if (!withImage) SceneContent.Text(go.transform, "Text", n.Replace(" Button", ""));
+            if (click != null) b.onClick.AddListener(click);
+            return b;
+        }).ToArray();
+    }
+
+    // names the children of parent by place: prefix + number (from first), skipping the first 'skip' ones
+    public static void NameByPlace(Transform parent, string prefix, int skip = 0, int first = 1)
+    {
+        if (parent == null) return;
+        int n = first;
+        for (int i = 0; i < parent.childCount; i++)
+        {
+            var c = parent.GetChild(i);
+            if (i < skip) continue;
+            c.name = prefix + " " + n++;
+        }
+    }
+}
+
+public class MEMOStartupSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("MEMOStartupSceneScript");
+        if (s == null) return;
+        // the album row prefab: the album button with icon and title, and the up/down buttons
+        var row = MEMOSceneContent.Of(s, "collectionButtonsPanelPrefab");
+        var album = SceneContent.Button(row, "MEMO Collection Button", null, null);
+        MEMOSceneContent.Add<Image>(album.transform, "Icon Image");
+        SceneContent.Text(album.transform, "Collection Text", "");
+        SceneContent.Button(row, "CB Up Button", "Up", null);
+        SceneContent.Button(row, "CB Down Button", "Down", null);
+    }
+}
+
+public class MEMOStartTrainingContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("MEMOStartTrainingScript");
+        if (s == null) return;
+        var panel = SceneContent.Child(s.transform, "Task Buttons");
+        string[] names = { "SlideShow Button", "FindImageByTitle Button", "FindTitleByImage Button", "SortImages Button", "AskEasyQuestions Button", "AskAllQuestions Button" };
+        SceneContent.Set(s, "taskKindButtons", MEMOSceneContent.Buttons(panel, typeof(HeadAppButton), names, SceneContent.Call(s, "OnStartTaskButtonClicked"), false));
+    }
+}
+
+public class MEMOEditContainerDescriptionContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("MEMOEditContainerDescriptionScript");
+        if (s == null) return;
+        var panel = SceneContent.Child(s.transform, "Usage Toggles");
+        string[] names = { "SlideShow", "FindImageByTitle", "FindTitleByImage", "SortImages", "AskEasyQuestions", "AskAllQuestions" };
+        SceneContent.Set(s, "containerUsageToggles", names.Select(n =>
+        {
+            var t = MEMOSceneContent.Add<Toggle>(panel, n + " Toggle");
+            SceneContent.Text(t.transform, "Label", n);
+            return t;
+        }).ToArray());
+        var icon = MEMOSceneContent.Of(s, "collectionIconButtonPrefab");
+        MEMOSceneContent.Add<Image>(icon, "Collection Icon Image");
+    }
+}
+
+public class MEMOEditorSceneContent : MonoBehaviour
+{
+    MonoBehaviour s;
+    Transform imageTabs, questionTabs, questions;
+
+    void Awake()
+    {
+        s = SceneContent.Script("MEMOEditorSceneScript");
+        if (s == null) return;
+        imageTabs = MEMOSceneContent.Of(s, "imageTabsContent");
+        questionTabs = MEMOSceneContent.Of(s, "questionTabsContent");
+        questions = MEMOSceneContent.Of(s, "questionsContent");
+        // the two fixed rows of the question panel: the difficulty row and the question line
+        SceneContent.Child(questions, "Difficulty Row");
+        var line = (Component)SceneContent.Get(s, "questionElementPrefab");
+        var row = Instantiate(line.gameObject, questions);
+        row.name = "Question Row";
+        // the headline field is joined to its handler in the scene (the handler's name has a typo the wiring cannot match)
+        var headline = (TMP_InputField)SceneContent.Get(s, "descriptionHeadlineInputField");
+        headline.onEndEdit.AddListener(SceneContent.Call<string>(s, "OnDescritionHeadlineInputFieldEndEdit"));
+    }
+
+    void LateUpdate()
+    {
+        if (s == null) return;
+        MEMOSceneContent.NameByPlace(imageTabs, "Photo Tab");
+        MEMOSceneContent.NameByPlace(questionTabs, "Question Tab");
+        MEMOSceneContent.NameByPlace(questions, "Answer", 2, 0);
+    }
+}
+
+public class MEMOSlideShowContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("MEMOSlideShowScript");
+        if (s == null) return;
+        MEMOSceneContent.Continue(s);
+        ((Button)SceneContent.Get(s, "toLeftButton")).onClick.AddListener(SceneContent.Call(s, "OnBackwardButtonClicked"));
+    }
+}
+
+public class MEMOFindImageByTitleContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("MEMOFindImageByTitleScript");
+        if (s == null) return;
+        MEMOSceneContent.Continue(s);
+        var center = MEMOSceneContent.Of(s, "centerPanel");
+        var panels = Enumerable.Range(1, 4).Select(i => SceneContent.Child(center, "Image Panel " + i)).ToArray();
+        var buttons = panels.Select((p, i) => MEMOSceneContent.Buttons(p, typeof(HeadAppButton), new[] { "Image Button " + (i + 1) }, SceneContent.Call(s, "OnImageClicked"), true)[0]).ToArray();
+        SceneContent.Set(s, "clickableImagePanels", panels.Select(p => p.gameObject).ToArray());
+        SceneContent.Set(s, "clickableImageButtons", Array.ConvertAll(buttons, b => (HeadAppButton)b));
+        SceneContent.Set(s, "clickableImages", buttons.Select(b => b.GetComponent<Image>()).ToArray());
+    }
+}
+
+public class MEMOFindTitleByImageContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("MEMOFindTitleByImageScript");
+        if (s == null) return;
+        MEMOSceneContent.Continue(s);
+        var center = MEMOSceneContent.Of(s, "centerPanel");
+        var panels = Enumerable.Range(1, 4).Select(i => SceneContent.Child(center, "Answer Panel " + i)).ToArray();
+        var buttons = panels.Select((p, i) => (HeadAppButton)MEMOSceneContent.Buttons(p, typeof(HeadAppButton), new[] { "Answer Button " + (i + 1) }, SceneContent.Call(s, "OnAnswerClicked"), false)[0]).ToArray();
+        SceneContent.Set(s, "clickableAnswerPanels", panels.Select(p => p.gameObject).ToArray());
+        SceneContent.Set(s, "clickableAnswerButtons", buttons);
+        SceneContent.Set(s, "clickableText", buttons.Select(b => b.transform.Find("Text").GetComponent<TextMeshProUGUI>()).ToArray());
+    }
+}
+
+public class MEMOSortImagesContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("MEMOSortImagesScript");
+        if (s == null) return;
+        MEMOSceneContent.Continue(s);
+        ((Button)SceneContent.Get(s, "moveLeftButton")).onClick.AddListener(SceneContent.Call(s, "OnMoveLeftRigthButtonClicked"));
+        ((Button)SceneContent.Get(s, "moveRightButton")).onClick.AddListener(SceneContent.Call(s, "OnMoveLeftRigthButtonClicked"));
+        ((Button)SceneContent.Get(s, "magnifyButton")).onClick.AddListener(SceneContent.Call(s, "OnMagnifyImageClicked"));
+        var magnify = MEMOSceneContent.Of(s, "magnifyPanel");
+        SceneContent.Button(magnify, "Magnified Image Button", "Close", SceneContent.Call(s, "OnMagnifiedImageClicked"));
+        ((Scrollbar)SceneContent.Get(s, "buttonListScrollbar")).onValueChanged.AddListener(SceneContent.Call<float>(s, "OnScrollbarValueChanged"));
+    }
+}
+
+public class MEMOAskQuestionsContent : MonoBehaviour
+{
+    MonoBehaviour s;
+
+    void LateUpdate()
+    {
+        if (s != null) MEMOSceneContent.NameByPlace(MEMOSceneContent.Of(s, "answersPanel"), "Answer Row");
+    }
+
+    void Awake()
+    {
+        s = SceneContent.Script("MEMOAskQuestionsScript");
+        if (s == null) return;
+        MEMOSceneContent.Continue(s);
+        // the answer row prefab: the answer button with its text
+        var row = MEMOSceneContent.Of(s, "questionAnswerPanelPrefab");
+        var b = SceneContent.Button(row, "Answer Button", null, null);
+        SceneContent.Text(b.transform, "Answer Text", "");
+    }
+}

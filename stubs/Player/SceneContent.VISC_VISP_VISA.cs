@@ -1,0 +1,544 @@
+// The Unity player's part: what the VISC, VISP and VISA scene files hold beyond their scripts: the object tree the scripts
+// reach through transform.parent (panels in frames), the lists of scene objects (screening toggles, keyboard boxes, tower
+// piles), the inner parts of prefabs (buttons with their labels, the map piece) and the inspector-wired listeners.
+// Each class is a scene root listed before the scene's own script in the scene table, so its Awake runs first.
+// Game types are reached by name (reflection), so the Player builds even while a scene script is still out of the build.
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using TMPro;
+
+static class VISContent
+{
+    const BindingFlags F = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+    public static MonoBehaviour Script(string typeName)
+    {
+        var t = Type(typeName);
+        return t == null ? null : UnityEngine.Object.FindObjectOfType(t) as MonoBehaviour;
+    }
+
+    public static Type Type(string name) { return System.Type.GetType(name + ", Assembly-CSharp"); }
+
+    static FieldInfo Field(Type t, string name)
+    {
+        for (; t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, F | BindingFlags.DeclaredOnly);
+            if (f != null) return f;
+        }
+        throw new MissingFieldException(name);
+    }
+
+    public static object Get(object o, string field) { return Field(o.GetType(), field).GetValue(o); }
+    public static T Get<T>(object o, string field) where T : class { return Get(o, field) as T; }
+    public static void Set(object o, string field, object value) { Field(o.GetType(), field).SetValue(o, value); }
+    public static bool Has(object o, string field) { try { Field(o.GetType(), field); return true; } catch (MissingFieldException) { return false; } }
+
+    // the object of a field holding a GameObject or a component
+    public static GameObject GO(object o, string field)
+    {
+        var v = Get(o, field);
+        return v is GameObject g ? g : (v as Component)?.gameObject;
+    }
+    public static Transform T(object o, string field) { var g = GO(o, field); return g == null ? null : g.transform; }
+
+    public static UnityAction Call(object o, string method)
+    {
+        var m = o.GetType().GetMethod(method, F, null, System.Type.EmptyTypes, null);
+        return () => { if (o as UnityEngine.Object != null) m.Invoke(o, null); };
+    }
+    public static UnityAction<T> Call<T>(object o, string method)
+    {
+        var m = o.GetType().GetMethod(method, F, null, new[] { typeof(T) }, null);
+        return v => { if (o as UnityEngine.Object != null) m.Invoke(o, new object[] { v }); };
+    }
+
+    // the child path below parent, made where missing
+    public static Transform Path(Transform parent, params string[] names)
+    {
+        foreach (string n in names)
+        {
+            Transform c = null;
+            for (int i = 0; i < parent.childCount && c == null; i++)
+                if (parent.GetChild(i).name == n) c = parent.GetChild(i);
+            if (c == null)
+            {
+                var go = new GameObject(n, typeof(RectTransform));
+                go.transform.SetParent(parent, false);
+                c = go.transform;
+            }
+            parent = c;
+        }
+        return parent;
+    }
+
+    public static void Under(object o, Transform parent)
+    {
+        var t = o is GameObject g ? g.transform : (o as Component)?.transform;
+        if (t != null && parent != null) t.SetParent(parent, false);
+    }
+    public static void Under(object script, string field, Transform parent) { Under(Get(script, field), parent); }
+
+    public static T New<T>(Transform parent, string name) where T : Component
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    public static Component Comp(GameObject go, string typeName)
+    {
+        var t = Type(typeName);
+        return go.GetComponent(t) ?? go.AddComponent(t);
+    }
+
+    public static Shapes2D.Shape Shape(GameObject go) { return go.GetComponent<Shapes2D.Shape>() ?? go.AddComponent<Shapes2D.Shape>(); }
+
+    public static Button ButtonOn(GameObject go) { return go.GetComponent<Button>() ?? go.AddComponent<Button>(); }
+
+    // a HeadAppButton's two labels, each in its frame (it finds them in Awake and hides a label's frame when empty)
+    public static void ButtonTexts(GameObject go)
+    {
+        if (go.GetComponentsInChildren<TextMeshProUGUI>(true).Length > 0) return;
+        New<TextMeshProUGUI>(Path(go.transform, "Icon Frame"), "Icon Text");
+        New<TextMeshProUGUI>(Path(go.transform, "Text Frame"), "Button Text");
+    }
+
+    // a module data saver singleton (ModuleDataSaver<T>.instance)
+    public static MonoBehaviour Saver(string typeName)
+    {
+        for (var t = Type(typeName); t != null; t = t.BaseType)
+        {
+            var pi = t.GetProperty("instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (pi != null) return pi.GetValue(null) as MonoBehaviour;
+        }
+        return null;
+    }
+
+    // every HeadAppButton below root gets its two labels
+    public static void HeadAppButtons(Transform root)
+    {
+        var t = Type("HeadAppButton");
+        if (t == null) return;
+        foreach (var b in root.GetComponentsInChildren(t, true)) ButtonTexts(b.gameObject);
+    }
+
+    // the instruction panel prefab's parts: the text in its scroll view, the end button in its holder in the end
+    // buttons panel, the sound icon on its button in the sound button panel; the panel starts hidden
+    public static void InstructionPanels(Transform root)
+    {
+        var t = Type("InstructionPanelScript");
+        if (t == null) return;
+        foreach (var p in root.GetComponentsInChildren(t, true))
+        {
+            var text = Get<TextMeshProUGUI>(p, "instructionText");
+            Transform view = Path(T(p, "innerInstructionPanel"), "scrollView");
+            var scroll = view.gameObject.AddComponent<ScrollRect>();
+            Under(text, view);
+            scroll.content = text.rectTransform;
+            scroll.verticalScrollbar = Get<Scrollbar>(p, "instructionTextScrollbar");
+            GameObject end = GO(p, "instructionEndButton");
+            ButtonTexts(end);
+            Under(end, Path(T(p, "endButtonsPanel"), "endButton0"));
+            Under(p, "soundButtonIconText", Path(T(p, "soundButtonPanel"), "soundButton"));
+            p.gameObject.SetActive(false);
+        }
+    }
+
+    // an EventTrigger entry on go, as wired in the inspector
+    public static void Trigger(GameObject go, EventTriggerType id, UnityAction<BaseEventData> call)
+    {
+        var et = go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>();
+        var e = new EventTrigger.Entry();
+        e.eventID = id;
+        e.callback.AddListener(call);
+        et.triggers.Add(e);
+    }
+
+    // the side bars of the VISP and VISA training scenes: coins with score, help, pause, continue
+    public static void SideBars(MonoBehaviour s, string continueTextName)
+    {
+        foreach (string side in new[] { "left", "right" })
+        {
+            bool left = side == "left";
+            Transform bar = Path(s.transform, side + "Bar");
+            Under(s, left ? "coinLeft" : "coinRight", Path(bar, "coinPanel", "coinFrame"));
+            Under(s, left ? "scoreTextLeft" : "scoreTextRight", Path(bar, "coinPanel", "coinFrame"));
+            Under(s, left ? "leftHelpButton" : "rightHelpButton", Path(bar, "helpPanel", "helpFrame"));
+            Under(s, left ? "leftPauseBtnPanel" : "rightPauseBtnPanel", bar);
+            GameObject cont = GO(s, left ? "leftContinueBtn" : "rightContinueBtn");
+            Under(cont, Path(bar, "continuePanel"));
+            ButtonOn(cont).onClick.AddListener(Call(s, "OnContinueButtonClicked"));
+            New<TextMeshProUGUI>(cont.transform, continueTextName).text = "Continue";
+        }
+    }
+}
+
+// on a prefab's clones: the object takes the name of its label once the scene script has written it (Level1, Level2, ...)
+public class VISNameAfterLabel : MonoBehaviour
+{
+    public string prefix = "";
+    public TextMeshProUGUI label;
+
+    void Start()
+    {
+        if (label != null && !string.IsNullOrEmpty(label.text)) name = prefix + label.text.Trim();
+    }
+}
+
+// VISCSelectScreeningScene: panels with their parts, the nine screening toggles with name and duration labels,
+// the click-training panel with its two squares, the question whether to train clicking.
+public class VISCSelectScreeningSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = VISContent.Script("VISCSelectScreeningSceneScript");
+        if (s == null) return;
+        Transform consent = VISContent.T(s, "scienceConsentPanel");
+        VISContent.Under(s, "therapyReasonDropdown", consent);
+        VISContent.Under(s, "scienceAgreeToggle", consent);
+        VISContent.Under(s, "scienceConsentExplanationText", consent);
+        VISContent.Under(s, "explanationText", VISContent.T(s, "explanationPanel"));
+        VISContent.Under(s, "DSGVODetailsButton", VISContent.T(s, "explanationPanel"));
+
+        Transform select = VISContent.T(s, "selectScreeningPanel");
+        Transform grid = VISContent.T(s, "screeningSelectTogglesPanelGLG");
+        VISContent.Under(grid, select);
+        VISContent.Under(s, "totalDurationLabel", select);
+        const int n = 9;    // VISCConst.NUM_SCREENINGS
+        var toggles = new Toggle[n];
+        var labels = new TextMeshProUGUI[n];
+        var durations = new TextMeshProUGUI[n];
+        var onChange = VISContent.Call<bool>(s, "OnScreeningToggleChange");
+        for (int i = 0; i < n; i++)
+        {
+            Transform cell = VISContent.Path(grid, "screening" + i);
+            toggles[i] = VISContent.New<Toggle>(cell, "screeningToggle" + i);
+            labels[i] = VISContent.New<TextMeshProUGUI>(toggles[i].transform, "label");
+            durations[i] = VISContent.New<TextMeshProUGUI>(cell, "duration");
+            toggles[i].onValueChanged.AddListener(onChange);
+        }
+        VISContent.Set(s, "screeningToggles", toggles);
+        VISContent.Set(s, "screeningToggleLabels", labels);
+        VISContent.Set(s, "durationLabels", durations);
+
+        // the screen's Continue button
+        var cont = (Button)VISContent.Get(s, "continueButton");
+        VISContent.ButtonTexts(cont.gameObject);
+        cont.onClick.AddListener(VISContent.Call(s, "OnContinueButtonClicked"));
+
+        Transform ask = VISContent.T(s, "askClicktrainPanel");
+        VISContent.New<TextMeshProUGUI>(ask, "question").text = "AskClickTraining";
+        VISContent.New<Button>(ask, "yesButton").onClick.AddListener(VISContent.Call(s, "OnTrainYesButtonClicked"));
+        VISContent.New<Button>(ask, "noButton").onClick.AddListener(VISContent.Call(s, "OnTrainNoButtonClicked"));
+
+        // click training: two squares side by side, a feedback frame, the training's explanation
+        GameObject panel = VISContent.GO(s, "clicktrainPanel");
+        var ct = VISContent.Comp(panel, "VISCClickTrainingScript");
+        VISContent.Set(ct, "continueButton", cont.gameObject);
+        GameObject left = VISContent.GO(ct, "leftTrainButton"), right = VISContent.GO(ct, "rightTrainButton");
+        Transform squares = VISContent.Path(panel.transform, "squares");
+        VISContent.Under(left, squares);
+        VISContent.Under(right, squares);
+        VISContent.Under(ct, "trainFeedbackText", VISContent.Path(panel.transform, "feedbackPanel", "feedbackFrame"));
+        VISContent.Get<TextMeshProUGUI>(ct, "trainExplanationText").text = "ClickTrainExplanation";
+        foreach (var sq in new[] { left, right })
+        {
+            sq.AddComponent<Image>();
+            VISContent.Trigger(sq, EventTriggerType.PointerDown, VISContent.Call<BaseEventData>(ct, "OnPointerDown"));
+            VISContent.Trigger(sq, EventTriggerType.PointerClick, VISContent.Call<BaseEventData>(ct, "OnPointerClick"));
+            VISContent.Trigger(sq, EventTriggerType.BeginDrag, VISContent.Call<BaseEventData>(ct, "OnBeginDrag"));
+        }
+    }
+}
+
+// VISCScreeningScene: the left instruction and right task panels, the bottom bar with the one Continue button all test
+// panels share, the finished panel, and the inner parts of the word-pair, working-memory and Tower-of-London panels.
+public class VISCScreeningSceneContent : MonoBehaviour
+{
+    static readonly string[] Panels = { "wordpairsPanel", "pathfinderPanel", "mosaictestPanel", "workingmemoryPanel", "wordfinderPanel", "towerOfLondonPanel", "questionariesPanel" };
+
+    void Awake()
+    {
+        var s = VISContent.Script("VISCScreeningScript");
+        if (s == null) return;
+        Transform root = s.transform;
+        Transform left = VISContent.T(s, "leftInstructionPanel"), right = VISContent.T(s, "rightAllTasksPanel");
+        Transform finished = VISContent.T(s, "taskFinishedPanel"), bottom = VISContent.T(s, "bottomPanel");
+
+        Transform tasks = VISContent.Path(root, "screeningTasksPanel");
+        VISContent.Under(left, tasks);
+        VISContent.Under(right, tasks);
+        VISContent.Under(s, "screeningNameText", left);
+        VISContent.Under(s, "instructionHeadlineText", VISContent.Path(left, "headlinePanel"));
+        VISContent.Under(s, "instructionText", VISContent.Path(left, "instructionPanel"));
+
+        VISContent.Under(s, "taskNoText", finished);
+        VISContent.Under(s, "taskFinishedText", finished);
+        VISContent.Under(s, "finishedIconImage", finished);
+        VISContent.Under(s, "finishedIconBottomImage", finished);
+        VISContent.Under(s, "progressBarForegroundImage", VISContent.Path(finished, "progressBar"));
+
+        var cont = (Button)VISContent.Get(s, "continueButton");
+        VISContent.ButtonTexts(cont.gameObject);
+        VISContent.Under(cont, VISContent.Path(bottom, "buttonFrame"));
+        Transform speech = VISContent.T(s, "speechButtonsPanelRT");
+        VISContent.Under(speech, bottom);
+        VISContent.Under(s, "soundOnOffIconText", speech);
+        VISContent.Under(s, "repeatInstructionButton", speech);
+        cont.onClick.AddListener(VISContent.Call(s, "OnContinueButtonClicked"));
+
+        // inner parts first: moving a panel into the scene tree wakes it
+        WordPairs(VISContent.Get(s, "wordpairsPanel"));
+        WorkingMemory(VISContent.Get(s, "workingmemoryPanel"));
+        TowerOfLondon(VISContent.Get(s, "towerOfLondonPanel"));
+
+        foreach (string name in Panels)
+        {
+            var p = VISContent.Get(s, name) as Component;
+            if (p == null) continue;
+            Share(p, "continueButton", cont);
+            Share(p, "leftInstructionPanel", left.gameObject);
+            Share(p, "speechButtonsPanel", speech.gameObject);
+            VISContent.Under(p, right);
+        }
+    }
+
+    // the panel's field names the screen's own object: drop the panel's stand-in for it
+    static void Share(object panel, string field, UnityEngine.Object shared)
+    {
+        if (!VISContent.Has(panel, field)) return;
+        GameObject own = VISContent.GO(panel, field);
+        GameObject sharedGO = shared is Component c ? c.gameObject : shared as GameObject;
+        VISContent.Set(panel, field, shared);
+        if (own != null && own != sharedGO) DestroyImmediate(own);
+    }
+
+    static void WordPairs(object p)
+    {
+        if (p == null) return;
+        Transform content = VISContent.Path(((Component)p).transform, "WP Content");
+        VISContent.Under(p, "wpRightHeadlineText", VISContent.Path(content, "WP Headline Panel"));
+        VISContent.Under(p, "wpRightInstructionText", VISContent.Path(content, "WP Instruction Panel"));
+        VISContent.Under(p, "wpQuestionText", VISContent.Path(content, "WP Question Panel"));
+        Transform frame = VISContent.Path(content, "WP Search Panel", "WP Search Frame");
+        VISContent.Shape(frame.gameObject);
+        VISContent.Under(p, "wpSearchText", frame);
+        var grid = (GridLayoutGroup)VISContent.Get(p, "wpGrid");
+        grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+        grid.constraintCount = 4;
+        VISContent.Under(grid, VISContent.Path(content, "WP Grid Panel"));
+        GameObject answer = VISContent.GO(p, "anserBtnPrefab");
+        VISContent.Comp(answer, "HeadAppButton");
+        VISContent.ButtonTexts(answer);
+    }
+
+    static void WorkingMemory(object p)
+    {
+        if (p == null) return;
+        Transform t = ((Component)p).transform;
+        VISContent.Under(p, "wmHeadlineText", VISContent.Path(t, "headlinePanel"));
+        VISContent.Under(p, "wmNumberCounterText", VISContent.Path(t, "counterPanel"));
+        var grid = (GridLayoutGroup)VISContent.Get(p, "wmGrid");
+        VISContent.Under(grid, VISContent.Path(t, "gridPanel"));
+        for (int i = 1; i <= 9; i++)
+        {
+            var b = VISContent.New<Button>(grid.transform, i.ToString());
+            VISContent.Shape(b.gameObject);
+            VISContent.New<TextMeshProUGUI>(b.transform, "label").text = i.ToString();
+        }
+        ((Image)VISContent.Get(p, "step1Image")).sprite = Resources.Load<Sprite>("Sprites/VISC/WMStep1");
+        ((Image)VISContent.Get(p, "step2Image")).sprite = Resources.Load<Sprite>("Sprites/VISC/WMStep2");
+    }
+
+    static void TowerOfLondon(object p)
+    {
+        if (p == null) return;
+        Transform working = VISContent.T(p, "tlWorkingPanel");
+        VISContent.Under(p, "tlHeadlineText", VISContent.T(p, "tlHeadlinePanel"));
+        VISContent.Under(p, "tlExampleText", VISContent.T(p, "tlExampleTextPanel"));
+        VISContent.Under(p, "tlWorkingAreaText", working);
+        Transform feedback = VISContent.Path(working, "learnFeedbackPanel");
+        VISContent.Under(p, "tlLearnFeedbackText", VISContent.Path(feedback, "frame"));
+        GameObject understand = VISContent.GO(p, "understandButton");
+        VISContent.Under(understand, feedback);
+        VISContent.ButtonOn(understand).onClick.AddListener(VISContent.Call(p, "OnUnderstandButtonClicked"));
+        VISContent.New<TextMeshProUGUI>(understand.transform, "label").text = "Understood";
+
+        // the two tower boxes: three piles each, the left one played, the right one showing the goal
+        foreach (string side in new[] { "Left", "Right" })
+        {
+            string field = "tl" + side + "BoxPanelGLG";
+            GameObject old = VISContent.GO(p, field);
+            var box = new GameObject("tl" + side + "Box", typeof(RectTransform));
+            box.transform.SetParent(working, false);
+            var glg = box.AddComponent<GridLayoutGroup>();
+            for (int i = 0; i < 3; i++)     // VISCTowerOfLondonScript.PILE_COUNT
+                VISContent.New<Button>(box.transform, "Pile" + i).gameObject.AddComponent<Image>();
+            var towers = VISContent.Comp(box, "VISCEditTowers");
+            VISContent.Set(towers, "towerOfLondonScript", p);
+            VISContent.Set(p, field, glg);
+            if (old != null) DestroyImmediate(old);
+        }
+        var es = VISContent.Get(p, "eventSystem") as EventSystem;
+        if (es != null && EventSystem.current != null && es != EventSystem.current)
+        {
+            VISContent.Set(p, "eventSystem", EventSystem.current);
+            DestroyImmediate(es.gameObject);
+        }
+    }
+}
+
+// VISPSelectLevelScene: the level button grid and the level button prefab (number text, padlock).
+public class VISPSelectLevelSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = VISContent.Script("VISPSelectLevelSceneScript");
+        if (s == null) return;
+        VISContent.InstructionPanels(s.transform);
+        GameObject panel = VISContent.GO(s, "levelSelectButtonsPanel");
+        var glg = panel.GetComponent<GridLayoutGroup>() ?? panel.AddComponent<GridLayoutGroup>();
+        glg.constraint = GridLayoutGroup.Constraint.FixedRowCount;
+        glg.constraintCount = 2;
+
+        GameObject prefab = VISContent.GO(s, "levelSelectButtonPrefab");
+        var level = VISContent.New<TextMeshProUGUI>(prefab.transform, "LevelText");
+        VISContent.New<TextMeshProUGUI>(prefab.transform, "PadLock").text = ((char)0xf023).ToString();
+        var naming = prefab.AddComponent<VISNameAfterLabel>();
+        naming.prefix = "Level";
+        naming.label = level;
+    }
+}
+
+// VISPTrainingScene: the side bars, the task panels with their grids, the two boxes of the letter keyboard and the
+// prefabs of the group button, the keyboard key, the letter cell of the word to decode and the crossword key.
+public class VISPTrainingSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = VISContent.Script("VISPTrainingSceneScript");
+        if (s == null) return;
+        VISContent.InstructionPanels(s.transform);
+        VISContent.HeadAppButtons(s.transform);
+        VISContent.SideBars(s, "label");
+
+        Transform tasks = VISContent.Path(s.transform, "tasksArea");
+        Transform groups = VISContent.T(s, "groupButtonsPanel");
+        VISContent.Under(groups, VISContent.Path(tasks, "groupsFrame"));
+        Transform question = VISContent.T(s, "questionPanel");
+        VISContent.Under(question, groups);
+        VISContent.Under(s, "theGroupQuestionText", question);
+        VISContent.Under(s, "answersPanel", groups);
+        Transform noMatch = VISContent.T(s, "noMatchPanel");
+        VISContent.Under(noMatch, groups);
+        GameObject noMatchButton = VISContent.GO(s, "noMatchButton");
+        VISContent.Under(noMatchButton, noMatch);
+        VISContent.ButtonOn(noMatchButton).onClick.AddListener(VISContent.Call(s, "OnNoMatchButtonClicked"));
+        VISContent.New<TextMeshProUGUI>(noMatchButton.transform, "label").text = "no match";
+
+        Transform words = VISContent.T(s, "buildWordsPanel");
+        VISContent.Under(words, VISContent.Path(tasks, "wordsFrame"));
+        VISContent.Under(s, "groupnameText", words);
+        VISContent.Under(s, "inputPanel", words);
+        Transform keys = VISContent.Path(words, "keyboard");
+        var boxes = new RectTransform[2];
+        for (int i = 0; i < boxes.Length; i++) boxes[i] = (RectTransform)VISContent.Path(keys, "keyboardBox" + i);
+        VISContent.Set(s, "keyboardPanels", boxes);
+
+        Transform cross = VISContent.T(s, "crosswordPuzzlePanel");
+        VISContent.Under(cross, VISContent.Path(tasks, "crosswordFrame"));
+        VISContent.Under(s, "crosswordPanel", cross);
+        Transform keyArea = VISContent.Path(cross, "keyboardArea");
+        VISContent.Under(s, "keyboardPanel", keyArea);
+        keyArea.gameObject.AddComponent<LayoutElement>();
+        Transform fb = VISContent.Path(cross, "feedbackFrame");
+        VISContent.Shape(fb.gameObject);
+        VISContent.Under(s, "crosswordFeedbackText", fb);
+
+        // prefabs
+        GameObject group = VISContent.GO(s, "VISPGroupButtonPrefab");
+        VISContent.New<TextMeshProUGUI>(group.transform, "label");
+        group.AddComponent<Button>();
+        VISContent.Shape(group);
+
+        GameObject key = VISContent.GO(s, "VISPLetterPanelPrefab");
+        var keyScript = VISContent.Comp(key, "VISPLetterPanelScript");
+        VISContent.Set(keyScript, "letterButton", key.AddComponent<Button>());
+        VISContent.Set(keyScript, "letterText", VISContent.New<TextMeshProUGUI>(VISContent.Path(key.transform, "letterFrame"), "letter"));
+        VISContent.Set(keyScript, "letterCodeText", VISContent.New<TextMeshProUGUI>(VISContent.Path(key.transform, "codeFrame"), "code"));
+
+        GameObject cell = VISContent.GO(s, "VISPInputPanelPrefab");
+        var cellScript = VISContent.Comp(cell, "VISPInputPanelScript");
+        VISContent.Set(cellScript, "letterText", VISContent.New<TextMeshProUGUI>(cell.transform, "letter"));
+        VISContent.Set(cellScript, "letterCodeText", VISContent.New<TextMeshProUGUI>(cell.transform, "code"));
+        VISContent.Set(cellScript, "correctLetterText", VISContent.New<TextMeshProUGUI>(cell.transform, "correct"));
+        VISContent.Set(cellScript, "underlineImage", VISContent.New<Image>(cell.transform, "underline"));
+
+        GameObject crossKey = VISContent.GO(s, "VISPLetterButtonPrefab");
+        VISContent.Comp(crossKey, "HeadAppButton");
+        VISContent.ButtonTexts(crossKey);
+    }
+}
+
+// VISATrainingScene: the side bars (continue with its "Continue Button Text"), the map and pieces panels with their
+// grids, and the map piece prefab: a 3x3 grid of road parts ("White Rect") with rotate and one-way arrows, the circle
+// for sights and the start (green circle, rotate arrow, sight image).
+public class VISATrainingSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = VISContent.Script("VISATrainingSceneScript");
+        if (s == null) return;
+        // VISASelectLevelScene (no script in this source) would load the patient's VISA param, levels and points
+        // before the training starts: the training scene waits for that here
+        var ds = VISContent.Saver("VISADataSaver");
+        if (ds != null && VISContent.Get(ds, "current_VISA_Param") == null)
+        {
+            s.gameObject.SetActive(false);
+            StartCoroutine(LoadThenStart(ds, s.gameObject));
+        }
+        VISContent.InstructionPanels(s.transform);
+        VISContent.HeadAppButtons(s.transform);
+        VISContent.SideBars(s, "Continue Button Text");
+
+        Transform board = VISContent.Path(s.transform, "boardPanel");
+        GameObject map = VISContent.GO(s, "cityMapPanel"), pieces = VISContent.GO(s, "cityMapPiecesPanel");
+        VISContent.Under(map, board);
+        VISContent.Under(pieces, board);
+        map.GetComponent<GridLayoutGroup>().constraint = GridLayoutGroup.Constraint.FixedRowCount;
+        var piecesGrid = pieces.GetComponent<GridLayoutGroup>();
+        piecesGrid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+        piecesGrid.constraintCount = 1;
+
+        GameObject prefab = VISContent.GO(s, "cityMapPiecePrefab");
+        var piece = VISContent.Comp(prefab, "VISACityMapPieceScript");
+        GameObject grid = VISContent.GO(piece, "cityMapPieceGrid");
+        VISContent.Shape(grid);
+        for (int i = 0; i < 9; i++)
+        {
+            var part = VISContent.New<Image>(grid.transform, "White Rect");
+            if (i % 2 == 1)
+            {
+                VISContent.New<Image>(part.transform, "Rotate");
+                VISContent.New<Image>(part.transform, "Oneway");
+            }
+        }
+        GameObject circle = VISContent.GO(piece, "whiteCircle");
+        VISContent.Shape(circle);
+        VISContent.New<Shapes2D.Shape>(circle.transform, "GreenCircle");
+        VISContent.New<Image>(circle.transform, "Rotate Arrow");
+        VISContent.New<Image>(circle.transform, "Sight Image");
+    }
+
+    System.Collections.IEnumerator LoadThenStart(MonoBehaviour ds, GameObject training)
+    {
+        var init = ds.GetType().GetMethod("InitializeCurrentValues");
+        yield return ds.StartCoroutine((System.Collections.IEnumerator)init.Invoke(ds, new object[] { null }));
+        if (training != null) training.SetActive(true);
+    }
+}

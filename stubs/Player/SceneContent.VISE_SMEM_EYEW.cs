@@ -1,0 +1,229 @@
+// The Unity player's part: objects the VISE, SMEM and EYEW scene files hold that their scripts reach through arrays
+// (difficulty buttons, aphasia-mode toggles, sprites, car prefabs, answer buttons) and the listeners those objects carry.
+// Each class is a scene root listed before the scene's own script in the scene table, so its Awake runs first.
+// Game types are reached by name (reflection), so the Player builds even while a scene script is still out of the build.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using TMPro;
+
+static class SceneContent
+{
+    const BindingFlags F = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+
+    public static MonoBehaviour Script(string typeName)
+    {
+        return UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(m => m.GetType().Name == typeName);
+    }
+
+    public static object Get(object o, string field) { return o.GetType().GetField(field, F).GetValue(o); }
+    public static void Set(object o, string field, object value) { o.GetType().GetField(field, F).SetValue(o, value); }
+
+    public static UnityAction Call(MonoBehaviour s, string method)
+    {
+        var m = s.GetType().GetMethod(method, F, null, Type.EmptyTypes, null);
+        return () => { if (s != null) m.Invoke(s, null); };
+    }
+
+    public static UnityAction<T> Call<T>(MonoBehaviour s, string method)
+    {
+        var m = s.GetType().GetMethod(method, F, null, new[] { typeof(T) }, null);
+        return v => { if (s != null) m.Invoke(s, new object[] { v }); };
+    }
+
+    public static Transform Child(Transform parent, string name)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go.transform;
+    }
+
+    public static TextMeshProUGUI Text(Transform parent, string name, string text)
+    {
+        var t = Child(parent, name).gameObject.AddComponent<TextMeshProUGUI>();
+        t.text = text;
+        return t;
+    }
+
+    public static Button Button(Transform parent, string name, string label, UnityAction onClick)
+    {
+        var b = Child(parent, name).gameObject.AddComponent<Button>();
+        if (label != null) Text(b.transform, "Text", label);
+        if (onClick != null) b.onClick.AddListener(onClick);
+        return b;
+    }
+
+    public static Button[] DifficultyButtons(MonoBehaviour s, Transform parent, params string[] names)
+    {
+        var click = Call(s, "OnDifficultyButtonClicked");
+        return names.Select(n => n == "Resume"
+            ? ResumeButton(parent, click)
+            : Button(parent, n + " Button", n, click)).ToArray();
+    }
+
+    static Button ResumeButton(Transform parent, UnityAction click)
+    {
+        var b = Button(parent, "Resume Button", null, click);
+        Text(b.transform, "Resume Button Text", "Resume");
+        return b;
+    }
+
+    public static Sprite[] Sprites(params string[] names) { return names.Select(n => Resources.Load<Sprite>(n)).ToArray(); }
+
+    public static void Range(object slider, float min, float max)
+    {
+        var sl = (Slider)slider;
+        sl.wholeNumbers = true;
+        sl.minValue = min;
+        sl.maxValue = max;
+    }
+
+    // a prefab asset the scene references: active itself (so its clones are), under an inactive holder that keeps it off the screen
+    public static GameObject Prefab(Transform holder, string name, params Type[] components)
+    {
+        Transform assets = null;
+        foreach (Transform c in holder) if (c.name == "Prefabs") assets = c;   // (Find would add it on a synthesized root)
+        if (assets == null)
+        {
+            assets = Child(holder, "Prefabs");
+            assets.gameObject.SetActive(false);
+        }
+        var go = Child(assets, name).gameObject;
+        foreach (var t in components) go.AddComponent(t);
+        return go;
+    }
+}
+
+public class VISEStartupSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("VISEStartupSceneScript");
+        if (s == null) return;
+        var panel = (Transform)SceneContent.Get(s, "difficultyButtonsPanel");
+        SceneContent.Set(s, "difficultyButtons", SceneContent.DifficultyButtons(s, panel, "Basics", "Easy", "Medium", "Hard", "Crazy", "Resume"));
+        SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
+        SceneContent.Range(SceneContent.Get(s, "numStarsSlider"), 1, 6);
+        foreach (var f in new[] { "percentageImagesSlider", "percentageMathSlider", "percentageMoneySlider", "percentageRotationSlider" })
+        {
+            var sl = (Slider)SceneContent.Get(s, f);
+            SceneContent.Range(sl, 0, 100);
+            if (f != "percentageImagesSlider") sl.onValueChanged.AddListener(SceneContent.Call<float>(s, "OnPercentageSliderChanged"));
+        }
+    }
+}
+
+public class SMEMStartupSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("SMEMStartupSceneScript");
+        if (s == null) return;
+        var panel = SceneContent.Child(s.transform, "Difficulty Buttons");
+        var buttons = SceneContent.DifficultyButtons(s, panel, "Easy", "Medium", "Hard", "Crazy", "Resume");
+        SceneContent.Set(s, "difficultyButtons", buttons);
+        // the aphasia modes allow Easy and Medium only: Hard and Crazy fade
+        SceneContent.Set(s, "aphasieDontShow", new[] { buttons[2].gameObject.AddComponent<CanvasGroup>(), buttons[3].gameObject.AddComponent<CanvasGroup>() });
+        var modes = SceneContent.Child(s.transform, "Aphasia Mode Toggles");
+        var group = modes.gameObject.AddComponent<ToggleGroup>();
+        string[] names = { "ImageImage", "WordWord", "WordImage", "ImageWord", "Mixed" };
+        var toggles = names.Select(n =>
+        {
+            var t = SceneContent.Child(modes, "AMode " + n + " Toggle").gameObject.AddComponent<Toggle>();
+            SceneContent.Text(t.transform, "Label", n == "Mixed" ? "Mixed" : n.Replace("Image", "Image ").Replace("Word", "Word ").Trim().Replace(" ", " / "));
+            t.group = group;
+            return t;
+        }).ToArray();
+        toggles[0].onValueChanged.AddListener(SceneContent.Call<bool>(s, "OnAModeImageImageToggleClicked"));
+        foreach (var t in toggles) t.onValueChanged.AddListener(SceneContent.Call<bool>(s, "OnAModeToggleClicked"));
+        SceneContent.Set(s, "aphasiaModeToogle", toggles);
+        SceneContent.Set(s, "aphasiaModeSpritesFlipIt", SceneContent.Sprites(names.Select(n => "FlipIt " + n).ToArray()));
+        SceneContent.Set(s, "aphasiaModeSpritesPairIt", SceneContent.Sprites(names.Select(n => "PairIt " + n).ToArray()));
+        SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
+        SceneContent.Range(SceneContent.Get(s, "numStarsSlider"), 1, 6);
+        // the memorize time limit label sits in its own panel (CMEM hides that panel)
+        ((Component)SceneContent.Get(s, "timelimitLabel")).transform.SetParent(SceneContent.Child(s.transform, "Timelimit Panel"), false);
+    }
+}
+
+public class SMEMTrainingSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("SMEMTrainingSceneScript");
+        if (s == null) return;
+        SceneContent.Set(s, "currentDifficultyImages", SceneContent.Sprites("Card Back Easy", "Card Back Medium", "Card Back Hard", "Card Back Crazy"));
+        var diffPanel = SceneContent.Child(s.transform, "Set Image Difficulty Buttons");
+        SceneContent.Set(s, "setImgToDiffBtns", new[] { "E", "M", "H", "C" }.Select(n => SceneContent.Button(diffPanel, "Set Image " + n + " Button", n, null)).ToArray());
+        var star = (Image)SceneContent.Get(s, "starImagePrefab");
+        star.sprite = Resources.Load<Sprite>("Star");
+        SceneContent.Child(star.transform, "Star Animation").gameObject.AddComponent<Animator>();
+        ((Button)SceneContent.Get(s, "continueButton")).onClick.AddListener(SceneContent.Call(s, "OnGameContinueButtonClicked"));
+        ((Button)SceneContent.Get(s, "compareButton")).onClick.AddListener(SceneContent.Call(s, "OnCompareImageClicked"));
+        ((Button)SceneContent.Get(s, "magnifyedImageBtn")).onClick.AddListener(SceneContent.Call(s, "OnMagnifyedImageBtnClicked"));
+        ((Button)SceneContent.Get(s, "pauseButton")).onClick.AddListener(SceneContent.Call(s, "OnPauseButtonClick"));
+        var back = (Button)SceneContent.Get(s, "backButton");
+        back.onClick.AddListener(() =>
+        {
+            var fader = SceneContent.Script("SceneFader");
+            if (fader != null) fader.GetType().GetMethod("LoadSceneBefore").Invoke(fader, new object[] { back, true, false });
+        });
+    }
+}
+
+public class EYEWStartupSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("EYEWStartupSceneScript");
+        if (s == null) return;
+        var panel = (Transform)SceneContent.Get(s, "difficultyButtonsPanel");
+        SceneContent.Set(s, "difficultyButtons", SceneContent.DifficultyButtons(s, panel, "Easy", "Medium", "Hard", "Resume"));
+        SceneContent.Set(s, "soundButtonSprites", SceneContent.Sprites("Sound On", "Sound Off"));
+        SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 8);
+    }
+}
+
+public class EYEWEnvironmentAllContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("EnvironmentAll");
+        if (s == null) return;
+        // the scene's camera and its screen-sized canvas (the screenshots are taken of them)
+        SceneContent.Child(transform, "Main Camera").gameObject.AddComponent<Camera>();
+        foreach (var c in FindObjectsOfType<Canvas>())
+        {
+            var rt = c.GetComponent<RectTransform>();
+            if (rt != null && rt.rect.width <= 0) rt.sizeDelta = new Vector2(1920, 1080);
+        }
+        var carMover = (MonoBehaviour)SceneContent.Get(s, "carMover");
+        var prefabs = new[] { "Ambulance", "Firefighter", "Police", "Car" }.Select((n, i) =>
+        {
+            var car = SceneContent.Prefab(transform, n + " Prefab", typeof(Image));
+            car.GetComponent<Image>().sprite = Resources.Load<Sprite>("Sprites/EYEW/General/Cars/" + n);
+            if (i < 3) SceneContent.Child(car.transform, "Flashlights").gameObject.AddComponent<Animator>();
+            return car;
+        }).ToArray();
+        SceneContent.Set(carMover, "CarPrefabs", prefabs);
+        SceneContent.Set(s, "peopleSprites", SceneContent.Sprites("Person", "Two People", "Three People"));
+        SceneContent.Set(s, "windowManPos", new[] { new Vector3(-300, 200, 0), new Vector3(-100, 200, 0), new Vector3(100, 200, 0), new Vector3(300, 200, 0) });
+    }
+}
+
+public class EYEWQandASceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("QandAScene");
+        if (s == null) return;
+        var holder = ((GameObject)SceneContent.Get(s, "yesNoAnswerButtonsHolder")).transform;
+        SceneContent.Set(s, "yesNoButtons", new[] { "Yes", "No", "DontKnow" }.Select(n => SceneContent.Button(holder, n + " Button", n == "DontKnow" ? "Don't know" : n, null)).ToArray());
+        var cheat = ((Component)SceneContent.Get(s, "cheatPanelLayout")).transform;
+        SceneContent.Set(s, "screenShots", Enumerable.Range(0, 4).Select(i => SceneContent.Child(cheat, "Screenshot " + i).gameObject.AddComponent<RawImage>()).ToArray());
+        ((Button)SceneContent.Get(s, "continueButton")).onClick.AddListener(SceneContent.Call(s, "ContinueButtonClick"));
+    }
+}

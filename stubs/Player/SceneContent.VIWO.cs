@@ -13,6 +13,30 @@ public class VIWOStartupSceneContent : MonoBehaviour
         var s = SceneContent.Script("VIWOStartupSceneScript");
         if (s == null) return;
         SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
+        // the level button: number on top, check / continue / lock icon below
+        var holder = SceneContent.Child(transform, "Prefabs");
+        holder.gameObject.SetActive(false);
+        var button = SceneContent.Button(holder, "LevelSelectButton", null, null);
+        SceneContent.Text(SceneContent.Child(button.transform, "Top Panel"), "LevelNo Text", "");
+        SceneContent.Text(SceneContent.Child(button.transform, "Bottom Panel"), "LevelIcon Text", "");
+        button.gameObject.AddComponent<VIWOLevelButtonSpot>();
+        SceneContent.Set(s, "levelSelectButtonPrefab", button);
+    }
+}
+
+// The spot on the screen where a level button lies, named after the level number it shows ("Level 3"), so that one of
+// several buttons of the same name ("Locked") can be clicked; a click there reaches the button.
+public class VIWOLevelButtonSpot : MonoBehaviour
+{
+    Transform spot;
+
+    void LateUpdate()
+    {
+        var no = transform.Find("Top Panel/LevelNo Text");
+        var text = no != null ? no.GetComponent<TextMeshProUGUI>() : null;
+        if (text == null || string.IsNullOrEmpty(text.text)) return;
+        if (spot == null) spot = SceneContent.Child(transform, "spot");
+        spot.name = "Level " + text.text;
     }
 }
 

@@ -28,8 +28,9 @@ namespace TMPro
         bool m_AllowInput;
         int m_Caret, m_Anchor;
 
-        public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
+        // on a synthesized object the text and placeholder children are there, as the scene had them
+        public TMP_Text textComponent { get { if (m_TextComponent is null && PlayerHost.IsSynthesized(gameObject)) m_TextComponent = transform.Find("Text Area/Text").GetComponent<TextMeshProUGUI>(); return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
+        public Graphic placeholder { get { if (m_Placeholder is null && PlayerHost.IsSynthesized(gameObject)) m_Placeholder = transform.Find("Text Area/Placeholder").GetComponent<TextMeshProUGUI>(); return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public RectTransform textViewport { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
         public TMP_FontAsset fontAsset { get { return m_TextComponent != null ? m_TextComponent.font : null; } set { if (m_TextComponent != null) m_TextComponent.font = value; } }

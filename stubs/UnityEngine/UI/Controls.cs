@@ -144,8 +144,8 @@ namespace UnityEngine.UI
         bool m_AllowInput;
         int m_Caret, m_Anchor;
 
-        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
+        public Text textComponent { get { if (m_TextComponent is null && PlayerHost.IsSynthesized(gameObject)) m_TextComponent = transform.Find("Text").GetComponent<Text>(); return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
+        public Graphic placeholder { get { if (m_Placeholder is null && PlayerHost.IsSynthesized(gameObject)) m_Placeholder = transform.Find("Placeholder").GetComponent<Text>(); return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public EndEditEvent onEndEdit { get; set; } = new EndEditEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();

@@ -139,6 +139,45 @@ public class StimulusReadout : MonoBehaviour
     }
 }
 
+// what a puzzle piece's picture shows, as a text on the piece: the sprite's name and a short mark of its pixels
+// (downloaded pictures share sprite names; equal pictures get equal marks)
+public class PieceReadout : MonoBehaviour
+{
+    public static string Mark(Sprite sp)
+    {
+        if (sp == null) return "";
+        var f = typeof(Texture2D).GetField("m_Pixels", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        var px = sp.texture != null && f != null ? f.GetValue(sp.texture) as Color32[] : null;
+        if (px == null || px.Length == 0) return sp.name;
+        uint h = 2166136261;
+        foreach (var c in px) { h = (h ^ c.r) * 16777619; h = (h ^ c.g) * 16777619; h = (h ^ c.b) * 16777619; }
+        h ^= h >> 15; h *= 2246822519; h ^= h >> 13;
+        return sp.name + " #" + h.ToString("x8") + Depicts(sp);
+    }
+
+    // the word images of the image server depict their word: the script holds each picture's word (word modes)
+    static string Depicts(Sprite sp)
+    {
+        var s = SceneContent.Script("ATFOTrainingSceneScript");
+        if (s == null) return "";
+        var sprites = SceneContent.Get(s, "gamePuzzleSprites") as System.Collections.Generic.List<Sprite>;
+        var words = SceneContent.Get(s, "gamePuzzleTexts") as System.Collections.Generic.List<string>;
+        int i = sprites != null ? sprites.IndexOf(sp) : -1;
+        return i >= 0 && words != null && i < words.Count ? " of " + words[i] : "";
+    }
+
+    public Image image;
+    public TextMeshProUGUI text;
+    void LateUpdate()
+    {
+        if (image == null) { var pic = transform.Find("Puzzle Image"); if (pic != null) image = pic.GetComponent<Image>(); }
+        if (text == null) { var t = transform.Find("Picture"); if (t != null) text = t.GetComponent<TextMeshProUGUI>(); }
+        if (image == null || text == null) return;
+        // a word piece shows its word on the blank background picture
+        text.text = image.sprite != null && image.sprite.name != "whiteSprite" ? "picture " + Mark(image.sprite) : "";
+    }
+}
+
 public class TIMEStartupSceneContent : MonoBehaviour
 {
     void Awake()
@@ -317,6 +356,8 @@ public class ATFOTrainingSceneContent : MonoBehaviour
         var piece = SceneContent.Button(holder, "Puzzle Button", null, null);
         SceneContent.Child(piece.transform, "Puzzle Image").gameObject.AddComponent<Image>();
         SceneContent.Text(piece.transform, "Description Text", "");
+        SceneContent.Text(piece.transform, "Picture", "");
+        piece.gameObject.AddComponent<PieceReadout>();
         SceneContent.Set(s, "puzzleButtonPrefab", piece);
         TimeAlerAtfoContent.StarPrefab(s, true);
         SceneContent.Set(s, "grayStar", Resources.Load<Sprite>("Star"));
@@ -324,6 +365,18 @@ public class ATFOTrainingSceneContent : MonoBehaviour
         var diffPanel = SceneContent.Child(s.transform, "Set Image Difficulty Buttons");
         SceneContent.Set(s, "setImgToDiffBtns", Enumerable.Range(1, 8).Select(n => SceneContent.Button(diffPanel, "Set Image Difficulty " + n, n.ToString(), null)).ToArray());
         ((RectTransform)SceneContent.Get(s, "searchArea")).sizeDelta = new Vector2(1200, 800);
+        // the compare area: a framed panel holding the picture or word to match
+        var compareArea = (GameObject)SceneContent.Get(s, "compareAreaPanel");
+        ((RectTransform)compareArea.transform).sizeDelta = new Vector2(400, 400);
+        var frame = SceneContent.Child(compareArea.transform, "Compare Frame");
+        frame.gameObject.AddComponent<Shapes2D.Shape>();
+        frame.gameObject.AddComponent<CanvasGroup>();
+        ((RectTransform)frame).sizeDelta = new Vector2(380, 380);
+        foreach (var f in new[] { "compareImage", "compareText" }) ((Component)SceneContent.Get(s, f)).transform.SetParent(frame, false);
+        var compareReadout = frame.gameObject.AddComponent<PieceReadout>();
+        compareReadout.image = (Image)SceneContent.Get(s, "compareImage");
+        compareReadout.text = SceneContent.Text(frame, "Picture", "");
+        TimeAlerAtfoContent.Into(s, "unsplashImageLoader", "endPauseButton");
         TimeAlerAtfoContent.OnClick(s, "continueButton", "OnGameContinueButtonClicked", "Continue");
         TimeAlerAtfoContent.AutoContinue(s, "continueButton");
         TimeAlerAtfoContent.OnClick(s, "pauseButton", "OnPauseButtonClick", "Pause");

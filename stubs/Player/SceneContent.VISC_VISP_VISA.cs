@@ -108,6 +108,16 @@ static class VISContent
         New<TextMeshProUGUI>(Path(go.transform, "Text Frame"), "Button Text");
     }
 
+    // the rect fills the part (xMin..xMax, yMin..yMax) of its parent
+    public static void Stretch(Transform t, float xMin, float yMin, float xMax, float yMax)
+    {
+        var rt = (RectTransform)t;
+        rt.anchorMin = new Vector2(xMin, yMin);
+        rt.anchorMax = new Vector2(xMax, yMax);
+        rt.sizeDelta = Vector2.zero;
+        rt.anchoredPosition = Vector2.zero;
+    }
+
     // a module data saver singleton (ModuleDataSaver<T>.instance)
     public static MonoBehaviour Saver(string typeName)
     {
@@ -174,6 +184,34 @@ static class VISContent
             Under(cont, Path(bar, "continuePanel"));
             ButtonOn(cont).onClick.AddListener(Call(s, "OnContinueButtonClicked"));
             New<TextMeshProUGUI>(cont.transform, continueTextName).text = "Continue";
+        }
+    }
+}
+
+// a GridLayoutGroup's placing of its children (the engine stand-in does no layout): cells of cellSize from the top
+// left corner, row by row, as many per row as the constraint gives
+public class VISGridLayout : MonoBehaviour
+{
+    void LateUpdate()
+    {
+        var glg = GetComponent<GridLayoutGroup>();
+        var rt = transform as RectTransform;
+        if (glg == null || rt == null) return;
+        int n = 0;
+        foreach (Transform c in transform) if (c.gameObject.activeSelf) n++;
+        if (n == 0) return;
+        int cols = glg.constraint == GridLayoutGroup.Constraint.FixedColumnCount ? glg.constraintCount
+            : glg.constraint == GridLayoutGroup.Constraint.FixedRowCount ? (n + glg.constraintCount - 1) / glg.constraintCount
+            : Mathf.Max(1, Mathf.FloorToInt(rt.rect.width / Mathf.Max(1f, glg.cellSize.x + glg.spacing.x)));
+        int i = 0;
+        foreach (Transform c in transform)
+        {
+            if (!c.gameObject.activeSelf || !(c is RectTransform crt)) continue;
+            crt.anchorMin = crt.anchorMax = new Vector2(0, 1);
+            crt.pivot = new Vector2(0.5f, 0.5f);
+            crt.sizeDelta = glg.cellSize;
+            crt.anchoredPosition = new Vector2((i % cols) * (glg.cellSize.x + glg.spacing.x) + glg.cellSize.x / 2, -(i / cols) * (glg.cellSize.y + glg.spacing.y) - glg.cellSize.y / 2);
+            i++;
         }
     }
 }
@@ -506,10 +544,20 @@ public class VISATrainingSceneContent : MonoBehaviour
         VISContent.HeadAppButtons(s.transform);
         VISContent.SideBars(s, "Continue Button Text");
 
+        // the screen-space canvas: its rect is the screen; positions are screen pixels counted from the top left
+        // (y downwards, as the RectTransform extension's AsChildOfCanvas and the piece drop test count them)
+        var canvasRT = (RectTransform)s.transform;
+        canvasRT.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        canvasRT.localScale = new Vector3(1, -1, 1);
         Transform board = VISContent.Path(s.transform, "boardPanel");
+        VISContent.Stretch(board, 0, 0, 1, 1);
         GameObject map = VISContent.GO(s, "cityMapPanel"), pieces = VISContent.GO(s, "cityMapPiecesPanel");
         VISContent.Under(map, board);
         VISContent.Under(pieces, board);
+        VISContent.Stretch(map.transform, 0, 0, 0.8f, 1);
+        VISContent.Stretch(pieces.transform, 0.8f, 0, 1, 1);
+        map.AddComponent<VISGridLayout>();
+        pieces.AddComponent<VISGridLayout>();
         map.GetComponent<GridLayoutGroup>().constraint = GridLayoutGroup.Constraint.FixedRowCount;
         var piecesGrid = pieces.GetComponent<GridLayoutGroup>();
         piecesGrid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;

@@ -216,7 +216,9 @@ namespace TMPro
         OptionDataList m_Options = new OptionDataList();
         int m_Value;
         public RectTransform template { get; set; }
-        public TMP_Text captionText { get; set; }
+        TMP_Text m_CaptionText;
+        // on a synthesized object the caption child is there, as the scene had it
+        public TMP_Text captionText { get { if (m_CaptionText is null && PlayerHost.IsSynthesized(gameObject)) { m_CaptionText = transform.Find("Label").GetComponent<TextMeshProUGUI>(); RefreshShownValue(); } return m_CaptionText; } set { m_CaptionText = value; } }
         public Image captionImage { get; set; }
         public Graphic placeholder { get; set; }
         public TMP_Text itemText { get; set; }

@@ -309,7 +309,8 @@ namespace UnityEngine.UI
         OptionDataList m_Options = new OptionDataList();
         int m_Value;
         public RectTransform template { get; set; }
-        public Text captionText { get; set; }
+        Text m_CaptionText;
+        public Text captionText { get { if (m_CaptionText is null && PlayerHost.IsSynthesized(gameObject)) { m_CaptionText = transform.Find("Label").GetComponent<Text>(); RefreshShownValue(); } return m_CaptionText; } set { m_CaptionText = value; } }
         public Image captionImage { get; set; }
         public Text itemText { get; set; }
         public Image itemImage { get; set; }

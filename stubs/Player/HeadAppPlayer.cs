@@ -59,7 +59,7 @@ public class HeadAppPlayer
                 case "quit": quit = true; return "";
                 case "wait": PlayerHost.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return TakeOutput();
                 case "file": Crosstales.FB.FileBrowser.PlayerGivenPath = rest; return "";
-                case "scene": SceneManager.LoadScene(rest); break;
+                case "scene": OpenScene(rest); break;
                 case "key": PlayerHost.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
                 case "click":
                     {
@@ -145,6 +145,16 @@ public class HeadAppPlayer
         ExecuteEvents.ExecuteHierarchy(go, d, ExecuteEvents.pointerClickHandler);
     }
 
+    // scene NAME [MODULE]: a try or test begins behind the module menu's licence check, with the module the menu would set
+    static void OpenScene(string rest)
+    {
+        var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length > 1 && UserDataSaver.instance != null)
+            UserDataSaver.instance.currentTrainModule = (GlobalConst.HA_TrainModule)Enum.Parse(typeof(GlobalConst.HA_TrainModule), parts[1], true);
+        if (SceneFader.instance != null) SceneFader.instance.LoadScene(parts[0]);
+        else SceneManager.LoadScene(parts[0]);
+    }
+
     void Type(string rest)
     {
         string path = rest, text = "";
@@ -170,12 +180,14 @@ public class HeadAppPlayer
         int sp = rest.LastIndexOf(' ');
         if (sp < 0) throw new PlayerException("select PATH N");
         var go = Find(rest.Substring(0, sp));
-        int n = int.Parse(rest.Substring(sp + 1));
+        float n = float.Parse(rest.Substring(sp + 1), CultureInfo.InvariantCulture);
         var tmp = Get<TMP_Dropdown>(go);
         var dd = Get<Dropdown>(go);
-        if (tmp != null) tmp.value = n;
-        else if (dd != null) dd.value = n;
-        else throw new PlayerException(rest + " is no dropdown");
+        var slider = Get<Slider>(go);
+        if (tmp != null) tmp.value = (int)n;
+        else if (dd != null) dd.value = (int)n;
+        else if (slider != null) slider.value = n;
+        else throw new PlayerException(rest + " is no dropdown or slider");
     }
 
     void Drag(string rest)
@@ -244,7 +256,12 @@ public class HeadAppPlayer
             return;
         }
         if (toggle != null) { output.AppendLine(path + " [toggle " + (toggle.isOn ? "on" : "off") + off + "] " + Q(Label(go))); return; }
-        if (button != null) { output.AppendLine(path + " [button" + off + "] " + Q(Label(go))); ShowImage(go, path); return; }
+        if (button != null)
+        {
+            var pictures = go.GetComponentsInChildren<Image>().Where(i => i.enabled && i.sprite != null && !string.IsNullOrEmpty(i.sprite.name)).Select(i => " [image " + i.sprite.name + "]");
+            output.AppendLine(path + " [button" + off + "] " + Q(Label(go)) + string.Concat(pictures));
+            return;
+        }
         if (slider != null) output.AppendLine(path + " [slider" + off + "] " + slider.value.ToString(CultureInfo.InvariantCulture));
         foreach (var t in go.GetComponents<TMP_Text>()) if (t.enabled && !string.IsNullOrEmpty(t.text)) output.AppendLine(path + " " + Q(t.text));
         foreach (var t in go.GetComponents<Text>()) if (t.enabled && !string.IsNullOrEmpty(t.text)) output.AppendLine(path + " " + Q(t.text));

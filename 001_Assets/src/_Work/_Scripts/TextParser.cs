@@ -23,8 +23,8 @@ public class TextParser : MonoBehaviour
     public const string DO_NOT_SCREEN_END_MARKER = "]";
     public const string DO_NOT_SPEAK_START_MARKER = "«";
     public const string DO_NOT_SPEAK_END_MARKER = "»";
-    public const string SPEECH_PAUSE_START_MARKER = "{";
-    public const string SPEECH_PAUSE_END_MARKER = "}";
+    public const string SPEECH_PAUSE_START_MARKER = "‹";
+    public const string SPEECH_PAUSE_END_MARKER = "›";
     public const string BOLD_START_MARKER = "<b>";
     public const string BOLD_END_MARKER = "</b>";
     public const string SECOND_VERSION_START_MARKER = "~(";

@@ -132,6 +132,8 @@ namespace ObdaRo
                 yield break;
             var tile = new ImgTileOnline(img, img.label, url, 0);
             yield return tile.Download();
+            if (tile.GetSprite() != null)
+                tile.GetSprite().name = img.label; // the trainings tell pictures apart by their sprite's name
             img.tile = tile;
         }
 

@@ -88,14 +88,13 @@ public partial class HA_User
     }
     public enum SubscriptionManager { None, ZOHO, AppleAppStore, GooglePlay }
 
-    // The user the app currently works for (the choosen patient, else the logged in user).
+    // The choosen patient (a patient who logs in is his own choosen user; a therapist has none until he picks one).
     public static HA_User GetChoosen
     {
         get
         {
             var uds = UserDataSaver.instance;
-            if (uds == null) return null;
-            return uds.choosenUser ?? uds.loggedinUser;
+            return uds == null ? null : uds.choosenUser;
         }
     }
 

@@ -20,10 +20,8 @@ public partial class MEMODataSaver
     // (re)loads the albums and the black list of the chosen patient from the server
     public void InitImageContainerList(Action doneCallback)
     {
-        UnityEngine.Debug.Log("M2TEMP InitImageContainerList " + UserDataSaver.instance.choosenUser.userKind + " " + UserDataSaver.instance.choosenUser.userID.Val);
         StartCoroutine(ObdaRo.Images_MEMO.GetMEMOImageContainersOfPatient(UserDataSaver.instance.choosenUser, (list, blackList) =>
         {
-            UnityEngine.Debug.Log("M2TEMP got " + list.Count);
             imageContainerList = new MEMOImageContainerList { MEMOImageContainers = list };
             ImageContainerBlackist = blackList;
             if (doneCallback != null)

@@ -1,0 +1,116 @@
+using System;
+using Xunit;
+
+// LoginScene: the start of the program, registering a therapist, logging in and out.
+public class LoginTests
+{
+    // points the program at the server stand-in and picks the Pro version, as a new user does
+    internal static void ChooseServerAndVersion(Session s)
+    {
+        s.Do("click OnChangeServerButtonClicked");
+        s.Do("type serverAddressInputField 127.0.0.1");
+        s.Do("click OnChangeServerOKButtonClicked");
+        s.Do("click OnProVersionClicked");
+        s.Do("click YesImSureClicked");
+    }
+
+    internal static string NewEmail() { return "thera" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org"; }
+
+    // registers a therapist; the program goes on to the patient list
+    internal static void Register(Session s, string email, string password = "secret12")
+    {
+        ChooseServerAndVersion(s);
+        s.Do("click OnRegisterButtonClicked");
+        s.Do("type emailInputField " + email);
+        s.Do("type passwordInputField " + password);
+        s.Do("type passwordRepeatInputField " + password);
+        s.Do("type therapistFirstnameInputField Anna");
+        s.Do("type therapistNameInputField Berg");
+        s.Do("type facilityInputField Praxis Berg");
+        s.Do("click acceptToogle");
+        s.Do("click OnContinueButtonClicked");
+    }
+
+    internal static void LogIn(Session s, string email, string password, bool rememberMe = false)
+    {
+        s.Do("type emailInputField " + email);
+        s.Do("type passwordInputField " + password);
+        if (rememberMe) s.Do("click rememberMeCheckbox");
+        s.Do("click OnLoginButtonClickedUI");
+    }
+
+    // a registered therapist, logged in, on the patient list
+    internal static Session LoggedInTherapist(out string email)
+    {
+        email = NewEmail();
+        var s = new Session();
+        Register(s, email);
+        Assert.StartsWith("scene PatientListScene", s.Show());
+        return s;
+    }
+
+    [Fact]
+    public void StartShowsTheLoginScreenAndAnEmptyEmailIsRefused()
+    {
+        using (var s = new Session())
+        {
+            ChooseServerAndVersion(s);
+            string screen = s.Show();
+            Assert.StartsWith("scene LoginScene", screen);
+            Assert.Contains("emailInputField [input]", screen);
+            Assert.Contains("passwordInputField [input]", screen);
+            Assert.Contains("rememberMeCheckbox [toggle", screen);
+            Assert.Contains("OnLoginButtonClickedUI [button]", screen);
+            Assert.Contains("API-Server: 127.0.0.1", screen);
+
+            s.Do("type emailInputField someone@example.org");
+            Assert.Contains("emailInputField [input] \"someone@example.org\"", s.Show());
+
+            s.Do("type emailInputField");
+            s.Do("click OnLoginButtonClickedUI");
+            Assert.Contains("EmptyEmailField", s.Show());
+        }
+    }
+
+    [Fact]
+    public void RegisteringATherapistLogsIn()
+    {
+        using (var s = LoggedInTherapist(out string email))
+            Assert.Equal(email, UserDataSaver.instance.loggedinUser.userEmail);
+    }
+
+    [Fact]
+    public void LoginWithPasswordAndRememberMeLogsInAgainAtTheNextStart()
+    {
+        string email;
+        using (LoggedInTherapist(out email)) { }
+        using (var s = new Session())
+        {
+            ChooseServerAndVersion(s);
+            LogIn(s, email, "secret12", rememberMe: true);
+            Assert.StartsWith("scene PatientListScene", s.Show());
+            using (var again = new Session(s.DataDir))
+                Assert.StartsWith("scene PatientListScene", again.Show());
+        }
+    }
+
+    [Fact]
+    public void WrongPasswordAndUnknownEmailShowTheirMessages()
+    {
+        string email;
+        using (LoggedInTherapist(out email)) { }
+        using (var s = new Session())
+        {
+            ChooseServerAndVersion(s);
+            LogIn(s, email, "wrongpw1");
+            string screen = s.Show();
+            Assert.StartsWith("scene LoginScene", screen);
+            Assert.Contains("WrongPassword", screen);
+
+            LogIn(s, NewEmail(), "secret12");
+            screen = s.Show();
+            Assert.StartsWith("scene LoginScene", screen);
+            Assert.Contains("UnknownEmail", screen);
+        }
+    }
+}

@@ -234,7 +234,8 @@ public class HeadAppPlayer
 
     static string Q(string s) { return "\"" + (s ?? "").Replace("\n", "\\n") + "\""; }
 
-    void ShowTree(GameObject go)
+    // inside a button only the nested controls are listed: its texts and pictures are on the button's line
+    void ShowTree(GameObject go, bool insideButton = false)
     {
         if (!go.activeInHierarchy) return;
         string path = PathOf(go);
@@ -260,6 +261,12 @@ public class HeadAppPlayer
         {
             var pictures = go.GetComponentsInChildren<Image>().Where(i => i.enabled && i.sprite != null && !string.IsNullOrEmpty(i.sprite.name)).Select(i => " [image " + i.sprite.name + "]");
             output.AppendLine(path + " [button" + off + "] " + Q(Label(go)) + string.Concat(pictures));
+            foreach (Transform c in go.transform) ShowTree(c.gameObject, true);
+            return;
+        }
+        if (insideButton)
+        {
+            foreach (Transform c in go.transform) ShowTree(c.gameObject, true);
             return;
         }
         if (slider != null) output.AppendLine(path + " [slider" + off + "] " + slider.value.ToString(CultureInfo.InvariantCulture));

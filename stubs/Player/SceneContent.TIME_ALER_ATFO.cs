@@ -96,7 +96,7 @@ public class NameClonesByPlace : MonoBehaviour
         for (int i = 0; i < transform.childCount; i++)
         {
             var c = transform.GetChild(i);
-            if (c.name.EndsWith("(Clone)")) c.name = prefix + (i + 1);
+            if (c.name.EndsWith("(Clone)") || c.name.StartsWith(prefix)) c.name = prefix + (i + 1);
         }
     }
 }

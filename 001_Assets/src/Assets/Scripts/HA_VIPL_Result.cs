@@ -8,7 +8,6 @@ public class HA_VIPL_Result : TrainingResultBase<HA_VIPL_Param, int>
     readonly VIPL_FinishedLevel FinishedLevel;
     int trialNo;
     int numDates;
-    int numErrors;
     int numWrongTimeErrors;
     int numWrongDurationErrors;
     int numWrongConnectionErrors;
@@ -25,10 +24,14 @@ public class HA_VIPL_Result : TrainingResultBase<HA_VIPL_Param, int>
 
     public int TrialNo { get { return trialNo; } set { Set(ref trialNo, value); } }
     public int NumDates { get { return numDates; } set { Set(ref numDates, value); } }
-    public int NumErrors { get { return numErrors; } set { Set(ref numErrors, value); } }
+    // every wrong time, duration and connection counts as an error of the trial
+    public int NumErrors { get { return numWrongTimeErrors + numWrongDurationErrors + numWrongConnectionErrors; } }
     public int NumWrongTimeErrors { get { return numWrongTimeErrors; } set { Set(ref numWrongTimeErrors, value); } }
     public int NumWrongDurationErrors { get { return numWrongDurationErrors; } set { Set(ref numWrongDurationErrors, value); } }
     public int NumWrongConnectionErrors { get { return numWrongConnectionErrors; } set { Set(ref numWrongConnectionErrors, value); } }
+
+    // the levels finished by this result, taken after the level change it caused
+    public void SetFinishedLevelValues(VIPL_FinishedLevel other) { FinishedLevel.SetAllValues(other); }
 
     public override int GetLevel() { return CurrentLevel; }
     public override float GetCorrectPercent() { return NumDates > 0 ? Math.Max(0f, 100f - 100f * NumErrors / NumDates) : (NumErrors == 0 ? 100f : 0f); }

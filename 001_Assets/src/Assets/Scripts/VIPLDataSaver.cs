@@ -88,7 +88,7 @@ public partial class VIPLDataSaver : ModuleDataSaver<VIPLDataSaver>
             else
                 kind = HA_LevelChangeKind.lckMinReached;
         }
-        
+        result.SetFinishedLevelValues(finishedLevel);
         GamePoints += result.GamePoints;
         if (kind != HA_LevelChangeKind.lckStay)
             lastTimeOfLevelChange = DateTime.Now;

@@ -30,6 +30,9 @@ public class HA_VIME_Result : TrainingResultBase<HA_VIME_Param, int>
     public int NumSecondChoices { get { return numSecondChoices; } set { Set(ref numSecondChoices, value); } }
     public int NumErrorsSecondChoice { get { return numErrorsSecondChoice; } set { Set(ref numErrorsSecondChoice, value); } }
 
+    // the levels opened by this result, taken after the level change it caused
+    public void SetLevelAvailableValues(VIME_LevelAvailable other) { LevelAvailable.SetAllValues(other); }
+
     public override int GetLevel() { return CurrentLevel; }
     public override float GetCorrectPercent() { return NumCardsOnDeck > 0 ? Math.Max(0f, 100f - 100f * (NumErrorsPlaceholder + NumErrorsCategoryMatch + NumErrorsSecondChoice) / NumCardsOnDeck) : 0f; }
 

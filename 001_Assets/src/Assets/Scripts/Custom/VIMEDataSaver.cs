@@ -92,7 +92,7 @@ public partial class VIMEDataSaver : ModuleDataSaver<VIMEDataSaver>
             else
                 kind = HA_LevelChangeKind.lckMinReached;
         }
-        
+        result.SetLevelAvailableValues(levelAvailable);
         GamePoints += result.GamePoints;
         if (kind != HA_LevelChangeKind.lckStay)
             lastTimeOfLevelChange = DateTime.Now;

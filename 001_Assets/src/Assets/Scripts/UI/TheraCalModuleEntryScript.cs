@@ -4,8 +4,9 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
 
-// A module in the therapy plan's module list: dragged onto a day (TheraCalDayEntryScript.OnDrop reads
-// the dragged object's name as "<module>;<variant>").
+// A module in the therapy plan's module list: dragged onto a day. TheraCalDayEntryScript.OnDrop reads the dragged
+// object's name as "<module>;<duration>" and makes the plan entry with that training duration (minutes; negative = no
+// limit), so the name carries the duration the plan's duration slider sets when the drag begins.
 public class TheraCalModuleEntryScript : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     public Image moduleImage;
@@ -20,16 +21,23 @@ public class TheraCalModuleEntryScript : MonoBehaviour, IBeginDragHandler, IDrag
     {
         module = aModule;
         getDuration = aGetDuration;
-        gameObject.name = module.ToString() + ";0";
+        UpdateName();
         if (moduleImage != null) moduleImage.sprite = GlobalConst.GetModuleSprite(module);
         if (moduleText != null) moduleText.text = module.ToString();
         if (recommendedMarker != null) recommendedMarker.SetActive(isRecommended);
+    }
+
+    void UpdateName()
+    {
+        gameObject.name = module.ToString() + ";" + (getDuration != null ? getDuration() : 0);
     }
 
     public void OnBeginDrag(PointerEventData eventData)
     {
         if (!enableDrag)
             eventData.pointerDrag = null;
+        else
+            UpdateName();
     }
 
     public void OnDrag(PointerEventData eventData)

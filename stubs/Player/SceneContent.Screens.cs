@@ -1,0 +1,303 @@
+// The Unity player's part: what the therapist/patient screens' scene files hold beyond their scripts: list-item prefabs,
+// the panels that parent some texts, toggle groups, slider ranges, the answer buttons and their inspector listeners.
+// Each class is a scene root listed before the scene's own script in the scene table, so its Awake runs first.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+public class PatientListSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("PatientListSceneScript");
+        if (s == null) return;
+        // a patient's line: name text, licence count text, licence image; named after the patient once filled
+        var item = SceneContent.Prefab(transform, "PatientListItem").AddComponent<Button>();
+        item.gameObject.AddComponent<Image>();
+        item.gameObject.AddComponent(Type.GetType("PatienListButtonScript, Assembly-CSharp"));
+        item.gameObject.AddComponent<PatientListItemSpot>();
+        SceneContent.Text(item.transform, "Name Text", "");
+        SceneContent.Text(item.transform, "License Text", "");
+        SceneContent.Child(item.transform, "License Image").gameObject.AddComponent<Image>();
+        SceneContent.Set(s, "patientListboxElementPrefab", item);
+        ((Transform)SceneContent.Get(s, "patientListButtonHolder")).gameObject.AddComponent<GridLayoutGroup>();
+        // the IADL button's caption, the panels' own buttons
+        var iadl = (GameObject)SceneContent.Get(s, "iADLButton");
+        var iadlText = (TextMeshProUGUI)SceneContent.Get(s, "iADLButtonText");
+        iadlText.transform.SetParent(iadl.transform, false);
+        iadl.AddComponent<Button>().onClick.AddListener(SceneContent.Call(s, "OnIADLButtonClicked"));
+        ((TMP_InputField)SceneContent.Get(s, "emailInputField")).transform.SetParent(((GameObject)SceneContent.Get(s, "addPatPanel")).transform, false);
+        ((TMP_InputField)SceneContent.Get(s, "patIDInputField")).transform.SetParent(((GameObject)SceneContent.Get(s, "addPatPanel")).transform, false);
+        ((TMP_InputField)SceneContent.Get(s, "shareEmailInputField")).transform.SetParent(((GameObject)SceneContent.Get(s, "sharePatPanel")).transform, false);
+        ((Component)SceneContent.Get(s, "sharePatLocalButton")).transform.SetParent(((GameObject)SceneContent.Get(s, "sharePatPanel")).transform, false);
+        ((Component)SceneContent.Get(s, "sharePatLocalButton")).gameObject.AddComponent<Button>().onClick.AddListener(SceneContent.Call(s, "OnSharePatLocalButtonClicked"));
+        ((Component)SceneContent.Get(s, "deletePatExplanationText")).transform.SetParent(((GameObject)SceneContent.Get(s, "deletePatPanel")).transform, false);
+        ((Component)SceneContent.Get(s, "sharePatExplanationText")).transform.SetParent(((GameObject)SceneContent.Get(s, "sharePatPanel")).transform, false);
+        ((Component)SceneContent.Get(s, "licenseWarningText")).transform.SetParent(((GameObject)SceneContent.Get(s, "licenseWarningPanel")).transform, false);
+        var group = new GameObject("Sort Toggles", typeof(RectTransform)).AddComponent<ToggleGroup>();
+        group.transform.SetParent(s.transform, false);
+        foreach (var f in new[] { "toggleLastSession", "toggleName", "toggleYOB" })
+        {
+            var t = (Toggle)SceneContent.Get(s, f);
+            t.transform.SetParent(group.transform, false);
+            t.group = group;
+        }
+    }
+}
+
+// The spot on the screen where a patient's line lies, named after the patient ("Patient Max"), so that the line can be
+// clicked by name; a click there reaches the line's button.
+public class PatientListItemSpot : MonoBehaviour
+{
+    Transform spot;
+
+    void LateUpdate()
+    {
+        var p = GetComponent("PatienListButtonScript");
+        var user = p == null ? null : (HA_User)p.GetType().GetField("patient").GetValue(p);
+        if (user == null) return;
+        if (spot == null) spot = SceneContent.Child(transform, "spot");
+        spot.name = "Patient " + user.userCode;
+    }
+}
+
+public class PatientEditSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("PatientEditSceneScript");
+        if (s == null) return;
+        // the debug-only device info lies on its own panel
+        var info = SceneContent.Child(s.transform, "Device Info Panel");
+        ((Component)SceneContent.Get(s, "deviceUniqueIdentifierText")).transform.SetParent(info, false);
+        ((Component)SceneContent.Get(s, "runtimePlatformText")).transform.SetParent(info, false);
+        // the moving background behind the neglect speed slider
+        var bg = (GameObject)SceneContent.Get(s, "scrollingBackground");
+        bg.AddComponent<MeshRenderer>();
+        bg.AddComponent(Type.GetType("BGLooper, Assembly-CSharp"));
+        SceneContent.Range(SceneContent.Get(s, "oKSSpeedSlider"), 0, 4);
+        ((Slider)SceneContent.Get(s, "oKSSpeedSlider")).wholeNumbers = false;
+        // gender toggles are one group; the neglect toggles switch each other off in the script
+        var gender = SceneContent.Child(s.transform, "Gender Toggles").gameObject.AddComponent<ToggleGroup>();
+        foreach (var f in new[] { "toggleMale", "toggleFemale", "toggleOther" })
+        {
+            var t = (Toggle)SceneContent.Get(s, f);
+            t.transform.SetParent(gender.transform, false);
+            t.group = gender;
+        }
+        foreach (var f in new[] { "toggleOKSNone", "toggleOKSLeft", "toggleOKSRight" })
+            ((Toggle)SceneContent.Get(s, f)).onValueChanged.AddListener(SceneContent.Call<bool>(s, f == "toggleOKSNone" ? "OnNeglectNoneToggleClicked" : f == "toggleOKSLeft" ? "OnNeglectLeftToggleClicked" : "OnNeglectRightToggleClicked"));
+        ((Slider)SceneContent.Get(s, "oKSSpeedSlider")).onValueChanged.AddListener(SceneContent.Call<float>(s, "OnOKSSliderValueChange"));
+        // the three view switch buttons (therapy, address, setup)
+        var views = SceneContent.Child(s.transform, "Switch View Buttons");
+        SceneContent.Set(s, "switchViewButtons", new[] { "Therapy", "Address", "Setup" }
+            .Select(n => SceneContent.Button(views, n + " View Button", n, SceneContent.Call(s, "OnSwitchViewButtonClicked"))).ToArray());
+        // the invite panel holds its e-mail field
+        ((Component)SceneContent.Get(s, "inviteTherapistEmailInputField")).transform.SetParent(((GameObject)SceneContent.Get(s, "inviteTherapistPanel")).transform, false);
+        ((GameObject)SceneContent.Get(s, "inviteTherapistPanel")).SetActive(false);
+        ((GameObject)SceneContent.Get(s, "modulesButton")).AddComponent<Button>().onClick.AddListener(SceneContent.Call(s, "OnModuleButtonClicked"));
+        // the module access lists are on the module choice panel
+        var mc = ((GameObject)SceneContent.Get(s, "centerPanelModuleChoice")).transform;
+        ((Transform)SceneContent.Get(s, "accessibleModulesList")).SetParent(mc, false);
+        ((Transform)SceneContent.Get(s, "inaccessibleModulesList")).SetParent(mc, false);
+        SceneContent.Button(mc, "Close Button", "OK", () => mc.gameObject.SetActive(false));
+        // a module's panel on those lists
+        var p = SceneContent.Prefab(transform, "PatientEditModulePanel");
+        var script = p.AddComponent(Type.GetType("PatientEditModulePanelScript, Assembly-CSharp"));
+        SceneContent.Set(script, "leftArrowImage", SceneContent.Child(p.transform, "Left Arrow").gameObject);
+        SceneContent.Set(script, "rightArrowImage", SceneContent.Child(p.transform, "Right Arrow").gameObject);
+        SceneContent.Set(script, "moduleIconImage", SceneContent.Child(p.transform, "Icon").gameObject.AddComponent<Image>());
+        var button = SceneContent.Button(p.transform, "Module Button", null, null);
+        SceneContent.Set(script, "modulePanelButton", button);
+        SceneContent.Set(script, "moduleNameText", SceneContent.Text(button.transform, "Name", ""));
+        SceneContent.Set(s, "patientEditModulePanelPrefab", p);
+        // the GDPR question
+        var gdpr = ((GameObject)SceneContent.Get(s, "centerPanelGDPR")).transform;
+        SceneContent.Button(gdpr, "GDPR Yes Button", "Yes", SceneContent.Call(s, "OnGDPRYesButtonClicked"));
+        SceneContent.Button(gdpr, "GDPR No Button", "No", SceneContent.Call(s, "OnGDPRNoButtonClicked"));
+    }
+}
+
+public class IADLSceneContent : MonoBehaviour
+{
+    // the eight Lawton questions and the number of answers each offers
+    static readonly int[] AnswerCounts = { 4, 4, 4, 5, 3, 5, 3, 3 };
+
+    void Awake()
+    {
+        var s = SceneContent.Script("IADLSceneScript");
+        if (s == null) return;
+        var click = SceneContent.Call(s, "OnAnswerButtonClicked");
+        for (int q = 0; q < 8; q++)
+        {
+            var panel = SceneContent.Child(s.transform, "Question " + (q + 1));
+            var buttons = Enumerable.Range(1, AnswerCounts[q]).Select(a => SceneContent.Button(panel, "Answer " + a, "Q" + (q + 1) + " answer " + a, click)).ToArray();
+            SceneContent.Set(s, "Answers" + (q + 1), buttons);
+        }
+        ((GameObject)SceneContent.Get(s, "finishedButton")).AddComponent<Button>().onClick.AddListener(SceneContent.Call(s, "OnFinishedButtonClicked"));
+        ((GameObject)SceneContent.Get(s, "footerText")).AddComponent<TextMeshProUGUI>().text = "Please answer all eight questions.";
+        ((GameObject)SceneContent.Get(s, "messagePanel")).AddComponent<TMPMessagePanel>();
+    }
+}
+
+public class ModuleChoiceSceneContent : MonoBehaviour
+{
+    static T F<T>(object s, string f) where T : class { return SceneContent.Get(s, f) as T; }
+    static Transform T(object s, string f) { var o = SceneContent.Get(s, f); return o is GameObject g ? g.transform : ((Component)o).transform; }
+    static void Under(Transform parent, object s, params string[] fields) { foreach (var f in fields) T(s, f).SetParent(parent, false); }
+
+    void Awake()
+    {
+        var s = SceneContent.Script("ModuleChoiceSceneScript");
+        if (s == null) return;
+        var root = s.transform;
+        // the screen's panels, as the scene nests them
+        var complete = SceneContent.Child(root, "Complete Screen Panel");
+        Under(complete, s, "moduleChoicePanel", "newModuleChoicePanel", "therapyPlanPanel", "planButtonsPanel", "bottomPanel");
+        var mc = T(s, "moduleChoicePanel");
+        Under(mc, s, "largeButtonsPanel", "smallButtonsPanel", "switchViewPanel");
+        Under(T(s, "largeButtonsPanel"), s, "largeButtonsTabsPanel", "innerLargeButtonsPanel");
+        var scroll = SceneContent.Child(T(s, "smallButtonsPanel"), "Scroll Panel");
+        Under(scroll, s, "moduleButtonsScrollrect", "moduleButtonsScrollbar");
+        Under(T(s, "moduleButtonsScrollrect"), s, "gridWithScrollableButtons");
+        F<ScrollRect>(s, "moduleButtonsScrollrect").content = (RectTransform)T(s, "gridWithScrollableButtons");
+        Under(T(s, "newModuleChoicePanel"), s, "newModuleButtonsGrid", "newModuleButtonsScrollbar");
+        Under(T(s, "topScreenFilterPanel"), s, "filterMenu", "filterResultText");
+        Under(T(s, "planButtonsPanel"), s, "planBtnParentPanel", "planMsgText", "pauseProgressBar");
+        Under(T(s, "voicePanel"), s, "voicePanelText", "topVoicePanel", "middleVoicePanel", "volumePanel");
+        Under(T(s, "middleVoicePanel"), s, "voicesDropdown", "volumeSlider", "rateSlider");
+        foreach (var f in new[] { "classicViewToggle", "updateButton", "buyLicenseButton", "screeningResultsButton" })
+            T(s, f).SetParent(SceneContent.Child(root, f + " Panel"), false);
+        foreach (var f in new[] { "resultsButton", "screeningResultsButton", "highscoreButton", "patientDataButton", "buyLicenseButton", "therapyPlanButton", "doScreeningBtn", "evnoRioIcon", "backButton", "helpButton" })
+            if (((GameObject)SceneContent.Get(s, f)).GetComponent<Button>() == null) ((GameObject)SceneContent.Get(s, f)).AddComponent<Button>();
+        Button("resultsButton", s, "OnResultButtonClicked"); Button("screeningResultsButton", s, "OnScreeningResultsButtonClicked");
+        Button("highscoreButton", s, "OnHighscoreButtonClicked"); Button("patientDataButton", s, "OnPatientDataButtonClicked");
+        Button("buyLicenseButton", s, "OnBuyLicenseButtonClicked"); Button("therapyPlanButton", s, "OnTherapyPlanButtonClicked");
+        Button("doScreeningBtn", s, "OnStartScreeningButtonClicked"); Button("backButton", s, "OnBackButtonClicked");
+        Under(T(s, "patientDataButton"), s, "patientDataButtonText", "patientDataIconText");
+        // the therapy plan panel: setup, calendar, module list, right-click menu
+        var plan = T(s, "therapyPlanPanel");
+        Under(plan, s, "therapyPlanPanelSetup", "therapyPlanPanelModules", "calClickMenu", "monthText", "currentMonthText", "minusOneMonthButton", "plusOneMonthButton", "copyCLPButton", "pasteCLPButton");
+        var cal = SceneContent.Child(plan, "Calendar");
+        cal.gameObject.AddComponent<ScrollRect>().content = (RectTransform)T(s, "therapyPlanCalendarContent");
+        Under(cal, s, "therapyPlanCalendarContent", "therapyPlanCalendarScrollbarVertical");
+        Under(T(s, "therapyPlanPanelModules"), s, "therapyPlanModulesContent", "EvnoRioGroupToggle", "NEUROvitalisGroupToggle", "limitDurationToggle", "limitDurationLabel", "durationSlider");
+        Under(T(s, "therapyPlanPanelSetup"), s, "enablePlanToggle", "repeatPlanToogle", "planKindToggleGroup");
+        SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
+        var kindGroup = F<ToggleGroup>(s, "planKindToggleGroup");
+        var kinds = new[] { "Date Plan", "Day Plan", "Parkinson Study Plan" }.Select(n =>
+        {
+            var t = SceneContent.Child(kindGroup.transform, n + " Toggle").gameObject.AddComponent<Toggle>();
+            t.group = kindGroup;
+            t.onValueChanged.AddListener(SceneContent.Call<bool>(s, "OnPlanKindToggleChanged"));
+            return t;
+        }).ToArray();
+        SceneContent.Set(s, "planKindToggle", kinds);
+        foreach (var f in new[] { "copyCLPButton", "pasteCLPButton" }) ((GameObject)SceneContent.Get(s, f)).AddComponent<Button>();
+        Button("copyCLPButton", s, "OnCopyCLPButtonClicked"); Button("pasteCLPButton", s, "OnPasteCLPButtonClicked");
+        F<HeadAppButton>(s, "minusOneMonthButton").onClick.AddListener(SceneContent.Call(s, "OnMonthBackwardClicked"));
+        F<HeadAppButton>(s, "plusOneMonthButton").onClick.AddListener(SceneContent.Call(s, "OnMonthForwardClicked"));
+        var menu = F<MonoBehaviour>(s, "calClickMenu");
+        SceneContent.Set(menu, "therapyPlanCalendarContent", T(s, "therapyPlanCalendarContent"));
+        SceneContent.Set(menu, "therapyPlanPanelSetup", (GameObject)SceneContent.Get(s, "therapyPlanPanelSetup"));
+        SceneContent.Set(menu, "therapyPlanPanelModules", (GameObject)SceneContent.Get(s, "therapyPlanPanelModules"));
+        SceneContent.Set(menu, "coroutineStarter", s);
+        foreach (var f in new[] { "copyFromDayButton", "copyToDayButton", "copyFromWeekButton", "copyToWeekButton", "removeButton" })
+            ((GameObject)SceneContent.Get(menu, f)).AddComponent<Button>().onClick.AddListener(SceneContent.Call(menu, "On" + char.ToUpper(f[0]) + f.Substring(1) + "Clicked"));
+        SceneWiring.Wire(menu);
+        SceneWiring.Wire(F<MonoBehaviour>(s, "filterMenu"));
+        // prefabs: group tab, module button, calendar day, plan module entry
+        SceneContent.Set(s, "groupTabPanelPrefab", ModuleButton(transform, "GroupTabPanel"));
+        SceneContent.Set(s, "moduleButtonPanelPrefab", ModuleButton(transform, "ModuleButtonPanel"));
+        SceneContent.Set(s, "theraCalDayEntryPrefab", DayEntry(transform));
+        var entry = SceneContent.Prefab(transform, "TheraCalModuleEntry");
+        var es = entry.AddComponent<TheraCalModuleEntryScript>();
+        es.moduleImage = SceneContent.Child(entry.transform, "Module Image").gameObject.AddComponent<Image>();
+        es.moduleText = SceneContent.Text(entry.transform, "Module Text", "");
+        es.recommendedMarker = SceneContent.Child(entry.transform, "Recommended").gameObject;
+        SceneContent.Set(s, "theraCalModuleEntryPrefab", entry);
+    }
+
+    static void Button(string field, MonoBehaviour s, string method)
+    {
+        ((GameObject)SceneContent.Get(s, field)).GetComponent<Button>().onClick.AddListener(SceneContent.Call(s, method));
+    }
+
+    // a module (or group tab) button panel: the button with its logo, pack image and texts; licence and why panels
+    public static GameObject ModuleButton(Transform holder, string name)
+    {
+        var p = SceneContent.Prefab(holder, name);
+        p.AddComponent<LayoutElement>();
+        var m = p.AddComponent<ModuleButtonScript>();
+        m.theButton = SceneContent.Button(p.transform, "Button", null, null);
+        m.theButton.gameObject.AddComponent<Image>();
+        m.buttonText = SceneContent.Text(m.theButton.transform, "Button Text", "");
+        m.logoImage = SceneContent.Child(m.theButton.transform, "Logo Image").gameObject.AddComponent<Image>();
+        m.packImage = SceneContent.Child(p.transform, "Pack Image").gameObject.AddComponent<Image>();
+        m.noLicenseText = SceneContent.Text(m.theButton.transform, "No License Text", "");
+        m.licenseInfoButton = SceneContent.Child(p.transform, "License Info Button").gameObject;
+        m.licenseInfoText = SceneContent.Text(m.licenseInfoButton.transform, "License Info Text", "");
+        m.hoverPanel = SceneContent.Child(p.transform, "Hover Panel").gameObject;
+        m.hoverText = SceneContent.Text(m.hoverPanel.transform, "Hover Text", "");
+        m.whyButtonPanel = SceneContent.Child(p.transform, "Why Button Panel").gameObject;
+        var why = SceneContent.Button(m.whyButtonPanel.transform, "Why Button", null, m.OnWhyButtonClicked);
+        m.whyButtonText = SceneContent.Text(why.transform, "Why Button Text", "");
+        m.whyInfoText = SceneContent.Text(SceneContent.Child(p.transform, "Why Info Panel"), "Why Info Text", "");
+        SceneContent.Set(m, "groupTabTextPanel", SceneContent.Child(p.transform, "Group Tab Text Panel").gameObject);
+        SceneContent.Set(m, "groupTabImage", SceneContent.Child(p.transform, "Group Tab Image").gameObject);
+        SceneContent.Set(m, "groupTabIconImagePanel", SceneContent.Child(p.transform, "Group Tab Icon Image Panel").gameObject);
+        SceneContent.Set(m, "checkmarkIcon", SceneContent.Child(p.transform, "Checkmark Icon").gameObject);
+        return p;
+    }
+
+    // a calendar day: its label and five slots (frame, module image, duration and activity bars)
+    static GameObject DayEntry(Transform holder)
+    {
+        var d = SceneContent.Prefab(holder, "TheraCalDayEntry");
+        var script = d.AddComponent<TheraCalDayEntryScript>();
+        d.AddComponent<TheraCalDayEntryEvents>();
+        SceneContent.Set(script, "dayLabel", SceneContent.Text(d.transform, "Day Label", ""));
+        var frames = Enumerable.Range(0, 5).Select(i =>
+        {
+            var f = SceneContent.Child(d.transform, "Frame " + i).gameObject;
+            f.AddComponent<Shapes2D.Shape>();
+            f.AddComponent<Image>();
+            var img = SceneContent.Child(f.transform, "Module Image");
+            img.gameObject.AddComponent<Image>();
+            SceneContent.Child(img, "Duration Bar");
+            SceneContent.Child(img, "Activity Bar");
+            return f;
+        }).ToArray();
+        SceneContent.Set(script, "frames", frames);
+        return d;
+    }
+}
+
+// The day's event trigger in the scene: drop, click and scroll reach the day's script; the day is named after its date
+// ("Day 2026-12-11", or "Plan Day 3" on a day plan) so that a module can be dragged onto it by name.
+public class TheraCalDayEntryEvents : MonoBehaviour, UnityEngine.EventSystems.IDropHandler, UnityEngine.EventSystems.IPointerClickHandler
+{
+    public void OnDrop(UnityEngine.EventSystems.PointerEventData d) { GetComponent<TheraCalDayEntryScript>().OnDrop(d); }
+
+    public void OnPointerClick(UnityEngine.EventSystems.PointerEventData d)
+    {
+        if (d.pointerClick == null) d.pointerClick = d.pointerPress;
+        // the click lands on a slot's frame (named by its index) or one of its children
+        var t = d.pointerPress != null ? d.pointerPress.transform : null;
+        while (t != null && t.parent != transform) t = t.parent;
+        if (t == null || !t.name.StartsWith("Frame ") && t.GetComponent<Shapes2D.Shape>() == null) return;
+        d.pointerPress = d.pointerClick = t.gameObject;
+        GetComponent<TheraCalDayEntryScript>().OnPointerClick(d);
+    }
+
+    void LateUpdate()
+    {
+        var s = GetComponent<TheraCalDayEntryScript>();
+        var entry = (TherapyPlanData.TherapyPlanDayEntry)SceneContent.Get(s, "currentEntry");
+        if (entry == null) return;
+        bool isDate = (bool)SceneContent.Get(s, "isDateEntry");
+        name = isDate ? "Day " + entry.TheDay.ToString("yyyy-MM-dd") : "Plan Day " + (Convert.ToInt32((entry.TheDay - TherapyPlanData.fixPlanStartDate).TotalDays) + 1);
+    }
+}

@@ -71,6 +71,12 @@ public class MEMOStartupSceneContent : MonoBehaviour
         SceneContent.Text(album.transform, "Collection Text", "");
         SceneContent.Button(row, "CB Up Button", "Up", null);
         SceneContent.Button(row, "CB Down Button", "Down", null);
+        // the row's script, with its therapist-only "show to patient" toggle
+        var script = Type.GetType("MEMOCollectionButtonScript, Assembly-CSharp");
+        if (script == null) return;
+        var rowScript = row.gameObject.AddComponent(script);
+        SceneContent.Set(rowScript, "showToPatientToggleLabel", SceneContent.Text(row, "Show To Patient Label", ""));
+        SceneContent.Set(rowScript, "showToPatientToggle", MEMOSceneContent.Add<Toggle>(row, "Show To Patient Toggle"));
     }
 }
 

@@ -186,6 +186,9 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         Under(T(s, "therapyPlanPanelModules"), s, "therapyPlanModulesContent", "EvnoRioGroupToggle", "NEUROvitalisGroupToggle", "limitDurationToggle", "limitDurationLabel", "durationSlider");
         Under(T(s, "therapyPlanPanelSetup"), s, "enablePlanToggle", "repeatPlanToogle", "planKindToggleGroup");
         SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
+        // as saved in the scene: durations limited, 20 minutes per module
+        F<Toggle>(s, "limitDurationToggle").SetIsOnWithoutNotify(true);
+        F<Slider>(s, "durationSlider").SetValueWithoutNotify(4);
         var kindGroup = F<ToggleGroup>(s, "planKindToggleGroup");
         var kinds = new[] { "Date Plan", "Day Plan", "Parkinson Study Plan" }.Select(n =>
         {
@@ -299,5 +302,139 @@ public class TheraCalDayEntryEvents : MonoBehaviour, UnityEngine.EventSystems.ID
         if (entry == null) return;
         bool isDate = (bool)SceneContent.Get(s, "isDateEntry");
         name = isDate ? "Day " + entry.TheDay.ToString("yyyy-MM-dd") : "Plan Day " + (Convert.ToInt32((entry.TheDay - TherapyPlanData.fixPlanStartDate).TotalDays) + 1);
+    }
+}
+
+public class ShowResultsSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("ShowResultsSceneScript");
+        if (s == null) return;
+        var root = s.transform;
+        // the result kind buttons (their tags name them in the script)
+        var bar = SceneContent.Child(root, "Result Buttons");
+        string[] names = { "Points", "Correct", "Duration", "SendEmail", "ToLeft", "ToRight", "Calendar" };
+        SceneContent.Set(s, "resultButtons", names.Select(n =>
+        {
+            var b = SceneContent.Button(bar, n + " Button", n, null);
+            b.gameObject.tag = "Btn" + n;
+            return b;
+        }).ToArray());
+        foreach (var f in new[] { "highscoreButton", "screeningResultsButton" })
+        {
+            var go = (GameObject)SceneContent.Get(s, f);
+            go.transform.SetParent(SceneContent.Child(root, f + " Panel"), false);
+            go.AddComponent<Button>().onClick.AddListener(SceneContent.Call(s, f == "highscoreButton" ? "OnHighscoreButtonClicked" : "OnScreeningResultsButtonClicked"));
+        }
+        // the module choice panel with its scrolling module buttons
+        var mc = ((GameObject)SceneContent.Get(s, "moduleChoicePanel")).transform;
+        var scroll = SceneContent.Child(mc, "Scroll Panel");
+        ((Component)SceneContent.Get(s, "gridWithScrollableButtons")).transform.SetParent(scroll, false);
+        ((GameObject)SceneContent.Get(s, "moduleButtonsPanel")).transform.SetParent(mc, false);
+        SceneContent.Set(s, "moduleButtonPanelPrefab", ModuleChoiceSceneContent.ModuleButton(transform, "ModuleButtonPanel"));
+        // the calendar on its panel
+        var cal = (MonoBehaviour)SceneContent.Get(s, "calendar");
+        cal.transform.SetParent(((GameObject)SceneContent.Get(s, "calendarPanel")).transform, false);
+        ((GameObject)SceneContent.Get(cal, "calendarMainPanel")).AddComponent<VerticalLayoutGroup>();
+        // the bar graph shows its bars' labels
+        var graph = (WMG_Axis_Graph)SceneContent.Get(s, "graph");
+        graph.gameObject.AddComponent<ResultGraphLabels>();
+        graph.Init();
+        foreach (var line in new[] { graph.xAxis.AxisLine, graph.yAxis.AxisLine }) if (line.GetComponent<Image>() == null) line.AddComponent<Image>();
+        SceneContent.Child(graph.xAxis.AxisLine.transform, "RightArrow").gameObject.AddComponent<Image>();
+        SceneContent.Child(graph.yAxis.AxisLine.transform, "TopArrow").gameObject.AddComponent<Image>();
+        graph.graphTitle.AddComponent<Text>();
+        if (graph.graphBackground.GetComponent<Image>() == null) graph.graphBackground.AddComponent<Image>();
+        var bounds = SceneContent.Child(SceneContent.Child(graph.transform, "Background"), "GraphAreaBounds");
+        SceneContent.Child(bounds, "AxisTitle-Y").gameObject.AddComponent<Text>();
+        SceneContent.Child(bounds, "AxisTitle-X").gameObject.AddComponent<Text>();
+        // as saved in the scene: the calendar opens on its button
+        ((GameObject)SceneContent.Get(s, "calendarPanel")).SetActive(false);
+    }
+}
+
+// What Graph Maker draws for each bar: the x-axis group label under it and the data label over it
+// ("Bar 3" holding "12/10: Points: 120"), one text per bar of each series.
+public class ResultGraphLabels : MonoBehaviour
+{
+    Transform holder;
+    TextMeshProUGUI title;
+
+    void LateUpdate()
+    {
+        var graph = GetComponent<WMG_Axis_Graph>();
+        if (graph == null) return;
+        if (holder == null)
+        {
+            title = SceneContent.Text(transform, "Axis Title", "");
+            holder = SceneContent.Child(transform, "Bar Labels");
+        }
+        var lines = new System.Collections.Generic.List<string>();
+        foreach (var go in graph.lineSeries)
+        {
+            if (go == null) continue;
+            var series = go.GetComponent<WMG_Series>();
+            for (int i = 0; i < series.pointValues.Count; i++)
+            {
+                var p = series.pointValues[i];
+                string group = i < graph.groups.Count ? graph.groups[i] : (i + 1).ToString();
+                string val = series.seriesDataLabeler != null ? series.seriesDataLabeler(series, p.y, i) : p.y.ToString();
+                if (lines.Count <= i) lines.Add(group + ": " + val); else lines[i] += " | " + val;
+            }
+        }
+        for (int i = 0; i < Math.Max(lines.Count, holder.childCount); i++)
+        {
+            var t = i < holder.childCount ? holder.GetChild(i).GetComponent<TextMeshProUGUI>() : SceneContent.Text(holder, "Bar " + (i + 1), "");
+            t.gameObject.SetActive(i < lines.Count);
+            if (i < lines.Count) t.text = lines[i];
+        }
+        title.text = graph.yAxis != null ? graph.yAxis.AxisTitleString : "";
+    }
+}
+
+public class HighScoreSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("HighScoreSceneScript");
+        if (s == null) return;
+        SceneContent.Set(s, "moduleButtonPanelPrefab", ModuleChoiceSceneContent.ModuleButton(transform, "ModuleButtonPanel"));
+        // a line of the list: place, name, points
+        var line = SceneContent.Prefab(transform, "HighScoreLine");
+        line.AddComponent<Image>();
+        line.AddComponent<LayoutElement>();
+        var script = line.AddComponent<HighscoreLineScript>();
+        SceneContent.Set(script, "placeText", SceneContent.Text(line.transform, "Place Text", ""));
+        SceneContent.Set(script, "nameText", SceneContent.Text(line.transform, "Name Text", ""));
+        SceneContent.Set(script, "pointsText", SceneContent.Text(line.transform, "Points Text", ""));
+        SceneContent.Set(s, "highScoreLinePrefab", line);
+        // the module buttons lie in the centre list, whose scrollbar goes when they fit
+        var center = (RectTransform)SceneContent.Get(s, "screenCenterButtonlistPanel");
+        ((RectTransform)SceneContent.Get(s, "moduleButtonsPanel")).SetParent(center, false);
+        ((GameObject)SceneContent.Get(s, "buttonlistScrollbar")).transform.SetParent(center, false);
+    }
+}
+
+public class ThemeChoiceSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("ThemeChoiceSceneScript");
+        if (s == null) return;
+        // a theme's button: its picture, its name and the check mark (named "on"/"off" by the script)
+        var b = SceneContent.Prefab(transform, "ThemeButton").AddComponent<Button>();
+        b.gameObject.AddComponent<Image>();
+        SceneContent.Child(b.transform, "Theme Button Image").gameObject.AddComponent<Image>();
+        SceneContent.Text(b.transform, "Theme Button Text", "");
+        SceneContent.Child(b.transform, "Theme Button Check").gameObject.AddComponent<Image>();
+        SceneContent.Set(s, "themeButtonPrefab", b);
+        var sprites = SceneContent.Sprites("Theme Check On", "Theme Check Off");
+        SceneContent.Set(s, "onCheck", sprites[0]);
+        SceneContent.Set(s, "offCheck", sprites[1]);
+        var grid = ((GameObject)SceneContent.Get(s, "themeButtonsPanel")).AddComponent<GridLayoutGroup>();
+        grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+        grid.constraintCount = 5;
+        ((Component)SceneContent.Get(s, "beautifulPicturesText")).gameObject.SetActive(false);
     }
 }

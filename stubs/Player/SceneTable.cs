@@ -11,15 +11,15 @@ public static class SceneTable
 
     public static readonly string[] Lines =
     {
-        "LoginScene = " + ES + SINGLETONS + "LoginSceneScript",
+        "LoginScene = " + ES + SINGLETONS + "TranslationOverlayContent LoginSceneScript",
         "UserEditScene = " + ES + "UserEditSceneScript",
         "PatientListScene = " + ES + "PatientListSceneContent PatientListSceneScript",
         "PatientEditScene = " + ES + "PatientEditSceneContent PatientEditSceneScript",
         "IADLScene = " + ES + "IADLSceneContent IADLSceneScript",
         "ModuleChoiceScene = " + ES + "ModuleChoiceSceneContent ModuleChoiceSceneScript",
-        "ShowResultsScene = " + ES + "ShowResultsSceneScript",
-        "HighScoreScene = " + ES + "HighScoreSceneScript",
-        "ThemeChoiceScene = " + ES + "ThemeChoiceSceneScript",
+        "ShowResultsScene = " + ES + "ShowResultsSceneContent ShowResultsSceneScript",
+        "HighScoreScene = " + ES + "HighScoreSceneContent HighScoreSceneScript",
+        "ThemeChoiceScene = " + ES + "ThemeChoiceSceneContent ThemeChoiceSceneScript",
         "LERNStrategyScene = " + ES + "LearnStrategySceneScript",
         "APHAStartupScene = " + ES + "APHAStartupSceneContent APHAStartupSceneScript",
         "APHATrainingScene = " + ES + "APHATrainingSceneContent APHATrainingSceneScript",

@@ -125,8 +125,11 @@ public static partial class HeadAppServer
             var tp = r.Body["TherapyPlanCompletionInfos"] as JObject;
             var s = new SessionRec { Id = NewId(), Train = r.M.Groups[1].Value, PatientId = pid, ExtraPoints = r.I("AdditionalSessionGamePoints"), Seq = ++seq };
             if (tp != null && (int)Num(tp["OrderingInDay"]) >= 0) { s.TPDate = Str(tp["TherapyPlanDT"]); s.TPOrder = (int)Num(tp["OrderingInDay"]); }
-            string rid = NewId();
-            s.Results.Add(ResultWithIds(res, rid, s.Id));
+            // a result sent again with its own ResultID is an update of that result
+            string rid = Str(res["ResultID"]);
+            int old = s.Results.FindIndex(x => Str(x["ResultID"]) == rid && rid != "");
+            if (old >= 0) s.Results[old] = ResultWithIds(res, rid, s.Id);
+            else s.Results.Add(ResultWithIds(res, rid = NewId(), s.Id));
             sessions[s.Id] = s;
             return Ok(r, new JObject { ["SessionID"] = s.Id, ["ResultID"] = rid, ["BadParallelSession"] = Superseded(s) });
         }));
@@ -137,8 +140,11 @@ public static partial class HeadAppServer
             SessionRec s;
             if (!sessions.TryGetValue(Str(res["SessionID"]), out s)) return Err(404, "unknown SessionID");
             if (!MayAccessPatient(u, s.PatientId)) return Err(403, "not your patient");
-            string rid = NewId();
-            s.Results.Add(ResultWithIds(res, rid, s.Id));
+            // a result sent again with its own ResultID is an update of that result
+            string rid = Str(res["ResultID"]);
+            int old = s.Results.FindIndex(x => Str(x["ResultID"]) == rid && rid != "");
+            if (old >= 0) s.Results[old] = ResultWithIds(res, rid, s.Id);
+            else s.Results.Add(ResultWithIds(res, rid = NewId(), s.Id));
             s.ExtraPoints += r.I("AdditionalSessionGamePoints");
             return Ok(r, new JObject { ["ResultID"] = rid, ["BadParallelSession"] = Superseded(s) });
         }));

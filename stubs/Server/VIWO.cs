@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 
 public static partial class HeadAppServer
 {
-    const int VIWO_GAMES = 5, VIWO_MAX_LEVELS = 20;
+    const int VIWO_GAMES = 5;
 
     static void RegisterVIWO()
     {
@@ -16,7 +16,7 @@ public static partial class HeadAppServer
         }
     }
 
-    // GamePoints and Param of the asked game; PuzzleLevelStars: stars per [game][level], as the game's results left them
+    // GamePoints and Param of the asked game; PuzzleLevelStars: stars per [game][level], one table over all five games
     static Resp VIWOContinueData(Req r, UserRec u, string train)
     {
         string pid = r.S("PatientID");
@@ -29,38 +29,12 @@ public static partial class HeadAppServer
         if (!activeParams.TryGetValue(pid + "/" + train, out paramId) && ss.Count > 0) paramId = Str(ss.Last().Results.Last()["ParamID"]);
         ParamRec p;
         if (paramId != null && parms.TryGetValue(paramId, out p)) o["Param"] = p.Json.DeepClone();
-        var stars = new int[VIWO_GAMES, VIWO_MAX_LEVELS];
-        bool any = false;
+        // the client sends its whole table with each result ([game][level]); the latest of any VIWO game counts
+        JArray latest = null;
         foreach (var s in SessionsOf(pid, "").Where(x => x.Train.StartsWith("VIW")).OrderBy(x => x.Seq))
             foreach (var res in s.Results)
-            {
-                int d = (int)Num(res["CurrentDifficulty"]), l = (int)Num(res["CurrentLevel"]);
-                if (d < 0 || d >= VIWO_GAMES || l < 0 || l >= VIWO_MAX_LEVELS || res["PuzzleLevelStars"] == null) continue;
-                stars[d, l] = Math.Max(0, (int)Num(res["PuzzleLevelStars"]) + StarChange((int)Num(res["LevelChange"])));
-                any = true;
-            }
-        if (any)
-        {
-            var rows = new JArray();
-            for (int d = 0; d < VIWO_GAMES; d++)
-            {
-                var row = new JArray();
-                for (int l = 0; l < VIWO_MAX_LEVELS; l++) row.Add(stars[d, l]);
-                rows.Add(row);
-            }
-            o["PuzzleLevelStars"] = rows;
-        }
+                if (res["PuzzleLevelStars"] is JArray table) latest = table;
+        if (latest != null) o["PuzzleLevelStars"] = latest.DeepClone();
         return Ok(r, o);
-    }
-
-    // a result carries the stars before its answer; its level change (HA_LevelChangeKind) tells the star it won or lost
-    static int StarChange(int levelChange)
-    {
-        switch (levelChange)
-        {
-            case 1: case 3: case 4: case 6: case 8: return 1;   // star up, level up, game up, top reached
-            case 2: case 5: case 7: case 9: return -1;          // star down, level down, game down, bottom reached
-            default: return 0;
-        }
     }
 }

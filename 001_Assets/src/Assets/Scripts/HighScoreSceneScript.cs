@@ -219,7 +219,7 @@ public class HighScoreSceneScript : MonoBehaviour
         List<GlobalConst.HA_TrainModule> modulesToRead = new List<GlobalConst.HA_TrainModule>();
         foreach (GlobalConst.HA_TrainModule m in Enum.GetValues(typeof(GlobalConst.HA_TrainModule)))
         {
-            if (m != GlobalConst.HA_TrainModule.Unknown && UserDataSaver.instance.trainingResultsSummary[(int)m] != null && UserDataSaver.instance.trainingResultsSummary[(int)m].HighestGamePointsAchieved > 0)
+            if (m < GlobalConst.HA_TrainModule.Unknown && UserDataSaver.instance.trainingResultsSummary[(int)m] != null && UserDataSaver.instance.trainingResultsSummary[(int)m].HighestGamePointsAchieved > 0)
             {
                 modulesToRead.Add(m);
             }
@@ -230,7 +230,7 @@ public class HighScoreSceneScript : MonoBehaviour
         {
             foreach (GlobalConst.HA_TrainModule m in Enum.GetValues(typeof(GlobalConst.HA_TrainModule)))
             {
-                if (m != GlobalConst.HA_TrainModule.Unknown)
+                if (m < GlobalConst.HA_TrainModule.Unknown)
                 {
                     if (highscoreLists.ContainsKey(m))
                     {

@@ -329,7 +329,7 @@ public static partial class GlobalConst
         new List<HA_TrainModule>(),
     };
 
-    public static readonly string[] AVAILABLE_LANGUAGES = { "de-DE", "en-US", "fr-FR", "it-IT", "es-ES", "pl-PL", "nl-NL", "tr-TR", "ru-RU", "ar-SA", "ko-KR" };
+    public static readonly string[] AVAILABLE_LANGUAGES = { "en-US", "de-DE", "fr-FR", "it-IT", "es-ES", "pl-PL", "nl-NL", "tr-TR", "ru-RU", "ar-SA", "ko-KR" };
     public static readonly bool[] LANGUAGE_IS_RTL = { false, false, false, false, false, false, false, false, false, true, false };
     public static readonly List<string> APHA_TRANSLATED = new List<string> { "de-DE", "en-US", "pl-PL", "ko-KR" };
     public static readonly List<string> VISC_WORDFINDER_TRANSLATED = new List<string> { "de-DE", "en-US" };

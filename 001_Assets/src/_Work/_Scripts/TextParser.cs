@@ -35,6 +35,7 @@ public class TextParser : MonoBehaviour
     public Sprite headAppBgButtonsL;
     public TMP_FontAsset allTMPsFont;
     public Font allTextsFont;
+    public TranslationPanelScript translationPanelPrefab; // the translation overlay: F12 opens it over the current scene
 
     readonly Dictionary<string, TextPool> pools = new Dictionary<string, TextPool>();
     readonly HashSet<string> missingTexts = new HashSet<string>();
@@ -65,6 +66,12 @@ public class TextParser : MonoBehaviour
         if (headAppBgElements == null) headAppBgElements = Resources.Load<Sprite>("Sprites/Main/Elements/RoundRectMask");
         if (headAppBgButtonsH == null) headAppBgButtonsH = Resources.Load<Sprite>("Sprites/Main/Elements/RoundRectButtonH");
         if (headAppBgButtonsL == null) headAppBgButtonsL = Resources.Load<Sprite>("Sprites/Main/Elements/RoundRectButtonL");
+    }
+
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.F12) && translationPanelPrefab != null && FindObjectOfType<TranslationPanelScript>() == null)
+            Instantiate(translationPanelPrefab);
     }
 
     // ---------- locale ----------

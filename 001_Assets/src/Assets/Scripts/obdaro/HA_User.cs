@@ -277,14 +277,6 @@ public partial class HA_User
     public HA_LicenseState CheckLicenseState(HA_ModuleGroups group, HA_User patientUser)
     {
         DateTime now = DateTime.Now;
-        if (userKind == HA_UserKind.ukTherapist && PatientCounters != null && maxPatientCount <= UNLIMITED_PATIENT_COUNT
-            && PatientCounters.UsingLicense > maxPatientCount)
-        {
-            bool patientHasOwnLicense = patientUser != null && patientUser != this && patientUser.UserPaymentType == HA_PaymentType.ptPaid
-                && (group == HA_ModuleGroups.Unknown ? patientUser.SubscriptionEndDate() : patientUser.GetModuleGroupLicense(group).End) >= now;
-            if (!patientHasOwnLicense)
-                return morePatientsLicensePurchaseNeededUntil > now ? HA_LicenseState.lsNumPatsRunoutSoon : HA_LicenseState.lsNumPatsIsRunout;
-        }
         DateTime end = group == HA_ModuleGroups.Unknown ? SubscriptionEndDate() : GetModuleGroupLicense(group).End;
         if (patientUser != null && patientUser != this && patientUser.UserPaymentType == HA_PaymentType.ptPaid)
         {
@@ -295,6 +287,15 @@ public partial class HA_User
         {
             if (group == HA_ModuleGroups.Unknown || SubscriptionEndDate() < now) return HA_LicenseState.lsTotalIsRunout;
             return HA_LicenseState.lsGroupNotLicensed;
+        }
+        // the patient count is checked once the group is licensed: its grace days must not open an unlicensed group
+        if (userKind == HA_UserKind.ukTherapist && PatientCounters != null && maxPatientCount <= UNLIMITED_PATIENT_COUNT
+            && PatientCounters.UsingLicense > maxPatientCount)
+        {
+            bool patientHasOwnLicense = patientUser != null && patientUser != this && patientUser.UserPaymentType == HA_PaymentType.ptPaid
+                && (group == HA_ModuleGroups.Unknown ? patientUser.SubscriptionEndDate() : patientUser.GetModuleGroupLicense(group).End) >= now;
+            if (!patientHasOwnLicense)
+                return morePatientsLicensePurchaseNeededUntil > now ? HA_LicenseState.lsNumPatsRunoutSoon : HA_LicenseState.lsNumPatsIsRunout;
         }
         if (end.Year < 2100 && end < now.AddDays(LICENSE_RUNOUT_WARNING_DAYS)) return HA_LicenseState.lsTotalRunoutSoon;
         return HA_LicenseState.lsLicenseOK;

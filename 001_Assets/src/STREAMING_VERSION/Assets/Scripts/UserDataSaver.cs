@@ -34,7 +34,7 @@ public class UserDataSaver : MonoBehaviour
     public HA_User loggedinUser;
     public HA_User choosenUser;
 
-    public List<HA_User> currentPatList;
+    [NonSerialized] public List<HA_User> currentPatList; // not serialized in Unity (HA_User is no [Serializable]): null until read from the server
 
     public GlobalConst.HA_TrainModule currentTrainModule = HA_TrainModule.Unknown;
 

@@ -18,8 +18,8 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
   bool InSaveAll;
   HA_DataID sessionID = new HA_DataID();
   HA_Patient patient;
-  // results already sent: each result is saved once (the first one starts the session)
-  HashSet<ResultType> savedResults = new HashSet<ResultType>();
+  // IDs of the results already sent: the first one starts the session; a result changed after its save is sent again with its ID
+  Dictionary<ResultType, HA_DataID> savedResults = new Dictionary<ResultType, HA_DataID>();
 
   public IEnumerator SaveAlleUnsaved(int currentSessionsTotalGamePoints, TrainAPIApiNameHintType trainAPIApiNameHint)
   {
@@ -31,9 +31,8 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
     {
     foreach (var res in Results.ToArray())
     {
-      if (savedResults.Contains(res) || !res.NeedsSaving())
+      if (!res.NeedsSaving())
         continue;
-      savedResults.Add(res);
       if (sessionID.IsUnset()) 
       {
         yield return new WWWHelperType().SaveNewSession(res, currentSessionsTotalGamePoints, 
@@ -41,14 +40,19 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
           {
             sessionID = newSessionID;
             res.SetIDAfterSave(newResultID, sessionID);
+            savedResults[res] = newResultID;
           });
       }
       else
       {
+        HA_DataID resultID;
+        savedResults.TryGetValue(res, out resultID);
+        res.SetIDAfterSave(resultID ?? new HA_DataID(), sessionID); // the result names its session (and itself, when saved before)
         yield return new WWWHelperType().SaveResult(res, patient, trainAPIApiNameHint,
           (HA_DataID newResultID, bool BadParallelSessionDetected) =>
           {
             res.SetIDAfterSave(newResultID, sessionID);
+            savedResults[res] = newResultID;
           });
       }
     }
@@ -129,7 +133,8 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
   public void OnlyKeepResultsForThisPatient(HA_Patient patient)
   {
     Results.RemoveAll(res => !res.IsAssociatedWithPatient(patient));
-    savedResults.RemoveWhere(res => !Results.Contains(res));
+    foreach (var res in new List<ResultType>(savedResults.Keys))
+      if (!Results.Contains(res)) savedResults.Remove(res);
   }
 
   public void ForceTrainingSessionRestart()

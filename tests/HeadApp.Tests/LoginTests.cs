@@ -49,6 +49,21 @@ public class LoginTests
         return s;
     }
 
+    // a registered therapist who has just created a patient (the chosen patient), back on the patient list
+    internal static Session TherapistWithPatient(int yearOfBirth = 1950, bool openAllLevels = false)
+    {
+        var s = LoggedInTherapist(out _);
+        s.Do("click OnNewPatButtonClicked");
+        s.Do("type patientNameInputField Paul Patient");
+        s.Do("type yOBInputField " + yearOfBirth);
+        if (openAllLevels) s.Do("click canOpenAllLevelsToggle");
+        s.Do("click acceptGDPRToogle");
+        s.Do("click OnContinueButtonClicked");
+        s.Do("wait 2");
+        Assert.StartsWith("scene PatientListScene", s.Show());
+        return s;
+    }
+
     [Fact]
     public void StartShowsTheLoginScreenAndAnEmptyEmailIsRefused()
     {

@@ -438,3 +438,97 @@ public class ThemeChoiceSceneContent : MonoBehaviour
         ((Component)SceneContent.Get(s, "beautifulPicturesText")).gameObject.SetActive(false);
     }
 }
+
+public class LearnStrategySceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("LearnStrategySceneScript");
+        if (s == null) return;
+        var content = ((GameObject)SceneContent.Get(s, "contentPanel")).transform;
+        // the 33 pages: 0 title, 1 the choice of STEPS or SPECTACLES, 2-12 STEPS, 13-32 SPECTACLES
+        var pages = Enumerable.Range(0, 33).Select(i =>
+        {
+            var p = SceneContent.Child(content, "Page " + i);
+            string part = i < 2 ? "Learning strategies" : i <= 12 ? "STEPS" : "SPECTACLES";
+            SceneContent.Text(p, "Page Text", i == 1 ? "Choose a strategy" : part + ", page " + i);
+            return p.gameObject;
+        }).ToArray();
+        SceneContent.Set(s, "pages", pages);
+        var choose = SceneContent.Call(s, "OnModuleChoiceButtonClicked");
+        SceneContent.Button(pages[1].transform, "Steps Button", "STEPS", choose);
+        SceneContent.Button(pages[1].transform, "Spectacles Button", "SPECTACLES", choose);
+        // the tasks: ordering buttons (pages 9, 11, 23) and image rows to repeat (pages 29, 31)
+        var answer = SceneContent.Call(s, "OnPageAnswerButtonClicked");
+        foreach (var (field, page, n) in new[] { ("page09AnswerButtons", 9, 5), ("page11AnswerButtons", 11, 3), ("page23AnswerButtons", 23, 7) })
+            SceneContent.Set(s, field, Enumerable.Range(1, n).Select(a =>
+            {
+                var b = SceneContent.Button(pages[page].transform, "Answer " + a, "Answer " + a, answer);
+                SceneContent.Child(b.transform, "Page Button Mark").gameObject.AddComponent<Image>();
+                return b.gameObject;
+            }).ToArray());
+        foreach (var (field, page) in new[] { ("page29AnswerImages", 29), ("page31AnswerImages", 31) })
+        {
+            var row = SceneContent.Child(pages[page].transform, "Image Row");
+            var sprites = SceneContent.Sprites(Enumerable.Range(1, 5).Select(a => "tryout_images_" + page + "_" + a).ToArray());
+            SceneContent.Set(s, field, Enumerable.Range(0, 5).Select(a =>
+            {
+                var b = SceneContent.Button(pages[page].transform, "Image " + (a + 1), null, answer);
+                b.gameObject.AddComponent<Image>().sprite = sprites[a];
+                var bg = SceneContent.Child(b.transform, "BGImage").gameObject.AddComponent<Image>();
+                bg.sprite = sprites[a];
+                return b.gameObject;
+            }).ToArray());
+        }
+        // page turning, end and videos
+        foreach (var (f, m) in new[] { ("prevPageButton", "OnPrevPageClicked"), ("nextPageButton", "OnNextPageClicked") })
+        {
+            var go = (GameObject)SceneContent.Get(s, f);
+            go.AddComponent<Button>().onClick.AddListener(SceneContent.Call(s, m));
+            SceneContent.Text(go.transform, "Text", f == "prevPageButton" ? "Previous page" : "");
+        }
+        ((Button)SceneContent.Get(s, "endButton")).onClick.AddListener(SceneContent.Call(s, "OnEndButtonClicked"));
+        ((Button)SceneContent.Get(s, "videosButton")).onClick.AddListener(SceneContent.Call(s, "OnVideosBtnClicked"));
+        var progress = (GameObject)SceneContent.Get(s, "progressPanel");
+        progress.AddComponent<GridLayoutGroup>();
+        progress.AddComponent<Image>();
+        var magnified = (GameObject)SceneContent.Get(s, "magnifyedImageBtn");
+        magnified.AddComponent<CanvasGroup>();
+        magnified.SetActive(false);
+        SceneContent.Text(((GameObject)SceneContent.Get(s, "pageSpeechInfo")).transform, "Text", "Texts are read aloud where a voice is installed.");
+    }
+}
+
+public class UserEditSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("UserEditSceneScript");
+        if (s == null) return;
+        // the clinic logo panel: a print preview of the letter paper with the logo and the address; opened by the logo button
+        var panel = SceneContent.Child(s.transform, "Load Logo Panel");
+        var logo = panel.gameObject.AddComponent<LoadLogoScript>();
+        SceneContent.Set(logo, "canvas", s.gameObject);
+        SceneContent.Set(logo, "loadLogoPanel", panel.gameObject.AddComponent<CanvasGroup>());
+        SceneContent.Set(logo, "logoLeftSide", (RectTransform)SceneContent.Child(panel, "Logo Left Side"));
+        var paper = (RectTransform)SceneContent.Child(panel, "Logo Paper Image");
+        SceneContent.Set(logo, "logoPaperImage", paper);
+        var img = SceneContent.Child(paper, "Logo Image").gameObject.AddComponent<Image>();
+        img.sprite = Sprite.Create(new Texture2D(4, 2), new Rect(0, 0, 4, 2), Vector2.zero);
+        img.sprite.name = "no logo";
+        SceneContent.Set(logo, "logoImage", img);
+        SceneContent.Set(logo, "logoAddressField", SceneContent.Text(paper, "Logo Address Text", ""));
+        foreach (var (f, g) in new[] { ("logoSizeSlider", "logoSizeSlider"), ("facilityInputField", "facilityInputField"), ("therapistNameInputField", "therapistNameInputField"),
+            ("therapistStreetInputField", "therapistStreetInputField"), ("therapistZipInputField", "therapistZIPInputField"), ("therapistCityInputField", "therapistCityInputField"), ("logoImageIdText", "logoImageIdText") })
+            SceneContent.Set(logo, f, SceneContent.Get(s, g));
+        ((Component)SceneContent.Get(s, "logoSizeSlider")).transform.SetParent(panel, false);
+        ((Component)SceneContent.Get(s, "logoImageIdText")).transform.SetParent(panel, false);
+        SceneContent.Range(SceneContent.Get(s, "logoSizeSlider"), 10, 100);
+        var load = SceneContent.Button(panel, "Load Logo Button", "Load logo", logo.OnLoadLogoButtonClicked);
+        SceneContent.Set(logo, "loadLogoButton", load.gameObject);
+        SceneContent.Button(panel, "Logo Finished Button", "Done", logo.OnLogoFinishedButtonClicked);
+        ((Slider)SceneContent.Get(s, "logoSizeSlider")).onValueChanged.AddListener(logo.OnLogoSizeSliderChanged);
+        ((GameObject)SceneContent.Get(s, "logoButton")).AddComponent<Button>().onClick.AddListener(logo.OnLogoButtonClicked);
+        panel.gameObject.SetActive(false);
+    }
+}

@@ -12,7 +12,7 @@ public static class SceneTable
     public static readonly string[] Lines =
     {
         "LoginScene = " + ES + SINGLETONS + "TranslationOverlayContent LoginSceneScript",
-        "UserEditScene = " + ES + "UserEditSceneScript",
+        "UserEditScene = " + ES + "UserEditSceneContent UserEditSceneScript",
         "PatientListScene = " + ES + "PatientListSceneContent PatientListSceneScript",
         "PatientEditScene = " + ES + "PatientEditSceneContent PatientEditSceneScript",
         "IADLScene = " + ES + "IADLSceneContent IADLSceneScript",
@@ -20,7 +20,7 @@ public static class SceneTable
         "ShowResultsScene = " + ES + "ShowResultsSceneContent ShowResultsSceneScript",
         "HighScoreScene = " + ES + "HighScoreSceneContent HighScoreSceneScript",
         "ThemeChoiceScene = " + ES + "ThemeChoiceSceneContent ThemeChoiceSceneScript",
-        "LERNStrategyScene = " + ES + "LearnStrategySceneScript",
+        "LERNStrategyScene = " + ES + "LearnStrategySceneContent LearnStrategySceneScript",
         "APHAStartupScene = " + ES + "APHAStartupSceneContent APHAStartupSceneScript",
         "APHATrainingScene = " + ES + "APHATrainingSceneContent APHATrainingSceneScript",
         "MEMOStartupScene = " + ES + "MEMOStartupSceneContent MEMOStartupSceneScript",
@@ -61,6 +61,7 @@ public static class SceneTable
         "ALERTrainingScene = " + ES + "ALERTrainingSceneContent ALERTrainingSceneScript",
         "ATFOStartupScene = " + ES + "ATFOStartupSceneContent ATFOStartupSceneScript",
         "ATFOTrainingScene = " + ES + "ATFOTrainingSceneContent ATFOTrainingSceneScript",
+        "FrankLerntPythonScene = " + ES + "FrankLerntPythonScript", // the translation server's test scene (no menu opens it)
         // no script in this source: these load empty
         "SubscriptionsManagerScene =", "OpenVideosScene =", "ShowScreeningResultsScene =", "APHASelectLevelScene =",
         "ALERSelectLevelScene =", "ATFOSelectLevelScene =", "SMEMSelectLevelScene =", "VISESelectLevelScene =",

@@ -83,7 +83,7 @@ public class LoginTests
 
             s.Do("type emailInputField");
             s.Do("click OnLoginButtonClickedUI");
-            Assert.Contains("EmptyEmailField", s.Show());
+            Assert.Contains("Please enter your e-mail address.", s.Show());
         }
     }
 
@@ -120,12 +120,12 @@ public class LoginTests
             LogIn(s, email, "wrongpw1");
             string screen = s.Show();
             Assert.StartsWith("scene LoginScene", screen);
-            Assert.Contains("WrongPassword", screen);
+            Assert.Contains("The password is wrong.", screen);
 
             LogIn(s, NewEmail(), "secret12");
             screen = s.Show();
             Assert.StartsWith("scene LoginScene", screen);
-            Assert.Contains("UnknownEmail", screen);
+            Assert.Contains("This e-mail address is not known.", screen);
         }
     }
 }

@@ -184,7 +184,7 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         cal.gameObject.AddComponent<ScrollRect>().content = (RectTransform)T(s, "therapyPlanCalendarContent");
         Under(cal, s, "therapyPlanCalendarContent", "therapyPlanCalendarScrollbarVertical");
         Under(T(s, "therapyPlanPanelModules"), s, "therapyPlanModulesContent", "EvnoRioGroupToggle", "NEUROvitalisGroupToggle", "limitDurationToggle", "limitDurationLabel", "durationSlider");
-        Under(T(s, "therapyPlanPanelSetup"), s, "enablePlanToggle", "repeatPlanToogle", "planKindToggleGroup");
+        Under(plan, s, "enablePlanToggle", "repeatPlanToogle", "planKindToggleGroup");
         SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
         // as saved in the scene: durations limited, 20 minutes per module
         F<Toggle>(s, "limitDurationToggle").SetIsOnWithoutNotify(true);
@@ -209,6 +209,21 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         SceneContent.Set(menu, "coroutineStarter", s);
         foreach (var f in new[] { "copyFromDayButton", "copyToDayButton", "copyFromWeekButton", "copyToWeekButton", "removeButton" })
             ((GameObject)SceneContent.Get(menu, f)).AddComponent<Button>().onClick.AddListener(SceneContent.Call(menu, "On" + char.ToUpper(f[0]) + f.Substring(1) + "Clicked"));
+        // an entry's setup (duration, pause, level, screenings) lies on the plan's setup panel, which the menu opens
+        foreach (var f in new[] { "limitDurationToggle", "continueLevelToggle", "patChoiceLevelToggle", "theraChoiceLevelToggle", "limitDurationLabel", "pauseDurationLabel",
+            "levelChoiceLabel", "durationSlider", "pauseSlider", "levelChoiceSlider", "theraChoiceSetupPanelCG", "difficultyChoicePanelCG", "difficultyChoiceDropdown", "screeningSetupPanel", "trainingsSetupPanel", "setupHeadline" })
+            T(menu, f).SetParent(T(s, "therapyPlanPanelSetup"), false);
+        // the screenings to plan: one toggle (with its label, on its own line) per VISC screening
+        var screenings = (PlanScreeningSetupPanelScript)SceneContent.Get(menu, "screeningSetupPanel");
+        SceneContent.Set(screenings, "screeningToggles", Enumerable.Range(0, VISCConst.NUM_SCREENINGS).Select(i =>
+        {
+            var t = SceneContent.Child(SceneContent.Child(screenings.transform, "Screening " + i), "Screening Toggle " + i).gameObject.AddComponent<Toggle>();
+            SceneContent.Text(t.transform, "Label", "");
+            t.onValueChanged.AddListener(screenings.OnScreeningToggleChange);
+            return t;
+        }).ToArray());
+        SceneContent.Range(SceneContent.Get(menu, "durationSlider"), 1, 12);
+        SceneContent.Range(SceneContent.Get(menu, "pauseSlider"), 0, 12);
         SceneWiring.Wire(menu);
         SceneWiring.Wire(F<MonoBehaviour>(s, "filterMenu"));
         // prefabs: group tab, module button, calendar day, plan module entry

@@ -17,6 +17,8 @@ public class T1Scratch
                 else if (l == "!patientall") s = LoginTests.TherapistWithPatient(openAllLevels: true);
                 else if (l.StartsWith("!sleep")) System.Threading.Thread.Sleep(int.Parse(l.Substring(7)));
                 else if (l.StartsWith("#")) continue;
+                else if (l.StartsWith("!api ")) o.WriteLine("API " + l + "\n" + SessionsOnServer.Post(l.Substring(5)));
+                else if (l.StartsWith("!ov ")) o.WriteLine("OV " + l + "\n" + SessionsOnServer.Overview(l.Substring(4)));
                 else { o.WriteLine(">> " + l); o.WriteLine(s.Do(l)); }
             }
         }

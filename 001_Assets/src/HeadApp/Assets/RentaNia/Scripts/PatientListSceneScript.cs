@@ -514,6 +514,7 @@ public class PatientListSceneScript : MonoBehaviour {
 		EnableSceneBackWithESC();
 		StartCoroutine(ObdaRo.General.AssociateClientWithTherapist(this.emailInputField.text.ToLower(), this.patIDInputField.text.ToLower(), delegate (HA_DataID addedPatUSerID) {
 			this.localLastTreatedPatientUserID = addedPatUSerID;
+			UDS.currentPatList = null; // set to get new list
 			Start();
 		}, delegate () {
 			ShowMessagePanel(TP.GetValue("PatientNotFound"), true);

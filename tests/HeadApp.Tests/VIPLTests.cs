@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+// VIPL (day planning): level choice, dragging appointments into day slots, points and the saved session.
+public class VIPLTests
+{
+    static bool Fits(VIPLTaskPanelScript card, int slot)
+    {
+        string ox = card.theTask.taskTimes[0].timeOX;
+        for (int i = VIPLConst.START_OF_DAYTIME[slot]; i < VIPLConst.START_OF_DAYTIME[slot + 1]; i++) if (ox[i] == 'X') return true;
+        return false;
+    }
+
+    static IEnumerable<int[]> Permutations(int[] items)
+    {
+        if (items.Length == 0) { yield return items; yield break; }
+        foreach (var first in items)
+            foreach (var rest in Permutations(items.Where(x => x != first).ToArray()))
+                yield return new[] { first }.Concat(rest).ToArray();
+    }
+
+    // a locked level shakes and stays; level 1: one day planned with right and wrong appointments, points shown and saved
+    [Fact]
+    public void PlanningADayGivesPointsForRightAndTakesForWrongSlotsAndIsSaved()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene VIPLSelectLevelScene VIPL");
+            s.Do("click Level 3");
+            s.Do("wait 2");
+            Assert.DoesNotContain("instructionEndButton", s.Show());
+            Assert.StartsWith("scene VIPLSelectLevelScene", s.Last);
+            s.Do("click Level 1");
+            s.Do("click instructionEndButton");
+            s.Do("wait 3");
+            Assert.Contains("scoreTextLeft \"100 / ", s.Show());
+            Assert.Empty(SessionsOnServer.Overview("VIPL"));
+
+            var cards = UnityEngine.Object.FindObjectsOfType<VIPLTaskPanelScript>().ToList();
+            Assert.Equal(4, cards.Count);
+            var slots = Permutations(new[] { 0, 1, 2, 3 }).First(p =>
+            {
+                int right = Enumerable.Range(0, 4).Count(i => Fits(cards[i], p[i]));
+                return right > 0 && right < 4;
+            });
+            int numRight = Enumerable.Range(0, 4).Count(i => Fits(cards[i], slots[i]));
+            for (int i = 0; i < 4; i++) s.Do("drag " + cards[i].name + " Tasks Slot Panel " + slots[i]);
+            s.Do("click rightContinueButton");
+            s.Do("wait 3");
+            int points = 4 * numRight - 2 * (4 - numRight);
+            Assert.Contains("scoreTextLeft \"" + (100 + points) + " / ", s.Show());
+
+            var sessions = SessionsOnServer.Overview("VIPL");
+            Assert.Single(sessions);
+            Assert.Equal(100 + points, (int)sessions[0]["GamePoints"]);
+        }
+    }
+}

@@ -40,7 +40,8 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver>
         set { puzzleLevelStars[difficulty, level] = value; }
     }
 
-    // highest level of the current game whose row of stars was filled, -1 if none
+    // the level to go on with in the current game: the one after the highest whose row of stars was filled
+    // (the startup screen marks the levels below it finished and locks those above it)
     public int CurrentFinishedLevel
     {
         get
@@ -50,7 +51,7 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver>
             for (int l = 0; l < VIWO_PuzzleLevelStars.MAX_LEVELS; l++)
                 if (puzzleLevelStars[difficulty, l] >= spl)
                     finished = l;
-            return finished;
+            return Math.Min(finished + 1, VIWOConst.NUM_LEVELS[difficulty] - 1);
         }
     }
 

@@ -1,0 +1,100 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// SMEM (find the memorised card) and CMEM (classic pairs), both in SMEMTrainingScene.
+public class SMEMTests
+{
+    static List<string> Cards(string screen)
+    {
+        return Regex.Matches(screen, "searchArea/\\d+ \\[button\\] \"(\\w*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+    }
+
+    static string Score(string screen) { return Regex.Match(screen, "scoreText \"(-?\\d+)\"").Groups[1].Value; }
+
+    static Session Start(string module)
+    {
+        var s = LoginTests.TherapistWithPatient();
+        s.Do("scene SMEMStartupScene " + module);
+        s.Do("click AMode WordWord Toggle");
+        s.Do("click Easy Button");
+        s.Do("click Message Panel Button");
+        s.Do("wait 3");
+        Assert.StartsWith("scene SMEMTrainingScene", s.Show());
+        return s;
+    }
+
+    // SMEM: memorise the cards, find the shown one after a wrong card, then a round all right earns a star; the session is saved as SMEM
+    [Fact]
+    public void FindTheMemorisedCardOnceWrongThenRightAndLeave()
+    {
+        using (var s = Start("SMEM"))
+        {
+            var cards = Cards(s.Show());
+            s.Do("click continueButton");
+            string target = Regex.Match(s.Show(), "compareButton \\[button[^\\]]*\\] \"(\\w+)\"").Groups[1].Value;
+            int right = cards.IndexOf(target), wrong = right == 0 ? 1 : 0;
+            Assert.True(right >= 0);
+            s.Do("click searchArea/" + wrong);
+            Assert.Contains("PointsText \"-2\"", s.Show());
+            s.Do("wait 3");
+            Assert.Equal("98", Score(s.Show()));
+            s.Do("click searchArea/" + right);
+            s.Do("wait 3");
+            string screen = s.Show();
+            Assert.True("106" == Score(screen), string.Join(",", cards) + target + screen);
+            Assert.DoesNotContain("star golden", screen);
+            Assert.Contains("InstructionMemorizeWords", screen);
+
+            cards = Cards(screen);
+            s.Do("click continueButton");
+            target = Regex.Match(s.Show(), "compareButton \\[button[^\\]]*\\] \"(\\w+)\"").Groups[1].Value;
+            s.Do("click searchArea/" + cards.IndexOf(target));
+            s.Do("wait 3");
+            Assert.Contains("starsPanel/star golden", s.Show());
+            Assert.Equal("114", Score(s.Show()));
+
+            s.Do("key Escape");
+            Assert.StartsWith("scene SMEMStartupScene", s.Show());
+            var sessions = SessionsOnServer.Overview("SMEM");
+            Assert.Single(sessions);
+            Assert.Equal(2, (int)sessions[0]["NumResultsOfSession"]);
+            Assert.Empty(SessionsOnServer.Overview("CMEM"));
+        }
+    }
+
+    // CMEM: a pair with an already seen card that does not match costs points, a matching pair earns them; the session is saved as CMEM
+    [Fact]
+    public void ClassicPairsOneWrongOneRightAndLeave()
+    {
+        using (var s = Start("CMEM"))
+        {
+            var game = UnityEngine.Object.FindObjectOfType<SMEMTrainingSceneScript>();
+            var names = ((List<UnityEngine.Sprite>)typeof(SMEMTrainingSceneScript).GetField("gamePuzzleSprites", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game)).Select(x => x.name).ToList();
+            int pair = names.FindIndex(1, n => n == names[0]), other = names.FindIndex(1, n => n != names[0]);
+            s.Do("click searchArea/0");
+            s.Do("click searchArea/" + other);
+            Assert.Equal("100", Score(s.Show()));
+            s.Do("click searchArea/0");
+            s.Do("wait 3");
+            Assert.Equal("", Cards(s.Show())[0]);
+            s.Do("click searchArea/0");
+            s.Do("click searchArea/" + other);
+            s.Do("wait 3");
+            Assert.Equal("98", Score(s.Show()));
+            s.Do("click searchArea/0");
+            s.Do("wait 3");
+            s.Do("click searchArea/0");
+            s.Do("click searchArea/" + pair);
+            s.Do("wait 5");
+            string screen = s.Show();
+            Assert.Equal("106", Score(screen));
+            s.Do("key Escape");
+            Assert.StartsWith("scene SMEMStartupScene", s.Show());
+            Assert.Single(SessionsOnServer.Overview("CMEM"));
+            Assert.Empty(SessionsOnServer.Overview("SMEM"));
+        }
+    }
+}

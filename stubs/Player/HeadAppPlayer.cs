@@ -212,6 +212,16 @@ public class HeadAppPlayer
             ExecuteEvents.ExecuteHierarchy(to, d, ExecuteEvents.dropHandler);
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.endDragHandler);
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.pointerUpHandler);
+            // scripts that poll the mouse (Input.GetMouseButtonDown/Up, EventSystem.RaycastAll): press over FROM, release over TO
+            PlayerHost.PointerTarget = from;
+            var frt = Get<RectTransform>(from);
+            if (frt != null) Input.mousePosition = frt.position;
+            PlayerHost.SetKeyDown(KeyCode.Mouse0);
+            PlayerHost.Frame();
+            PlayerHost.PointerTarget = to;
+            if (rt != null) Input.mousePosition = rt.position;
+            PlayerHost.Frame();
+            PlayerHost.PointerTarget = null;
             return;
         }
         throw new PlayerException("drag PATH TO: no such objects in " + rest);

@@ -64,7 +64,19 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject() { return false; }
         public bool IsPointerOverGameObject(int pointerId) { return false; }
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { raycastResults.Clear(); }
+        // the objects under the pointer: the one the Player points at (PlayerHost.PointerTarget) and its parents, front-most first
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            var target = PlayerHost.PointerTarget;
+            for (Transform t = target == null ? null : target.transform; t != null; t = t.parent)
+            {
+                if (!t.gameObject.activeInHierarchy) continue;
+                var g = t.gameObject.GetComponents<UnityEngine.UI.Graphic>();
+                if (g.Length > 0 && !g[0].raycastTarget) continue;
+                raycastResults.Add(new RaycastResult { gameObject = t.gameObject, module = null, index = raycastResults.Count, depth = -raycastResults.Count });
+            }
+        }
         public void UpdateModules() { }
 
         protected override void OnEnable()

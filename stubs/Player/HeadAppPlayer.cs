@@ -30,6 +30,8 @@ public class HeadAppPlayer
 
     public string Start()
     {
+        // the button prefab that message panels and dialogs build their buttons from holds its icon and label texts
+        APHAStartupSceneContent.HeadAppButtonParts(Resources.Load(APHAStartupSceneContent.BUTTON_PREFAB) as GameObject);
         SceneManager.LoadScene(FIRST_SCENE);
         PlayerHost.Run(1f);
         return TakeOutput();

@@ -20,6 +20,8 @@ public sealed class Session : IDisposable
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("HEADAPP_DATA", DataDir);
         UnityEngine.PlayerHost.ResetAll();
+        // a new program start reads the server address from this data folder's PlayerPrefs again
+        typeof(ObdaRo.APIServerAddrs).TypeInitializer.Invoke(null, null);
         Player = new HeadAppPlayer();
         Last = Player.Start();
     }

@@ -68,9 +68,13 @@ public partial class MEMODataSaver : ModuleDataSaver<MEMODataSaver>
     }
 
     // MEMO has no levels: each finished task is kept and sent
+    // a training hands its result in at its end and again when its scene is unloaded: its points count once
+    readonly System.Collections.Generic.HashSet<HA_MEMO_Result> countedResults = new System.Collections.Generic.HashSet<HA_MEMO_Result>();
+
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_MEMO_Result result)
     {
-        GamePoints += result.GamePoints;
+        if (countedResults.Add(result))
+            GamePoints += result.GamePoints;
         StartCoroutine(SaveResults());
         return HA_LevelChangeKind.lckStay;
     }

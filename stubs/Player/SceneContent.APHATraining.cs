@@ -1,3 +1,4 @@
+// The Unity player's part: what the APHATrainingScene file holds (see below).
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -1,3 +1,4 @@
+// The Unity player's part: what the APHAStartupScene file and the "White Button" prefab hold (see below).
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -29,6 +29,9 @@ public sealed class Session : IDisposable
     public string Do(string command)
     {
         Last = Player.Execute(command, out _);
+        // HEADAPP_TRANSCRIPT names a file that gets every command and what the Player printed for it
+        var transcript = Environment.GetEnvironmentVariable("HEADAPP_TRANSCRIPT");
+        if (!string.IsNullOrEmpty(transcript)) File.AppendAllText(transcript, "> " + command + "\n" + Last);
         return Last;
     }
 

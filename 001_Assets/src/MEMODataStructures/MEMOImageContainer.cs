@@ -36,14 +36,14 @@ namespace MEMODataStructures
         public int EasyQuestionCount { get { int n = 0; foreach (MEMOImageData d in MEMOImageDatas) n += d.EasyQuestionCount; return n; } }
         public int AllQuestionCount { get { int n = 0; foreach (MEMOImageData d in MEMOImageDatas) n += d.AllQuestionCount; return n; } }
 
-        // a new, empty album in the patient's language
+        // a new, empty album in the patient's language (unchanged: the editor saves it only once it has a title)
         public MEMOImageContainer(string language)
         {
             ImageContainerID = new HA_DataID();
             Language = language;
             Owner = ContainerOwnerKind.Unknown;
             MEMOImageDatas = new List<MEMOImageData>();
-            DatasetChanged = true;
+            DatasetChanged = false;
         }
 
         // forEdit: the same album (same ID) to edit; else a copy that is saved as a new album

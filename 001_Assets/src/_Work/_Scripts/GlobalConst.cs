@@ -209,7 +209,7 @@ public static partial class GlobalConst
     public enum SceneName { ModuleChoiceScene, PatientEditScene, PatientListScene, UserEditScene }
 
     // 24 real modules first (13-23 are the NEUROvitalis pack), then Unknown as the end marker.
-    public enum HA_TrainModule { ATFO, EYEW, SMEM, CMEM, VISE, ALER, MEMO, TIME, APH0, APH1, APH2, APH3, LERN, VISC, VIME, VIPL, VIAT, VISP, VISA, VIW0, VIW1, VIW2, VIW3, VIW4, Unknown, MAX, AMEM, APHP0, APHQ0, APHR0 }
+    public enum HA_TrainModule { ATFO, EYEW, SMEM, CMEM, VISE, ALER, MEMO, TIME, APH0, APH1, APH2, APH3, LERN, VISC, VIME, VIPL, VIAT, VISP, VISA, VIW0, VIW1, VIW2, VIW3, VIW4, Unknown, MAX, AMEM }
 
     public enum HA_ModuleGroups { Attention, Aphasia, NeuroVitalis, Screening, Learning, Unknown }
 
@@ -287,7 +287,7 @@ public static partial class GlobalConst
     static readonly HA_TrainModule[][] MODULE_GROUP_MEMBERS_ALL =
     {
         new[] { HA_TrainModule.ATFO, HA_TrainModule.EYEW, HA_TrainModule.SMEM, HA_TrainModule.CMEM, HA_TrainModule.VISE, HA_TrainModule.ALER, HA_TrainModule.MEMO, HA_TrainModule.TIME, HA_TrainModule.AMEM },
-        new[] { HA_TrainModule.APH0, HA_TrainModule.APH1, HA_TrainModule.APH2, HA_TrainModule.APH3, HA_TrainModule.APHP0, HA_TrainModule.APHQ0, HA_TrainModule.APHR0 },
+        new[] { HA_TrainModule.APH0, HA_TrainModule.APH1, HA_TrainModule.APH2, HA_TrainModule.APH3 },
         new[] { HA_TrainModule.VIME, HA_TrainModule.VIPL, HA_TrainModule.VIAT, HA_TrainModule.VISP, HA_TrainModule.VISA, HA_TrainModule.VIW0, HA_TrainModule.VIW1, HA_TrainModule.VIW2, HA_TrainModule.VIW3, HA_TrainModule.VIW4 },
         new[] { HA_TrainModule.VISC },
         new[] { HA_TrainModule.LERN },

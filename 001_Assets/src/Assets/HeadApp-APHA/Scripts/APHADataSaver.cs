@@ -142,11 +142,14 @@ public partial class APHADataSaver : ModuleDataSaver<APHADataSaver>
             else
                 kind = APHA_LevelChangeKind.lcMinReached;
         }
-        GamePoints += result.GamePoints;
         if (kind != APHA_LevelChangeKind.lcNoChange)
             lastTimeOfLevelChange = DateTime.Now;
         if (kind != APHA_LevelChangeKind.lcNoChange || trainingDurationIsOver)
+        {
+            // the result gathers the points of all tasks of its exercise: they count once, when it is closed (the scene adds the open result's points)
+            GamePoints += result.GamePoints;
             StartCoroutine(Save_APHA_Result());
+        }
         return kind;
     }
 

@@ -89,9 +89,6 @@ namespace ObdaRo
                 case GlobalConst.HA_TrainModule.APH1:
                 case GlobalConst.HA_TrainModule.APH2:
                 case GlobalConst.HA_TrainModule.APH3:
-                case GlobalConst.HA_TrainModule.APHP0:
-                case GlobalConst.HA_TrainModule.APHQ0:
-                case GlobalConst.HA_TrainModule.APHR0:
                     train = aModule.ToString();
                     break;
                 default:

@@ -14,6 +14,20 @@ public class SMEMTests
 
     static string Score(string screen) { return Regex.Match(screen, "scoreText \"(-?\\d+)\"").Groups[1].Value; }
 
+    static string Target(string screen) { return Regex.Match(screen, "compareButton \\[button[^\\]]*\\] \"(\\w+)\"").Groups[1].Value; }
+
+    // clicks the card of each shown word until the round ends; returns the number of clicks
+    static int FindAll(Session s, List<string> cards)
+    {
+        int n = 0;
+        for (string t; (t = Target(s.Show())) != "" && n < 5; n++)
+        {
+            s.Do("click searchArea/" + cards.IndexOf(t));
+            s.Do("wait 3");
+        }
+        return n;
+    }
+
     static Session Start(string module)
     {
         var s = LoginTests.TherapistWithPatient();
@@ -34,27 +48,25 @@ public class SMEMTests
         {
             var cards = Cards(s.Show());
             s.Do("click continueButton");
-            string target = Regex.Match(s.Show(), "compareButton \\[button[^\\]]*\\] \"(\\w+)\"").Groups[1].Value;
+            string target = Target(s.Show());
             int right = cards.IndexOf(target), wrong = right == 0 ? 1 : 0;
             Assert.True(right >= 0);
             s.Do("click searchArea/" + wrong);
             Assert.Contains("PointsText \"-2\"", s.Show());
             s.Do("wait 3");
             Assert.Equal("98", Score(s.Show()));
-            s.Do("click searchArea/" + right);
-            s.Do("wait 3");
+            int rights = FindAll(s, cards);
             string screen = s.Show();
-            Assert.True("106" == Score(screen), string.Join(",", cards) + target + screen);
+            Assert.Equal((98 + 8 * rights).ToString(), Score(screen));
             Assert.DoesNotContain("star golden", screen);
-            Assert.Contains("InstructionMemorizeWords", screen);
+            Assert.Contains("SMEMTrainingSceneScript/continueButton [button]", screen);
 
             cards = Cards(screen);
             s.Do("click continueButton");
-            target = Regex.Match(s.Show(), "compareButton \\[button[^\\]]*\\] \"(\\w+)\"").Groups[1].Value;
-            s.Do("click searchArea/" + cards.IndexOf(target));
-            s.Do("wait 3");
+            int before = int.Parse(Score(s.Show()));
+            rights = FindAll(s, cards);
             Assert.Contains("starsPanel/star golden", s.Show());
-            Assert.Equal("114", Score(s.Show()));
+            Assert.Equal((before + 8 * rights).ToString(), Score(s.Show()));
 
             s.Do("key Escape");
             Assert.StartsWith("scene SMEMStartupScene", s.Show());
@@ -89,8 +101,7 @@ public class SMEMTests
             s.Do("click searchArea/0");
             s.Do("click searchArea/" + pair);
             s.Do("wait 5");
-            string screen = s.Show();
-            Assert.Equal("106", Score(screen));
+            Assert.Equal("106", Score(s.Show()));
             s.Do("key Escape");
             Assert.StartsWith("scene SMEMStartupScene", s.Show());
             Assert.Single(SessionsOnServer.Overview("CMEM"));

@@ -1,10 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Xunit;
 
-// VISC: the click training and a screening (working memory) run to its end; a second start the same day is refused.
+// VISC: the click training and the screenings (word pairs, working memory, Tower of London) run to their ends; a second start the same day is refused.
 public class VISCTests
 {
     static void Choose(Session s, params int[] screenings)
@@ -75,6 +76,183 @@ public class VISCTests
             Assert.Contains("screeningToggle3 [toggle off (disabled)]", screen);
             Assert.Contains("screening3/duration \"possible again from", screen);
             Assert.Contains("screeningToggle5 [toggle on]", screen);
+        }
+    }
+
+    // chooses the screenings, skips the click training and opens the first test's title page
+    static void StartScreenings(Session s, params int[] screenings)
+    {
+        Choose(s, screenings);
+        s.Do("click continueButton");
+        s.Do("click noButton");
+        s.Do("click continueButton");
+    }
+
+    static T Field<T>(object o, string name)
+    {
+        return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+    }
+
+    // taps the partner of the asked word (from the game's word pairs task) or another grid word, then Continue
+    static void Pair(Session s, bool right)
+    {
+        var wp = UnityEngine.Object.FindObjectOfType<VISCWordPairsScript>();
+        string correct = Field<string>(wp, "correctWord");
+        string word = right ? correct : Field<UnityEngine.UI.GridLayoutGroup>(wp, "wpGrid").transform.Cast<UnityEngine.Transform>().Select(t => t.name).First(n => n != correct);
+        s.Do("click wpGrid/" + word);
+        s.Do("click continueButton");
+    }
+
+    static VISCEditTowers Towers(string box)
+    {
+        return UnityEngine.Object.FindObjectsOfType<VISCEditTowers>().Single(t => t.name == box);
+    }
+
+    // moves the top brick of the played tower's pile 'from' onto pile 'to'
+    static void Move(Session s, int from, int to)
+    {
+        string pile = Towers("tlLeftBox").GetTowerState().Split(';')[from];
+        s.Do("click tlLeftBox/Pile" + from + "/Brick" + pile[pile.Length - 1]);
+        s.Do("click tlLeftBox/Pile" + to);
+    }
+
+    // moves one brick to and fro, which never reaches a goal two moves away
+    static void ToAndFro(Session s, int count)
+    {
+        int from = Towers("tlLeftBox").GetTowerState().Split(';').ToList().FindIndex(p => p.Length > 0), to = (from + 1) % 3;
+        for (int i = 0; i < count; i++) Move(s, i % 2 == 0 ? from : to, i % 2 == 0 ? to : from);
+    }
+
+    // the fewest moves from the played tower to the goal the game set
+    static void Solve(Session s)
+    {
+        string start = Towers("tlLeftBox").GetTowerState(), goal = Towers("tlLeftBox").goalTowerState;
+        var prev = new Dictionary<string, Tuple<string, int, int>> { [start] = null };
+        var queue = new Queue<string>(new[] { start });
+        while (!prev.ContainsKey(goal))
+        {
+            string state = queue.Dequeue();
+            var piles = state.Split(';');
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    if (i != j && piles[i].Length > 0)
+                    {
+                        var next = (string[])piles.Clone();
+                        next[j] += next[i][next[i].Length - 1];
+                        next[i] = next[i].Substring(0, next[i].Length - 1);
+                        string n = string.Join(";", next);
+                        if (!prev.ContainsKey(n)) { prev[n] = Tuple.Create(state, i, j); queue.Enqueue(n); }
+                    }
+        }
+        var moves = new List<Tuple<string, int, int>>();
+        for (string st = goal; prev[st] != null; st = prev[st].Item1) moves.Insert(0, prev[st]);
+        foreach (var m in moves) Move(s, m.Item2, m.Item3);
+    }
+
+    static Newtonsoft.Json.Linq.JArray Saved()
+    {
+        return (Newtonsoft.Json.Linq.JArray)SessionsOnServer.Post("api/screening/getVISCSessionsOverview")["Results"];
+    }
+
+    static string Reopened(Session s)
+    {
+        s.Do("scene ModuleChoiceScene");
+        s.Do("wait 2");
+        s.Do("scene VISCSelectScreeningScene VISC");
+        return s.Show();
+    }
+
+    // word pairs: three rounds with fewer errors each, then (after working memory and planning) the delayed recall; both saved, refused the same day
+    [Fact]
+    public void WordPairsWithRecallToItsEndIsSavedAndRefusedTheSameDay()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            StartScreenings(s, 0, 3, 5, 6);
+            Assert.Contains("\"Test: Word pairs\"", s.Show());
+            s.Do("click continueButton");
+            s.Do("click wpGrid/moon");
+            s.Do("click continueButton");
+            for (int round = 0; round < 3; round++)
+            {
+                s.Do("wait 30");
+                Assert.Contains("wpQuestionText \"Which word belonged to", s.Show());
+                for (int q = 0; q < 6; q++) Pair(s, q >= 2 - round);
+            }
+            Assert.Contains("taskFinishedText \"You have finished the first test.\"", s.Show());
+            var saved = Saved();
+            Assert.Equal("WordPairs1", (string)saved.Single()["Screening"]);
+            Assert.Equal(new[] { 2, 1, 0 }, saved[0]["ResultPayload"]["NumErrors"].Select(x => (int)x));
+
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            for (int round = 0; round < 2; round++)
+            {
+                s.Do("wait 15");
+                var digits = Digits();
+                digits.Reverse();
+                Tap(s, digits);
+            }
+            s.Do("wait 2");
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            s.Do("wait 4");
+            ToAndFro(s, 20);
+            s.Do("click understandButton");
+            s.Do("wait 1");
+            Assert.Contains("\"You have finished the third test.\"", s.Show());
+
+            s.Do("click continueButton");
+            Assert.Contains("\"Test: Word pairs (recall)\"", s.Show());
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            s.Do("wait 2");
+            Assert.Contains("wpQuestionText \"Which word belonged to", s.Show());
+            for (int q = 0; q < 6; q++) Pair(s, q != 3);
+            Assert.Contains("taskFinishedText \"You have finished all tests. Thank you!\"", s.Show());
+            saved = Saved();
+            Assert.Equal(new[] { "Planning", "WordPairs1", "WordPairs2", "WorkingMemory" }, saved.Select(r => (string)r["Screening"]).OrderBy(x => x));
+            Assert.Equal(1, (int)saved.Single(r => (string)r["Screening"] == "WordPairs2")["ResultPayload"]["NumErrors"]);
+
+            string screen = Reopened(s);
+            Assert.Contains("screeningToggle0 [toggle off (disabled)]", screen);
+            Assert.Contains("screeningToggle6 [toggle off (disabled)]", screen);
+        }
+    }
+
+    // Tower of London: solved in the fewest moves, solved with two moves too many (learn feedback), aborted after 20 moves; saved, refused the same day
+    [Fact]
+    public void TowerOfLondonToItsEndIsSavedAndRefusedTheSameDay()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            StartScreenings(s, 5);
+            Assert.Contains("\"Test: Planning\"", s.Show());
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            s.Do("wait 4");
+            Solve(s);
+            s.Do("wait 4");
+            Assert.DoesNotContain("tlLearnFeedbackText", s.Show());
+            ToAndFro(s, 2);
+            Solve(s);
+            Assert.Contains("tlLearnFeedbackText \"This could be done in 2 moves; you needed 4, that is 2 more.\"", s.Show());
+            s.Do("click understandButton");
+            s.Do("wait 4");
+            ToAndFro(s, 20);
+            Assert.Contains("you needed 20, that is 18 more.\"", s.Show());
+            s.Do("click understandButton");
+            s.Do("wait 1");
+            Assert.Contains("taskFinishedText \"You have finished all tests. Thank you!\"", s.Show());
+            var saved = Saved();
+            Assert.Equal("Planning", (string)saved.Single()["Screening"]);
+            Assert.Equal(new[] { 2, 2, 2 }, saved[0]["ResultPayload"]["NoMinMovesToSolution"].Select(x => (int)x));
+            Assert.Equal(new[] { 2, 4, 20 }, saved[0]["ResultPayload"]["NoUsedMovesToSolution"].Select(x => (int)x));
+
+            s.Do("click continueButton");
+            Assert.Contains("screeningToggle5 [toggle off (disabled)]", Reopened(s));
         }
     }
 }

@@ -16,6 +16,14 @@ public static class SceneWiring
     public static void Wire(MonoBehaviour script)
     {
         var type = script.GetType();
+        // the keyboard navigation sits on the scene's EventSystem object, as in the scenes
+        foreach (var f in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+            if (f.FieldType == typeof(EvnorioInputModule) && UnityEngine.EventSystems.EventSystem.current != null)
+            {
+                var es = UnityEngine.EventSystems.EventSystem.current.gameObject;
+                var cs = es.GetComponents<EvnorioInputModule>();
+                f.SetValue(script, cs.Length > 0 ? cs[0] : es.AddComponent<EvnorioInputModule>());
+            }
         foreach (var m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
         {
             if (m.ReturnType != typeof(void) || m.IsSpecialName || m.IsGenericMethod || UnityMessages.Contains(m.Name)) continue;

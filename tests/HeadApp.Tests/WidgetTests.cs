@@ -126,4 +126,18 @@ public class WidgetTests
             Assert.DoesNotContain("instructionEndButton", s.Show());
         }
     }
+
+    // keyboard navigation (EvnorioInputModule): Return presses the selected button of a message, here the gift points' continue
+    [Fact]
+    public void ReturnPressesTheSelectedButton()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene VIATSelectLevelScene VIAT");
+            s.Do("click Level 1");
+            Assert.StartsWith("scene VIATSelectLevelScene", s.Show());
+            s.Do("key Return");
+            Assert.StartsWith("scene VIATTrainingScene", s.Show());
+        }
+    }
 }

@@ -19,7 +19,7 @@ public class APHAStartupSceneContent : MonoBehaviour
                      s.durationSlider, s.numTasksSlider })
             c.transform.SetParent(s.paramsPanel.transform, false);
         s.defaultsButton.transform.SetParent(s.paramsPanel.transform, false);
-        Stretch(s.groupButtonsPanel);
+        SceneContent.Stretch(s.groupButtonsPanel);
         if (s.groupButtonsPanel.GetComponent<VerticalLayoutGroup>() == null)
             s.groupButtonsPanel.gameObject.AddComponent<VerticalLayoutGroup>();
     }
@@ -32,34 +32,14 @@ public class APHAStartupSceneContent : MonoBehaviour
         for (int i = 0; i < button.transform.childCount; i++)
             if (button.transform.GetChild(i).GetComponentsInChildren<TextMeshProUGUI>(true).Length > 0)
                 return;
-        NewText(Panel(button.transform, "Icon Panel"), "Icon Text");
-        NewText(Panel(button.transform, "Text Panel"), "Button Text");
-    }
-
-    public static Transform Panel(Transform parent, string name)
-    {
-        for (int i = 0; i < parent.childCount; i++)
-            if (parent.GetChild(i).name == name)
-                return parent.GetChild(i);
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        Stretch((RectTransform)go.transform);
-        return go.transform;
+        NewText(SceneContent.Panels(button.transform, "Icon Panel"), "Icon Text");
+        NewText(SceneContent.Panels(button.transform, "Text Panel"), "Button Text");
     }
 
     public static TextMeshProUGUI NewText(Transform parent, string name)
     {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        Stretch((RectTransform)go.transform);
-        return go.AddComponent<TextMeshProUGUI>();
-    }
-
-    public static void Stretch(RectTransform rt)
-    {
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        rt.anchoredPosition = Vector2.zero;
+        var t = SceneContent.Child(parent, name);
+        SceneContent.Stretch(t);
+        return t.gameObject.AddComponent<TextMeshProUGUI>();
     }
 }

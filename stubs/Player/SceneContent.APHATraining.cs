@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using static APHAStartupSceneContent;
+using static SceneContent;
 
 // What the APHATrainingScene file holds and no script creates: the canvas (found by name) over the screen with the play area,
 // each side button, score and coin in its own panel (the scene shows or hides the panels), the continue buttons as
@@ -25,9 +26,9 @@ public class APHATrainingSceneContent : MonoBehaviour
         s.rightGameContinueButton = ContinueButton(s.rightGameContinueButton, "rightGameContinueButton");
         foreach (Component c in new Component[] { s.leftGameBackButton, s.leftGameContinueButton, s.leftPauseButton, s.rightGameBackButton,
                      s.rightGameContinueButton, s.rightPauseButton, s.scoreTextLeft, s.scoreTextRight })
-            c.transform.SetParent(Panel(s.myCanvas.transform, c.name + " Panel"), false);
-        s.coinLeft.transform.SetParent(Panel(s.myCanvas.transform, "coinLeft Panel"), false);
-        s.coinRight.transform.SetParent(Panel(s.myCanvas.transform, "coinRight Panel"), false);
+            c.transform.SetParent(Panels(s.myCanvas.transform, c.name + " Panel"), false);
+        s.coinLeft.transform.SetParent(Panels(s.myCanvas.transform, "coinLeft Panel"), false);
+        s.coinRight.transform.SetParent(Panels(s.myCanvas.transform, "coinRight Panel"), false);
         s.starsPanel.transform.SetParent(s.myCanvas.transform, false);
         s.messagePanel.transform.SetParent(s.myCanvas.transform, false);
         s.messageText.transform.SetParent(s.messagePanel.transform, false);
@@ -39,8 +40,7 @@ public class APHATrainingSceneContent : MonoBehaviour
     {
         if (synthesized is HeadAppButton)
             return synthesized;
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(synthesized.transform.parent, false);
+        var go = Child(synthesized.transform.parent, name).gameObject;
         HeadAppButtonParts(go);
         var hab = go.AddComponent<HeadAppButton>();
         Destroy(synthesized.gameObject);

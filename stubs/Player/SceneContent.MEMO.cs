@@ -12,22 +12,11 @@ using TMPro;
 
 static class MEMOSceneContent
 {
-    public static Transform Of(MonoBehaviour s, string field)
-    {
-        var v = SceneContent.Get(s, field);
-        return v is GameObject g ? g.transform : ((Component)v).transform;
-    }
-
     // the continue button of the trainings (an AutoContinueButton) clicks the scene's OnContinueButtonClicked
     public static void Continue(MonoBehaviour s)
     {
         var cont = (Component)SceneContent.Get(s, "continueButton");
         cont.gameObject.GetComponent<Button>().onClick.AddListener(SceneContent.Call(s, "OnContinueButtonClicked"));
-    }
-
-    public static T Add<T>(Transform parent, string name) where T : Component
-    {
-        return SceneContent.Child(parent, name).gameObject.AddComponent<T>();
     }
 
     // buttons of one kind (a HeadAppButton each, as the scene has) under parent: showing an image, or with a label
@@ -65,9 +54,9 @@ public class MEMOStartupSceneContent : MonoBehaviour
         var s = SceneContent.Script("MEMOStartupSceneScript");
         if (s == null) return;
         // the album row prefab: the album button with icon and title, and the up/down buttons
-        var row = MEMOSceneContent.Of(s, "collectionButtonsPanelPrefab");
+        var row = SceneContent.T(s, "collectionButtonsPanelPrefab");
         var album = SceneContent.Button(row, "MEMO Collection Button", null, null);
-        MEMOSceneContent.Add<Image>(album.transform, "Icon Image");
+        SceneContent.New<Image>(album.transform, "Icon Image");
         SceneContent.Text(album.transform, "Collection Text", "");
         SceneContent.Button(row, "CB Up Button", "Up", null);
         SceneContent.Button(row, "CB Down Button", "Down", null);
@@ -76,7 +65,7 @@ public class MEMOStartupSceneContent : MonoBehaviour
         if (script == null) return;
         var rowScript = row.gameObject.AddComponent(script);
         SceneContent.Set(rowScript, "showToPatientToggleLabel", SceneContent.Text(row, "Show To Patient Label", ""));
-        SceneContent.Set(rowScript, "showToPatientToggle", MEMOSceneContent.Add<Toggle>(row, "Show To Patient Toggle"));
+        SceneContent.Set(rowScript, "showToPatientToggle", SceneContent.New<Toggle>(row, "Show To Patient Toggle"));
     }
 }
 
@@ -102,12 +91,12 @@ public class MEMOEditContainerDescriptionContent : MonoBehaviour
         string[] names = { "SlideShow", "FindImageByTitle", "FindTitleByImage", "SortImages", "AskEasyQuestions", "AskAllQuestions" };
         SceneContent.Set(s, "containerUsageToggles", names.Select(n =>
         {
-            var t = MEMOSceneContent.Add<Toggle>(panel, n + " Toggle");
+            var t = SceneContent.New<Toggle>(panel, n + " Toggle");
             SceneContent.Text(t.transform, "Label", n);
             return t;
         }).ToArray());
-        var icon = MEMOSceneContent.Of(s, "collectionIconButtonPrefab");
-        MEMOSceneContent.Add<Image>(icon, "Collection Icon Image");
+        var icon = SceneContent.T(s, "collectionIconButtonPrefab");
+        SceneContent.New<Image>(icon, "Collection Icon Image");
     }
 }
 
@@ -120,9 +109,9 @@ public class MEMOEditorSceneContent : MonoBehaviour
     {
         s = SceneContent.Script("MEMOEditorSceneScript");
         if (s == null) return;
-        imageTabs = MEMOSceneContent.Of(s, "imageTabsContent");
-        questionTabs = MEMOSceneContent.Of(s, "questionTabsContent");
-        questions = MEMOSceneContent.Of(s, "questionsContent");
+        imageTabs = SceneContent.T(s, "imageTabsContent");
+        questionTabs = SceneContent.T(s, "questionTabsContent");
+        questions = SceneContent.T(s, "questionsContent");
         // the two fixed rows of the question panel: the difficulty row and the question line
         SceneContent.Child(questions, "Difficulty Row");
         var line = (Component)SceneContent.Get(s, "questionElementPrefab");
@@ -160,7 +149,7 @@ public class MEMOFindImageByTitleContent : MonoBehaviour
         var s = SceneContent.Script("MEMOFindImageByTitleScript");
         if (s == null) return;
         MEMOSceneContent.Continue(s);
-        var center = MEMOSceneContent.Of(s, "centerPanel");
+        var center = SceneContent.T(s, "centerPanel");
         var panels = Enumerable.Range(1, 4).Select(i => SceneContent.Child(center, "Image Panel " + i)).ToArray();
         var buttons = panels.Select((p, i) => MEMOSceneContent.Buttons(p, typeof(HeadAppButton), new[] { "Image Button " + (i + 1) }, SceneContent.Call(s, "OnImageClicked"), true)[0]).ToArray();
         SceneContent.Set(s, "clickableImagePanels", panels.Select(p => p.gameObject).ToArray());
@@ -176,7 +165,7 @@ public class MEMOFindTitleByImageContent : MonoBehaviour
         var s = SceneContent.Script("MEMOFindTitleByImageScript");
         if (s == null) return;
         MEMOSceneContent.Continue(s);
-        var center = MEMOSceneContent.Of(s, "centerPanel");
+        var center = SceneContent.T(s, "centerPanel");
         var panels = Enumerable.Range(1, 4).Select(i => SceneContent.Child(center, "Answer Panel " + i)).ToArray();
         var buttons = panels.Select((p, i) => (HeadAppButton)MEMOSceneContent.Buttons(p, typeof(HeadAppButton), new[] { "Answer Button " + (i + 1) }, SceneContent.Call(s, "OnAnswerClicked"), false)[0]).ToArray();
         SceneContent.Set(s, "clickableAnswerPanels", panels.Select(p => p.gameObject).ToArray());
@@ -195,7 +184,7 @@ public class MEMOSortImagesContent : MonoBehaviour
         ((Button)SceneContent.Get(s, "moveLeftButton")).onClick.AddListener(SceneContent.Call(s, "OnMoveLeftRigthButtonClicked"));
         ((Button)SceneContent.Get(s, "moveRightButton")).onClick.AddListener(SceneContent.Call(s, "OnMoveLeftRigthButtonClicked"));
         ((Button)SceneContent.Get(s, "magnifyButton")).onClick.AddListener(SceneContent.Call(s, "OnMagnifyImageClicked"));
-        var magnify = MEMOSceneContent.Of(s, "magnifyPanel");
+        var magnify = SceneContent.T(s, "magnifyPanel");
         SceneContent.Button(magnify, "Magnified Image Button", "Close", SceneContent.Call(s, "OnMagnifiedImageClicked"));
         ((Scrollbar)SceneContent.Get(s, "buttonListScrollbar")).onValueChanged.AddListener(SceneContent.Call<float>(s, "OnScrollbarValueChanged"));
     }
@@ -207,7 +196,7 @@ public class MEMOAskQuestionsContent : MonoBehaviour
 
     void LateUpdate()
     {
-        if (s != null) MEMOSceneContent.NameByPlace(MEMOSceneContent.Of(s, "answersPanel"), "Answer Row");
+        if (s != null) MEMOSceneContent.NameByPlace(SceneContent.T(s, "answersPanel"), "Answer Row");
     }
 
     void Awake()
@@ -216,7 +205,7 @@ public class MEMOAskQuestionsContent : MonoBehaviour
         if (s == null) return;
         MEMOSceneContent.Continue(s);
         // the answer row prefab: the answer button with its text
-        var row = MEMOSceneContent.Of(s, "questionAnswerPanelPrefab");
+        var row = SceneContent.T(s, "questionAnswerPanelPrefab");
         var b = SceneContent.Button(row, "Answer Button", null, null);
         SceneContent.Text(b.transform, "Answer Text", "");
     }

@@ -144,9 +144,7 @@ public class IADLSceneContent : MonoBehaviour
 
 public class ModuleChoiceSceneContent : MonoBehaviour
 {
-    static T F<T>(object s, string f) where T : class { return SceneContent.Get(s, f) as T; }
-    static Transform T(object s, string f) { var o = SceneContent.Get(s, f); return o is GameObject g ? g.transform : ((Component)o).transform; }
-    static void Under(Transform parent, object s, params string[] fields) { foreach (var f in fields) T(s, f).SetParent(parent, false); }
+    static void Under(Transform parent, object s, params string[] fields) { foreach (var f in fields) SceneContent.T(s, f).SetParent(parent, false); }
 
     void Awake()
     {
@@ -156,40 +154,40 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         // the screen's panels, as the scene nests them
         var complete = SceneContent.Child(root, "Complete Screen Panel");
         Under(complete, s, "moduleChoicePanel", "newModuleChoicePanel", "therapyPlanPanel", "planButtonsPanel", "bottomPanel");
-        var mc = T(s, "moduleChoicePanel");
+        var mc = SceneContent.T(s, "moduleChoicePanel");
         Under(mc, s, "largeButtonsPanel", "smallButtonsPanel", "switchViewPanel");
-        Under(T(s, "largeButtonsPanel"), s, "largeButtonsTabsPanel", "innerLargeButtonsPanel");
-        var scroll = SceneContent.Child(T(s, "smallButtonsPanel"), "Scroll Panel");
+        Under(SceneContent.T(s, "largeButtonsPanel"), s, "largeButtonsTabsPanel", "innerLargeButtonsPanel");
+        var scroll = SceneContent.Child(SceneContent.T(s, "smallButtonsPanel"), "Scroll Panel");
         Under(scroll, s, "moduleButtonsScrollrect", "moduleButtonsScrollbar");
-        Under(T(s, "moduleButtonsScrollrect"), s, "gridWithScrollableButtons");
-        F<ScrollRect>(s, "moduleButtonsScrollrect").content = (RectTransform)T(s, "gridWithScrollableButtons");
-        Under(T(s, "newModuleChoicePanel"), s, "newModuleButtonsGrid", "newModuleButtonsScrollbar");
-        Under(T(s, "topScreenFilterPanel"), s, "filterMenu", "filterResultText");
-        Under(T(s, "planButtonsPanel"), s, "planBtnParentPanel", "planMsgText", "pauseProgressBar");
-        Under(T(s, "voicePanel"), s, "voicePanelText", "topVoicePanel", "middleVoicePanel", "volumePanel");
-        Under(T(s, "middleVoicePanel"), s, "voicesDropdown", "volumeSlider", "rateSlider");
+        Under(SceneContent.T(s, "moduleButtonsScrollrect"), s, "gridWithScrollableButtons");
+        SceneContent.Get<ScrollRect>(s, "moduleButtonsScrollrect").content = (RectTransform)SceneContent.T(s, "gridWithScrollableButtons");
+        Under(SceneContent.T(s, "newModuleChoicePanel"), s, "newModuleButtonsGrid", "newModuleButtonsScrollbar");
+        Under(SceneContent.T(s, "topScreenFilterPanel"), s, "filterMenu", "filterResultText");
+        Under(SceneContent.T(s, "planButtonsPanel"), s, "planBtnParentPanel", "planMsgText", "pauseProgressBar");
+        Under(SceneContent.T(s, "voicePanel"), s, "voicePanelText", "topVoicePanel", "middleVoicePanel", "volumePanel");
+        Under(SceneContent.T(s, "middleVoicePanel"), s, "voicesDropdown", "volumeSlider", "rateSlider");
         foreach (var f in new[] { "classicViewToggle", "updateButton", "buyLicenseButton", "screeningResultsButton" })
-            T(s, f).SetParent(SceneContent.Child(root, f + " Panel"), false);
+            SceneContent.T(s, f).SetParent(SceneContent.Child(root, f + " Panel"), false);
         foreach (var f in new[] { "resultsButton", "screeningResultsButton", "highscoreButton", "patientDataButton", "buyLicenseButton", "therapyPlanButton", "doScreeningBtn", "evnoRioIcon", "backButton", "helpButton" })
             if (((GameObject)SceneContent.Get(s, f)).GetComponent<Button>() == null) ((GameObject)SceneContent.Get(s, f)).AddComponent<Button>();
         Button("resultsButton", s, "OnResultButtonClicked"); Button("screeningResultsButton", s, "OnScreeningResultsButtonClicked");
         Button("highscoreButton", s, "OnHighscoreButtonClicked"); Button("patientDataButton", s, "OnPatientDataButtonClicked");
         Button("buyLicenseButton", s, "OnBuyLicenseButtonClicked"); Button("therapyPlanButton", s, "OnTherapyPlanButtonClicked");
         Button("doScreeningBtn", s, "OnStartScreeningButtonClicked"); Button("backButton", s, "OnBackButtonClicked");
-        Under(T(s, "patientDataButton"), s, "patientDataButtonText", "patientDataIconText");
+        Under(SceneContent.T(s, "patientDataButton"), s, "patientDataButtonText", "patientDataIconText");
         // the therapy plan panel: setup, calendar, module list, right-click menu
-        var plan = T(s, "therapyPlanPanel");
+        var plan = SceneContent.T(s, "therapyPlanPanel");
         Under(plan, s, "therapyPlanPanelSetup", "therapyPlanPanelModules", "calClickMenu", "monthText", "currentMonthText", "minusOneMonthButton", "plusOneMonthButton", "copyCLPButton", "pasteCLPButton");
         var cal = SceneContent.Child(plan, "Calendar");
-        cal.gameObject.AddComponent<ScrollRect>().content = (RectTransform)T(s, "therapyPlanCalendarContent");
+        cal.gameObject.AddComponent<ScrollRect>().content = (RectTransform)SceneContent.T(s, "therapyPlanCalendarContent");
         Under(cal, s, "therapyPlanCalendarContent", "therapyPlanCalendarScrollbarVertical");
-        Under(T(s, "therapyPlanPanelModules"), s, "therapyPlanModulesContent", "EvnoRioGroupToggle", "NEUROvitalisGroupToggle", "limitDurationToggle", "limitDurationLabel", "durationSlider");
+        Under(SceneContent.T(s, "therapyPlanPanelModules"), s, "therapyPlanModulesContent", "EvnoRioGroupToggle", "NEUROvitalisGroupToggle", "limitDurationToggle", "limitDurationLabel", "durationSlider");
         Under(plan, s, "enablePlanToggle", "repeatPlanToogle", "planKindToggleGroup");
         SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
         // as saved in the scene: durations limited, 20 minutes per module
-        F<Toggle>(s, "limitDurationToggle").SetIsOnWithoutNotify(true);
-        F<Slider>(s, "durationSlider").SetValueWithoutNotify(4);
-        var kindGroup = F<ToggleGroup>(s, "planKindToggleGroup");
+        SceneContent.Get<Toggle>(s, "limitDurationToggle").SetIsOnWithoutNotify(true);
+        SceneContent.Get<Slider>(s, "durationSlider").SetValueWithoutNotify(4);
+        var kindGroup = SceneContent.Get<ToggleGroup>(s, "planKindToggleGroup");
         var kinds = new[] { "Date Plan", "Day Plan", "Parkinson Study Plan" }.Select(n =>
         {
             var t = SceneContent.Child(kindGroup.transform, n + " Toggle").gameObject.AddComponent<Toggle>();
@@ -200,10 +198,10 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         SceneContent.Set(s, "planKindToggle", kinds);
         foreach (var f in new[] { "copyCLPButton", "pasteCLPButton" }) ((GameObject)SceneContent.Get(s, f)).AddComponent<Button>();
         Button("copyCLPButton", s, "OnCopyCLPButtonClicked"); Button("pasteCLPButton", s, "OnPasteCLPButtonClicked");
-        F<HeadAppButton>(s, "minusOneMonthButton").onClick.AddListener(SceneContent.Call(s, "OnMonthBackwardClicked"));
-        F<HeadAppButton>(s, "plusOneMonthButton").onClick.AddListener(SceneContent.Call(s, "OnMonthForwardClicked"));
-        var menu = F<MonoBehaviour>(s, "calClickMenu");
-        SceneContent.Set(menu, "therapyPlanCalendarContent", T(s, "therapyPlanCalendarContent"));
+        SceneContent.Get<HeadAppButton>(s, "minusOneMonthButton").onClick.AddListener(SceneContent.Call(s, "OnMonthBackwardClicked"));
+        SceneContent.Get<HeadAppButton>(s, "plusOneMonthButton").onClick.AddListener(SceneContent.Call(s, "OnMonthForwardClicked"));
+        var menu = SceneContent.Get<MonoBehaviour>(s, "calClickMenu");
+        SceneContent.Set(menu, "therapyPlanCalendarContent", SceneContent.T(s, "therapyPlanCalendarContent"));
         SceneContent.Set(menu, "therapyPlanPanelSetup", (GameObject)SceneContent.Get(s, "therapyPlanPanelSetup"));
         SceneContent.Set(menu, "therapyPlanPanelModules", (GameObject)SceneContent.Get(s, "therapyPlanPanelModules"));
         SceneContent.Set(menu, "coroutineStarter", s);
@@ -212,7 +210,7 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         // an entry's setup (duration, pause, level, screenings) lies on the plan's setup panel, which the menu opens
         foreach (var f in new[] { "limitDurationToggle", "continueLevelToggle", "patChoiceLevelToggle", "theraChoiceLevelToggle", "limitDurationLabel", "pauseDurationLabel",
             "levelChoiceLabel", "durationSlider", "pauseSlider", "levelChoiceSlider", "theraChoiceSetupPanelCG", "difficultyChoicePanelCG", "difficultyChoiceDropdown", "screeningSetupPanel", "trainingsSetupPanel", "setupHeadline" })
-            T(menu, f).SetParent(T(s, "therapyPlanPanelSetup"), false);
+            SceneContent.T(menu, f).SetParent(SceneContent.T(s, "therapyPlanPanelSetup"), false);
         // the screenings to plan: one toggle (with its label, on its own line) per VISC screening
         var screenings = (PlanScreeningSetupPanelScript)SceneContent.Get(menu, "screeningSetupPanel");
         SceneContent.Set(screenings, "screeningToggles", Enumerable.Range(0, VISCConst.NUM_SCREENINGS).Select(i =>
@@ -225,7 +223,7 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         SceneContent.Range(SceneContent.Get(menu, "durationSlider"), 1, 12);
         SceneContent.Range(SceneContent.Get(menu, "pauseSlider"), 0, 12);
         SceneWiring.Wire(menu);
-        SceneWiring.Wire(F<MonoBehaviour>(s, "filterMenu"));
+        SceneWiring.Wire(SceneContent.Get<MonoBehaviour>(s, "filterMenu"));
         // prefabs: group tab, module button, calendar day, plan module entry
         SceneContent.Set(s, "groupTabPanelPrefab", ModuleButton(transform, "GroupTabPanel"));
         SceneContent.Set(s, "moduleButtonPanelPrefab", ModuleButton(transform, "ModuleButtonPanel"));

@@ -77,13 +77,8 @@ static class TimeAlerAtfoContent
     // the scene's panels hold these objects: they show and hide with them
     public static void Into(MonoBehaviour s, string panelField, params string[] fields)
     {
-        var p = SceneContent.Get(s, panelField);
-        var panel = p is GameObject g ? g.transform : ((Component)p).transform;
-        foreach (var f in fields)
-        {
-            var o = SceneContent.Get(s, f);
-            (o is GameObject go ? go.transform : ((Component)o).transform).SetParent(panel, false);
-        }
+        var panel = SceneContent.T(s, panelField);
+        foreach (var f in fields) SceneContent.T(s, f).SetParent(panel, false);
     }
 }
 
@@ -325,19 +320,8 @@ public class ATFOStartupSceneContent : MonoBehaviour
         var buttons = TimeAlerAtfoContent.DifficultyButtons(s, panel, "Easy", "Medium", "Hard", "Crazy", "Resume");
         SceneContent.Set(s, "difficultyButtons", buttons);
         SceneContent.Set(s, "aphasieDontShow", new[] { buttons[2].gameObject.AddComponent<CanvasGroup>(), buttons[3].gameObject.AddComponent<CanvasGroup>() });
-        var modes = SceneContent.Child(s.transform, "Aphasia Mode Toggles");
-        var group = modes.gameObject.AddComponent<ToggleGroup>();
         string[] names = { "ImageImage", "ImageWord", "WordImage", "WordWord", "Mixed" };
-        var toggles = names.Select(n =>
-        {
-            var t = SceneContent.Child(modes, "AMode " + n + " Toggle").gameObject.AddComponent<Toggle>();
-            SceneContent.Text(t.transform, "Label", n == "Mixed" ? "Mixed" : n.Replace("Image", "Image ").Replace("Word", "Word ").Trim().Replace(" ", " / "));
-            t.group = group;
-            return t;
-        }).ToArray();
-        toggles[0].onValueChanged.AddListener(SceneContent.Call<bool>(s, "OnAModeImageImageToggleClicked"));
-        foreach (var t in toggles) t.onValueChanged.AddListener(SceneContent.Call<bool>(s, "OnAModeToggleClicked"));
-        SceneContent.Set(s, "aModeToggles", toggles);
+        SceneContent.Set(s, "aModeToggles", SceneContent.AphasiaModeToggles(s, names));
         SceneContent.Set(s, "aphasiaModeSprites", SceneContent.Sprites(names.Select(n => "ATFO " + n).ToArray()));
         SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
         SceneContent.Range(SceneContent.Get(s, "numStarsSlider"), 1, 6);

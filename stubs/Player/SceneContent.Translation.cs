@@ -17,11 +17,6 @@ public class TranslationOverlayContent : MonoBehaviour
         if (panel.GetComponents<TranslationPanelWiring>().Length == 0) panel.AddComponent<TranslationPanelWiring>();
     }
 
-    internal static T Field<T>(object o, string name) where T : class
-    {
-        return o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o) as T;
-    }
-
     internal static void Join<T>(Component template) where T : Component
     {
         if (template != null && template.gameObject.GetComponents<T>().Length == 0) template.gameObject.AddComponent<T>();
@@ -39,8 +34,8 @@ public class TranslationPanelWiring : MonoBehaviour
         var close = new GameObject("CloseButton", typeof(RectTransform));
         close.transform.SetParent(transform, false);
         close.AddComponent<Button>().onClick.AddListener(() => { if (panel != null) panel.CloseAndDestroy(); });
-        TranslationOverlayContent.Join<TranslationVariantWiring>(TranslationOverlayContent.Field<Component>(panel, "translationVariantPanelPrefab"));
-        TranslationOverlayContent.Join<ErrorListButtonWiring>(TranslationOverlayContent.Field<Component>(panel, "errorListButtonPrefab"));
+        TranslationOverlayContent.Join<TranslationVariantWiring>(SceneContent.Get<Component>(panel, "translationVariantPanelPrefab"));
+        TranslationOverlayContent.Join<ErrorListButtonWiring>(SceneContent.Get<Component>(panel, "errorListButtonPrefab"));
     }
 }
 
@@ -52,8 +47,8 @@ public class TranslationVariantWiring : MonoBehaviour
         var v = GetComponents<TranslationVariantPanelScript>().FirstOrDefault();
         if (v == null) return;
         if (v.variantInputField != null) v.variantInputField.onEndEdit.AddListener(v.OnVariantEndEdit);
-        var add = TranslationOverlayContent.Field<Button>(v, "addButton");
-        var del = TranslationOverlayContent.Field<Button>(v, "delButton");
+        var add = SceneContent.Get<Button>(v, "addButton");
+        var del = SceneContent.Get<Button>(v, "delButton");
         if (add != null) add.onClick.AddListener(v.OnAddButtonClicked);
         if (del != null) del.onClick.AddListener(v.OnDelButtonClicked);
     }

@@ -9,63 +9,18 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
 using static VIModuleSceneLayout;
+using static SceneContent;
 
 
 // helpers of the layouts below
 static class VIModuleSceneLayout
 {
-    const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-    static FieldInfo Field(Type t, string name)
-    {
-        for (; t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, ALL | BindingFlags.DeclaredOnly);
-            if (f != null)
-                return f;
-        }
-        throw new MissingFieldException(name);
-    }
-
-    public static T Get<T>(object target, string field) { return (T)Field(target.GetType(), field).GetValue(target); }
-
-    public static void Set(object target, string field, object value) { Field(target.GetType(), field).SetValue(target, value); }
-
-    // the child path below parent (stretched over it), made where missing
-    public static Transform Path(Transform parent, params string[] names)
-    {
-        foreach (string n in names)
-        {
-            Transform c = null;
-            for (int i = 0; i < parent.childCount; i++)
-                if (parent.GetChild(i).name == n)
-                    c = parent.GetChild(i);
-            if (c == null)
-            {
-                var go = new GameObject(n, typeof(RectTransform));
-                go.transform.SetParent(parent, false);
-                Stretch((RectTransform)go.transform);
-                c = go.transform;
-            }
-            parent = c;
-        }
-        return parent;
-    }
-
-    public static void Stretch(RectTransform rt)
-    {
-        rt.anchorMin = Vector2.zero;
-        rt.anchorMax = Vector2.one;
-        rt.sizeDelta = Vector2.zero;
-        rt.anchoredPosition = Vector2.zero;
-    }
-
     // moves a scene object below root/path...
     public static Transform Nest(Component c, Transform root, params string[] path) { return Nest(c.gameObject, root, path); }
 
     public static Transform Nest(GameObject go, Transform root, params string[] path)
     {
-        var parent = Path(root, path);
+        var parent = Panels(root, path);
         go.transform.SetParent(parent, false);
         return parent;
     }
@@ -88,13 +43,6 @@ static class VIModuleSceneLayout
         if (root is RectTransform rt)
             rt.sizeDelta = new Vector2(Screen.width, Screen.height);
         return canvas;
-    }
-
-    public static T New<T>(Transform parent, string name) where T : Component
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
     }
 
     // (objects moved below others wake up there: give the buttons their parts first)
@@ -130,8 +78,8 @@ static class VIModuleSceneLayout
                 hasText |= b.transform.GetChild(i).name == "Text Panel";
             if (hasText)
                 continue;
-            New<TextMeshProUGUI>(Path(b.transform, "Icon Panel"), "Icon Text");
-            New<TextMeshProUGUI>(Path(b.transform, "Text Panel"), "Button Text");
+            New<TextMeshProUGUI>(Panels(b.transform, "Icon Panel"), "Icon Text");
+            New<TextMeshProUGUI>(Panels(b.transform, "Text Panel"), "Button Text");
         }
     }
 
@@ -157,26 +105,29 @@ static class VIModuleSceneLayout
 }
 
 
-// The VIPLSelectLevelScene file's content: the level button prefab's parts; the Player names the buttons by place.
-public class VIPLSelectLevelSceneLayout : MonoBehaviour
+// A select-level scene file's content: the level button prefab's parts; the Player names the buttons by place.
+public class SelectLevelSceneLayout<TScript> : MonoBehaviour where TScript : MonoBehaviour
 {
-    VIPLSelectLevelSceneScript s;
+    TScript s;
 
     void Awake()
     {
-        s = FindObjectOfType<VIPLSelectLevelSceneScript>();
+        s = FindObjectOfType<TScript>();
         if (s == null)
             return;
-        LevelButtonTemplate(s.levelSelectButtonPrefab);
+        LevelButtonTemplate(Get<Component>(s, "levelSelectButtonPrefab"));
         InstructionPanelParts(s.transform);
     }
 
     void LateUpdate()
     {
         if (s != null)
-            NameLevelButtons(s.levelSelectButtonsPanel);
+            NameLevelButtons(Get<Transform>(s, "levelSelectButtonsPanel"));
     }
 }
+
+
+public class VIPLSelectLevelSceneLayout : SelectLevelSceneLayout<VIPLSelectLevelSceneScript> { }
 
 
 // The VIPLTrainingScene file's content: score, coin, help and continue panels; the two planning views with their
@@ -258,26 +209,7 @@ public class VIPLTaskPanelEvents : MonoBehaviour, IPointerEnterHandler, IPointer
 }
 
 
-// The VIATSelectLevelScene file's content: the level button prefab's parts; the Player names the buttons by place.
-public class VIATSelectLevelSceneLayout : MonoBehaviour
-{
-    VIATSelectLevelSceneScript s;
-
-    void Awake()
-    {
-        s = FindObjectOfType<VIATSelectLevelSceneScript>();
-        if (s == null)
-            return;
-        LevelButtonTemplate(s.levelSelectButtonPrefab);
-        InstructionPanelParts(s.transform);
-    }
-
-    void LateUpdate()
-    {
-        if (s != null)
-            NameLevelButtons(s.levelSelectButtonsPanel);
-    }
-}
+public class VIATSelectLevelSceneLayout : SelectLevelSceneLayout<VIATSelectLevelSceneScript> { }
 
 
 // The VIATTrainingScene file's content: score, coin and help panels; the centre panel with the band the items run on
@@ -302,7 +234,7 @@ public class VIATTrainingSceneLayout : MonoBehaviour
         Nest(s.rightHelpButton, root, "rightHelpArea", "rightHelpPanel");
 
         // centre panel: the running band (items panel with the move panel) and the destination/target panel
-        Transform center = Path(root, "centerPanel");
+        Transform center = Panels(root, "centerPanel");
         Nest(s.movePanel, center, "moveAndDrivelinePanel", "itemsPanel");
         Nest(s.taskPanel, center, "destinationAndContinuePanel", "targetPanel");
         Nest(s.destinationPanel, center, "moveAndDrivelinePanel");
@@ -332,26 +264,7 @@ public class VIATTrainingSceneLayout : MonoBehaviour
 }
 
 
-// The VIMESelectLevelScene file's content: the level button prefab's parts; the Player names the buttons by place.
-public class VIMESelectLevelSceneLayout : MonoBehaviour
-{
-    VIMESelectLevelSceneScript s;
-
-    void Awake()
-    {
-        s = FindObjectOfType<VIMESelectLevelSceneScript>();
-        if (s == null)
-            return;
-        LevelButtonTemplate(s.levelSelectButtonPrefab);
-        InstructionPanelParts(s.transform);
-    }
-
-    void LateUpdate()
-    {
-        if (s != null)
-            NameLevelButtons(s.levelSelectButtonsPanel);
-    }
-}
+public class VIMESelectLevelSceneLayout : SelectLevelSceneLayout<VIMESelectLevelSceneScript> { }
 
 
 // The VIMETrainingScene file's content: score and coin panels and the continue buttons in their panels, wired to OnContinueButtonClicked.

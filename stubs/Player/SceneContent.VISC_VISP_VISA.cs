@@ -10,11 +10,10 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
+using static SceneContent;
 
 static class VISContent
 {
-    const BindingFlags F = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
     public static MonoBehaviour Script(string typeName)
     {
         var t = Type(typeName);
@@ -23,72 +22,12 @@ static class VISContent
 
     public static Type Type(string name) { return System.Type.GetType(name + ", Assembly-CSharp"); }
 
-    static FieldInfo Field(Type t, string name)
-    {
-        for (; t != null; t = t.BaseType)
-        {
-            var f = t.GetField(name, F | BindingFlags.DeclaredOnly);
-            if (f != null) return f;
-        }
-        throw new MissingFieldException(name);
-    }
-
-    public static object Get(object o, string field) { return Field(o.GetType(), field).GetValue(o); }
-    public static T Get<T>(object o, string field) where T : class { return Get(o, field) as T; }
-    public static void Set(object o, string field, object value) { Field(o.GetType(), field).SetValue(o, value); }
-    public static bool Has(object o, string field) { try { Field(o.GetType(), field); return true; } catch (MissingFieldException) { return false; } }
-
-    // the object of a field holding a GameObject or a component
-    public static GameObject GO(object o, string field)
-    {
-        var v = Get(o, field);
-        return v is GameObject g ? g : (v as Component)?.gameObject;
-    }
-    public static Transform T(object o, string field) { var g = GO(o, field); return g == null ? null : g.transform; }
-
-    public static UnityAction Call(object o, string method)
-    {
-        var m = o.GetType().GetMethod(method, F, null, System.Type.EmptyTypes, null);
-        return () => { if (o as UnityEngine.Object != null) m.Invoke(o, null); };
-    }
-    public static UnityAction<T> Call<T>(object o, string method)
-    {
-        var m = o.GetType().GetMethod(method, F, null, new[] { typeof(T) }, null);
-        return v => { if (o as UnityEngine.Object != null) m.Invoke(o, new object[] { v }); };
-    }
-
-    // the child path below parent, made where missing
-    public static Transform Path(Transform parent, params string[] names)
-    {
-        foreach (string n in names)
-        {
-            Transform c = null;
-            for (int i = 0; i < parent.childCount && c == null; i++)
-                if (parent.GetChild(i).name == n) c = parent.GetChild(i);
-            if (c == null)
-            {
-                var go = new GameObject(n, typeof(RectTransform));
-                go.transform.SetParent(parent, false);
-                c = go.transform;
-            }
-            parent = c;
-        }
-        return parent;
-    }
-
     public static void Under(object o, Transform parent)
     {
         var t = o is GameObject g ? g.transform : (o as Component)?.transform;
         if (t != null && parent != null) t.SetParent(parent, false);
     }
     public static void Under(object script, string field, Transform parent) { Under(Get(script, field), parent); }
-
-    public static T New<T>(Transform parent, string name) where T : Component
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
 
     public static Component Comp(GameObject go, string typeName)
     {
@@ -106,16 +45,6 @@ static class VISContent
         if (go.GetComponentsInChildren<TextMeshProUGUI>(true).Length > 0) return;
         New<TextMeshProUGUI>(Path(go.transform, "Icon Frame"), "Icon Text");
         New<TextMeshProUGUI>(Path(go.transform, "Text Frame"), "Button Text");
-    }
-
-    // the rect fills the part (xMin..xMax, yMin..yMax) of its parent
-    public static void Stretch(Transform t, float xMin, float yMin, float xMax, float yMax)
-    {
-        var rt = (RectTransform)t;
-        rt.anchorMin = new Vector2(xMin, yMin);
-        rt.anchorMax = new Vector2(xMax, yMax);
-        rt.sizeDelta = Vector2.zero;
-        rt.anchoredPosition = Vector2.zero;
     }
 
     // a module data saver singleton (ModuleDataSaver<T>.instance)
@@ -236,60 +165,60 @@ public class VISCSelectScreeningSceneContent : MonoBehaviour
     {
         var s = VISContent.Script("VISCSelectScreeningSceneScript");
         if (s == null) return;
-        Transform consent = VISContent.T(s, "scienceConsentPanel");
+        Transform consent = SceneContent.T(s, "scienceConsentPanel");
         VISContent.Under(s, "therapyReasonDropdown", consent);
         VISContent.Under(s, "scienceAgreeToggle", consent);
         VISContent.Under(s, "scienceConsentExplanationText", consent);
-        VISContent.Under(s, "explanationText", VISContent.T(s, "explanationPanel"));
-        VISContent.Under(s, "DSGVODetailsButton", VISContent.T(s, "explanationPanel"));
+        VISContent.Under(s, "explanationText", SceneContent.T(s, "explanationPanel"));
+        VISContent.Under(s, "DSGVODetailsButton", SceneContent.T(s, "explanationPanel"));
 
-        Transform select = VISContent.T(s, "selectScreeningPanel");
-        Transform grid = VISContent.T(s, "screeningSelectTogglesPanelGLG");
+        Transform select = SceneContent.T(s, "selectScreeningPanel");
+        Transform grid = SceneContent.T(s, "screeningSelectTogglesPanelGLG");
         VISContent.Under(grid, select);
         VISContent.Under(s, "totalDurationLabel", select);
         const int n = 9;    // VISCConst.NUM_SCREENINGS
         var toggles = new Toggle[n];
         var labels = new TextMeshProUGUI[n];
         var durations = new TextMeshProUGUI[n];
-        var onChange = VISContent.Call<bool>(s, "OnScreeningToggleChange");
+        var onChange = SceneContent.Call<bool>(s, "OnScreeningToggleChange");
         for (int i = 0; i < n; i++)
         {
-            Transform cell = VISContent.Path(grid, "screening" + i);
-            toggles[i] = VISContent.New<Toggle>(cell, "screeningToggle" + i);
-            labels[i] = VISContent.New<TextMeshProUGUI>(toggles[i].transform, "label");
-            durations[i] = VISContent.New<TextMeshProUGUI>(cell, "duration");
+            Transform cell = SceneContent.Path(grid, "screening" + i);
+            toggles[i] = SceneContent.New<Toggle>(cell, "screeningToggle" + i);
+            labels[i] = SceneContent.New<TextMeshProUGUI>(toggles[i].transform, "label");
+            durations[i] = SceneContent.New<TextMeshProUGUI>(cell, "duration");
             toggles[i].onValueChanged.AddListener(onChange);
         }
-        VISContent.Set(s, "screeningToggles", toggles);
-        VISContent.Set(s, "screeningToggleLabels", labels);
-        VISContent.Set(s, "durationLabels", durations);
+        SceneContent.Set(s, "screeningToggles", toggles);
+        SceneContent.Set(s, "screeningToggleLabels", labels);
+        SceneContent.Set(s, "durationLabels", durations);
 
         // the screen's Continue button
-        var cont = (Button)VISContent.Get(s, "continueButton");
+        var cont = (Button)SceneContent.Get(s, "continueButton");
         VISContent.ButtonTexts(cont.gameObject);
-        cont.onClick.AddListener(VISContent.Call(s, "OnContinueButtonClicked"));
+        cont.onClick.AddListener(SceneContent.Call(s, "OnContinueButtonClicked"));
 
-        Transform ask = VISContent.T(s, "askClicktrainPanel");
-        VISContent.New<TextMeshProUGUI>(ask, "question").text = "AskClickTraining";
-        VISContent.New<Button>(ask, "yesButton").onClick.AddListener(VISContent.Call(s, "OnTrainYesButtonClicked"));
-        VISContent.New<Button>(ask, "noButton").onClick.AddListener(VISContent.Call(s, "OnTrainNoButtonClicked"));
+        Transform ask = SceneContent.T(s, "askClicktrainPanel");
+        SceneContent.New<TextMeshProUGUI>(ask, "question").text = "AskClickTraining";
+        SceneContent.New<Button>(ask, "yesButton").onClick.AddListener(SceneContent.Call(s, "OnTrainYesButtonClicked"));
+        SceneContent.New<Button>(ask, "noButton").onClick.AddListener(SceneContent.Call(s, "OnTrainNoButtonClicked"));
 
         // click training: two squares side by side, a feedback frame, the training's explanation
-        GameObject panel = VISContent.GO(s, "clicktrainPanel");
+        GameObject panel = SceneContent.GO(s, "clicktrainPanel");
         var ct = VISContent.Comp(panel, "VISCClickTrainingScript");
-        VISContent.Set(ct, "continueButton", cont.gameObject);
-        GameObject left = VISContent.GO(ct, "leftTrainButton"), right = VISContent.GO(ct, "rightTrainButton");
-        Transform squares = VISContent.Path(panel.transform, "squares");
+        SceneContent.Set(ct, "continueButton", cont.gameObject);
+        GameObject left = SceneContent.GO(ct, "leftTrainButton"), right = SceneContent.GO(ct, "rightTrainButton");
+        Transform squares = SceneContent.Path(panel.transform, "squares");
         VISContent.Under(left, squares);
         VISContent.Under(right, squares);
-        VISContent.Under(ct, "trainFeedbackText", VISContent.Path(panel.transform, "feedbackPanel", "feedbackFrame"));
-        VISContent.Get<TextMeshProUGUI>(ct, "trainExplanationText").text = "ClickTrainExplanation";
+        VISContent.Under(ct, "trainFeedbackText", SceneContent.Path(panel.transform, "feedbackPanel", "feedbackFrame"));
+        SceneContent.Get<TextMeshProUGUI>(ct, "trainExplanationText").text = "ClickTrainExplanation";
         foreach (var sq in new[] { left, right })
         {
             sq.AddComponent<Image>();
-            VISContent.Trigger(sq, EventTriggerType.PointerDown, VISContent.Call<BaseEventData>(ct, "OnPointerDown"));
-            VISContent.Trigger(sq, EventTriggerType.PointerClick, VISContent.Call<BaseEventData>(ct, "OnPointerClick"));
-            VISContent.Trigger(sq, EventTriggerType.BeginDrag, VISContent.Call<BaseEventData>(ct, "OnBeginDrag"));
+            VISContent.Trigger(sq, EventTriggerType.PointerDown, SceneContent.Call<BaseEventData>(ct, "OnPointerDown"));
+            VISContent.Trigger(sq, EventTriggerType.PointerClick, SceneContent.Call<BaseEventData>(ct, "OnPointerClick"));
+            VISContent.Trigger(sq, EventTriggerType.BeginDrag, SceneContent.Call<BaseEventData>(ct, "OnBeginDrag"));
         }
     }
 }
@@ -305,39 +234,39 @@ public class VISCScreeningSceneContent : MonoBehaviour
         var s = VISContent.Script("VISCScreeningScript");
         if (s == null) return;
         Transform root = s.transform;
-        Transform left = VISContent.T(s, "leftInstructionPanel"), right = VISContent.T(s, "rightAllTasksPanel");
-        Transform finished = VISContent.T(s, "taskFinishedPanel"), bottom = VISContent.T(s, "bottomPanel");
+        Transform left = SceneContent.T(s, "leftInstructionPanel"), right = SceneContent.T(s, "rightAllTasksPanel");
+        Transform finished = SceneContent.T(s, "taskFinishedPanel"), bottom = SceneContent.T(s, "bottomPanel");
 
-        Transform tasks = VISContent.Path(root, "screeningTasksPanel");
+        Transform tasks = SceneContent.Path(root, "screeningTasksPanel");
         VISContent.Under(left, tasks);
         VISContent.Under(right, tasks);
         VISContent.Under(s, "screeningNameText", left);
-        VISContent.Under(s, "instructionHeadlineText", VISContent.Path(left, "headlinePanel"));
-        VISContent.Under(s, "instructionText", VISContent.Path(left, "instructionPanel"));
+        VISContent.Under(s, "instructionHeadlineText", SceneContent.Path(left, "headlinePanel"));
+        VISContent.Under(s, "instructionText", SceneContent.Path(left, "instructionPanel"));
 
         VISContent.Under(s, "taskNoText", finished);
         VISContent.Under(s, "taskFinishedText", finished);
         VISContent.Under(s, "finishedIconImage", finished);
         VISContent.Under(s, "finishedIconBottomImage", finished);
-        VISContent.Under(s, "progressBarForegroundImage", VISContent.Path(finished, "progressBar"));
+        VISContent.Under(s, "progressBarForegroundImage", SceneContent.Path(finished, "progressBar"));
 
-        var cont = (Button)VISContent.Get(s, "continueButton");
+        var cont = (Button)SceneContent.Get(s, "continueButton");
         VISContent.ButtonTexts(cont.gameObject);
-        VISContent.Under(cont, VISContent.Path(bottom, "buttonFrame"));
-        Transform speech = VISContent.T(s, "speechButtonsPanelRT");
+        VISContent.Under(cont, SceneContent.Path(bottom, "buttonFrame"));
+        Transform speech = SceneContent.T(s, "speechButtonsPanelRT");
         VISContent.Under(speech, bottom);
         VISContent.Under(s, "soundOnOffIconText", speech);
         VISContent.Under(s, "repeatInstructionButton", speech);
-        cont.onClick.AddListener(VISContent.Call(s, "OnContinueButtonClicked"));
+        cont.onClick.AddListener(SceneContent.Call(s, "OnContinueButtonClicked"));
 
         // inner parts first: moving a panel into the scene tree wakes it
-        WordPairs(VISContent.Get(s, "wordpairsPanel"));
-        WorkingMemory(VISContent.Get(s, "workingmemoryPanel"));
-        TowerOfLondon(VISContent.Get(s, "towerOfLondonPanel"));
+        WordPairs(SceneContent.Get(s, "wordpairsPanel"));
+        WorkingMemory(SceneContent.Get(s, "workingmemoryPanel"));
+        TowerOfLondon(SceneContent.Get(s, "towerOfLondonPanel"));
 
         foreach (string name in Panels)
         {
-            var p = VISContent.Get(s, name) as Component;
+            var p = SceneContent.Get(s, name) as Component;
             if (p == null) continue;
             Share(p, "continueButton", cont);
             Share(p, "leftInstructionPanel", left.gameObject);
@@ -349,28 +278,28 @@ public class VISCScreeningSceneContent : MonoBehaviour
     // the panel's field names the screen's own object: drop the panel's stand-in for it
     static void Share(object panel, string field, UnityEngine.Object shared)
     {
-        if (!VISContent.Has(panel, field)) return;
-        GameObject own = VISContent.GO(panel, field);
+        if (!SceneContent.Has(panel, field)) return;
+        GameObject own = SceneContent.GO(panel, field);
         GameObject sharedGO = shared is Component c ? c.gameObject : shared as GameObject;
-        VISContent.Set(panel, field, shared);
+        SceneContent.Set(panel, field, shared);
         if (own != null && own != sharedGO) DestroyImmediate(own);
     }
 
     static void WordPairs(object p)
     {
         if (p == null) return;
-        Transform content = VISContent.Path(((Component)p).transform, "WP Content");
-        VISContent.Under(p, "wpRightHeadlineText", VISContent.Path(content, "WP Headline Panel"));
-        VISContent.Under(p, "wpRightInstructionText", VISContent.Path(content, "WP Instruction Panel"));
-        VISContent.Under(p, "wpQuestionText", VISContent.Path(content, "WP Question Panel"));
-        Transform frame = VISContent.Path(content, "WP Search Panel", "WP Search Frame");
+        Transform content = SceneContent.Path(((Component)p).transform, "WP Content");
+        VISContent.Under(p, "wpRightHeadlineText", SceneContent.Path(content, "WP Headline Panel"));
+        VISContent.Under(p, "wpRightInstructionText", SceneContent.Path(content, "WP Instruction Panel"));
+        VISContent.Under(p, "wpQuestionText", SceneContent.Path(content, "WP Question Panel"));
+        Transform frame = SceneContent.Path(content, "WP Search Panel", "WP Search Frame");
         VISContent.Shape(frame.gameObject);
         VISContent.Under(p, "wpSearchText", frame);
-        var grid = (GridLayoutGroup)VISContent.Get(p, "wpGrid");
+        var grid = (GridLayoutGroup)SceneContent.Get(p, "wpGrid");
         grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
         grid.constraintCount = 4;
-        VISContent.Under(grid, VISContent.Path(content, "WP Grid Panel"));
-        GameObject answer = VISContent.GO(p, "anserBtnPrefab");
+        VISContent.Under(grid, SceneContent.Path(content, "WP Grid Panel"));
+        GameObject answer = SceneContent.GO(p, "anserBtnPrefab");
         VISContent.Comp(answer, "HeadAppButton");
         VISContent.ButtonTexts(answer);
     }
@@ -379,53 +308,53 @@ public class VISCScreeningSceneContent : MonoBehaviour
     {
         if (p == null) return;
         Transform t = ((Component)p).transform;
-        VISContent.Under(p, "wmHeadlineText", VISContent.Path(t, "headlinePanel"));
-        VISContent.Under(p, "wmNumberCounterText", VISContent.Path(t, "counterPanel"));
-        var grid = (GridLayoutGroup)VISContent.Get(p, "wmGrid");
-        VISContent.Under(grid, VISContent.Path(t, "gridPanel"));
+        VISContent.Under(p, "wmHeadlineText", SceneContent.Path(t, "headlinePanel"));
+        VISContent.Under(p, "wmNumberCounterText", SceneContent.Path(t, "counterPanel"));
+        var grid = (GridLayoutGroup)SceneContent.Get(p, "wmGrid");
+        VISContent.Under(grid, SceneContent.Path(t, "gridPanel"));
         for (int i = 1; i <= 9; i++)
         {
-            var b = VISContent.New<Button>(grid.transform, i.ToString());
+            var b = SceneContent.New<Button>(grid.transform, i.ToString());
             VISContent.Shape(b.gameObject);
-            VISContent.New<TextMeshProUGUI>(b.transform, "label").text = i.ToString();
+            SceneContent.New<TextMeshProUGUI>(b.transform, "label").text = i.ToString();
         }
-        ((Image)VISContent.Get(p, "step1Image")).sprite = Resources.Load<Sprite>("Sprites/VISC/WMStep1");
-        ((Image)VISContent.Get(p, "step2Image")).sprite = Resources.Load<Sprite>("Sprites/VISC/WMStep2");
+        ((Image)SceneContent.Get(p, "step1Image")).sprite = Resources.Load<Sprite>("Sprites/VISC/WMStep1");
+        ((Image)SceneContent.Get(p, "step2Image")).sprite = Resources.Load<Sprite>("Sprites/VISC/WMStep2");
     }
 
     static void TowerOfLondon(object p)
     {
         if (p == null) return;
-        Transform working = VISContent.T(p, "tlWorkingPanel");
-        VISContent.Under(p, "tlHeadlineText", VISContent.T(p, "tlHeadlinePanel"));
-        VISContent.Under(p, "tlExampleText", VISContent.T(p, "tlExampleTextPanel"));
+        Transform working = SceneContent.T(p, "tlWorkingPanel");
+        VISContent.Under(p, "tlHeadlineText", SceneContent.T(p, "tlHeadlinePanel"));
+        VISContent.Under(p, "tlExampleText", SceneContent.T(p, "tlExampleTextPanel"));
         VISContent.Under(p, "tlWorkingAreaText", working);
-        Transform feedback = VISContent.Path(working, "learnFeedbackPanel");
-        VISContent.Under(p, "tlLearnFeedbackText", VISContent.Path(feedback, "frame"));
-        GameObject understand = VISContent.GO(p, "understandButton");
+        Transform feedback = SceneContent.Path(working, "learnFeedbackPanel");
+        VISContent.Under(p, "tlLearnFeedbackText", SceneContent.Path(feedback, "frame"));
+        GameObject understand = SceneContent.GO(p, "understandButton");
         VISContent.Under(understand, feedback);
-        VISContent.ButtonOn(understand).onClick.AddListener(VISContent.Call(p, "OnUnderstandButtonClicked"));
-        VISContent.New<TextMeshProUGUI>(understand.transform, "label").text = "Understood";
+        VISContent.ButtonOn(understand).onClick.AddListener(SceneContent.Call(p, "OnUnderstandButtonClicked"));
+        SceneContent.New<TextMeshProUGUI>(understand.transform, "label").text = "Understood";
 
         // the two tower boxes: three piles each, the left one played, the right one showing the goal
         foreach (string side in new[] { "Left", "Right" })
         {
             string field = "tl" + side + "BoxPanelGLG";
-            GameObject old = VISContent.GO(p, field);
+            GameObject old = SceneContent.GO(p, field);
             var box = new GameObject("tl" + side + "Box", typeof(RectTransform));
             box.transform.SetParent(working, false);
             var glg = box.AddComponent<GridLayoutGroup>();
             for (int i = 0; i < 3; i++)     // VISCTowerOfLondonScript.PILE_COUNT
-                VISContent.New<Button>(box.transform, "Pile" + i).gameObject.AddComponent<Image>();
+                SceneContent.New<Button>(box.transform, "Pile" + i).gameObject.AddComponent<Image>();
             var towers = VISContent.Comp(box, "VISCEditTowers");
-            VISContent.Set(towers, "towerOfLondonScript", p);
-            VISContent.Set(p, field, glg);
+            SceneContent.Set(towers, "towerOfLondonScript", p);
+            SceneContent.Set(p, field, glg);
             if (old != null) DestroyImmediate(old);
         }
-        var es = VISContent.Get(p, "eventSystem") as EventSystem;
+        var es = SceneContent.Get(p, "eventSystem") as EventSystem;
         if (es != null && EventSystem.current != null && es != EventSystem.current)
         {
-            VISContent.Set(p, "eventSystem", EventSystem.current);
+            SceneContent.Set(p, "eventSystem", EventSystem.current);
             DestroyImmediate(es.gameObject);
         }
     }
@@ -439,14 +368,14 @@ public class VISPSelectLevelSceneContent : MonoBehaviour
         var s = VISContent.Script("VISPSelectLevelSceneScript");
         if (s == null) return;
         VISContent.InstructionPanels(s.transform);
-        GameObject panel = VISContent.GO(s, "levelSelectButtonsPanel");
+        GameObject panel = SceneContent.GO(s, "levelSelectButtonsPanel");
         var glg = panel.GetComponent<GridLayoutGroup>() ?? panel.AddComponent<GridLayoutGroup>();
         glg.constraint = GridLayoutGroup.Constraint.FixedRowCount;
         glg.constraintCount = 2;
 
-        GameObject prefab = VISContent.GO(s, "levelSelectButtonPrefab");
-        var level = VISContent.New<TextMeshProUGUI>(prefab.transform, "LevelText");
-        VISContent.New<TextMeshProUGUI>(prefab.transform, "PadLock").text = ((char)0xf023).ToString();
+        GameObject prefab = SceneContent.GO(s, "levelSelectButtonPrefab");
+        var level = SceneContent.New<TextMeshProUGUI>(prefab.transform, "LevelText");
+        SceneContent.New<TextMeshProUGUI>(prefab.transform, "PadLock").text = ((char)0xf023).ToString();
         var naming = prefab.AddComponent<VISNameAfterLabel>();
         naming.prefix = "Level";
         naming.label = level;
@@ -465,59 +394,59 @@ public class VISPTrainingSceneContent : MonoBehaviour
         VISContent.HeadAppButtons(s.transform);
         VISContent.SideBars(s, "label");
 
-        Transform tasks = VISContent.Path(s.transform, "tasksArea");
-        Transform groups = VISContent.T(s, "groupButtonsPanel");
-        VISContent.Under(groups, VISContent.Path(tasks, "groupsFrame"));
-        Transform question = VISContent.T(s, "questionPanel");
+        Transform tasks = SceneContent.Path(s.transform, "tasksArea");
+        Transform groups = SceneContent.T(s, "groupButtonsPanel");
+        VISContent.Under(groups, SceneContent.Path(tasks, "groupsFrame"));
+        Transform question = SceneContent.T(s, "questionPanel");
         VISContent.Under(question, groups);
         VISContent.Under(s, "theGroupQuestionText", question);
         VISContent.Under(s, "answersPanel", groups);
-        Transform noMatch = VISContent.T(s, "noMatchPanel");
+        Transform noMatch = SceneContent.T(s, "noMatchPanel");
         VISContent.Under(noMatch, groups);
-        GameObject noMatchButton = VISContent.GO(s, "noMatchButton");
+        GameObject noMatchButton = SceneContent.GO(s, "noMatchButton");
         VISContent.Under(noMatchButton, noMatch);
-        VISContent.ButtonOn(noMatchButton).onClick.AddListener(VISContent.Call(s, "OnNoMatchButtonClicked"));
-        VISContent.New<TextMeshProUGUI>(noMatchButton.transform, "label").text = "no match";
+        VISContent.ButtonOn(noMatchButton).onClick.AddListener(SceneContent.Call(s, "OnNoMatchButtonClicked"));
+        SceneContent.New<TextMeshProUGUI>(noMatchButton.transform, "label").text = "no match";
 
-        Transform words = VISContent.T(s, "buildWordsPanel");
-        VISContent.Under(words, VISContent.Path(tasks, "wordsFrame"));
+        Transform words = SceneContent.T(s, "buildWordsPanel");
+        VISContent.Under(words, SceneContent.Path(tasks, "wordsFrame"));
         VISContent.Under(s, "groupnameText", words);
         VISContent.Under(s, "inputPanel", words);
-        Transform keys = VISContent.Path(words, "keyboard");
+        Transform keys = SceneContent.Path(words, "keyboard");
         var boxes = new RectTransform[2];
-        for (int i = 0; i < boxes.Length; i++) boxes[i] = (RectTransform)VISContent.Path(keys, "keyboardBox" + i);
-        VISContent.Set(s, "keyboardPanels", boxes);
+        for (int i = 0; i < boxes.Length; i++) boxes[i] = (RectTransform)SceneContent.Path(keys, "keyboardBox" + i);
+        SceneContent.Set(s, "keyboardPanels", boxes);
 
-        Transform cross = VISContent.T(s, "crosswordPuzzlePanel");
-        VISContent.Under(cross, VISContent.Path(tasks, "crosswordFrame"));
+        Transform cross = SceneContent.T(s, "crosswordPuzzlePanel");
+        VISContent.Under(cross, SceneContent.Path(tasks, "crosswordFrame"));
         VISContent.Under(s, "crosswordPanel", cross);
-        Transform keyArea = VISContent.Path(cross, "keyboardArea");
+        Transform keyArea = SceneContent.Path(cross, "keyboardArea");
         VISContent.Under(s, "keyboardPanel", keyArea);
         keyArea.gameObject.AddComponent<LayoutElement>();
-        Transform fb = VISContent.Path(cross, "feedbackFrame");
+        Transform fb = SceneContent.Path(cross, "feedbackFrame");
         VISContent.Shape(fb.gameObject);
         VISContent.Under(s, "crosswordFeedbackText", fb);
 
         // prefabs
-        GameObject group = VISContent.GO(s, "VISPGroupButtonPrefab");
-        VISContent.New<TextMeshProUGUI>(group.transform, "label");
+        GameObject group = SceneContent.GO(s, "VISPGroupButtonPrefab");
+        SceneContent.New<TextMeshProUGUI>(group.transform, "label");
         group.AddComponent<Button>();
         VISContent.Shape(group);
 
-        GameObject key = VISContent.GO(s, "VISPLetterPanelPrefab");
+        GameObject key = SceneContent.GO(s, "VISPLetterPanelPrefab");
         var keyScript = VISContent.Comp(key, "VISPLetterPanelScript");
-        VISContent.Set(keyScript, "letterButton", key.AddComponent<Button>());
-        VISContent.Set(keyScript, "letterText", VISContent.New<TextMeshProUGUI>(VISContent.Path(key.transform, "letterFrame"), "letter"));
-        VISContent.Set(keyScript, "letterCodeText", VISContent.New<TextMeshProUGUI>(VISContent.Path(key.transform, "codeFrame"), "code"));
+        SceneContent.Set(keyScript, "letterButton", key.AddComponent<Button>());
+        SceneContent.Set(keyScript, "letterText", SceneContent.New<TextMeshProUGUI>(SceneContent.Path(key.transform, "letterFrame"), "letter"));
+        SceneContent.Set(keyScript, "letterCodeText", SceneContent.New<TextMeshProUGUI>(SceneContent.Path(key.transform, "codeFrame"), "code"));
 
-        GameObject cell = VISContent.GO(s, "VISPInputPanelPrefab");
+        GameObject cell = SceneContent.GO(s, "VISPInputPanelPrefab");
         var cellScript = VISContent.Comp(cell, "VISPInputPanelScript");
-        VISContent.Set(cellScript, "letterText", VISContent.New<TextMeshProUGUI>(cell.transform, "letter"));
-        VISContent.Set(cellScript, "letterCodeText", VISContent.New<TextMeshProUGUI>(cell.transform, "code"));
-        VISContent.Set(cellScript, "correctLetterText", VISContent.New<TextMeshProUGUI>(cell.transform, "correct"));
-        VISContent.Set(cellScript, "underlineImage", VISContent.New<Image>(cell.transform, "underline"));
+        SceneContent.Set(cellScript, "letterText", SceneContent.New<TextMeshProUGUI>(cell.transform, "letter"));
+        SceneContent.Set(cellScript, "letterCodeText", SceneContent.New<TextMeshProUGUI>(cell.transform, "code"));
+        SceneContent.Set(cellScript, "correctLetterText", SceneContent.New<TextMeshProUGUI>(cell.transform, "correct"));
+        SceneContent.Set(cellScript, "underlineImage", SceneContent.New<Image>(cell.transform, "underline"));
 
-        GameObject crossKey = VISContent.GO(s, "VISPLetterButtonPrefab");
+        GameObject crossKey = SceneContent.GO(s, "VISPLetterButtonPrefab");
         VISContent.Comp(crossKey, "HeadAppButton");
         VISContent.ButtonTexts(crossKey);
     }
@@ -535,7 +464,7 @@ public class VISATrainingSceneContent : MonoBehaviour
         // VISASelectLevelScene (no script in this source) would load the patient's VISA param, levels and points
         // before the training starts: the training scene waits for that here
         var ds = VISContent.Saver("VISADataSaver");
-        if (ds != null && VISContent.Get(ds, "current_VISA_Param") == null)
+        if (ds != null && SceneContent.Get(ds, "current_VISA_Param") == null)
         {
             s.gameObject.SetActive(false);
             StartCoroutine(LoadThenStart(ds, s.gameObject));
@@ -549,13 +478,13 @@ public class VISATrainingSceneContent : MonoBehaviour
         var canvasRT = (RectTransform)s.transform;
         canvasRT.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         canvasRT.localScale = new Vector3(1, -1, 1);
-        Transform board = VISContent.Path(s.transform, "boardPanel");
-        VISContent.Stretch(board, 0, 0, 1, 1);
-        GameObject map = VISContent.GO(s, "cityMapPanel"), pieces = VISContent.GO(s, "cityMapPiecesPanel");
+        Transform board = SceneContent.Path(s.transform, "boardPanel");
+        SceneContent.Stretch(board, 0, 0, 1, 1);
+        GameObject map = SceneContent.GO(s, "cityMapPanel"), pieces = SceneContent.GO(s, "cityMapPiecesPanel");
         VISContent.Under(map, board);
         VISContent.Under(pieces, board);
-        VISContent.Stretch(map.transform, 0, 0, 0.8f, 1);
-        VISContent.Stretch(pieces.transform, 0.8f, 0, 1, 1);
+        SceneContent.Stretch(map.transform, 0, 0, 0.8f, 1);
+        SceneContent.Stretch(pieces.transform, 0.8f, 0, 1, 1);
         map.AddComponent<VISGridLayout>();
         pieces.AddComponent<VISGridLayout>();
         map.GetComponent<GridLayoutGroup>().constraint = GridLayoutGroup.Constraint.FixedRowCount;
@@ -563,24 +492,24 @@ public class VISATrainingSceneContent : MonoBehaviour
         piecesGrid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
         piecesGrid.constraintCount = 1;
 
-        GameObject prefab = VISContent.GO(s, "cityMapPiecePrefab");
+        GameObject prefab = SceneContent.GO(s, "cityMapPiecePrefab");
         var piece = VISContent.Comp(prefab, "VISACityMapPieceScript");
-        GameObject grid = VISContent.GO(piece, "cityMapPieceGrid");
+        GameObject grid = SceneContent.GO(piece, "cityMapPieceGrid");
         VISContent.Shape(grid);
         for (int i = 0; i < 9; i++)
         {
-            var part = VISContent.New<Image>(grid.transform, "White Rect");
+            var part = SceneContent.New<Image>(grid.transform, "White Rect");
             if (i % 2 == 1)
             {
-                VISContent.New<Image>(part.transform, "Rotate");
-                VISContent.New<Image>(part.transform, "Oneway");
+                SceneContent.New<Image>(part.transform, "Rotate");
+                SceneContent.New<Image>(part.transform, "Oneway");
             }
         }
-        GameObject circle = VISContent.GO(piece, "whiteCircle");
+        GameObject circle = SceneContent.GO(piece, "whiteCircle");
         VISContent.Shape(circle);
-        VISContent.New<Shapes2D.Shape>(circle.transform, "GreenCircle");
-        VISContent.New<Image>(circle.transform, "Rotate Arrow");
-        VISContent.New<Image>(circle.transform, "Sight Image");
+        SceneContent.New<Shapes2D.Shape>(circle.transform, "GreenCircle");
+        SceneContent.New<Image>(circle.transform, "Rotate Arrow");
+        SceneContent.New<Image>(circle.transform, "Sight Image");
     }
 
     System.Collections.IEnumerator LoadThenStart(MonoBehaviour ds, GameObject training)

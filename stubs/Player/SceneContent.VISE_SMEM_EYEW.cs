@@ -10,6 +10,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
 
+// helpers of all the scene content files: fields by reflection, listeners, children and panels, texts and buttons
 static class SceneContent
 {
     const BindingFlags F = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
@@ -19,19 +20,40 @@ static class SceneContent
         return UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(m => m.GetType().Name == typeName);
     }
 
-    public static object Get(object o, string field) { return o.GetType().GetField(field, F).GetValue(o); }
-    public static void Set(object o, string field, object value) { o.GetType().GetField(field, F).SetValue(o, value); }
-
-    public static UnityAction Call(MonoBehaviour s, string method)
+    // a field of o's type or of a base type
+    static FieldInfo Field(Type t, string name)
     {
-        var m = s.GetType().GetMethod(method, F, null, Type.EmptyTypes, null);
-        return () => { if (s != null) m.Invoke(s, null); };
+        for (; t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, F | BindingFlags.DeclaredOnly);
+            if (f != null) return f;
+        }
+        throw new MissingFieldException(name);
     }
 
-    public static UnityAction<T> Call<T>(MonoBehaviour s, string method)
+    public static object Get(object o, string field) { return Field(o.GetType(), field).GetValue(o); }
+    public static T Get<T>(object o, string field) where T : class { return Get(o, field) as T; }
+    public static void Set(object o, string field, object value) { Field(o.GetType(), field).SetValue(o, value); }
+    public static bool Has(object o, string field) { try { Field(o.GetType(), field); return true; } catch (MissingFieldException) { return false; } }
+
+    // the object of a field holding a GameObject or a component
+    public static GameObject GO(object o, string field)
     {
-        var m = s.GetType().GetMethod(method, F, null, new[] { typeof(T) }, null);
-        return v => { if (s != null) m.Invoke(s, new object[] { v }); };
+        var v = Get(o, field);
+        return v is GameObject g ? g : (v as Component)?.gameObject;
+    }
+    public static Transform T(object o, string field) { var g = GO(o, field); return g == null ? null : g.transform; }
+
+    public static UnityAction Call(object o, string method)
+    {
+        var m = o.GetType().GetMethod(method, F, null, Type.EmptyTypes, null);
+        return () => { if (o as UnityEngine.Object != null) m.Invoke(o, null); };
+    }
+
+    public static UnityAction<T> Call<T>(object o, string method)
+    {
+        var m = o.GetType().GetMethod(method, F, null, new[] { typeof(T) }, null);
+        return v => { if (o as UnityEngine.Object != null) m.Invoke(o, new object[] { v }); };
     }
 
     public static Transform Child(Transform parent, string name)
@@ -41,16 +63,49 @@ static class SceneContent
         return go.transform;
     }
 
+    public static T New<T>(Transform parent, string name) where T : Component { return Child(parent, name).gameObject.AddComponent<T>(); }
+
+    // the child path below parent, made where missing; Panels stretches the ones it makes over their parents
+    public static Transform Path(Transform parent, params string[] names) { return Path(false, parent, names); }
+    public static Transform Panels(Transform parent, params string[] names) { return Path(true, parent, names); }
+
+    static Transform Path(bool stretch, Transform parent, string[] names)
+    {
+        foreach (string n in names)
+        {
+            Transform c = null;
+            for (int i = 0; i < parent.childCount && c == null; i++)
+                if (parent.GetChild(i).name == n) c = parent.GetChild(i);
+            if (c == null)
+            {
+                c = Child(parent, n);
+                if (stretch) Stretch(c);
+            }
+            parent = c;
+        }
+        return parent;
+    }
+
+    // the rect fills the part (xMin..xMax, yMin..yMax) of its parent, all of it by default
+    public static void Stretch(Transform t, float xMin = 0, float yMin = 0, float xMax = 1, float yMax = 1)
+    {
+        var rt = (RectTransform)t;
+        rt.anchorMin = new Vector2(xMin, yMin);
+        rt.anchorMax = new Vector2(xMax, yMax);
+        rt.sizeDelta = Vector2.zero;
+        rt.anchoredPosition = Vector2.zero;
+    }
+
     public static TextMeshProUGUI Text(Transform parent, string name, string text)
     {
-        var t = Child(parent, name).gameObject.AddComponent<TextMeshProUGUI>();
+        var t = New<TextMeshProUGUI>(parent, name);
         t.text = text;
         return t;
     }
 
     public static Button Button(Transform parent, string name, string label, UnityAction onClick)
     {
-        var b = Child(parent, name).gameObject.AddComponent<Button>();
+        var b = New<Button>(parent, name);
         if (label != null) Text(b.transform, "Text", label);
         if (onClick != null) b.onClick.AddListener(onClick);
         return b;
@@ -69,6 +124,23 @@ static class SceneContent
         var b = Button(parent, "Resume Button", null, click);
         Text(b.transform, "Resume Button Text", "Resume");
         return b;
+    }
+
+    // the aphasia mode toggles (SMEM, ATFO) in their group, each labelled and telling the script
+    public static Toggle[] AphasiaModeToggles(MonoBehaviour s, string[] names)
+    {
+        var modes = Child(s.transform, "Aphasia Mode Toggles");
+        var group = modes.gameObject.AddComponent<ToggleGroup>();
+        var toggles = names.Select(n =>
+        {
+            var t = New<Toggle>(modes, "AMode " + n + " Toggle");
+            Text(t.transform, "Label", n == "Mixed" ? "Mixed" : n.Replace("Image", "Image ").Replace("Word", "Word ").Trim().Replace(" ", " / "));
+            t.group = group;
+            return t;
+        }).ToArray();
+        toggles[0].onValueChanged.AddListener(Call<bool>(s, "OnAModeImageImageToggleClicked"));
+        foreach (var t in toggles) t.onValueChanged.AddListener(Call<bool>(s, "OnAModeToggleClicked"));
+        return toggles;
     }
 
     public static Sprite[] Sprites(params string[] names) { return names.Select(n => Resources.Load<Sprite>(n)).ToArray(); }
@@ -127,19 +199,8 @@ public class SMEMStartupSceneContent : MonoBehaviour
         SceneContent.Set(s, "difficultyButtons", buttons);
         // the aphasia modes allow Easy and Medium only: Hard and Crazy fade
         SceneContent.Set(s, "aphasieDontShow", new[] { buttons[2].gameObject.AddComponent<CanvasGroup>(), buttons[3].gameObject.AddComponent<CanvasGroup>() });
-        var modes = SceneContent.Child(s.transform, "Aphasia Mode Toggles");
-        var group = modes.gameObject.AddComponent<ToggleGroup>();
         string[] names = { "ImageImage", "WordWord", "WordImage", "ImageWord", "Mixed" };
-        var toggles = names.Select(n =>
-        {
-            var t = SceneContent.Child(modes, "AMode " + n + " Toggle").gameObject.AddComponent<Toggle>();
-            SceneContent.Text(t.transform, "Label", n == "Mixed" ? "Mixed" : n.Replace("Image", "Image ").Replace("Word", "Word ").Trim().Replace(" ", " / "));
-            t.group = group;
-            return t;
-        }).ToArray();
-        toggles[0].onValueChanged.AddListener(SceneContent.Call<bool>(s, "OnAModeImageImageToggleClicked"));
-        foreach (var t in toggles) t.onValueChanged.AddListener(SceneContent.Call<bool>(s, "OnAModeToggleClicked"));
-        SceneContent.Set(s, "aphasiaModeToogle", toggles);
+        SceneContent.Set(s, "aphasiaModeToogle", SceneContent.AphasiaModeToggles(s, names));
         SceneContent.Set(s, "aphasiaModeSpritesFlipIt", SceneContent.Sprites(names.Select(n => "FlipIt " + n).ToArray()));
         SceneContent.Set(s, "aphasiaModeSpritesPairIt", SceneContent.Sprites(names.Select(n => "PairIt " + n).ToArray()));
         SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);

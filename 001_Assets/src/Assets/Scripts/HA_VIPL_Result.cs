@@ -38,18 +38,11 @@ public class HA_VIPL_Result : TrainingResultBase<HA_VIPL_Param, int>
 
     static HA_VIPL_Result()
     {
-        JsonMapper.RegisterExporter<HA_VIPL_Result>((r, w) =>
+        RegisterJson<HA_VIPL_Result>((r, w) =>
         {
-            w.WriteObjectStart();
-            r.WriteCommon(w);
-            w.WritePropertyName("TrialNo"); w.Write(r.TrialNo);
-            w.WritePropertyName("NumDates"); w.Write(r.NumDates);
-            w.WritePropertyName("NumErrors"); w.Write(r.NumErrors);
-            w.WritePropertyName("NumWrongTimeErrors"); w.Write(r.NumWrongTimeErrors);
-            w.WritePropertyName("NumWrongDurationErrors"); w.Write(r.NumWrongDurationErrors);
-            w.WritePropertyName("NumWrongConnectionErrors"); w.Write(r.NumWrongConnectionErrors);
+            WriteInts(w, ("TrialNo", r.TrialNo), ("NumDates", r.NumDates), ("NumErrors", r.NumErrors),
+                ("NumWrongTimeErrors", r.NumWrongTimeErrors), ("NumWrongDurationErrors", r.NumWrongDurationErrors), ("NumWrongConnectionErrors", r.NumWrongConnectionErrors));
             w.WritePropertyName("FinishedLevel"); r.FinishedLevel.ToJson(w);
-            w.WriteObjectEnd();
         });
     }
 }

@@ -41,17 +41,13 @@ public class HA_VIWO_Result : TrainingResultBase<HA_VIWO_Param, GlobalConst.HA_T
 
     static HA_VIWO_Result()
     {
-        JsonMapper.RegisterExporter<HA_VIWO_Result>((r, w) =>
+        RegisterJson<HA_VIWO_Result>((r, w) =>
         {
-            w.WriteObjectStart();
-            r.WriteCommon(w);
             w.WritePropertyName("Module"); w.Write(r.TrainModule.ToString());
-            w.WritePropertyName("CurrentDifficulty"); w.Write(r.CurrentDifficulty);
-            w.WritePropertyName("CurrentPuzzleLevelStars"); w.Write(r.CurrentPuzzleLevelStars);
+            WriteInts(w, ("CurrentDifficulty", r.CurrentDifficulty), ("CurrentPuzzleLevelStars", r.CurrentPuzzleLevelStars));
             w.WritePropertyName("PuzzleLevelStars"); r.puzzleLevelStars.ToJson(w);
             w.WritePropertyName("WasCorrect"); w.Write(r.wasCorrect);
             w.WritePropertyName("LevelChange"); w.Write((int)r.levelChange);
-            w.WriteObjectEnd();
         });
     }
 }

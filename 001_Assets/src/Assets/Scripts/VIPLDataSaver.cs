@@ -4,11 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // VIPL (planning a day): the chosen patient's param, level, unlocked levels, points and results of this session.
-public partial class VIPLDataSaver : ModuleDataSaver<VIPLDataSaver>
+public partial class VIPLDataSaver : ModuleDataSaver<VIPLDataSaver, HA_VIPL_Param, HA_VIPL_Result_Container>
 {
     public HA_VIPL_Param current_VIPL_Param;
     public VIPL_FinishedLevel finishedLevel = new VIPL_FinishedLevel();
-    HA_VIPL_Result_Container results = new HA_VIPL_Result_Container();
 
     public int NumLevels { get { return (current_VIPL_Param != null && !current_VIPL_Param.WithMemoryComponent ? VIPLConst.NUM_RESULT_LEVELS_WITHOUT_MEMORY : VIPLConst.NUM_RESULT_LEVELS); } }
     public VIPL_LevelDescription LevelDescription { get { return new VIPL_LevelDescription(VIPLConst.Levels[Mathf.Clamp(level, 0, VIPLConst.Levels.Length - 1)]); } }
@@ -37,24 +36,9 @@ public partial class VIPLDataSaver : ModuleDataSaver<VIPLDataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_VIPL_Param newParam) { current_VIPL_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_VIPL_Param newParam)
-    {
-        current_VIPL_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_VIPL_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.VIPL().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.VIPL().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_VIPL_Param Param { get { return current_VIPL_Param; } set { current_VIPL_Param = value; } }
+    protected override IEnumerator SaveParam(HA_VIPL_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.VIPL(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_VIPL_Result_Container container, HA_VIPL_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     public HA_VIPL_Result CreateAndAppendResult()
     {
@@ -65,63 +49,14 @@ public partial class VIPLDataSaver : ModuleDataSaver<VIPLDataSaver>
     // good runs open and go to the next level, bad ones go back one level
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_VIPL_Result result)
     {
-        float percent = result.GetCorrectPercent();
-        HA_LevelChangeKind kind = HA_LevelChangeKind.lckStay;
-        if (percent >= CORRECT_PERCENT_STAR_UP)
-        {
-            if (level < NumLevels - 1)
-            {
-                level++;
-                if (finishedLevel[level] < 0) finishedLevel[level] = 0;
-                kind = HA_LevelChangeKind.lckDiffUp;
-            }
-            else
-                kind = HA_LevelChangeKind.lckMaxReached;
-        }
-        else if (percent < CORRECT_PERCENT_STAR_DOWN)
-        {
-            if (level > 0)
-            {
-                level--;
-                kind = HA_LevelChangeKind.lckDiffDown;
-            }
-            else
-                kind = HA_LevelChangeKind.lckMinReached;
-        }
+        var kind = NextOrPreviousLevel(result.GetCorrectPercent(), NumLevels, () => { if (finishedLevel[level] < 0) finishedLevel[level] = 0; });
         result.SetFinishedLevelValues(finishedLevel);
-        GamePoints += result.GamePoints;
-        if (kind != HA_LevelChangeKind.lckStay)
-            lastTimeOfLevelChange = DateTime.Now;
-        StartCoroutine(SaveResults());
-        return kind;
-    }
-
-    public IEnumerator SaveResults()
-    {
-        yield return SaveParam(current_VIPL_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    // the next result starts a new session; what is still unsaved is sent first
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_VIPL_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_VIPL_Result_Container old)
-    {
-        yield return SaveParam(current_VIPL_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+        return KeepResult(kind, result.GamePoints);
     }
 
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_VIPL_Param = null;
         finishedLevel = new VIPL_FinishedLevel();
-        results = new HA_VIPL_Result_Container();
     }
 }

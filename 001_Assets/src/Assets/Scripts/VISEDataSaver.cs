@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 // VISE (visual search): param, difficulty/level, stars per level, the three picture pools, results.
-public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver>
+public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver, HA_VISE_Param, HA_VISE_Result_Container>
 {
     public HA_VISE_Param current_VISE_Param;
     public VISEConst.VISE_Difficulty difficulty = VISEConst.VISE_Difficulty.Basics;
@@ -11,7 +11,6 @@ public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver>
     public ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE imagesToMatchPool { get; set; }
     public ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE imagesToRotatePool { get; set; }
     public ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE imagesForCrazyPool { get; set; }
-    HA_VISE_Result_Container results = new HA_VISE_Result_Container();
 
     protected override int CurrentTrainDuration { get { return current_VISE_Param != null ? current_VISE_Param.TrainDuration : 0; } }
     public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
@@ -57,24 +56,9 @@ public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_VISE_Param newParam) { current_VISE_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_VISE_Param newParam)
-    {
-        current_VISE_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_VISE_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.VISE().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.VISE().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_VISE_Param Param { get { return current_VISE_Param; } set { current_VISE_Param = value; } }
+    protected override IEnumerator SaveParam(HA_VISE_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.VISE(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_VISE_Result_Container container, HA_VISE_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     public HA_VISE_Result CreateAndAppendResult(ObdaRo.IImgSet taskImg)
     {
@@ -107,33 +91,11 @@ public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver>
         return kind;
     }
 
-    public IEnumerator SaveResults()
-    {
-        yield return SaveParam(current_VISE_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_VISE_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_VISE_Result_Container old)
-    {
-        yield return SaveParam(current_VISE_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_VISE_Param = null;
         difficulty = VISEConst.VISE_Difficulty.Basics;
         puzzleLevelStars = new VISE_PuzzleLevelStars();
         imagesToMatchPool = imagesToRotatePool = imagesForCrazyPool = null;
-        results = new HA_VISE_Result_Container();
     }
 }

@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 // VIWO (card games VIW0..VIW4): param of the game, game (difficulty) and level, stars, answer counts, results.
-public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver>
+public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver, HA_VIWO_Param, HA_VIWO_Result_Container>
 {
     public const int NUM_GAMES = 5;
     public HA_VIWO_Param current_VIWO_Param;
@@ -14,7 +14,6 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver>
     public DateTime overlapTrainingEndTime = DateTime.MaxValue;
     public int numCorrectAnswers, numIncorrectAnswers, numAnswersInbetween;
     GlobalConst.HA_TrainModule loadedModule = GlobalConst.HA_TrainModule.Unknown;
-    HA_VIWO_Result_Container results = new HA_VIWO_Result_Container();
 
     public static GlobalConst.HA_TrainModule GameModule(int game)
     {
@@ -102,24 +101,9 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_VIWO_Param newParam) { current_VIWO_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_VIWO_Param newParam)
-    {
-        current_VIWO_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_VIWO_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.VIWO().SaveParam(param, param.TrainModule, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.VIWO().MarkParamAsActive(CurrentUser, param, param.TrainModule, () => { });
-    }
+    protected override HA_VIWO_Param Param { get { return current_VIWO_Param; } set { current_VIWO_Param = value; } }
+    protected override IEnumerator SaveParam(HA_VIWO_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.VIWO(), param, param != null ? param.TrainModule : default(GlobalConst.HA_TrainModule), markActive); }
+    protected override IEnumerator SaveUnsaved(HA_VIWO_Result_Container container, HA_VIWO_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), param != null ? param.TrainModule : GameModule(difficulty)); }
 
     // a new result of the current game; the param of that game is loaded first if the game changed
     public IEnumerator CreateAndAppendResult(Action<HA_VIWO_Result> callback)
@@ -148,37 +132,21 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver>
         StartCoroutine(Save_VIWO_Result());
     }
 
-    public IEnumerator Save_VIWO_Result()
-    {
-        var param = current_VIWO_Param;
-        yield return SaveParam(param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), param != null ? param.TrainModule : GameModule(difficulty));
-    }
+    public IEnumerator Save_VIWO_Result() { return SaveResults(); }
 
-    public void ForceTrainingSessionRestart()
+    public override void ForceTrainingSessionRestart()
     {
-        var old = results;
-        results = new HA_VIWO_Result_Container();
-        ResetSessionStart();
         overlapTrainingEndTime = DateTime.MaxValue;
-        StartCoroutine(SaveOld(old, current_VIWO_Param));
-    }
-
-    IEnumerator SaveOld(HA_VIWO_Result_Container old, HA_VIWO_Param param)
-    {
-        yield return SaveParam(param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), param != null ? param.TrainModule : GameModule(difficulty));
+        base.ForceTrainingSessionRestart();
     }
 
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_VIWO_Param = null;
         difficulty = 0;
         puzzleLevelStars = new VIWO_PuzzleLevelStars();
         overlapTrainingEndTime = DateTime.MaxValue;
         loadedModule = GlobalConst.HA_TrainModule.Unknown;
         ResetNumAnswers();
-        results = new HA_VIWO_Result_Container();
     }
 }

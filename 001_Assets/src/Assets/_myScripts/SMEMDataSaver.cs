@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 // SMEM/CMEM (memory pairs): param of the chosen game mode, difficulty/level, stars per level, picture pools, results.
-public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver>
+public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver, HA_SMEM_Param, HA_SMEM_Result_Container>
 {
     public HA_SMEM_Param current_SMEM_Param;
     public int difficulty;
@@ -14,7 +14,6 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver>
     // seconds a card needs to turn or fade
     public float TurnFadeDuration = 0.4f;
     GlobalConst.HA_TrainModule loadedModule = GlobalConst.HA_TrainModule.Unknown;
-    HA_SMEM_Result_Container results = new HA_SMEM_Result_Container();
 
     SMEM_GameMode GameMode { get { return current_SMEM_Param != null ? current_SMEM_Param.GameMode : SMEM_GameMode.gmStandard; } }
     static GlobalConst.HA_TrainModule RequestedModule
@@ -74,24 +73,9 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_SMEM_Param newParam) { current_SMEM_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_SMEM_Param newParam)
-    {
-        current_SMEM_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_SMEM_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.SMEM_CMEM().SaveParam(param, param.GameMode, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.SMEM_CMEM().MarkParamAsActive(CurrentUser, param, param.GameMode, () => { });
-    }
+    protected override HA_SMEM_Param Param { get { return current_SMEM_Param; } set { current_SMEM_Param = value; } }
+    protected override IEnumerator SaveParam(HA_SMEM_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.SMEM_CMEM(), param, param != null ? param.GameMode : default(SMEM_GameMode), markActive); }
+    protected override IEnumerator SaveUnsaved(HA_SMEM_Result_Container container, HA_SMEM_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), param != null ? param.GameMode : SMEM_GameMode.gmStandard); }
 
     public HA_SMEM_Result CreateAndAppendResult(ObdaRo.IImgSet taskImg)
     {
@@ -125,35 +109,13 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver>
         return kind;
     }
 
-    public IEnumerator SaveResults()
-    {
-        yield return SaveParam(current_SMEM_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), GameMode);
-    }
-
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_SMEM_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old, GameMode));
-    }
-
-    IEnumerator SaveOld(HA_SMEM_Result_Container old, SMEM_GameMode gameMode)
-    {
-        yield return SaveParam(current_SMEM_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), gameMode);
-    }
-
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_SMEM_Param = null;
         difficulty = 0;
         puzzleLevelStars = new SMEM_PuzzleLevelStars();
         imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
         loadedModule = GlobalConst.HA_TrainModule.Unknown;
         SpeechIsOn = true;
-        results = new HA_SMEM_Result_Container();
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // EYEW (eyewitness): param, difficulty, the current scene's result and questions, scenes seen this session.
-public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver>
+public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver, HA_EYEW_Param, HA_EYEW_Result_Container>
 {
     public enum DifficultyLevel { Easy, Medium, Hard }
 
@@ -15,7 +15,6 @@ public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver>
     // answers in a row: good ones move the difficulty up, bad ones down (counted by the Q&A scene)
     public int counterLevelUp;
     public int counterLevelDown;
-    HA_EYEW_Result_Container results = new HA_EYEW_Result_Container();
 
     // TrainDuration counts scenes, not minutes
     protected override int CurrentTrainDuration { get { return 0; } }
@@ -42,24 +41,9 @@ public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_EYEW_Param newParam) { CurrentParam = newParam; }
-
-    public void SaveParamsToDatabase(HA_EYEW_Param newParam)
-    {
-        CurrentParam = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_EYEW_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.EYEW().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.EYEW().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_EYEW_Param Param { get { return CurrentParam; } set { CurrentParam = value; } }
+    protected override IEnumerator SaveParam(HA_EYEW_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.EYEW(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_EYEW_Result_Container container, HA_EYEW_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     // scenes shown in this session (one result each)
     public int NumEYEWScenesSeen() { return results.Count(); }
@@ -95,35 +79,18 @@ public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver>
         StartCoroutine(SaveResults());
     }
 
-    public IEnumerator SaveResults()
+    public override void ForceTrainingSessionRestart()
     {
-        yield return SaveParam(CurrentParam);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_EYEW_Result_Container();
         CurrentResult = null;
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_EYEW_Result_Container old)
-    {
-        yield return SaveParam(CurrentParam);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+        base.ForceTrainingSessionRestart();
     }
 
     public override void HandleLogout()
     {
         base.HandleLogout();
-        CurrentParam = null;
         CurrentResult = null;
         difficulty = 0;
         counterLevelUp = counterLevelDown = 0;
         questionsAndAnswers.Clear();
-        results = new HA_EYEW_Result_Container();
     }
 }

@@ -30,19 +30,11 @@ public class HA_EYEW_Result : TrainingResultBase<HA_EYEW_Param, int>
 
     static HA_EYEW_Result()
     {
-        JsonMapper.RegisterExporter<HA_EYEW_Result>((r, w) =>
+        RegisterJson<HA_EYEW_Result>((r, w) =>
         {
-            w.WriteObjectStart();
-            r.WriteCommon(w);
-            w.WritePropertyName("CurrentDifficulty"); w.Write(r.currentDifficulty);
-            w.WritePropertyName("RandSeed"); w.Write(r.RandSeed);
-            w.WritePropertyName("NumQuestionsSeen"); w.Write(r.NumQuestionsSeen);
-            w.WritePropertyName("NumQuestionsWithSoundSeen"); w.Write(r.NumQuestionsWithSoundSeen);
-            w.WritePropertyName("NumCorrectAnswers"); w.Write(r.NumCorrectAnswers);
-            w.WritePropertyName("NumCorrectAnswersWithSound"); w.Write(r.NumCorrectAnswersWithSound);
-            w.WritePropertyName("NumAnswersDontKnow"); w.Write(r.NumAnswersDontKnow);
-            w.WritePropertyName("NumAnswersDontKnowWithSound"); w.Write(r.NumAnswersDontKnowWithSound);
-            w.WriteObjectEnd();
+            WriteInts(w, ("CurrentDifficulty", r.currentDifficulty), ("RandSeed", r.RandSeed), ("NumQuestionsSeen", r.NumQuestionsSeen),
+                ("NumQuestionsWithSoundSeen", r.NumQuestionsWithSoundSeen), ("NumCorrectAnswers", r.NumCorrectAnswers), ("NumCorrectAnswersWithSound", r.NumCorrectAnswersWithSound),
+                ("NumAnswersDontKnow", r.NumAnswersDontKnow), ("NumAnswersDontKnowWithSound", r.NumAnswersDontKnowWithSound));
         });
     }
 }

@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 // APHA (aphasia exercises): module APH0..APH3, group and exercise within it, stars of the exercise, param, results.
-public partial class APHADataSaver : ModuleDataSaver<APHADataSaver>
+public partial class APHADataSaver : ModuleDataSaver<APHADataSaver, HA_APHA_Param, HA_APHA_Result_Container>
 {
     // indices are the message markers of the APHA training scene
     public enum APHA_LevelChangeKind
@@ -19,7 +19,6 @@ public partial class APHADataSaver : ModuleDataSaver<APHADataSaver>
     public int currentExercise;
     public int CurrentStarsCount { get; set; }
     GlobalConst.HA_TrainModule loadedModule = GlobalConst.HA_TrainModule.Unknown;
-    HA_APHA_Result_Container results = new HA_APHA_Result_Container();
 
     public int currentModuleNo
     {
@@ -75,24 +74,9 @@ public partial class APHADataSaver : ModuleDataSaver<APHADataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_APHA_Param newParam) { current_APHA_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_APHA_Param newParam)
-    {
-        current_APHA_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_APHA_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.APHA().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.APHA().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_APHA_Param Param { get { return current_APHA_Param; } set { current_APHA_Param = value; } }
+    protected override IEnumerator SaveParam(HA_APHA_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.APHA(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_APHA_Result_Container container, HA_APHA_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     public HA_APHA_Result CreateAndAppendResult()
     {
@@ -153,34 +137,14 @@ public partial class APHADataSaver : ModuleDataSaver<APHADataSaver>
         return kind;
     }
 
-    public IEnumerator Save_APHA_Result()
-    {
-        yield return SaveParam(current_APHA_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_APHA_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_APHA_Result_Container old)
-    {
-        yield return SaveParam(current_APHA_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
+    public IEnumerator Save_APHA_Result() { return SaveResults(); }
 
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_APHA_Param = null;
         currentGroup = -1;
         currentExercise = 0;
         CurrentStarsCount = 0;
         loadedModule = GlobalConst.HA_TrainModule.Unknown;
-        results = new HA_APHA_Result_Container();
     }
 }

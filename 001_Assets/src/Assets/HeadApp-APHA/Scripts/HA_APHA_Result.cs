@@ -38,17 +38,12 @@ public class HA_APHA_Result : TrainingResultBase<HA_APHA_Param, int>
 
     static HA_APHA_Result()
     {
-        JsonMapper.RegisterExporter<HA_APHA_Result>((r, w) =>
+        RegisterJson<HA_APHA_Result>((r, w) =>
         {
-            w.WriteObjectStart();
-            r.WriteCommon(w);
             w.WritePropertyName("Module"); w.Write(r.ResultModule.ToString());
-            w.WritePropertyName("ModuleNo"); w.Write(r.ResultModuleNo);
-            w.WritePropertyName("Group"); w.Write(r.ResultGroup);
-            w.WritePropertyName("Exercise"); w.Write(r.ResultExercise);
-            w.WritePropertyName("NumTasks"); w.Write(r.NumTasks);
+            WriteInts(w, ("ModuleNo", r.ResultModuleNo), ("Group", r.ResultGroup), ("Exercise", r.ResultExercise),
+                ("NumTasks", r.NumTasks));
             w.WritePropertyName("CorrectPercent"); w.Write(r.correctPercent);
-            w.WriteObjectEnd();
         });
     }
 }

@@ -38,18 +38,11 @@ public class HA_VIME_Result : TrainingResultBase<HA_VIME_Param, int>
 
     static HA_VIME_Result()
     {
-        JsonMapper.RegisterExporter<HA_VIME_Result>((r, w) =>
+        RegisterJson<HA_VIME_Result>((r, w) =>
         {
-            w.WriteObjectStart();
-            r.WriteCommon(w);
-            w.WritePropertyName("NumCardsOnDeck"); w.Write(r.NumCardsOnDeck);
-            w.WritePropertyName("NumRotates"); w.Write(r.NumRotates);
-            w.WritePropertyName("NumErrorsPlaceholder"); w.Write(r.NumErrorsPlaceholder);
-            w.WritePropertyName("NumErrorsCategoryMatch"); w.Write(r.NumErrorsCategoryMatch);
-            w.WritePropertyName("NumSecondChoices"); w.Write(r.NumSecondChoices);
-            w.WritePropertyName("NumErrorsSecondChoice"); w.Write(r.NumErrorsSecondChoice);
+            WriteInts(w, ("NumCardsOnDeck", r.NumCardsOnDeck), ("NumRotates", r.NumRotates), ("NumErrorsPlaceholder", r.NumErrorsPlaceholder),
+                ("NumErrorsCategoryMatch", r.NumErrorsCategoryMatch), ("NumSecondChoices", r.NumSecondChoices), ("NumErrorsSecondChoice", r.NumErrorsSecondChoice));
             w.WritePropertyName("LevelAvailable"); r.LevelAvailable.ToJson(w);
-            w.WriteObjectEnd();
         });
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 // Common part of the fifteen module data savers: a singleton that lives across scenes, holds the
 // chosen patient's module state (param, level, points, results) and forgets it on logout.
@@ -173,6 +174,19 @@ public abstract class ModuleDataSaver<TSelf> : MonoBehaviour where TSelf : Modul
 
     public static bool IsLevelChange(HA_LevelChangeKind kind) { return kind >= HA_LevelChangeKind.lckLevelUpNum; }
 
+    // saves a new param with the module's server calls and marks it active (also an already saved one when markActive)
+    protected static IEnumerator SaveAndActivateParam<TP, TR, TN, TH, TE>(ObdaRo.AnyTrain<TP, TR, TN, TH, TE> api, TP param, TH hint, bool markActive)
+        where TP : TrainingParam<TE> where TR : TrainingResult<TP, TE> where TN : ObdaRo.TrainApiNameReturner<TH>, new()
+    {
+        if (param == null)
+            yield break;
+        bool isNew = param.NeedsSaving();
+        if (isNew)
+            yield return api.SaveParam(param, hint, param.SetIDAfterSave);
+        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
+            yield return api.MarkParamAsActive(CurrentUser, param, hint, () => { });
+    }
+
     // logout: forget everything about the patient
     public virtual void HandleLogout()
     {
@@ -185,5 +199,107 @@ public abstract class ModuleDataSaver<TSelf> : MonoBehaviour where TSelf : Modul
         pendingSessionGamePoints = 0;
         lastTimeOfLevelChange = DateTime.MinValue;
         sessionStartTime = DateTime.MinValue;
+    }
+}
+
+// A module with a param and a container of this session's results: saving the param, sending the results, restarting the session.
+public abstract class ModuleDataSaver<TSelf, TParam, TResults> : ModuleDataSaver<TSelf>
+    where TSelf : ModuleDataSaver<TSelf, TParam, TResults> where TParam : class where TResults : new()
+{
+    protected TResults results = new TResults();
+
+    // the module's current_<X>_Param
+    protected abstract TParam Param { get; set; }
+    protected abstract IEnumerator SaveParam(TParam param, bool markActive);
+    // sends the container's unsaved results; param is the one saved just before
+    protected abstract IEnumerator SaveUnsaved(TResults container, TParam param);
+    // training scene whose unloading sends the unsaved results (null: none)
+    protected virtual string SaveWhenUnloaded { get { return null; } }
+
+    public void UpdateCurrentParam(TParam newParam) { Param = newParam; }
+
+    public void SaveParamsToDatabase(TParam newParam)
+    {
+        Param = newParam;
+        StartCoroutine(SaveParam(newParam, true));
+    }
+
+    public IEnumerator SaveResults()
+    {
+        var param = Param;
+        yield return SaveParam(param, false);
+        yield return SaveUnsaved(results, param);
+    }
+
+    // the next result starts a new session; what is still unsaved is sent first
+    public virtual void ForceTrainingSessionRestart()
+    {
+        var old = results;
+        results = new TResults();
+        ResetSessionStart();
+        StartCoroutine(SaveOld(old, Param));
+    }
+
+    IEnumerator SaveOld(TResults old, TParam param)
+    {
+        yield return SaveParam(param, false);
+        yield return SaveUnsaved(old, param);
+    }
+
+    // good runs open (openLevel) and go to the next level, bad ones go back one level
+    protected HA_LevelChangeKind NextOrPreviousLevel(float percent, int numLevels, Action openLevel)
+    {
+        if (percent >= CORRECT_PERCENT_STAR_UP)
+        {
+            if (level >= numLevels - 1)
+                return HA_LevelChangeKind.lckMaxReached;
+            level++;
+            openLevel();
+            return HA_LevelChangeKind.lckDiffUp;
+        }
+        if (percent < CORRECT_PERCENT_STAR_DOWN)
+        {
+            if (level <= 0)
+                return HA_LevelChangeKind.lckMinReached;
+            level--;
+            return HA_LevelChangeKind.lckDiffDown;
+        }
+        return HA_LevelChangeKind.lckStay;
+    }
+
+    // the result's points count, a change is noted, the results are sent
+    protected HA_LevelChangeKind KeepResult(HA_LevelChangeKind kind, int gamePoints)
+    {
+        GamePoints += gamePoints;
+        if (kind != HA_LevelChangeKind.lckStay)
+            lastTimeOfLevelChange = DateTime.Now;
+        StartCoroutine(SaveResults());
+        return kind;
+    }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (instance == this && SaveWhenUnloaded != null)
+            SceneManager.sceneUnloaded += OnSceneUnloaded;
+    }
+
+    protected override void OnDestroy()
+    {
+        SceneManager.sceneUnloaded -= OnSceneUnloaded;
+        base.OnDestroy();
+    }
+
+    void OnSceneUnloaded(Scene scene)
+    {
+        if (scene.name == SaveWhenUnloaded && Param != null && CurrentPatient != null)
+            StartCoroutine(SaveResults());
+    }
+
+    public override void HandleLogout()
+    {
+        base.HandleLogout();
+        Param = null;
+        results = new TResults();
     }
 }

@@ -3,16 +3,16 @@ using System.Collections;
 using UnityEngine;
 
 // TIME (anticipation, clock, calendar): param, area (difficulty) and level, stars per level, results.
-public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver>
+public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver, HA_TIME_Param, HA_TIME_Result_Container>
 {
     public HA_TIME_Param current_TIME_Param;
     // field: the startup scene passes it as out argument
     public int difficulty;
     public TIME_PuzzleLevelStars puzzleLevelStars = new TIME_PuzzleLevelStars();
-    HA_TIME_Result_Container results = new HA_TIME_Result_Container();
 
     protected override int CurrentTrainDuration { get { return current_TIME_Param != null ? current_TIME_Param.TrainDuration : 0; } }
     public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
+    protected override string SaveWhenUnloaded { get { return "TIMETrainingScene"; } }
 
     static bool Valid(int aDifficulty, int aLevel)
     {
@@ -52,24 +52,9 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_TIME_Param newParam) { current_TIME_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_TIME_Param newParam)
-    {
-        current_TIME_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_TIME_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.TIME().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.TIME().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_TIME_Param Param { get { return current_TIME_Param; } set { current_TIME_Param = value; } }
+    protected override IEnumerator SaveParam(HA_TIME_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.TIME(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_TIME_Result_Container container, HA_TIME_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     public HA_TIME_Result CreateAndAppendResult()
     {
@@ -104,32 +89,10 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver>
         yield return SaveResults();
     }
 
-    public IEnumerator SaveResults()
-    {
-        yield return SaveParam(current_TIME_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_TIME_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_TIME_Result_Container old)
-    {
-        yield return SaveParam(current_TIME_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_TIME_Param = null;
         difficulty = 0;
         puzzleLevelStars = new TIME_PuzzleLevelStars();
-        results = new HA_TIME_Result_Container();
     }
 }

@@ -3,12 +3,11 @@ using System.Collections;
 using UnityEngine;
 
 // ALER (alertness, reaction): param, difficulty/level, highest finished level per difficulty, results.
-public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver>
+public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver, HA_ALER_Param, HA_ALER_Result_Container>
 {
     public HA_ALER_Param current_ALER_Param;
     public int difficulty = -1;
     public ALER_FinishedLevel finishedLevel = new ALER_FinishedLevel();
-    HA_ALER_Result_Container results = new HA_ALER_Result_Container();
 
     protected override int CurrentTrainDuration { get { return current_ALER_Param != null ? current_ALER_Param.TrainDuration : 0; } }
     public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
@@ -41,24 +40,9 @@ public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_ALER_Param newParam) { current_ALER_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_ALER_Param newParam)
-    {
-        current_ALER_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_ALER_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.ALER().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.ALER().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_ALER_Param Param { get { return current_ALER_Param; } set { current_ALER_Param = value; } }
+    protected override IEnumerator SaveParam(HA_ALER_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.ALER(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_ALER_Result_Container container, HA_ALER_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     public HA_ALER_Result CreateAndAppendResult()
     {
@@ -110,39 +94,13 @@ public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver>
                 kind = HA_LevelChangeKind.lckMinReached;
         }
         result.SetFinishedLevelValues(finishedLevel);
-        if (kind != HA_LevelChangeKind.lckStay)
-            lastTimeOfLevelChange = DateTime.Now;
-        GamePoints += result.GamePoints;
-        StartCoroutine(SaveResults());
-        return kind;
-    }
-
-    public IEnumerator SaveResults()
-    {
-        yield return SaveParam(current_ALER_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_ALER_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_ALER_Result_Container old)
-    {
-        yield return SaveParam(current_ALER_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+        return KeepResult(kind, result.GamePoints);
     }
 
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_ALER_Param = null;
         difficulty = -1;
         finishedLevel = new ALER_FinishedLevel();
-        results = new HA_ALER_Result_Container();
     }
 }

@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 // ATFO (find the matching picture/word): param, difficulty/level, stars per level, time limit, picture pools, results.
-public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver>
+public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Param, HA_ATFO_Result_Container>
 {
     public HA_ATFO_Param current_ATFO_Param;
     public int difficulty;
@@ -12,10 +12,10 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver>
     public ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[] imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
     // milliseconds allowed to find the picture; 0 = no limit
     public int timeLimit;
-    HA_ATFO_Result_Container results = new HA_ATFO_Result_Container();
 
     protected override int CurrentTrainDuration { get { return current_ATFO_Param != null ? current_ATFO_Param.TrainDuration : 0; } }
     public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
+    protected override string SaveWhenUnloaded { get { return "ATFOTrainingScene"; } }
 
     public int GetPuzzleLevelStars(int aDifficulty, int aLevel)
     {
@@ -68,24 +68,9 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_ATFO_Param newParam) { current_ATFO_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_ATFO_Param newParam)
-    {
-        current_ATFO_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_ATFO_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.ATFO().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.ATFO().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_ATFO_Param Param { get { return current_ATFO_Param; } set { current_ATFO_Param = value; } }
+    protected override IEnumerator SaveParam(HA_ATFO_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.ATFO(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_ATFO_Result_Container container, HA_ATFO_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     public HA_ATFO_Result CreateAndAppendResult(ObdaRo.IImgSet taskImg)
     {
@@ -128,34 +113,12 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver>
         return kind;
     }
 
-    public IEnumerator SaveResults()
-    {
-        yield return SaveParam(current_ATFO_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_ATFO_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_ATFO_Result_Container old)
-    {
-        yield return SaveParam(current_ATFO_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_ATFO_Param = null;
         difficulty = 0;
         puzzleLevelStars = new ATFO_PuzzleLevelStars();
         imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
         timeLimit = 0;
-        results = new HA_ATFO_Result_Container();
     }
 }

@@ -5,10 +5,9 @@ using UnityEngine;
 
 // MEMO (photo albums): param, points and results of the chosen patient. The album editing state
 // (image containers, image data, questions, black list) is added by the MEMO scene files in another part of this class.
-public partial class MEMODataSaver : ModuleDataSaver<MEMODataSaver>
+public partial class MEMODataSaver : ModuleDataSaver<MEMODataSaver, HA_MEMO_Param, HA_MEMO_Result_Container>
 {
     public HA_MEMO_Param current_MEMO_Param;
-    HA_MEMO_Result_Container results = new HA_MEMO_Result_Container();
 
     protected override int CurrentTrainDuration { get { return current_MEMO_Param != null ? current_MEMO_Param.TrainDuration : 0; } }
     public override DateTime FirstStartTime { get { return results.FirstStartTime; } }
@@ -42,24 +41,9 @@ public partial class MEMODataSaver : ModuleDataSaver<MEMODataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_MEMO_Param newParam) { current_MEMO_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_MEMO_Param newParam)
-    {
-        current_MEMO_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_MEMO_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.MEMO().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.MEMO().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_MEMO_Param Param { get { return current_MEMO_Param; } set { current_MEMO_Param = value; } }
+    protected override IEnumerator SaveParam(HA_MEMO_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.MEMO(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_MEMO_Result_Container container, HA_MEMO_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     public HA_MEMO_Result CreateAndAppendResult(MEMOConst.ContainerUsageElement taskKind, HA_DataID imageContainerID, string imageContainerName)
     {
@@ -79,31 +63,9 @@ public partial class MEMODataSaver : ModuleDataSaver<MEMODataSaver>
         return HA_LevelChangeKind.lckStay;
     }
 
-    public IEnumerator SaveResults()
-    {
-        yield return SaveParam(current_MEMO_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_MEMO_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_MEMO_Result_Container old)
-    {
-        yield return SaveParam(current_MEMO_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_MEMO_Param = null;
-        results = new HA_MEMO_Result_Container();
         HandleLogoutAlbums();
     }
 

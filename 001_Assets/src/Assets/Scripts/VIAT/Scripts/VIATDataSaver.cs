@@ -4,14 +4,13 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // VIAT (attention, running items): the chosen patient's param, level, unlocked levels, points and results of this session.
-public partial class VIATDataSaver : ModuleDataSaver<VIATDataSaver>
+public partial class VIATDataSaver : ModuleDataSaver<VIATDataSaver, HA_VIAT_Param, HA_VIAT_Result_Container>
 {
     public HA_VIAT_Param current_VIAT_Param;
     public VIAT_LevelAvailable levelAvailable = new VIAT_LevelAvailable();
     public VIATTask trainingTask;
     // distance an item runs per frame; set by the training scene from speed and level
     public float itemMoveDistancePerFrame;
-    HA_VIAT_Result_Container results = new HA_VIAT_Result_Container();
 
     public int NumLevels { get { return VIATConst.Levels.Length; } }
     public VIAT_LevelDescription LevelDescription { get { return new VIAT_LevelDescription(VIATConst.Levels[Mathf.Clamp(level, 0, NumLevels - 1)]); } }
@@ -40,24 +39,9 @@ public partial class VIATDataSaver : ModuleDataSaver<VIATDataSaver>
             onLoaded();
     }
 
-    public void UpdateCurrentParam(HA_VIAT_Param newParam) { current_VIAT_Param = newParam; }
-
-    public void SaveParamsToDatabase(HA_VIAT_Param newParam)
-    {
-        current_VIAT_Param = newParam;
-        StartCoroutine(SaveParam(newParam, true));
-    }
-
-    IEnumerator SaveParam(HA_VIAT_Param param, bool markActive = false)
-    {
-        if (param == null)
-            yield break;
-        bool isNew = param.NeedsSaving();
-        if (param.NeedsSaving())
-            yield return new ObdaRo.VIAT().SaveParam(param, 0, param.SetIDAfterSave);
-        if ((isNew || markActive) && param.GetID().IsSet() && CurrentUser != null)
-            yield return new ObdaRo.VIAT().MarkParamAsActive(CurrentUser, param, 0, () => { });
-    }
+    protected override HA_VIAT_Param Param { get { return current_VIAT_Param; } set { current_VIAT_Param = value; } }
+    protected override IEnumerator SaveParam(HA_VIAT_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.VIAT(), param, 0, markActive); }
+    protected override IEnumerator SaveUnsaved(HA_VIAT_Result_Container container, HA_VIAT_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
     public HA_VIAT_Result CreateAndAppendResult()
     {
@@ -68,63 +52,14 @@ public partial class VIATDataSaver : ModuleDataSaver<VIATDataSaver>
     // good runs open and go to the next level, bad ones go back one level
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_VIAT_Result result)
     {
-        float percent = result.GetCorrectPercent();
-        HA_LevelChangeKind kind = HA_LevelChangeKind.lckStay;
-        if (percent >= CORRECT_PERCENT_STAR_UP)
-        {
-            if (level < NumLevels - 1)
-            {
-                level++;
-                levelAvailable[level] = true;
-                kind = HA_LevelChangeKind.lckDiffUp;
-            }
-            else
-                kind = HA_LevelChangeKind.lckMaxReached;
-        }
-        else if (percent < CORRECT_PERCENT_STAR_DOWN)
-        {
-            if (level > 0)
-            {
-                level--;
-                kind = HA_LevelChangeKind.lckDiffDown;
-            }
-            else
-                kind = HA_LevelChangeKind.lckMinReached;
-        }
+        var kind = NextOrPreviousLevel(result.GetCorrectPercent(), NumLevels, () => levelAvailable[level] = true);
         result.SetLevelAvailableValues(levelAvailable);
-        GamePoints += result.GamePoints;
-        if (kind != HA_LevelChangeKind.lckStay)
-            lastTimeOfLevelChange = DateTime.Now;
-        StartCoroutine(SaveResults());
-        return kind;
-    }
-
-    public IEnumerator SaveResults()
-    {
-        yield return SaveParam(current_VIAT_Param);
-        yield return results.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
-    }
-
-    // the next result starts a new session; what is still unsaved is sent first
-    public void ForceTrainingSessionRestart()
-    {
-        var old = results;
-        results = new HA_VIAT_Result_Container();
-        ResetSessionStart();
-        StartCoroutine(SaveOld(old));
-    }
-
-    IEnumerator SaveOld(HA_VIAT_Result_Container old)
-    {
-        yield return SaveParam(current_VIAT_Param);
-        yield return old.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0);
+        return KeepResult(kind, result.GamePoints);
     }
 
     public override void HandleLogout()
     {
         base.HandleLogout();
-        current_VIAT_Param = null;
         levelAvailable = new VIAT_LevelAvailable();
-        results = new HA_VIAT_Result_Container();
     }
 }

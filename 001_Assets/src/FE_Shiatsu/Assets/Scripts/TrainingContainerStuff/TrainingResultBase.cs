@@ -76,6 +76,27 @@ public abstract class TrainingResultBase<ParamType, ExtraArgsType> : TrainingRes
     // a result is sent when something happened in it
     public virtual bool NeedsSaving() { return DataSetChanged && startDT != DateTime.MinValue; }
 
+    // the result's JSON: the common part, then the module's own fields
+    protected static void RegisterJson<T>(Action<T, JsonWriter> writeOwn) where T : TrainingResultBase<ParamType, ExtraArgsType>
+    {
+        JsonMapper.RegisterExporter<T>((r, w) =>
+        {
+            w.WriteObjectStart();
+            r.WriteCommon(w);
+            writeOwn(r, w);
+            w.WriteObjectEnd();
+        });
+    }
+
+    protected static void WriteInts(JsonWriter w, params (string name, int value)[] fields)
+    {
+        foreach (var f in fields)
+        {
+            w.WritePropertyName(f.name);
+            w.Write(f.value);
+        }
+    }
+
     protected void WriteCommon(JsonWriter writer)
     {
         writer.WritePropertyName("ResultID"); writer.Write(ResultID.ToJsonValue());

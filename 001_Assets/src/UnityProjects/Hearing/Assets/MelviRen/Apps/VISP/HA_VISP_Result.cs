@@ -37,19 +37,12 @@ public class HA_VISP_Result : TrainingResultBase<HA_VISP_Param, int>
 
     static HA_VISP_Result()
     {
-        JsonMapper.RegisterExporter<HA_VISP_Result>((r, w) =>
+        RegisterJson<HA_VISP_Result>((r, w) =>
         {
-            w.WriteObjectStart();
-            r.WriteCommon(w);
-            w.WritePropertyName("NumItems"); w.Write(r.NumItems);
-            w.WritePropertyName("NumErrors"); w.Write(r.NumErrors);
-            w.WritePropertyName("NumWrongWords"); w.Write(r.NumWrongWords);
-            w.WritePropertyName("NumWrongLetters"); w.Write(r.NumWrongLetters);
-            w.WritePropertyName("NumWrongGroupErrors"); w.Write(r.NumWrongGroupErrors);
-            w.WritePropertyName("NumMissedGroupErrors"); w.Write(r.NumMissedGroupErrors);
-            w.WritePropertyName("NumUnusedLetters"); w.Write(r.NumUnusedLetters);
+            WriteInts(w, ("NumItems", r.NumItems), ("NumErrors", r.NumErrors), ("NumWrongWords", r.NumWrongWords),
+                ("NumWrongLetters", r.NumWrongLetters), ("NumWrongGroupErrors", r.NumWrongGroupErrors), ("NumMissedGroupErrors", r.NumMissedGroupErrors),
+                ("NumUnusedLetters", r.NumUnusedLetters));
             w.WritePropertyName("LevelAvailable"); r.LevelAvailable.ToJson(w);
-            w.WriteObjectEnd();
         });
     }
 }

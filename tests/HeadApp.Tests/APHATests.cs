@@ -150,4 +150,21 @@ public class APHATests
             SavedOnServer("APH2", 220, 4, 0);
         }
     }
+
+    // leaving the training (back) sends what was trained since the last level change
+    [Fact]
+    public void LeavingTheTrainingSavesTheSession()
+    {
+        using (var s = Start("APH0", 0))
+        {
+            var pool = TextParser.Instance.GetValuesModule("APHATrainingScene", "Exercise1", "APHAArea1").Select(e => e.Split(';').Select(p => p.Trim()).ToArray()).ToList();
+            string right = pool.Single(p => p[0] == Text(s.Last, "QuestionText"))[1];
+            Finish(s, "click " + Regex.Match(s.Last, "(AnswerButton\\d) \\[button\\] \"" + right + "\"").Groups[1].Value, "+12", "112");
+            Assert.Empty(SessionsOnServer.Overview("APHA"));
+            s.Do("key Escape");
+            s.Do("wait 2");
+            Assert.DoesNotContain("scene APHATrainingScene", s.Show());
+            Assert.Single(SessionsOnServer.Overview("APHA"));
+        }
+    }
 }

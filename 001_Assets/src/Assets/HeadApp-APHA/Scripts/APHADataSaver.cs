@@ -5,6 +5,9 @@ using UnityEngine;
 // APHA (aphasia exercises): module APH0..APH3, group and exercise within it, stars of the exercise, param, results.
 public partial class APHADataSaver : ModuleDataSaver<APHADataSaver, HA_APHA_Param, HA_APHA_Result_Container>
 {
+    // leaving the training sends what was trained since the last level change
+    protected override string SaveWhenUnloaded { get { return "APHATrainingScene"; } }
+
     // indices are the message markers of the APHA training scene
     public enum APHA_LevelChangeKind
     {

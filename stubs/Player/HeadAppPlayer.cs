@@ -19,13 +19,16 @@ public class HeadAppPlayer
     {
         SceneTable.Register();
         PlayerHost.OnEmptySceneLoaded = name => output.AppendLine("scene " + name + " has no content in this source");
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            foreach (var root in PlayerHost.RootObjects().ToList())
-                if (root != null)
-                    foreach (var script in root.GetComponents<MonoBehaviour>())
-                        if (script.GetType().Name == SceneTable.MainScript(scene.name)) SceneWiring.Wire(script);
-        };
+        SceneManager.sceneLoaded -= WireScene; // one wiring per load, however many players a process starts
+        SceneManager.sceneLoaded += WireScene;
+    }
+
+    static void WireScene(Scene scene, LoadSceneMode mode)
+    {
+        foreach (var root in PlayerHost.RootObjects().ToList())
+            if (root != null)
+                foreach (var script in root.GetComponents<MonoBehaviour>())
+                    if (script.GetType().Name == SceneTable.MainScript(scene.name)) SceneWiring.Wire(script);
     }
 
     public string Start()

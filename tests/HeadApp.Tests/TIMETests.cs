@@ -30,12 +30,16 @@ public class TIMETests
         s.Do("wait 1");
     }
 
+    // leaving saves the session with the points the screen showed
     static void LeaveAndCheckSaved(Session s)
     {
+        string score = System.Text.RegularExpressions.Regex.Match(s.Show(), "scoreText \"(\\d+)\"").Groups[1].Value;
         s.Do("click gameBackButton");
         s.Do("wait 2");
         Assert.StartsWith("scene TIMESelectLevelScene", s.Show());
-        Assert.Single(SessionsOnServer.Overview("TIME"));
+        var sessions = SessionsOnServer.Overview("TIME");
+        Assert.Single(sessions);
+        Assert.Equal(score, (string)sessions[0]["GamePoints"]);
     }
 
     // a locked level does not start; the countdown stopped at 0 gives a golden star and 6 points, stopped too early takes 3; leaving saves the session

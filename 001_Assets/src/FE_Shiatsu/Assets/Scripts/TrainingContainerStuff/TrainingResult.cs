@@ -7,6 +7,7 @@ public interface TrainingResult<ParamType, ExtraArgsType>
     TherapyPlanData.TherapyPlanDayEntry GetTherapyPlanDayEntry();
     TherapyPlanData.TherapyPlanEntry GetTherapyPlanEntry();
     void SetIDAfterSave(HA_DataID newResultID, HA_DataID sessionID);
+    void SetSessionID(HA_DataID sessionID);
     DateTime GetStartDT();
     int GetLevel();
     float GetCorrectPercent();

@@ -18,8 +18,6 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
   bool InSaveAll;
   HA_DataID sessionID = new HA_DataID();
   HA_Patient patient;
-  // IDs of the results already sent: the first one starts the session; a result changed after its save is sent again with its ID
-  Dictionary<ResultType, HA_DataID> savedResults = new Dictionary<ResultType, HA_DataID>();
 
   public IEnumerator SaveAlleUnsaved(int currentSessionsTotalGamePoints, TrainAPIApiNameHintType trainAPIApiNameHint)
   {
@@ -40,19 +38,16 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
           {
             sessionID = newSessionID;
             res.SetIDAfterSave(newResultID, sessionID);
-            savedResults[res] = newResultID;
           });
       }
       else
       {
-        HA_DataID resultID;
-        savedResults.TryGetValue(res, out resultID);
-        res.SetIDAfterSave(resultID ?? new HA_DataID(), sessionID); // the result names its session (and itself, when saved before)
+        // the result names its session; one changed after its save still names itself and is updated
+        res.SetSessionID(sessionID);
         yield return new WWWHelperType().SaveResult(res, patient, trainAPIApiNameHint,
           (HA_DataID newResultID, bool BadParallelSessionDetected) =>
           {
             res.SetIDAfterSave(newResultID, sessionID);
-            savedResults[res] = newResultID;
           });
       }
     }
@@ -133,8 +128,6 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
   public void OnlyKeepResultsForThisPatient(HA_Patient patient)
   {
     Results.RemoveAll(res => !res.IsAssociatedWithPatient(patient));
-    foreach (var res in new List<ResultType>(savedResults.Keys))
-      if (!Results.Contains(res)) savedResults.Remove(res);
   }
 
   public void ForceTrainingSessionRestart()

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Analytics: custom events are checked and kept in memory, nothing is sent.
+// Stand-in for UnityEngine.Analytics: custom events are checked, nothing is sent.
 using System.Collections.Generic;
 
 namespace UnityEngine.Analytics
@@ -8,7 +8,6 @@ namespace UnityEngine.Analytics
     public static partial class Analytics
     {
         public static bool enabled = true;
-        public static readonly List<KeyValuePair<string, Dictionary<string, object>>> SentEvents = new List<KeyValuePair<string, Dictionary<string, object>>>();
 
         public static AnalyticsResult CustomEvent(string customEventName)
         {
@@ -20,7 +19,6 @@ namespace UnityEngine.Analytics
             if (!enabled) return AnalyticsResult.AnalyticsDisabled;
             if (string.IsNullOrEmpty(customEventName)) return AnalyticsResult.InvalidData;
             if (eventData != null && eventData.Count > 10) return AnalyticsResult.TooManyItems;
-            lock (SentEvents) SentEvents.Add(new KeyValuePair<string, Dictionary<string, object>>(customEventName, eventData == null ? new Dictionary<string, object>() : new Dictionary<string, object>(eventData)));
             return AnalyticsResult.Ok;
         }
     }

@@ -51,8 +51,6 @@ public class TextParser : MonoBehaviour
     public bool IsTTSAvailable => false;
     public bool TTSisInitialized => true;
     public bool everyThingIsSpoken => speakList.Count == 0;
-    public string LastPlayedSound { get; private set; }
-    public string LastSpokenText { get; private set; }
 
     void Awake()
     {
@@ -333,7 +331,6 @@ public class TextParser : MonoBehaviour
 
     public void AddTextToSpeakList(string text, Action onSpoken = null)
     {
-        LastSpokenText = GetSpeakText(text);
         onSpoken?.Invoke();
     }
 
@@ -350,9 +347,9 @@ public class TextParser : MonoBehaviour
 
     public void Silence() => speakList.Clear();
 
+    // sound is a device: nothing is played here
     public void PlaySoundFromResource(string resourcePath, float volume)
     {
-        LastPlayedSound = Resources.Load<AudioClip>(resourcePath) != null ? resourcePath : null;
     }
 }
 

@@ -11,7 +11,7 @@ public class ALERTests
         return (T)typeof(ALERTrainingSceneScript).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(script);
     }
 
-    // plays a rehearsal and a level: clicks each relevant card (in the rehearsal after a human pause, as its reaction times set the pace), the first irrelevant one if asked
+    // plays a rehearsal and a level: clicks each relevant card as it appears, not one that flips away (in the rehearsal after a human pause, as its reaction times set the pace), the first irrelevant one if asked
     static string PlayLevel(Session s, bool clickOneIrrelevant)
     {
         string handled = "";
@@ -21,7 +21,9 @@ public class ALERTests
             var result = Field<HA_ALER_Result>("currentResult");
             bool rehearsal = Field<bool>("rehearsalMode");
             string id = rehearsal + "/" + result.currentStimNo;
-            if (!s.Last.Contains("Stimulus \"Card0") || id == handled) { s.Do("wait 0.1"); continue; }
+            var state = Field<ALERTrainingSceneScript.TrainingState>("currentTrainingState");
+            bool appearing = state >= ALERTrainingSceneScript.TrainingState.TS_Start_of_Stim_Appearance && state <= ALERTrainingSceneScript.TrainingState.TS_Stim_Full_Visible;
+            if (!s.Last.Contains("Stimulus \"Card0") || !appearing || id == handled) { s.Do("wait 0.1"); continue; }
             handled = id;
             bool irrelevant = result.CurrentStim.isIrrelevant;
             if (irrelevant && (rehearsal || !clickOneIrrelevant)) continue;

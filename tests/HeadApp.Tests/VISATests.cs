@@ -55,6 +55,7 @@ public class VISATests
             int a = task.cardsToInsertIdx[0], b = task.cardsToInsertIdx[1];
             string right = FittingPiece(task.map[a]), fitsB = FittingPiece(task.map[b]), wrong = fitsB == "LinePiece" ? "CrossPiece" : "LinePiece";
             s.Do("drag " + right + " MapPiece" + a);
+            s.Do("wait 3");
             Assert.DoesNotContain("rightContinueBtn", s.Show());
             s.Do("drag " + wrong + " MapPiece" + b);
             Assert.Contains("rightContinueBtn [button]", s.Show());
@@ -68,6 +69,7 @@ public class VISATests
             s.Do("click instructionEndButton");
             s.Do("drag MapPiece" + b + " cityMapPiecesPanel");
             s.Do("drag " + fitsB + " MapPiece" + b);
+            s.Do("wait 3"); // a piece dropped askew turns into place first
             s.Do("click rightContinueBtn");
             s.Do("wait 5");
             Assert.Contains("rightContinueBtn [button] \"Find the way\"", s.Show());

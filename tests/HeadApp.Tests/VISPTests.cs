@@ -62,7 +62,7 @@ public class VISPTests
             var task = (VISPTask)typeof(VISPTrainingSceneScript).GetField("currentTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
             string word = task.items[task.roundNo][VISPDataSaver.instance.currentItemIndex].word.ToUpperInvariant();
             Assert.Contains("Input0/letter \"" + word[0] + "\"", s.Show());
-            foreach (char c in word.Substring(1)) s.Do("click keyboardBox" + (c < 'N' ? 0 : 1) + "/KeyBtn" + (c - 'A'));
+            foreach (char c in word.Substring(1)) s.Do("click KeyBtn" + VISPDataSaver.instance.letterList.IndexOf(c.ToString()));
             string screen = s.Show();
             for (int i = 0; i < word.Length; i++) Assert.Contains("Input" + i + "/letter \"" + word[i] + "\"", screen);
             s.Do("click rightContinueBtn");

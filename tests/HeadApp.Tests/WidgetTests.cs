@@ -5,12 +5,12 @@ using Xunit;
 // Widgets as the screens use them: the auto-continue button, a hover text, the points animation.
 public class WidgetTests
 {
-    // waits until a VIAT item has stopped the band with its continue button; returns the item's name
+    // waits until a VIAT item has stopped the band with its continue button and that button's stop button (added 0.2 s later); returns the item's name
     static string StoppedItem(Session s)
     {
         for (int t = 0; t < 60; t++)
         {
-            var m = Regex.Match(s.Show(), @"(Item\d+)/itemButton \[button\]");
+            var m = Regex.Match(s.Show(), @"(Item\d+)/itemButton/StopBtn \[button\]");
             if (m.Success) return m.Groups[1].Value;
             s.Do("wait 1");
         }

@@ -198,62 +198,11 @@ namespace TMPro
         public virtual void OnUpdateSelected(BaseEventData eventData) { }
     }
 
-    public partial class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    public partial class TMP_Dropdown : DropdownBase<TMP_Text>
     {
-        [Serializable]
-        public partial class OptionData
-        {
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-            public string text { get; set; }
-            public Sprite image { get; set; }
-        }
-        [Serializable] public partial class OptionDataList { public List<OptionData> options { get; set; } = new List<OptionData>(); }
-        [Serializable] public partial class DropdownEvent : UnityEvent<int> { }
-
-        OptionDataList m_Options = new OptionDataList();
-        int m_Value;
-        public RectTransform template { get; set; }
-        TMP_Text m_CaptionText;
-        // on a synthesized object the caption child is there, as the scene had it
-        public TMP_Text captionText { get { if (m_CaptionText is null && PlayerHost.IsSynthesized(gameObject)) { m_CaptionText = transform.Find("Label").GetComponent<TextMeshProUGUI>(); RefreshShownValue(); } return m_CaptionText; } set { m_CaptionText = value; } }
-        public Image captionImage { get; set; }
         public Graphic placeholder { get; set; }
-        public TMP_Text itemText { get; set; }
-        public Image itemImage { get; set; }
-        public float alphaFadeSpeed { get; set; } = 0.15f;
-        public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value ?? new List<OptionData>(); RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
-        public bool IsExpanded { get; private set; }
-        public int value { get { return m_Value; } set { Set(value, true); } }
-        public void SetValueWithoutNotify(int input) { Set(input, false); }
-
-        void Set(int v, bool sendCallback)
-        {
-            if (v == m_Value || options.Count == 0) return;
-            m_Value = Mathf.Clamp(v, placeholder != null ? -1 : 0, options.Count - 1);
-            RefreshShownValue();
-            if (sendCallback) onValueChanged.Invoke(m_Value);
-        }
-
-        public void RefreshShownValue()
-        {
-            OptionData data = options.Count > 0 && m_Value >= 0 ? options[Mathf.Clamp(m_Value, 0, options.Count - 1)] : new OptionData();
-            if (captionText != null) captionText.text = data.text ?? "";
-            if (captionImage != null) { captionImage.sprite = data.image; captionImage.enabled = captionImage.sprite != null; }
-            if (placeholder != null) placeholder.enabled = options.Count == 0 || m_Value == -1;
-        }
-
-        public void AddOptions(List<OptionData> opts) { options.AddRange(opts); RefreshShownValue(); }
-        public void AddOptions(List<string> opts) { foreach (var s in opts) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> opts) { foreach (var s in opts) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
-        public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
-        public void Hide() { IsExpanded = false; }
-        public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
-        public virtual void OnSubmit(BaseEventData eventData) { Show(); }
-        public virtual void OnCancel(BaseEventData eventData) { Hide(); }
+        protected override Graphic Placeholder { get { return placeholder; } }
+        protected override TMP_Text FindCaption(Transform label) { return label.GetComponent<TextMeshProUGUI>(); }
+        protected override void ShowCaption(string text) { captionText.text = text; }
     }
 }

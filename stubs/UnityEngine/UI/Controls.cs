@@ -291,7 +291,8 @@ namespace UnityEngine.UI
         }
     }
 
-    public partial class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    // the option list, value and caption that Dropdown and TMPro's TMP_Dropdown share; TText is the caption's text type
+    public abstract class DropdownBase<TText> : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler where TText : Graphic
     {
         [Serializable]
         public partial class OptionData
@@ -309,10 +310,11 @@ namespace UnityEngine.UI
         OptionDataList m_Options = new OptionDataList();
         int m_Value;
         public RectTransform template { get; set; }
-        Text m_CaptionText;
-        public Text captionText { get { if (m_CaptionText is null && PlayerHost.IsSynthesized(gameObject)) { m_CaptionText = transform.Find("Label").GetComponent<Text>(); RefreshShownValue(); } return m_CaptionText; } set { m_CaptionText = value; } }
+        TText m_CaptionText;
+        // on a synthesized object the caption child is there, as the scene had it
+        public TText captionText { get { if (m_CaptionText is null && PlayerHost.IsSynthesized(gameObject)) { m_CaptionText = FindCaption(transform.Find("Label")); RefreshShownValue(); } return m_CaptionText; } set { m_CaptionText = value; } }
         public Image captionImage { get; set; }
-        public Text itemText { get; set; }
+        public TText itemText { get; set; }
         public Image itemImage { get; set; }
         public float alphaFadeSpeed { get; set; } = 0.15f;
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value ?? new List<OptionData>(); RefreshShownValue(); } }
@@ -321,19 +323,25 @@ namespace UnityEngine.UI
         public int value { get { return m_Value; } set { Set(value, true); } }
         public void SetValueWithoutNotify(int input) { Set(input, false); }
 
+        protected abstract TText FindCaption(Transform label);
+        protected abstract void ShowCaption(string text);
+        // TMP_Dropdown's placeholder, shown for value -1
+        protected virtual Graphic Placeholder { get { return null; } }
+
         void Set(int v, bool sendCallback)
         {
             if (v == m_Value || options.Count == 0) return;
-            m_Value = Mathf.Clamp(v, 0, options.Count - 1);
+            m_Value = Mathf.Clamp(v, Placeholder != null ? -1 : 0, options.Count - 1);
             RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(m_Value);
         }
 
         public void RefreshShownValue()
         {
-            OptionData data = options.Count > 0 ? options[Mathf.Clamp(m_Value, 0, options.Count - 1)] : new OptionData();
-            if (captionText != null) captionText.text = data.text ?? "";
+            OptionData data = options.Count > 0 && m_Value >= 0 ? options[Mathf.Clamp(m_Value, 0, options.Count - 1)] : new OptionData();
+            if (captionText != null) ShowCaption(data.text ?? "");
             if (captionImage != null) { captionImage.sprite = data.image; captionImage.enabled = captionImage.sprite != null; }
+            if (Placeholder != null) Placeholder.enabled = options.Count == 0 || m_Value == -1;
         }
 
         public void AddOptions(List<OptionData> opts) { options.AddRange(opts); RefreshShownValue(); }
@@ -345,5 +353,11 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
         public virtual void OnSubmit(BaseEventData eventData) { Show(); }
         public virtual void OnCancel(BaseEventData eventData) { Hide(); }
+    }
+
+    public partial class Dropdown : DropdownBase<Text>
+    {
+        protected override Text FindCaption(Transform label) { return label.GetComponent<Text>(); }
+        protected override void ShowCaption(string text) { captionText.text = text; }
     }
 }

@@ -9,7 +9,6 @@ using System.Reflection;
 namespace LitJson
 {
     public delegate void ExporterFunc<T>(T obj, JsonWriter writer);
-    public delegate TValue ImporterFunc<TJson, TValue>(TJson input);
 
     public static partial class JsonMapper
     {
@@ -21,18 +20,6 @@ namespace LitJson
         {
             lock (exporters) exporters[typeof(T)] = (o, w) => exporter((T)o, w);
         }
-
-        public static void RegisterImporter<TJson, TValue>(ImporterFunc<TJson, TValue> importer)
-        {
-            lock (importers)
-            {
-                if (!importers.TryGetValue(typeof(TJson), out var t)) importers[typeof(TJson)] = t = new Dictionary<Type, Func<object, object>>();
-                t[typeof(TValue)] = o => importer((TJson)o);
-            }
-        }
-
-        public static void UnregisterExporters() { lock (exporters) exporters.Clear(); }
-        public static void UnregisterImporters() { lock (importers) importers.Clear(); }
 
         public static string ToJson(object obj)
         {

@@ -34,8 +34,6 @@ namespace LitJson
         public JsonWriter(TextWriter writer) { target = writer; Reset(); }
 
         public TextWriter TextWriter => target;
-        public bool PrettyPrint { get => pretty; set { pretty = value; Apply(); } }
-        public int IndentValue { get => indent; set { indent = value; Apply(); } }
 
         void Apply()
         {

@@ -31,16 +31,11 @@ namespace TMPro
         // on a synthesized object the text and placeholder children are there, as the scene had them
         public TMP_Text textComponent { get { if (m_TextComponent is null && PlayerHost.IsSynthesized(gameObject)) m_TextComponent = transform.Find("Text Area/Text").GetComponent<TextMeshProUGUI>(); return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get { if (m_Placeholder is null && PlayerHost.IsSynthesized(gameObject)) m_Placeholder = transform.Find("Text Area/Placeholder").GetComponent<TextMeshProUGUI>(); return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
-        public RectTransform textViewport { get; set; }
         public Scrollbar verticalScrollbar { get; set; }
-        public TMP_FontAsset fontAsset { get { return m_TextComponent != null ? m_TextComponent.font : null; } set { if (m_TextComponent != null) m_TextComponent.font = value; } }
-        public float pointSize { get { return m_TextComponent != null ? m_TextComponent.fontSize : 0; } set { if (m_TextComponent != null) m_TextComponent.fontSize = value; } }
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
         public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
-        public TextSelectionEvent onTextSelection { get; set; } = new TextSelectionEvent();
-        public TextSelectionEvent onEndTextSelection { get; set; } = new TextSelectionEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public OnValidateInput onValidateInput { get; set; }
         public int characterLimit { get; set; }
@@ -49,7 +44,6 @@ namespace TMPro
         public CharacterValidation characterValidation { get; set; }
         public bool readOnly { get; set; }
         public bool richText { get; set; } = true;
-        public bool isRichTextEditingAllowed { get; set; }
         public bool multiLine { get { return lineType != LineType.SingleLine; } }
         public char asteriskChar { get; set; } = '*';
         public bool customCaretColor { get; set; }
@@ -57,19 +51,12 @@ namespace TMPro
         public Color selectionColor { get; set; } = new Color(168f / 255f, 206f / 255f, 1f, 192f / 255f);
         public int caretWidth { get; set; } = 1;
         public float caretBlinkRate { get; set; } = 0.85f;
-        public bool resetOnDeActivation { get; set; } = true;
-        public bool restoreOriginalTextOnEscape { get; set; } = true;
-        public bool onFocusSelectAll { get; set; } = true;
         public bool shouldHideMobileInput { get; set; }
-        public bool shouldHideSoftKeyboard { get; set; }
         public bool wasCanceled { get; private set; }
         public bool isFocused { get { return m_AllowInput; } }
         public int caretPosition { get { return m_Caret; } set { m_Caret = m_Anchor = Mathf.Clamp(value, 0, m_Text.Length); } }
-        public int stringPosition { get { return caretPosition; } set { caretPosition = value; } }
         public int selectionAnchorPosition { get { return m_Anchor; } set { m_Anchor = Mathf.Clamp(value, 0, m_Text.Length); } }
         public int selectionFocusPosition { get { return m_Caret; } set { m_Caret = Mathf.Clamp(value, 0, m_Text.Length); } }
-        public int selectionStringAnchorPosition { get { return selectionAnchorPosition; } set { selectionAnchorPosition = value; } }
-        public int selectionStringFocusPosition { get { return selectionFocusPosition; } set { selectionFocusPosition = value; } }
 
         public ContentType contentType
         {
@@ -162,8 +149,6 @@ namespace TMPro
 
         public void MoveTextEnd(bool shift) { m_Caret = m_Text.Length; if (!shift) m_Anchor = m_Caret; }
         public void MoveTextStart(bool shift) { m_Caret = 0; if (!shift) m_Anchor = 0; }
-        public void MoveToEndOfLine(bool shift, bool ctrl) { MoveTextEnd(shift); }
-        public void MoveToStartOfLine(bool shift, bool ctrl) { MoveTextStart(shift); }
 
         protected override void OnDisable() { DeactivateInputField(); base.OnDisable(); }
 

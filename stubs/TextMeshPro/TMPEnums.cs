@@ -14,9 +14,6 @@ namespace TMPro
         Converted = 65535
     }
 
-    public enum HorizontalAlignmentOptions { Left = 1, Center = 2, Right = 4, Justified = 8, Flush = 16, Geometry = 32 }
-    public enum VerticalAlignmentOptions { Top = 256, Middle = 512, Bottom = 1024, Baseline = 2048, Geometry = 4096, Capline = 8192 }
-
     [Flags]
     public enum FontStyles
     {
@@ -24,11 +21,7 @@ namespace TMPro
         Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512
     }
 
-    public enum FontWeight { Thin = 100, ExtraLight = 200, Light = 300, Regular = 400, Medium = 500, SemiBold = 600, Bold = 700, Heavy = 800, Black = 900 }
-
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
 
     public enum TextRenderFlags { DontRender = 0x0, Render = 0xFF }
-
-    public enum TextureMappingOptions { Character = 0, Line = 1, Paragraph = 2, MatchAspect = 3 }
 }

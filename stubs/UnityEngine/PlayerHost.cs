@@ -10,14 +10,10 @@ namespace UnityEngine
     public static partial class PlayerHost
     {
         public static Action<string> OnEmptySceneLoaded;
-        public static event Action OnUpdate { add => Engine.s_AfterUpdate += value; remove => Engine.s_AfterUpdate -= value; }
 
         public static void RegisterScene(string sceneName, params Type[] rootScripts) => SceneManager.Register(sceneName, rootScripts);
-        public static bool HasSceneContent(string sceneName) => SceneManager.TypesOf(sceneName).Length > 0;
         public static void Frame() => Engine.Frame();
-        public static bool WaitingOnWebRequest => Engine.PendingWaits().Any();
         public static void SetKeyDown(KeyCode key) => Input.Press(key);
-        public static void SetInputString(string text) => Input.Type(text);
         public static IEnumerable<GameObject> RootObjects() => Engine.Roots().ToList();
         public static void ResetAll() => Engine.ResetAll();
         public static bool IsSynthesized(GameObject go) => !(go is null) && go.m_Synthesized;

@@ -82,8 +82,6 @@ public partial class WMG_Series : MonoBehaviour
     public readonly WMG_List<Color> pointColors = new WMG_List<Color>();
     readonly List<WMG_Node> nodes = new List<WMG_Node>();
 
-    public List<WMG_Node> getPoints() { SyncNodes(); return new List<WMG_Node>(nodes); }
-
     public Vector2 getNodeValue(WMG_Node aNode)
     {
         SyncNodes();

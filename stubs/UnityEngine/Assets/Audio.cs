@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
     public enum AudioClipLoadType { DecompressOnLoad = 0, CompressedInMemory = 1, Streaming = 2 }
-    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
 
     public sealed partial class AudioClip : Object
     {
@@ -13,15 +12,9 @@ namespace UnityEngine
         AudioDataLoadState m_State = AudioDataLoadState.Unloaded;
         AudioClip() { }
         public float length => m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f;
-        public int samples => m_Samples;
         public int channels => m_Channels;
         public int frequency => m_Frequency;
         public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
-        public bool preloadAudioData => true;
-        public bool loadInBackground => false;
-        public AudioDataLoadState loadState => m_State;
-        public bool LoadAudioData() { m_State = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { m_State = AudioDataLoadState.Unloaded; return true; }
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             if (channels <= 0) throw new ArgumentException("Number of channels must be greater than zero.");
@@ -40,25 +33,15 @@ namespace UnityEngine
         float m_Volume = 1f, m_Pitch = 1f;
         public AudioClip clip { get; set; }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
-        public float pitch { get => m_Pitch; set => m_Pitch = value; }
         public bool loop { get; set; }
         public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public int priority { get; set; } = 128;
-        public float panStereo { get; set; }
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
         public float time { get => 0f; set { } }
-        public int timeSamples { get => 0; set { } }
         public bool isPlaying => m_StartFrame >= 0 && !m_Paused && (loop || Time.frameCount <= m_StartFrame + 1);
         public void Play() { if (isActiveAndEnabled) { m_StartFrame = Time.frameCount; m_Paused = false; } }
         public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) => Play();
-        public void PlayScheduled(double time) => Play();
         public void Stop() { m_StartFrame = -1; m_Paused = false; }
         public void Pause() { if (m_StartFrame >= 0) m_Paused = true; }
-        public void UnPause() { m_Paused = false; }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }

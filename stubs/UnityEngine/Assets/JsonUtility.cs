@@ -50,13 +50,6 @@ namespace UnityEngine
             try { return JsonConvert.DeserializeObject(json, type, s_Settings); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message); }
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            try { JsonConvert.PopulateObject(json, objectToOverwrite, new JsonSerializerSettings { ContractResolver = s_Settings.ContractResolver, MissingMemberHandling = MissingMemberHandling.Ignore, ObjectCreationHandling = ObjectCreationHandling.Replace }); }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message); }
-        }
 
         static bool IsObjectType(Type t) => !(t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t.IsArray || typeof(IEnumerable).IsAssignableFrom(t));
 

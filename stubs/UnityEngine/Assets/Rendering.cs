@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         Shader() { }
         public static Shader Find(string name) => string.IsNullOrEmpty(name) ? null : new Shader { name = name };
-        public static int PropertyToID(string name) => (name ?? "").GetHashCode();
-        public bool isSupported => true;
     }
 
     public partial class Material : Object
@@ -19,32 +17,20 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; foreach (var kv in source.m_Props) m_Props[kv.Key] = kv.Value; name = source.name; renderQueue = source.renderQueue; }
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
-        public string[] shaderKeywords { get; set; } = new string[0];
         T Get<T>(string n, T def) => m_Props.TryGetValue("v:" + n, out var v) && v is T t ? t : def;
         void Set(string n, object v) => m_Props["v:" + n] = v;
-        public bool HasProperty(string n) => m_Props.ContainsKey("v:" + n) || n == "_MainTex" || n == "_Color";
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
         public Color GetColor(string n) => Get(n, Color.white);
         public void SetColor(string n, Color c) => Set(n, c);
         public float GetFloat(string n) => Get(n, 0f);
         public void SetFloat(string n, float f) => Set(n, f);
         public int GetInt(string n) => Get(n, 0);
         public void SetInt(string n, int i) => Set(n, i);
-        public Vector4 GetVector(string n) => Get(n, Vector4.zero);
-        public void SetVector(string n, Vector4 v) => Set(n, v);
         public Texture GetTexture(string n) => Get<Texture>(n, null);
         public void SetTexture(string n, Texture t) => Set(n, t);
         public Vector2 GetTextureOffset(string n) => Get(n + "_ST.offset", Vector2.zero);
         public void SetTextureOffset(string n, Vector2 o) => Set(n + "_ST.offset", o);
-        public Vector2 GetTextureScale(string n) => Get(n + "_ST.scale", Vector2.one);
-        public void SetTextureScale(string n, Vector2 s) => Set(n + "_ST.scale", s);
-        public void EnableKeyword(string k) { }
-        public void DisableKeyword(string k) { }
-        public bool IsKeywordEnabled(string k) => false;
-        public void CopyPropertiesFromMaterial(Material m) { foreach (var kv in m.m_Props) m_Props[kv.Key] = kv.Value; }
     }
 
     public partial class Renderer : Component
@@ -58,7 +44,6 @@ namespace UnityEngine
         public int sortingLayerID { get; set; }
         public Bounds bounds => new Bounds(transform != null ? transform.position : Vector3.zero, Vector3.zero);
         // Like Unity: the first read of .material makes this renderer's own copy of the shared material.
-        public Material sharedMaterial { get => m_Shared; set { m_Shared = value; m_Instance = null; } }
         public Material material
         {
             get
@@ -72,7 +57,6 @@ namespace UnityEngine
             }
             set { m_Shared = m_Instance = value; }
         }
-        public Material[] sharedMaterials { get => m_Shared is null ? new Material[0] : new[] { m_Shared }; set => sharedMaterial = value != null && value.Length > 0 ? value[0] : null; }
         public Material[] materials { get => new[] { material }; set => material = value != null && value.Length > 0 ? value[0] : null; }
     }
 
@@ -82,8 +66,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
     }
 
@@ -93,13 +75,9 @@ namespace UnityEngine
         public int size;
         public FontStyle style;
         public float width;
-        public Rect uv;
-        public Rect vert;
-        public bool flipped;
         public int advance { get; set; }
         public int glyphWidth { get; set; }
         public int glyphHeight { get; set; }
-        public int bearing { get; set; }
         public int minX { get; set; }
         public int maxX { get; set; }
         public int minY { get; set; }
@@ -130,6 +108,5 @@ namespace UnityEngine
         }
         public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontNames = new[] { fontname }, fontSize = size };
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "") { fontNames = fontnames ?? new string[0], fontSize = size };
-        public static string[] GetOSInstalledFontNames() => new string[0];
     }
 }

@@ -27,6 +27,5 @@ namespace UnityEngine
             return Texture2D.Filled(Screen.width * s, Screen.height * s, new Color32(0, 0, 0, 255), "");
         }
         public static Texture2D CaptureScreenshotAsTexture(StereoScreenCaptureMode stereoCaptureMode) => CaptureScreenshotAsTexture(1);
-        public static void CaptureScreenshotIntoRenderTexture(RenderTexture renderTexture) { }
     }
 }

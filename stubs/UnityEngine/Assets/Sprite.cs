@@ -4,7 +4,6 @@ using System;
 namespace UnityEngine
 {
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-    public enum SpritePackingMode { Tight = 0, Rectangle = 1 }
 
     public sealed partial class Sprite : Object
     {
@@ -17,17 +16,11 @@ namespace UnityEngine
 
         public Texture2D texture => m_Texture;
         public Rect rect => m_Rect;
-        public Rect textureRect => m_Rect;
-        public Vector2 textureRectOffset => Vector2.zero;
         public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PPU;
         public Vector4 border => m_Border;
-        public bool packed => false;
-        public SpritePackingMode packingMode => SpritePackingMode.Rectangle;
         public Bounds bounds => new Bounds(new Vector3((m_Rect.width / 2f - m_Pivot.x) / m_PPU, (m_Rect.height / 2f - m_Pivot.y) / m_PPU, 0f),
                                            new Vector3(m_Rect.width / m_PPU, m_Rect.height / m_PPU, 0f));
-        public Texture2D associatedAlphaSplitTexture => null;
-        public Vector2[] vertices => new[] { new Vector2(-m_Pivot.x / m_PPU, -m_Pivot.y / m_PPU), new Vector2((m_Rect.width - m_Pivot.x) / m_PPU, -m_Pivot.y / m_PPU), new Vector2(-m_Pivot.x / m_PPU, (m_Rect.height - m_Pivot.y) / m_PPU), new Vector2((m_Rect.width - m_Pivot.x) / m_PPU, (m_Rect.height - m_Pivot.y) / m_PPU) };
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero, false);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero, false);

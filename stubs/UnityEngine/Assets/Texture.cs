@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63, RG16 = 62 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11 }
 
@@ -17,14 +16,8 @@ namespace UnityEngine
         protected int m_Width, m_Height;
         public virtual int width { get => m_Width; set => throw new Exception("Not implemented. Use Reinitialize/Resize instead."); }
         public virtual int height { get => m_Height; set => throw new Exception("Not implemented. Use Reinitialize/Resize instead."); }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public TextureWrapMode wrapModeU { get => wrapMode; set => wrapMode = value; }
-        public TextureWrapMode wrapModeV { get => wrapMode; set => wrapMode = value; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
         public virtual bool isReadable => true;
-        public Vector2 texelSize => new Vector2(m_Width == 0 ? 0 : 1f / m_Width, m_Height == 0 ? 0 : 1f / m_Height);
     }
 
     // Pixels are stored row by row from the bottom row up, as Unity does.
@@ -54,10 +47,6 @@ namespace UnityEngine
         internal void SetRaw(int w, int h, TextureFormat f, Color32[] pixels) { m_Width = w; m_Height = h; format = f; m_Pixels = pixels; }
         internal Color32[] Raw => m_Pixels;
 
-        public static Texture2D whiteTexture => Filled(4, 4, new Color32(255, 255, 255, 255), "UnityWhite");
-        public static Texture2D blackTexture => Filled(4, 4, new Color32(0, 0, 0, 255), "UnityBlack");
-        public static Texture2D redTexture => Filled(4, 4, new Color32(255, 0, 0, 255), "UnityRed");
-        public static Texture2D grayTexture => Filled(4, 4, new Color32(128, 128, 128, 255), "UnityGrey");
         internal static Texture2D Filled(int w, int h, Color32 c, string name)
         {
             var t = new Texture2D(w, h, TextureFormat.RGBA32, false) { name = name };
@@ -81,14 +70,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) { CheckReadable(); if (m_Pixels.Length == 0) return new Color(0, 0, 0, 0); return m_Pixels[Wrap(y, m_Height) * m_Width + Wrap(x, m_Width)]; }
         public Color GetPixel(int x, int y, int mipLevel) => GetPixel(x, y);
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;
-            int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx), b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.Lerp(a, b, ty);
-        }
         public Color[] GetPixels() => GetPixels(0, 0, m_Width, m_Height);
         public Color[] GetPixels(int miplevel) => GetPixels();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -163,12 +144,6 @@ namespace UnityEngine
                 }
         }
 
-        public byte[] GetRawTextureData()
-        {
-            var b = new byte[m_Pixels.Length * 4];
-            for (int i = 0; i < m_Pixels.Length; i++) { b[i * 4] = m_Pixels[i].r; b[i * 4 + 1] = m_Pixels[i].g; b[i * 4 + 2] = m_Pixels[i].b; b[i * 4 + 3] = m_Pixels[i].a; }
-            return b;
-        }
         public void LoadRawTextureData(byte[] data)
         {
             if (data == null || data.Length < m_Pixels.Length * 4) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
@@ -182,18 +157,13 @@ namespace UnityEngine
         internal Color32 ClearColor = new Color32(0, 0, 0, 255);
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
         public override int width { get => m_Width; set => m_Width = value; }
         public override int height { get => m_Height; set => m_Height = value; }
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_Width = width; m_Height = height; this.depth = depth; this.format = format; }
         public RenderTexture(RenderTexture other) : this(other.width, other.height, other.depth, other.format) { }
         public bool Create() { created = true; return true; }
-        public void Release() { created = false; }
-        public bool IsCreated() => created;
         bool created;
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
     }
 
     public static partial class ImageConversion

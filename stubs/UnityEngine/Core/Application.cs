@@ -7,16 +7,11 @@ using System.Text;
 namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18 }
-    public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
-    public enum ThreadPriority { Low, BelowNormal, Normal, High = 4 }
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
-    public enum OperatingSystemFamily { Other, MacOSX, Windows, Linux }
     public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public enum CursorMode { Auto, ForceSoftware }
-    public enum CursorLockMode { None, Locked, Confined }
 
     public static partial class Application
     {
@@ -24,8 +19,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
         [ThreadStatic] static bool s_InLog;
         internal static void RaiseLog(string text, string stack, LogType type)
         {
@@ -59,33 +52,12 @@ namespace UnityEngine
                 return p;
             }
         }
-        public static string dataPath => Path.Combine(Root, "001_Assets", "src", "Assets");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath { get { var p = Path.Combine(persistentDataPath, "cache"); try { Directory.CreateDirectory(p); } catch { } return p; } }
-        public static string consoleLogPath => Path.Combine(persistentDataPath, "Player.log");
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
         public static bool isPlaying => true;
         public static bool isFocused => true;
-        public static bool isBatchMode => true;
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
         public static string version => "1.0";
-        public static string unityVersion => "2021.3.0f1";
-        public static string productName => "HeadApp";
-        public static string companyName => "HeadApp";
         public static string identifier => "com.headapp.headapp";
-        public static string buildGUID => "00000000000000000000000000000000";
-        public static string absoluteURL => "";
-        public static string cloudProjectId => "";
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
         public static SystemLanguage systemLanguage => Enum.TryParse<SystemLanguage>(Environment.GetEnvironmentVariable("HEADAPP_LANGUAGE") ?? "", true, out var l) ? l : SystemLanguage.English;
-        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; } = true;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static bool QuitRequested { get; internal set; }
         public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); Console.Out.Flush(); }
         public static void Quit() => Quit(0);
@@ -98,15 +70,10 @@ namespace UnityEngine
         }
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneManager.IsRegistered(levelName);
         public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < SceneManagement.SceneManager.sceneCountInBuildSettings;
-        public static void ExternalEval(string script) { }
-        public static bool HasUserAuthorization(UserAuthorization mode) => false;
-        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) { var op = new AsyncOperation(); op.SetDone(); return op; }
     }
-    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
 
     public static partial class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         public static string deviceUniqueIdentifier
         {
             get
@@ -127,24 +94,12 @@ namespace UnityEngine
             }
         }
         public static string operatingSystem => "Windows 10  (10.0.0) 64bit";
-        public static OperatingSystemFamily operatingSystemFamily => OperatingSystemFamily.Windows;
         public static string deviceModel => "HeadApp Player";
         public static string deviceName => Environment.MachineName;
         public static DeviceType deviceType => DeviceType.Desktop;
         public static int systemMemorySize => 8192;
         public static int graphicsMemorySize => 1024;
-        public static string graphicsDeviceName => "None";
-        public static string graphicsDeviceVendor => "None";
-        public static string graphicsDeviceVersion => "None";
-        public static string processorType => "x64";
-        public static int processorCount => Environment.ProcessorCount;
-        public static int processorFrequency => 2000;
-        public static bool supportsVibration => false;
-        public static bool supportsGyroscope => false;
-        public static bool supportsAccelerometer => false;
-        public static bool supportsLocationService => false;
         public static int maxTextureSize => 16384;
-        public static float batteryLevel => -1f;
     }
 
     public partial struct Resolution
@@ -164,14 +119,8 @@ namespace UnityEngine
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
         public static int sleepTimeout { get; set; }
-        public static Rect safeArea => new Rect(0, 0, s_W, s_H);
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { currentResolution };
         public static void SetResolution(int w, int h, bool full) { s_W = w; s_H = h; fullScreen = full; }
         public static void SetResolution(int w, int h, bool full, int refresh) => SetResolution(w, h, full);
         public static void SetResolution(int w, int h, FullScreenMode mode) { s_W = w; s_H = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
@@ -182,7 +131,6 @@ namespace UnityEngine
     public static partial class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static Texture2D CurrentTexture { get; private set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode) { CurrentTexture = texture; }
     }

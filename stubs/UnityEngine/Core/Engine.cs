@@ -16,7 +16,6 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> s_DestroyQueue = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal static int s_Suspend;
-        internal static event Action s_AfterUpdate;
 
         class InvokeEntry { public MonoBehaviour mb; public string name; public float time; public float rate; public int frame; }
 
@@ -173,7 +172,6 @@ namespace UnityEngine
             Phase(RunStarts);
             for (int i = 0; i < 10 && Time.NextFixedStep(); i++) Phase(() => Broadcast("FixedUpdate"));
             Phase(() => Broadcast("Update"));
-            Phase(() => s_AfterUpdate?.Invoke());
             Phase(RunInvokes);
             Phase(() => RunCoroutines(false));
             Phase(() => Broadcast("LateUpdate"));

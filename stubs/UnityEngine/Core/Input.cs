@@ -4,14 +4,11 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum IMECompositionMode { Auto, On, Off }
     public partial struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static partial class Input
@@ -21,9 +18,8 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
         static HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
 
-        static string s_NextText = "", s_Text = "";
+        static string s_Text = "";
         internal static void Press(KeyCode k) { s_Next.Add(k); }
-        internal static void Type(string text) { s_NextText += text ?? ""; }
         internal static void BeginFrame()
         {
             var sb = new System.Text.StringBuilder();
@@ -37,13 +33,13 @@ namespace UnityEngine
                 else if (k == KeyCode.Backspace) sb.Append('\b');
                 else if (k == KeyCode.Return || k == KeyCode.KeypadEnter) sb.Append('\n');
             }
-            s_Text = sb.ToString() + s_NextText; s_NextText = "";
+            s_Text = sb.ToString();
             s_Down.Clear(); foreach (var k in s_Next) s_Down.Add(k); s_Next.Clear();
             s_Up.Clear(); foreach (var k in s_Held) if (!s_Down.Contains(k)) s_Up.Add(k);
             s_Held = new HashSet<KeyCode>(s_Down);
         }
         internal static void EndFrame() { }
-        internal static void Reset() { s_NextText = s_Text = ""; s_Next.Clear(); s_Down.Clear(); s_Up.Clear(); s_Held.Clear(); mousePosition = Vector3.zero; }
+        internal static void Reset() { s_Text = ""; s_Next.Clear(); s_Down.Clear(); s_Up.Clear(); s_Held.Clear(); mousePosition = Vector3.zero; }
 
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
@@ -80,27 +76,12 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
-        public static bool GetButtonDown(string name) => name == "Submit" ? GetKeyDown(KeyCode.Return) : name == "Cancel" ? GetKeyDown(KeyCode.Escape) : false;
-        public static bool GetButton(string name) => name == "Submit" ? GetKey(KeyCode.Return) : name == "Cancel" ? GetKey(KeyCode.Escape) : false;
         public static bool GetButtonUp(string name) => name == "Submit" ? GetKeyUp(KeyCode.Return) : name == "Cancel" ? GetKeyUp(KeyCode.Escape) : false;
-        public static float GetAxis(string name) => 0f;
-        public static float GetAxisRaw(string name) => 0f;
-        public static bool anyKey => s_Held.Count > 0;
         public static bool anyKeyDown => s_Down.Count > 0;
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool mousePresent => true;
         public static int touchCount => 0;
         public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
-        public static bool simulateMouseWithTouches { get; set; }
-        public static Touch[] touches => new Touch[0];
         public static Touch GetTouch(int index) => throw new System.ArgumentException("Index out of bounds.");
         public static string inputString => s_Text;
-        public static string compositionString => "";
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static Vector2 compositionCursorPos { get; set; }
-        public static Vector3 acceleration => Vector3.zero;
-        public static void ResetInputAxes() { s_Down.Clear(); s_Held.Clear(); s_Up.Clear(); }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
     public enum FindObjectsInactive { Exclude, Include }
     public enum FindObjectsSortMode { None, InstanceID }
 
@@ -21,8 +20,6 @@ namespace UnityEngine
             get { if (this is Component c && !(c.m_GameObject is null)) return c.m_GameObject.name; return m_Name; }
             set { if (this is Component c && !(c.m_GameObject is null)) c.m_GameObject.name = value; else m_Name = value ?? ""; }
         }
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_InstanceID;
         public override int GetHashCode() => m_InstanceID;
         public override bool Equals(object other) => other is Object o ? this == o : (other is null && IsNull(this));
         public override string ToString() => name + " (" + GetType().FullName + ")";
@@ -49,7 +46,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             Engine.DestroyNow(obj);
         }
-        public static void DestroyObject(Object obj) => Destroy(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             if (IsNull(target)) return;
@@ -117,6 +113,5 @@ namespace UnityEngine
             return so;
         }
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public void SetDirty() { }
     }
 }

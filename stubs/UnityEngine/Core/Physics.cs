@@ -2,7 +2,6 @@
 namespace UnityEngine
 {
     public enum ForceMode2D { Force, Impulse }
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 
     public partial struct RaycastHit
     {
@@ -24,7 +23,6 @@ namespace UnityEngine
     public partial class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
     public partial class BoxCollider : Collider
@@ -36,12 +34,8 @@ namespace UnityEngine
     public sealed partial class Rigidbody2D : Component
     {
         public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
-        public float gravityScale { get; set; } = 1f;
         public float mass { get; set; } = 1f;
         public bool simulated { get; set; } = true;
-        public RigidbodyType2D bodyType { get; set; }
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
         public void AddForce(Vector2 force, ForceMode2D mode) { velocity += mode == ForceMode2D.Impulse ? force / mass : force * Time.fixedDeltaTime / mass; }
     }
@@ -49,7 +43,6 @@ namespace UnityEngine
     public partial struct WebCamDevice
     {
         public string name { get; set; }
-        public bool isFrontFacing { get; set; }
     }
     public sealed partial class WebCamTexture : Texture
     {
@@ -60,12 +53,6 @@ namespace UnityEngine
         public WebCamTexture(string deviceName, int w, int h) { this.deviceName = deviceName; }
         public string deviceName { get; set; }
         public bool isPlaying { get; private set; }
-        public bool didUpdateThisFrame => false;
-        public int videoRotationAngle => 0;
-        public bool videoVerticallyMirrored => false;
-        public float requestedFPS { get; set; }
-        public int requestedWidth { get; set; }
-        public int requestedHeight { get; set; }
         public void Play() { }
         public void Pause() { }
         public void Stop() { isPlaying = false; }

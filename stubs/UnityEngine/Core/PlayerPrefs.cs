@@ -57,7 +57,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) { lock (s_Lock) return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
         public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { lock (s_Lock) { if (Values.Remove(key)) Write(); } }
-        public static void DeleteAll() { lock (s_Lock) { Values.Clear(); Write(); } }
         public static void Save() { lock (s_Lock) { var _ = Values; Write(); } }
     }
 }

@@ -6,7 +6,6 @@ using System.Linq;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
     public enum LocalPhysicsMode { None, Physics2D, Physics3D }
 
     public partial struct LoadSceneParameters
@@ -22,12 +21,8 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name) { m_Name = name; }
         public string name => m_Name ?? "";
         public string path => string.IsNullOrEmpty(m_Name) ? "" : "Assets/Scenes/" + m_Name + ".unity";
-        public int buildIndex => SceneManager.IndexOf(m_Name);
-        public bool isLoaded => !string.IsNullOrEmpty(m_Name) && (m_Name == SceneManager.s_ActiveName || SceneManager.s_Additive.Contains(m_Name) || m_Name == "DontDestroyOnLoad");
-        public bool isDirty => false;
         public int handle => (m_Name ?? "").GetHashCode();
         public bool IsValid() => !string.IsNullOrEmpty(m_Name);
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() { var n = m_Name; return Engine.Roots().Where(g => g.scene.name == n).ToArray(); }
         public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) => a.name == b.name;
@@ -61,20 +56,8 @@ namespace UnityEngine.SceneManagement
         internal static int IndexOf(string name) => string.IsNullOrEmpty(name) ? -1 : s_Table.FindIndex(kv => kv.Key == name);
         internal static void Reset() { s_ActiveName = ""; s_Additive.Clear(); s_Pending.Clear(); }
 
-        public static int sceneCount => (s_ActiveName.Length > 0 ? 1 : 0) + s_Additive.Count;
         public static int sceneCountInBuildSettings => s_Table.Count;
         public static Scene GetActiveScene() => new Scene(s_ActiveName);
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = GetActiveScene();
-            if (scene.name != s_ActiveName) { s_Additive.Remove(scene.name); if (s_ActiveName.Length > 0) s_Additive.Add(s_ActiveName); s_ActiveName = scene.name; activeSceneChanged?.Invoke(old, scene); }
-            return true;
-        }
-        public static Scene GetSceneAt(int index) => index == 0 ? GetActiveScene() : new Scene(index - 1 < s_Additive.Count ? s_Additive[index - 1] : null);
-        public static Scene GetSceneByName(string name) => new Scene(name == s_ActiveName || s_Additive.Contains(name) ? name : null);
-        public static Scene GetSceneByBuildIndex(int i) => i >= 0 && i < s_Table.Count ? GetSceneByName(s_Table[i].Key) : new Scene(null);
-        public static Scene GetSceneByPath(string path) => GetSceneByName(System.IO.Path.GetFileNameWithoutExtension(path ?? ""));
         static string NameOf(int index)
         {
             if (index < 0 || index >= s_Table.Count) { Debug.LogError("Scene with build index " + index + " couldn't be loaded because it has not been added to the build settings"); return null; }
@@ -99,8 +82,6 @@ namespace UnityEngine.SceneManagement
         }
         public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene.name);
         public static AsyncOperation UnloadSceneAsync(int index) => UnloadSceneAsync(NameOf(index));
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (!Object.IsNull(go) && go.m_Transform.m_Parent is null) { go.m_DontDestroyOnLoad = false; go.m_SceneName = scene.name; } }
-        public static Scene CreateScene(string sceneName) { s_Additive.Add(sceneName); return new Scene(sceneName); }
 
         static AsyncOperation Queue(string name, LoadSceneMode mode)
         {
@@ -175,11 +156,5 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
                 try { activeSceneChanged?.Invoke(old, GetActiveScene()); } catch (Exception e) { Debug.LogException(e); }
         }
-    }
-
-    public static partial class SceneUtility
-    {
-        public static string GetScenePathByBuildIndex(int i) => i >= 0 && i < SceneManager.s_Table.Count ? "Assets/Scenes/" + SceneManager.s_Table[i].Key + ".unity" : "";
-        public static int GetBuildIndexByScenePath(string path) => SceneManager.IndexOf(System.IO.Path.GetFileNameWithoutExtension(path ?? ""));
     }
 }

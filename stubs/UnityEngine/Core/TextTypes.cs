@@ -6,8 +6,6 @@ namespace UnityEngine
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
-    public enum TextAlignment { Left, Center, Right }
 
     [Serializable]
     public partial class RectOffset
@@ -29,18 +27,11 @@ namespace UnityEngine
     {
         Color m_Color = Color.white;
         float m_Alpha = 1f;
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved => false;
-        public int materialCount { get; set; }
-        public int absoluteDepth => 0;
         public void SetColor(Color c) { m_Color = c; }
         public Color GetColor() => m_Color;
         public void SetAlpha(float a) { m_Alpha = a; }
         public float GetAlpha() => m_Alpha;
-        public float GetInheritedAlpha() => m_Alpha;
         public void Clear() { }
-        public void SetMaterial(Material material, int index) { }
         public void SetTexture(Texture texture) { }
     }
 }

@@ -7,27 +7,16 @@ namespace UnityEngine
         static double s_Time, s_Unscaled;
         static float s_Delta, s_UnscaledDelta;
         public static float time => (float)s_Time;
-        public static double timeAsDouble => s_Time;
         public static float deltaTime => s_Delta;
         public static float smoothDeltaTime => s_Delta;
         public static float unscaledTime => (float)s_Unscaled;
-        public static double unscaledTimeAsDouble => s_Unscaled;
         public static float unscaledDeltaTime => s_UnscaledDelta;
         public static float realtimeSinceStartup => (float)s_Unscaled;
-        public static double realtimeSinceStartupAsDouble => s_Unscaled;
-        public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoad);
         static double s_LevelLoad;
         static double s_Fixed;
-        public static float fixedTime => (float)s_Fixed;
-        public static float fixedUnscaledTime => (float)s_Unscaled;
         public static int frameCount { get; private set; }
-        public static int renderedFrameCount => frameCount;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep => false;
 
         internal static void Advance()
         {

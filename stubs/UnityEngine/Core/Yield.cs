@@ -87,11 +87,6 @@ namespace UnityEngine
             var c = m_Completed; m_Completed = null;
             try { c?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
         }
-        protected internal void InvokeCompleted()
-        {
-            var c = m_Completed; m_Completed = null;
-            try { c?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
-        }
     }
 
     public partial class ResourceRequest : AsyncOperation

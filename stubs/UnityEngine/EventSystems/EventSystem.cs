@@ -19,7 +19,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnTransformParentChanged() { }
         protected virtual void OnDidApplyAnimationProperties() { }
         protected virtual void OnCanvasGroupChanged() { }
-        protected virtual void OnCanvasHierarchyChanged() { }
     }
 
     public partial class EventSystem : UIBehaviour
@@ -77,7 +76,6 @@ namespace UnityEngine.EventSystems
                 raycastResults.Add(new RaycastResult { gameObject = t.gameObject, module = null, index = raycastResults.Count, depth = -raycastResults.Count });
             }
         }
-        public void UpdateModules() { }
 
         protected override void OnEnable()
         {
@@ -151,8 +149,6 @@ namespace UnityEngine.EventSystems
     public abstract partial class BaseRaycaster : UIBehaviour
     {
         public abstract Camera eventCamera { get; }
-        public virtual int sortOrderPriority { get { return int.MinValue; } }
-        public virtual int renderOrderPriority { get { return int.MinValue; } }
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
     }
 
@@ -160,30 +156,14 @@ namespace UnityEngine.EventSystems
     {
         public abstract void Process();
         public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
-        public virtual bool IsModuleSupported() { return true; }
-        public virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
-        public virtual void ActivateModule() { }
-        public virtual void DeactivateModule() { }
-        public virtual void UpdateModule() { }
     }
 
     public abstract partial class PointerInputModule : BaseInputModule
     {
-        public const int kMouseLeftId = -1;
-        public const int kMouseRightId = -2;
-        public const int kMouseMiddleId = -3;
-        public const int kFakeTouchesId = -4;
     }
 
     public partial class StandaloneInputModule : PointerInputModule
     {
-        public string horizontalAxis = "Horizontal";
-        public string verticalAxis = "Vertical";
-        public string submitButton = "Submit";
-        public string cancelButton = "Cancel";
-        public float inputActionsPerSecond = 10;
-        public float repeatDelay = 0.5f;
-        public bool forceModuleActive;
         public override void Process() { }
     }
 }

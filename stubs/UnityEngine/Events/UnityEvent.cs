@@ -13,9 +13,6 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract partial class UnityEventBase
     {
-        public int GetPersistentEventCount() { return 0; }
-        public string GetPersistentMethodName(int index) { return ""; }
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
         public abstract void RemoveAllListeners();
 
         internal static void Call<TD>(List<TD> listeners, Action<TD> call) where TD : Delegate
@@ -24,8 +21,6 @@ namespace UnityEngine.Events
             foreach (var l in listeners.ToArray()) call(l);
         }
     }
-
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
 
     [Serializable]
     public partial class UnityEvent : UnityEventBase

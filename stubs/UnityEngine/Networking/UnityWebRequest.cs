@@ -59,7 +59,6 @@ namespace UnityEngine.Networking
         public string method { get => m_Method; set { CheckNotSent(); if (string.IsNullOrEmpty(value)) throw new ArgumentException("Cannot set a UnityWebRequest's method to an empty or null string"); m_Method = value.ToUpperInvariant(); } }
         public int timeout { get; set; }
         public int redirectLimit { get; set; } = 32;
-        public bool useHttpContinue { get; set; } = true;
         public bool chunkedTransfer { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
@@ -69,14 +68,11 @@ namespace UnityEngine.Networking
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
 
         public bool isDone { get { Pump(); return m_Done; } }
-        public bool isModifiable => !m_Sent;
         public Result result { get { Pump(); return m_Done ? m_Result : Result.InProgress; } }
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
         public string error { get { Pump(); return m_Done ? m_Error : null; } }
         public long responseCode { get { Pump(); return m_ResponseCode < 0 ? 0 : m_ResponseCode; } }
-        public ulong downloadedBytes { get { Pump(); return m_Downloaded; } }
-        public ulong uploadedBytes => m_Uploaded;
         public float uploadProgress => m_Done ? 1f : m_Sent ? m_UploadProgress : -1f;
         public float downloadProgress
         {
@@ -100,9 +96,6 @@ namespace UnityEngine.Networking
             if (value == null) throw new ArgumentException("Cannot set a Request header with a null value");
             m_RequestHeaders[name] = value;
         }
-        public string GetRequestHeader(string name) => name != null && m_RequestHeaders.TryGetValue(name, out var v) ? v : "";
-        public string GetResponseHeader(string name) { Pump(); return name != null && m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out var v) ? v : null; }
-        public Dictionary<string, string> GetResponseHeaders() { Pump(); return m_ResponseHeaders == null ? null : new Dictionary<string, string>(m_ResponseHeaders, StringComparer.OrdinalIgnoreCase); }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -122,14 +115,6 @@ namespace UnityEngine.Networking
             var token = m_Cts.Token;
             Task.Run(() => Transfer(snapshot, token));
             return m_Op;
-        }
-        [Obsolete("Use SendWebRequest.")] public AsyncOperation Send() => SendWebRequest();
-
-        public void Abort()
-        {
-            if (!m_Sent || m_Done) return;
-            m_Aborted = true;
-            try { m_Cts?.Cancel(); } catch (ObjectDisposedException) { }
         }
 
         public void Dispose()

@@ -37,7 +37,6 @@ namespace UnityEngine
         public string url => m_Request.url;
         public float progress { get { var p = m_Request.downloadProgress; return p < 0 ? 0 : p; } }
         public float uploadProgress { get { var p = m_Request.uploadProgress; return p < 0 ? 0 : p; } }
-        public int bytesDownloaded => (int)m_Request.downloadedBytes;
         public string error
         {
             get
@@ -63,19 +62,8 @@ namespace UnityEngine
             }
         }
         public string text => m_Request.isDone ? m_Request.downloadHandler?.text ?? "" : "";
-        public Dictionary<string, string> responseHeaders
-        {
-            get
-            {
-                if (!m_Request.isDone) return new Dictionary<string, string>();
-                var h = m_Request.GetResponseHeaders() ?? new Dictionary<string, string>();
-                if (m_Request.responseCode > 0) h["STATUS"] = "HTTP/1.1 " + m_Request.responseCode + " " + StatusText(m_Request.responseCode);
-                return h;
-            }
-        }
         // A body that is no PNG/JPEG gives Unity's 8x8 placeholder, as Unity does.
         public Texture2D texture => m_Texture ?? (m_Texture = MakeTexture(true));
-        public Texture2D textureNonReadable => MakeTexture(false);
         Texture2D MakeTexture(bool readable)
         {
             var t = new Texture2D(2, 2);

@@ -41,9 +41,7 @@ namespace UnityEngine.Purchasing
     {
         public string localizedPriceString { get; internal set; } = "";
         public string localizedTitle { get; internal set; } = "";
-        public string localizedDescription { get; internal set; } = "";
         public string isoCurrencyCode { get; internal set; } = "";
-        public decimal localizedPrice { get; internal set; }
     }
 
     public partial class Product
@@ -53,7 +51,6 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; internal set; }
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt => !string.IsNullOrEmpty(receipt);
         public Product(ProductDefinition definition) { this.definition = definition; }
     }
 
@@ -63,7 +60,6 @@ namespace UnityEngine.Purchasing
         public ProductCollection(IEnumerable<Product> products) { list.AddRange(products); }
         public Product[] all => list.ToArray();
         public Product WithID(string id) { return list.Find(p => p.definition.id == id); }
-        public Product WithStoreSpecificID(string id) { return list.Find(p => p.definition.storeSpecificId == id); }
     }
 
     public partial class PurchaseEventArgs
@@ -84,7 +80,6 @@ namespace UnityEngine.Purchasing
         internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
         ConfigurationBuilder() { }
         public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) { return new ConfigurationBuilder(); }
-        public ConfigurationBuilder AddProduct(string id, ProductType type) { products.Add(new ProductDefinition(id, type)); return this; }
     }
 
     public static partial class UnityPurchasing

@@ -14,7 +14,6 @@ namespace UnityEngine.UI
 
         float m_MinValue, m_MaxValue = 1f, m_Value;
         bool m_WholeNumbers;
-        public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
@@ -53,7 +52,6 @@ namespace UnityEngine.UI
         public Direction direction { get; set; }
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-        public int numberOfSteps { get { return m_NumberOfSteps; } set { m_NumberOfSteps = value; Set(m_Value, true); } }
         public float value
         {
             get { float v = m_Value; if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1); return v; }
@@ -75,34 +73,22 @@ namespace UnityEngine.UI
     public partial class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler
     {
         public enum MovementType { Unrestricted = 0, Elastic = 1, Clamped = 2 }
-        public enum ScrollbarVisibility { Permanent = 0, AutoHide = 1, AutoHideAndExpandViewport = 2 }
         [Serializable] public partial class ScrollRectEvent : UnityEvent<Vector2> { }
 
         Vector2 m_Normalized = new Vector2(0f, 1f);
         Scrollbar m_H, m_V;
         public RectTransform content { get; set; }
-        public RectTransform viewport { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
-        public float scrollSensitivity { get; set; } = 1f;
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
         public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-        public Scrollbar horizontalScrollbar { get { return m_H; } set { m_H = value; if (m_H != null) m_H.SetValueWithoutNotify(m_Normalized.x); } }
         public Scrollbar verticalScrollbar { get { return m_V; } set { m_V = value; if (m_V != null) m_V.SetValueWithoutNotify(m_Normalized.y); } }
         public Vector2 normalizedPosition
         {
             get { return m_Normalized; }
             set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
         }
-        public float horizontalNormalizedPosition { get { return m_Normalized.x; } set { SetNormalizedPosition(value, 0); } }
         public float verticalNormalizedPosition { get { return m_Normalized.y; } set { SetNormalizedPosition(value, 1); } }
 
         protected virtual void SetNormalizedPosition(float value, int axis)
@@ -315,8 +301,6 @@ namespace UnityEngine.UI
         public TText captionText { get { if (m_CaptionText is null && PlayerHost.IsSynthesized(gameObject)) { m_CaptionText = FindCaption(transform.Find("Label")); RefreshShownValue(); } return m_CaptionText; } set { m_CaptionText = value; } }
         public Image captionImage { get; set; }
         public TText itemText { get; set; }
-        public Image itemImage { get; set; }
-        public float alphaFadeSpeed { get; set; } = 0.15f;
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value ?? new List<OptionData>(); RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public bool IsExpanded { get; private set; }

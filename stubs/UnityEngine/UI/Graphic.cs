@@ -40,10 +40,8 @@ namespace UnityEngine.UI
 
         public virtual Color color { get { return m_Color; } set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
-        public Vector4 raycastPadding { get; set; }
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
         public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering { get { return material; } }
         public virtual Texture mainTexture { get { return null; } }
         public int depth { get { return -1; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
@@ -70,13 +68,6 @@ namespace UnityEngine.UI
         public virtual void GraphicUpdateComplete() { }
         public virtual void SetNativeSize() { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) { return isActiveAndEnabled && raycastTarget; }
-        public Rect GetPixelAdjustedRect() { return rectTransform != null ? rectTransform.rect : new Rect(); }
-        public void RegisterDirtyLayoutCallback(UnityAction action) { }
-        public void UnregisterDirtyLayoutCallback(UnityAction action) { }
-        public void RegisterDirtyVerticesCallback(UnityAction action) { }
-        public void UnregisterDirtyVerticesCallback(UnityAction action) { }
-        public void RegisterDirtyMaterialCallback(UnityAction action) { }
-        public void UnregisterDirtyMaterialCallback(UnityAction action) { }
 
         // cross-fades jump straight to their end value (no rendering to animate)
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true); }
@@ -92,33 +83,14 @@ namespace UnityEngine.UI
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
     }
 
-    public interface IMaskable { void RecalculateMasking(); }
-    public interface IClippable { GameObject gameObject { get; } void RecalculateClipping(); RectTransform rectTransform { get; } void Cull(Rect clipRect, bool validRect); void SetClipRect(Rect value, bool validRect); void SetClipSoftness(Vector2 clipSoftness); }
-
-    public abstract partial class MaskableGraphic : Graphic, IMaskable, IClippable
+    public abstract partial class MaskableGraphic : Graphic
     {
-        [Serializable] public partial class CullStateChangedEvent : UnityEvent<bool> { }
-        bool m_Maskable = true;
-        public CullStateChangedEvent onCullStateChanged = new CullStateChangedEvent();
-        public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
-        public bool isMaskingGraphic { get; set; }
-        public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
-        public virtual void RecalculateMasking() { }
-        public virtual void RecalculateClipping() { }
-        public virtual void Cull(Rect clipRect, bool validRect) { }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
     }
 
     public partial class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
         public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin90 { BottomLeft, TopLeft, TopRight, BottomRight }
-        public enum Origin180 { Bottom, Left, Top, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
 
         Sprite m_Sprite, m_OverrideSprite;
         float m_FillAmount = 1f;
@@ -130,13 +102,8 @@ namespace UnityEngine.UI
         public bool fillCenter { get; set; } = true;
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-        public bool fillClockwise { get; set; } = true;
         public int fillOrigin { get; set; }
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public bool useSpriteMesh { get; set; }
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
         public float pixelsPerUnit { get { return activeSprite != null ? activeSprite.pixelsPerUnit / 100f : 1f; } }
-        public bool hasBorder { get { return activeSprite != null && activeSprite.border.sqrMagnitude > 0f; } }
         public override Texture mainTexture { get { return activeSprite != null ? activeSprite.texture : null; } }
         public override void SetNativeSize()
         {
@@ -176,13 +143,11 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool alignByGeometry { get; set; }
         public bool supportRichText { get; set; } = true;
         public bool resizeTextForBestFit { get; set; }
         public int resizeTextMinSize { get; set; } = 10;
         public int resizeTextMaxSize { get; set; } = 40;
         public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
         public float lineSpacing { get; set; } = 1f;
         public float pixelsPerUnit { get { return 1f; } }
         public virtual void CalculateLayoutInputHorizontal() { }

@@ -34,8 +34,6 @@ namespace UnityEngine.UI
 
     public partial class AspectRatioFitter : UIBehaviour, ILayoutSelfController
     {
-        public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
-        public AspectMode aspectMode { get; set; }
         public float aspectRatio { get; set; } = 1;
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
@@ -47,15 +45,6 @@ namespace UnityEngine.UI
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value ?? new RectOffset(); } }
         public TextAnchor childAlignment { get; set; } = TextAnchor.UpperLeft;
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
-        protected List<RectTransform> rectChildren
-        {
-            get
-            {
-                var l = new List<RectTransform>();
-                foreach (Transform t in transform) { var rt = t as RectTransform; if (rt != null && t.gameObject.activeInHierarchy) l.Add(rt); }
-                return l;
-            }
-        }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
         public virtual float minWidth { get { return padding.horizontal; } }
@@ -72,13 +61,8 @@ namespace UnityEngine.UI
     public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
         public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
     }
 
     public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -86,12 +70,9 @@ namespace UnityEngine.UI
 
     public partial class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
         public enum Axis { Horizontal = 0, Vertical = 1 }
         public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
         int m_ConstraintCount = 2;
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; }
         public Constraint constraint { get; set; }
@@ -100,26 +81,13 @@ namespace UnityEngine.UI
 
     public partial class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-        public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
-        public ScaleMode uiScaleMode { get; set; }
         public float referencePixelsPerUnit { get; set; } = 100;
         public float scaleFactor { get; set; } = 1;
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-        public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; }
-        public Unit physicalUnit { get; set; } = Unit.Points;
-        public float fallbackScreenDPI { get; set; } = 96;
-        public float defaultSpriteDPI { get; set; } = 96;
-        public float dynamicPixelsPerUnit { get; set; } = 1;
     }
 
     public partial class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; }
         public override Camera eventCamera { get { return null; } }
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
     }
@@ -129,13 +97,11 @@ namespace UnityEngine.UI
         public bool showMaskGraphic { get; set; } = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Graphic graphic { get { var g = GetComponents<Graphic>(); return g.Length > 0 ? g[0] : null; } }
-        public virtual bool MaskEnabled() { return IsActive() && graphic != null; }
     }
 
     public partial class RectMask2D : UIBehaviour
     {
         public Vector4 padding { get; set; }
-        public Vector2Int softness { get; set; }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
@@ -153,40 +119,8 @@ namespace UnityEngine.UI
             get { return m_EffectDistance; }
             set { m_EffectDistance = new Vector2(Mathf.Clamp(value.x, -600f, 600f), Mathf.Clamp(value.y, -600f, 600f)); }
         }
-        public bool useGraphicAlpha { get; set; } = true;
     }
 
     public partial class Outline : Shadow { }
     public partial class PositionAsUV1 : BaseMeshEffect { }
-
-    public static partial class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
-    }
-
-    public static partial class LayoutUtility
-    {
-        static float Get(RectTransform rect, System.Func<ILayoutElement, float> f, float fallback)
-        {
-            if (rect == null) return 0;
-            float best = fallback; int prio = int.MinValue;
-            foreach (var c in rect.GetComponents<Component>())
-            {
-                var e = c as ILayoutElement;
-                if (e == null || (c is Behaviour && !((Behaviour)c).isActiveAndEnabled)) continue;
-                float v = f(e);
-                if (v < 0) continue;
-                if (e.layoutPriority > prio) { prio = e.layoutPriority; best = v; }
-                else if (e.layoutPriority == prio && v > best) best = v;
-            }
-            return best;
-        }
-        public static float GetMinWidth(RectTransform rect) { return Get(rect, e => e.minWidth, 0); }
-        public static float GetMinHeight(RectTransform rect) { return Get(rect, e => e.minHeight, 0); }
-        public static float GetPreferredWidth(RectTransform rect) { return Mathf.Max(GetMinWidth(rect), Get(rect, e => e.preferredWidth, 0)); }
-        public static float GetPreferredHeight(RectTransform rect) { return Mathf.Max(GetMinHeight(rect), Get(rect, e => e.preferredHeight, 0)); }
-        public static float GetFlexibleWidth(RectTransform rect) { return Get(rect, e => e.flexibleWidth, 0); }
-        public static float GetFlexibleHeight(RectTransform rect) { return Get(rect, e => e.flexibleHeight, 0); }
-    }
 }

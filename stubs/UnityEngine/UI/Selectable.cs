@@ -50,21 +50,10 @@ namespace UnityEngine.UI
     }
 
     [Serializable]
-    public partial class AnimationTriggers
-    {
-        public string normalTrigger { get; set; } = "Normal";
-        public string highlightedTrigger { get; set; } = "Highlighted";
-        public string pressedTrigger { get; set; } = "Pressed";
-        public string selectedTrigger { get; set; } = "Selected";
-        public string disabledTrigger { get; set; } = "Disabled";
-    }
-
-    [Serializable]
     public partial struct Navigation
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode { get; set; }
-        public bool wrapAround { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
@@ -78,8 +67,6 @@ namespace UnityEngine.UI
         protected enum SelectionState { Normal = 0, Highlighted = 1, Pressed = 2, Selected = 3, Disabled = 4 }
 
         static readonly List<Selectable> s_All = new List<Selectable>();
-        public static Selectable[] allSelectablesArray { get { return s_All.ToArray(); } }
-        public static int allSelectableCount { get { return s_All.Count; } }
 
         bool m_Interactable = true;
         Graphic m_TargetGraphic;
@@ -90,10 +77,7 @@ namespace UnityEngine.UI
         Transition m_Transition = Transition.ColorTint;
 
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
-        public Transition transition { get { return m_Transition; } set { m_Transition = value; OnSetProperty(); } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; OnSetProperty(); } }
-        public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; OnSetProperty(); } }
-        public AnimationTriggers animationTriggers { get; set; } = new AnimationTriggers();
         public Graphic targetGraphic
         {
             get
@@ -380,13 +364,5 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() { return m_Toggles.Find(t => t.isOn) != null; }
         public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t.isOn); }
         public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            allowSwitchOff = old;
-        }
     }
 }

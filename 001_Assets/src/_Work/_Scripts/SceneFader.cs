@@ -105,8 +105,6 @@ public class SceneFader : MonoBehaviour
         SetLoadingPanel(false);
     }
 
-    public bool LoadingPanelIsShown => loadingPanel != null && loadingPanel.activeSelf;
-
     void SetLoadingPanel(bool show)
     {
         if (loadingPanel != null) loadingPanel.SetActive(show);

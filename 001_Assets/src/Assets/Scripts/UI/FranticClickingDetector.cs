@@ -12,8 +12,6 @@ public class FranticClickingDetector : MonoBehaviour
     readonly List<float> clickTimes = new List<float>();
     bool userDidKeyboardInput;
 
-    public bool UserDidKeyboardInput => userDidKeyboardInput;
-
     public void ForgetThatUserDidKeyboardInput()
     {
         userDidKeyboardInput = false;

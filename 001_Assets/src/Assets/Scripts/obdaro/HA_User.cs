@@ -83,7 +83,6 @@ public partial class HA_User
 
     public static class PaymentType
     {
-        public const HA_PaymentType Free = HA_PaymentType.ptFree;
         public const HA_PaymentType Paid = HA_PaymentType.ptPaid;
     }
     public enum SubscriptionManager { None, ZOHO, AppleAppStore, GooglePlay }

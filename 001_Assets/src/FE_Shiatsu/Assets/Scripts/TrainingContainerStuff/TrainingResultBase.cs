@@ -53,7 +53,6 @@ public abstract class TrainingResultBase<ParamType, ExtraArgsType> : TrainingRes
         DataSetChanged = false;
     }
     public void SetSessionID(HA_DataID sessionID) { SessionID = sessionID; }
-    public bool IsSaved { get { return ResultID.IsSet(); } }
     public HA_DataID GetPatientID() { return PatientID; }
     public ParamType GetParam() { return Param; }
     public TherapyPlanData.TherapyPlanDayEntry GetTherapyPlanDayEntry() { return therapyPlanDayEntry; }

@@ -160,8 +160,6 @@ namespace LitJson
             return list.Count - 1;
         }
 
-        public bool ContainsKey(string key) { return EnsureDictionary().ContainsKey(key); }
-
         public bool Contains(object keyOrValue)
         {
             if (type == JsonType.Array) return list.Contains(Wrap(keyOrValue));

@@ -18,7 +18,6 @@ namespace LitJson
         internal readonly TextReader Reader;
         public JsonReader(string json) { Reader = new StringReader(json ?? ""); }
         public JsonReader(TextReader reader) { Reader = reader; }
-        public void Close() { Reader.Dispose(); }
     }
 
     public partial class JsonWriter
@@ -32,8 +31,6 @@ namespace LitJson
         public JsonWriter() : this(new StringBuilder()) { }
         public JsonWriter(StringBuilder sb) { this.sb = sb; target = new StringWriter(sb, CultureInfo.InvariantCulture); Reset(); }
         public JsonWriter(TextWriter writer) { target = writer; Reset(); }
-
-        public TextWriter TextWriter => target;
 
         void Apply()
         {
@@ -73,8 +70,6 @@ namespace LitJson
         public void Write(long v) { Do(() => w.WriteValue(v)); }
         public void Write(ulong v) { Do(() => w.WriteValue(v)); }
         public void Write(string v) { Do(() => { if (v == null) w.WriteNull(); else w.WriteValue(v); }); }
-
-        public void Close() { w.Flush(); }
 
         public override string ToString()
         {

@@ -15,8 +15,6 @@ namespace ScottGarland
 
         public bool IsZero => v.IsZero;
         public bool IsEven => v.IsEven;
-        public bool IsOne => v.IsOne;
-        public int Sign => v.Sign;
 
         public static implicit operator BigInteger(long value) { return new BigInteger(value); }
         public static explicit operator long(BigInteger value) { return (long)value.v; }

@@ -8,12 +8,10 @@ namespace TMPro
 {
     public abstract partial class TMP_Asset : ScriptableObject
     {
-        public Material material { get; set; }
     }
 
     public partial class TMP_FontAsset : TMP_Asset
     {
-        public bool HasCharacter(char character) { return true; }
     }
 
     public partial class TMP_SpriteAsset : TMP_Asset { }
@@ -30,20 +28,11 @@ namespace TMPro
         public bool enableAutoSizing { get; set; }
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
         public bool richText { get; set; } = true;
         public bool enableWordWrapping { get; set; } = true;
         public TextOverflowModes overflowMode { get; set; }
-        public float lineSpacing { get; set; }
         public Vector4 margin { get; set; }
         public TextRenderFlags renderMode { get; set; } = TextRenderFlags.Render;
-
-        public void SetText(string sourceText) { text = sourceText; }
-        public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
-        public void SetText(StringBuilder sourceText) { text = sourceText != null ? sourceText.ToString() : ""; }
-        public void SetText(string sourceText, float arg0) { text = Format(sourceText, arg0, 0, 0); }
-        public void SetText(string sourceText, float arg0, float arg1) { text = Format(sourceText, arg0, arg1, 0); }
-        public void SetText(string sourceText, float arg0, float arg1, float arg2) { text = Format(sourceText, arg0, arg1, arg2); }
 
         // TMP's numeric format: {i} or {i:d} with d decimal places
         static string Format(string s, float a0, float a1, float a2)
@@ -71,8 +60,6 @@ namespace TMPro
             float size = SizeFor(width, height);
             return new Vector2(TextEstimate.Width(t, size) + margin.x + margin.z, TextEstimate.Height(t, size, 1f) + margin.y + margin.w);
         }
-        public Vector2 GetRenderedValues() { return GetPreferredValues(); }
-        public Vector2 GetRenderedValues(bool onlyVisibleCharacters) { return GetPreferredValues(); }
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -89,7 +76,5 @@ namespace TMPro
 
     public partial class TextMeshPro : TMP_Text
     {
-        public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
     }
 }

@@ -18,9 +18,6 @@ namespace UnityEngine
         public Rect rect => m_Rect;
         public Vector2 pivot => m_Pivot;
         public float pixelsPerUnit => m_PPU;
-        public Vector4 border => m_Border;
-        public Bounds bounds => new Bounds(new Vector3((m_Rect.width / 2f - m_Pivot.x) / m_PPU, (m_Rect.height / 2f - m_Pivot.y) / m_PPU, 0f),
-                                           new Vector3(m_Rect.width / m_PPU, m_Rect.height / m_PPU, 0f));
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero, false);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero, false);

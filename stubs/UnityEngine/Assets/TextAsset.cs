@@ -9,7 +9,6 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(string name, byte[] bytes) { m_Bytes = bytes ?? new byte[0]; this.name = name; }
-        public byte[] bytes => (byte[])m_Bytes.Clone();
         public string text
         {
             get

@@ -124,8 +124,6 @@ namespace UnityEngine
             m_Width = width; m_Height = height; this.format = format; m_Pixels = new Color32[width * height];
             return true;
         }
-        public bool Resize(int width, int height) => Reinitialize(width, height);
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
 
         // Copies from the active render target; nothing is rendered here, so the area reads the target's clear colour.
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -143,12 +141,6 @@ namespace UnityEngine
                     m_Pixels[dy * m_Width + dx] = rt != null ? rt.ClearColor : new Color32(0, 0, 0, 255);
                 }
         }
-
-        public void LoadRawTextureData(byte[] data)
-        {
-            if (data == null || data.Length < m_Pixels.Length * 4) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
-            for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]);
-        }
     }
 
     public partial class RenderTexture : Texture
@@ -162,7 +154,6 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { m_Width = width; m_Height = height; this.depth = depth; this.format = format; }
         public RenderTexture(RenderTexture other) : this(other.width, other.height, other.depth, other.format) { }
-        public bool Create() { created = true; return true; }
         bool created;
     }
 

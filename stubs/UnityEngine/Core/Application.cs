@@ -9,26 +9,11 @@ namespace UnityEngine
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32 }
     public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18 }
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public enum CursorMode { Auto, ForceSoftware }
 
     public static partial class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
-        [ThreadStatic] static bool s_InLog;
-        internal static void RaiseLog(string text, string stack, LogType type)
-        {
-            if (s_InLog) return;
-            s_InLog = true;
-            try { logMessageReceived?.Invoke(text, stack, type); logMessageReceivedThreaded?.Invoke(text, stack, type); }
-            catch { }
-            finally { s_InLog = false; }
-        }
-
         internal static string Root
         {
             get
@@ -53,10 +38,7 @@ namespace UnityEngine
             }
         }
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
         public static string version => "1.0";
-        public static string identifier => "com.headapp.headapp";
         public static SystemLanguage systemLanguage => Enum.TryParse<SystemLanguage>(Environment.GetEnvironmentVariable("HEADAPP_LANGUAGE") ?? "", true, out var l) ? l : SystemLanguage.English;
         public static bool QuitRequested { get; internal set; }
         public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); Console.Out.Flush(); }
@@ -66,10 +48,7 @@ namespace UnityEngine
             if (QuitRequested) return;
             QuitRequested = true;
             Engine.Broadcast("OnApplicationQuit");
-            try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
         }
-        public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneManager.IsRegistered(levelName);
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < SceneManagement.SceneManager.sceneCountInBuildSettings;
     }
 
     public static partial class SystemInfo
@@ -118,7 +97,6 @@ namespace UnityEngine
         public static float dpi => 96f;
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; }
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
         public static void SetResolution(int w, int h, bool full) { s_W = w; s_H = h; fullScreen = full; }
@@ -130,7 +108,6 @@ namespace UnityEngine
 
     public static partial class Cursor
     {
-        public static bool visible { get; set; } = true;
         public static Texture2D CurrentTexture { get; private set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode) { CurrentTexture = texture; }
     }

@@ -22,7 +22,6 @@ namespace UnityEngine
         {
             var text = OneLine(message);
             try { Console.Error.WriteLine(prefix + text); } catch { }
-            Application.RaiseLog(text, type == LogType.Exception ? text : "", type);
         }
         public static void Log(object message) => Write(LogType.Log, "", message, null);
         public static void Log(object message, Object context) => Write(LogType.Log, "", message, context);
@@ -30,8 +29,6 @@ namespace UnityEngine
         public static void LogFormat(Object context, string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, "Warning: ", message, null);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, "Warning: ", message, context);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogWarningFormat(Object context, string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, "Error: ", message, null);
         public static void LogError(object message, Object context) => Write(LogType.Error, "Error: ", message, context);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
@@ -44,16 +41,5 @@ namespace UnityEngine
             var l = st.Split('\n'); var r = string.Join(" <- ", l.Take(4).Select(x => x.Trim()));
             return e.InnerException == null ? r : r + " (inner " + e.InnerException.GetType().Name + ": " + e.InnerException.Message + ")";
         }
-        public static void LogAssertion(object message) => Write(LogType.Assert, "Assertion: ", message, null);
-        [Conditional("UNITY_ASSERTIONS")] public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
-        [Conditional("UNITY_ASSERTIONS")] public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
-        [Conditional("UNITY_ASSERTIONS")] public static void Assert(bool condition, string message) { if (!condition) LogAssertion(message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void Break() { }
     }
 }

@@ -40,11 +40,9 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => !m_Destroyed && Engine.ActiveInHierarchy(this);
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
         public bool isStatic { get; set; }
         public int layer { get; set; }
         public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
-        public bool CompareTag(string t) => m_Tag == t;
         public Scene scene => new Scene(m_DontDestroyOnLoad ? "DontDestroyOnLoad" : m_SceneName);
 
         public void SetActive(bool value)
@@ -72,8 +70,6 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetOrSynthesize(typeof(T));
         public Component GetComponent(Type type) => GetOrSynthesize(type);
         public Component GetComponent(string type) { foreach (var c in m_Components) if (!IsNull(c) && c.GetType().Name == type) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = (T)(object)FindComponent(typeof(T)); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = FindComponent(type); return !(component is null); }
         public T[] GetComponents<T>() => m_Components.Where(c => !IsNull(c) && c is T).Cast<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) => m_Components.Where(c => !IsNull(c) && type.IsInstanceOfType(c)).ToArray();
@@ -124,10 +120,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)InParent(typeof(T), includeInactive).FirstOrDefault();
         public Component GetComponentInParent(Type type) => InParent(type, false).FirstOrDefault();
         public Component GetComponentInParent(Type type, bool includeInactive) => InParent(type, includeInactive).FirstOrDefault();
-        public T[] GetComponentsInParent<T>() => InParent(typeof(T), false).Cast<T>().ToArray();
-        public T[] GetComponentsInParent<T>(bool includeInactive) => InParent(typeof(T), includeInactive).Cast<T>().ToArray();
-        public Component[] GetComponentsInParent(Type type) => InParent(type, false).ToArray();
-        public Component[] GetComponentsInParent(Type type, bool includeInactive) => InParent(type, includeInactive).ToArray();
 
         public static GameObject Find(string name)
         {
@@ -158,14 +150,6 @@ namespace UnityEngine
             bool any = false;
             foreach (var c in m_Components.ToArray()) if (c is MonoBehaviour mb && !IsNull(mb)) any |= Engine.CallMessage(mb, methodName, value);
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (var t = m_Transform; !(t is null); t = t.m_Parent) t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var g in SelfAndDescendants(false).ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
         }
     }
 }

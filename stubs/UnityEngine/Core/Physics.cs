@@ -6,10 +6,6 @@ namespace UnityEngine
     public partial struct RaycastHit
     {
         public Collider collider { get; set; }
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
-        public Transform transform => collider?.transform;
     }
 
     public static partial class Physics
@@ -17,32 +13,26 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction) => false;
-        public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
     }
 
     public partial class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
     public partial class BoxCollider : Collider
     {
         public Vector3 size { get; set; } = Vector3.one;
-        public Vector3 center { get; set; }
     }
 
     public sealed partial class Rigidbody2D : Component
     {
         public Vector2 velocity { get; set; }
         public float mass { get; set; } = 1f;
-        public bool simulated { get; set; } = true;
         public void AddForce(Vector2 force) => AddForce(force, ForceMode2D.Force);
         public void AddForce(Vector2 force, ForceMode2D mode) { velocity += mode == ForceMode2D.Impulse ? force / mass : force * Time.fixedDeltaTime / mass; }
     }
 
     public partial struct WebCamDevice
     {
-        public string name { get; set; }
     }
     public sealed partial class WebCamTexture : Texture
     {
@@ -53,10 +43,5 @@ namespace UnityEngine
         public WebCamTexture(string deviceName, int w, int h) { this.deviceName = deviceName; }
         public string deviceName { get; set; }
         public bool isPlaying { get; private set; }
-        public void Play() { }
-        public void Pause() { }
-        public void Stop() { isPlaying = false; }
-        public Color32[] GetPixels32() => new Color32[0];
-        public Color[] GetPixels() => new Color[0];
     }
 }

@@ -6,13 +6,10 @@ namespace UnityEngine
         static System.Random s_Rng = new System.Random();
         static int s_Seed = System.Environment.TickCount;
         public partial struct State { internal int seed; }
-        public static int seed { get => s_Seed; set => InitState(value); }
-        public static State state { get => new State { seed = s_Seed }; set => InitState(value.seed); }
         public static void InitState(int seed) { s_Seed = seed; s_Rng = new System.Random(seed); }
         public static float value => (float)s_Rng.NextDouble();
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : s_Rng.Next(minInclusive, maxExclusive);
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (float)s_Rng.NextDouble() * (maxInclusive - minInclusive);
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
         public static Color ColorHSV() => ColorHSV(0, 1, 0, 1, 0, 1, 1, 1);
         public static Color ColorHSV(float hMin, float hMax) => ColorHSV(hMin, hMax, 0, 1, 0, 1, 1, 1);
         public static Color ColorHSV(float hMin, float hMax, float sMin, float sMax) => ColorHSV(hMin, hMax, sMin, sMax, 0, 1, 1, 1);

@@ -133,7 +133,5 @@ namespace UnityEngine
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type) { var r = new ResourceRequest { m_Asset = Load(path, type) }; r.SetDone(); return r; }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.SetDone(); return op; }
-        public static T GetBuiltinResource<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object GetBuiltinResource(Type type, string path) => Load(path, type);
     }
 }

@@ -20,8 +20,6 @@ namespace UnityEngine.SceneManagement
         readonly string m_Name;
         internal Scene(string name) { m_Name = name; }
         public string name => m_Name ?? "";
-        public string path => string.IsNullOrEmpty(m_Name) ? "" : "Assets/Scenes/" + m_Name + ".unity";
-        public int handle => (m_Name ?? "").GetHashCode();
         public bool IsValid() => !string.IsNullOrEmpty(m_Name);
         public GameObject[] GetRootGameObjects() { var n = m_Name; return Engine.Roots().Where(g => g.scene.name == n).ToArray(); }
         public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
@@ -42,7 +40,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         internal static void Register(string name, Type[] types)
         {
@@ -56,7 +53,6 @@ namespace UnityEngine.SceneManagement
         internal static int IndexOf(string name) => string.IsNullOrEmpty(name) ? -1 : s_Table.FindIndex(kv => kv.Key == name);
         internal static void Reset() { s_ActiveName = ""; s_Additive.Clear(); s_Pending.Clear(); }
 
-        public static int sceneCountInBuildSettings => s_Table.Count;
         public static Scene GetActiveScene() => new Scene(s_ActiveName);
         static string NameOf(int index)
         {
@@ -153,8 +149,6 @@ namespace UnityEngine.SceneManagement
                 foreach (var go in roots) Engine.Sync(go);
             }
             try { sceneLoaded?.Invoke(new Scene(name), mode); } catch (Exception e) { Debug.LogException(e); }
-            if (mode == LoadSceneMode.Single)
-                try { activeSceneChanged?.Invoke(old, GetActiveScene()); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 }

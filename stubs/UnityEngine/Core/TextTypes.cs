@@ -18,8 +18,6 @@ namespace UnityEngine
         public int vertical => top + bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public Rect Add(Rect r) => new Rect(r.x - left, r.y - top, r.width + horizontal, r.height + vertical);
-        public Rect Remove(Rect r) => new Rect(r.x + left, r.y + top, r.width - horizontal, r.height - vertical);
         public override string ToString() => string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom);
     }
 
@@ -31,7 +29,5 @@ namespace UnityEngine
         public Color GetColor() => m_Color;
         public void SetAlpha(float a) { m_Alpha = a; }
         public float GetAlpha() => m_Alpha;
-        public void Clear() { }
-        public void SetTexture(Texture texture) { }
     }
 }

@@ -96,8 +96,6 @@ namespace UnityEngine
             set => LocalPos = m_Parent is null ? value : m_Parent.InverseTransformPoint(value);
         }
         public Vector3 lossyScale { get { var s = m_LocalScale; return m_Parent is null ? s : Vector3.Scale(m_Parent.lossyScale, s); } }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);

@@ -72,13 +72,7 @@ namespace UnityEngine
         Action<AsyncOperation> m_Completed;
         public virtual bool isDone => m_IsDone;
         public virtual float progress => m_IsDone ? 1f : m_Progress;
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value?.Invoke(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
         protected internal void SetProgress(float p) { m_Progress = p; }
         protected internal void SetDone()
         {
@@ -92,6 +86,5 @@ namespace UnityEngine
     public partial class ResourceRequest : AsyncOperation
     {
         internal Object m_Asset;
-        public Object asset => m_Asset;
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine.EventSystems
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
         public GameObject selectedObject
         {
             get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
@@ -56,7 +55,6 @@ namespace UnityEngine.EventSystems
         public int clickCount { get; set; }
         public Vector2 scrollDelta { get; set; }
         public bool useDragThreshold { get; set; }
-        public bool dragging { get; set; }
         public InputButton button { get; set; }
         public override string ToString() { return "<b>Position</b>: " + position + " <b>button</b>: " + button + " <b>pointerPress</b>: " + pointerPress; }
     }
@@ -69,9 +67,7 @@ namespace UnityEngine.EventSystems
         public float distance;
         public float index;
         public int depth;
-        public int sortingOrder;
         public Vector3 worldPosition;
-        public void Clear() { this = default(RaycastResult); }
         public override string ToString() { return gameObject != null ? "Name: " + gameObject.name : ""; }
     }
 }

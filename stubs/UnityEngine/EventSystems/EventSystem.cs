@@ -36,11 +36,9 @@ namespace UnityEngine.EventSystems
         public bool sendNavigationEvents = true;
         public int pixelDragThreshold = 10;
         public GameObject firstSelectedGameObject;
-        public BaseInputModule currentInputModule { get { var m = GetComponents<BaseInputModule>(); return m.Length > 0 ? m[0] : null; } }
         public GameObject currentSelectedGameObject { get { return m_Selected != null ? m_Selected : null; } }
         public GameObject lastSelectedGameObject { get; private set; }
         public bool alreadySelecting { get { return m_Selecting; } }
-        public bool isFocused { get { return true; } }
 
         BaseEventData baseEventDataCache { get { return m_DummyData ?? (m_DummyData = new BaseEventData(this)); } }
 
@@ -61,8 +59,6 @@ namespace UnityEngine.EventSystems
             finally { m_Selecting = false; }
         }
 
-        public bool IsPointerOverGameObject() { return false; }
-        public bool IsPointerOverGameObject(int pointerId) { return false; }
         // the objects under the pointer: the one the Player points at (PlayerHost.PointerTarget) and its parents, front-most first
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -119,7 +115,6 @@ namespace UnityEngine.EventSystems
 
         [SerializeField] List<Entry> m_Delegates;
         public List<Entry> triggers { get { return m_Delegates ?? (m_Delegates = new List<Entry>()); } set { m_Delegates = value; } }
-        [Obsolete] public List<Entry> delegates { get { return triggers; } set { triggers = value; } }
 
         void Execute(EventTriggerType id, BaseEventData eventData)
         {
@@ -155,7 +150,6 @@ namespace UnityEngine.EventSystems
     public abstract partial class BaseInputModule : UIBehaviour
     {
         public abstract void Process();
-        public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
     }
 
     public abstract partial class PointerInputModule : BaseInputModule

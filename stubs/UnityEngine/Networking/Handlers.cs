@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
         internal UploadHandler() { }
         public byte[] data => m_Data;
         public string contentType { get; set; }
-        public float progress => m_Progress;
         public virtual void Dispose() { }
     }
 
@@ -32,7 +31,6 @@ namespace UnityEngine.Networking
         internal string m_ResponseContentType;
         internal bool m_Done;
         internal DownloadHandler() { }
-        public bool isDone => m_Done;
         public string error { get; internal set; }
         public byte[] data => GetData();
         public string text => GetText();
@@ -76,7 +74,6 @@ namespace UnityEngine.Networking
         public DownloadHandlerBuffer() { }
         protected override bool ReceiveData(byte[] data, int dataLength) { m_Buffer.Write(data, 0, dataLength); return true; }
         protected override byte[] GetData() => m_Buffer.ToArray();
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     public sealed partial class DownloadHandlerTexture : DownloadHandler
@@ -110,7 +107,6 @@ namespace UnityEngine.Networking
             base.Complete();
             return Decode() ? null : "Failed to decode texture";
         }
-        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
     }
 
     public sealed partial class DownloadHandlerFile : DownloadHandler

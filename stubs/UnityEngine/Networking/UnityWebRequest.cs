@@ -15,7 +15,6 @@ namespace UnityEngine.Networking
     public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
-        public bool IsWebRequest => true;
         public override bool isDone => webRequest != null && webRequest.isDone;
         public override float progress => isDone ? 1f : webRequest == null ? 0f : webRequest.downloadProgress;
         internal void Finish() => SetDone();
@@ -73,7 +72,6 @@ namespace UnityEngine.Networking
         public bool isHttpError => result == Result.ProtocolError;
         public string error { get { Pump(); return m_Done ? m_Error : null; } }
         public long responseCode { get { Pump(); return m_ResponseCode < 0 ? 0 : m_ResponseCode; } }
-        public float uploadProgress => m_Done ? 1f : m_Sent ? m_UploadProgress : -1f;
         public float downloadProgress
         {
             get
@@ -386,7 +384,5 @@ namespace UnityEngine.Networking
             if (s.IndexOf('%') == -1 && s.IndexOf('+') == -1) return s;
             return FormCodec.Unescape(s, e);
         }
-        public static void ClearCookieCache() { }
-        public static void ClearCookieCache(Uri uri) { }
     }
 }

@@ -31,12 +31,8 @@ namespace UnityEngine
             m_Request.SendWebRequest();
         }
 
-        public bool IsWebRequest => true;
         public override bool keepWaiting => !m_Request.isDone;
-        public bool isDone => m_Request.isDone;
         public string url => m_Request.url;
-        public float progress { get { var p = m_Request.downloadProgress; return p < 0 ? 0 : p; } }
-        public float uploadProgress { get { var p = m_Request.uploadProgress; return p < 0 ? 0 : p; } }
         public string error
         {
             get
@@ -90,10 +86,5 @@ namespace UnityEngine
         public AudioClip GetAudioClip(bool threeD) => GetAudioClip();
         public AudioClip GetAudioClip(bool threeD, bool stream) => GetAudioClip();
         public void Dispose() => m_Request.Dispose();
-
-        public static string EscapeURL(string s) => UnityWebRequest.EscapeURL(s);
-        public static string EscapeURL(string s, Encoding e) => UnityWebRequest.EscapeURL(s, e);
-        public static string UnEscapeURL(string s) => UnityWebRequest.UnEscapeURL(s);
-        public static string UnEscapeURL(string s, Encoding e) => UnityWebRequest.UnEscapeURL(s, e);
     }
 }

@@ -58,7 +58,6 @@ namespace UnityEngine.Purchasing
     {
         readonly List<Product> list = new List<Product>();
         public ProductCollection(IEnumerable<Product> products) { list.AddRange(products); }
-        public Product[] all => list.ToArray();
         public Product WithID(string id) { return list.Find(p => p.definition.id == id); }
     }
 
@@ -72,14 +71,12 @@ namespace UnityEngine.Purchasing
 
     public partial class StandardPurchasingModule : IPurchasingModule
     {
-        public static StandardPurchasingModule Instance() { return new StandardPurchasingModule(); }
     }
 
     public partial class ConfigurationBuilder
     {
         internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
         ConfigurationBuilder() { }
-        public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) { return new ConfigurationBuilder(); }
     }
 
     public static partial class UnityPurchasing
@@ -87,18 +84,6 @@ namespace UnityEngine.Purchasing
         // Test hook only: nothing in the program sets it. When true the store initializes and every purchase pays.
         public static bool TestMakeStorePay;
         static int nextTransaction;
-
-        public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
-        {
-            if (!TestMakeStorePay)
-            {
-                listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
-                return;
-            }
-            var products = new List<Product>();
-            foreach (var d in builder.products) products.Add(new Product(d) { availableToPurchase = true });
-            listener.OnInitialized(new Store(listener, new ProductCollection(products)), new Extensions());
-        }
 
         class Extensions : IExtensionProvider { }
 

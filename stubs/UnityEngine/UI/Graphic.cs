@@ -43,9 +43,7 @@ namespace UnityEngine.UI
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
         public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
         public virtual Texture mainTexture { get { return null; } }
-        public int depth { get { return -1; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
         public CanvasRenderer canvasRenderer
         {
             get
@@ -149,7 +147,6 @@ namespace UnityEngine.UI
         public int resizeTextMaxSize { get; set; } = 40;
         public HorizontalWrapMode horizontalOverflow { get; set; }
         public float lineSpacing { get; set; } = 1f;
-        public float pixelsPerUnit { get { return 1f; } }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
         public virtual float minWidth { get { return 0; } }

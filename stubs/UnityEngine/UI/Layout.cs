@@ -34,7 +34,6 @@ namespace UnityEngine.UI
 
     public partial class AspectRatioFitter : UIBehaviour, ILayoutSelfController
     {
-        public float aspectRatio { get; set; } = 1;
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
     }
@@ -44,7 +43,6 @@ namespace UnityEngine.UI
         RectOffset m_Padding = new RectOffset();
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value ?? new RectOffset(); } }
         public TextAnchor childAlignment { get; set; } = TextAnchor.UpperLeft;
-        protected RectTransform rectTransform { get { return transform as RectTransform; } }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
         public virtual float minWidth { get { return padding.horizontal; } }
@@ -81,8 +79,6 @@ namespace UnityEngine.UI
 
     public partial class CanvasScaler : UIBehaviour
     {
-        public float referencePixelsPerUnit { get; set; } = 100;
-        public float scaleFactor { get; set; } = 1;
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
     }
 
@@ -95,19 +91,15 @@ namespace UnityEngine.UI
     public partial class Mask : UIBehaviour
     {
         public bool showMaskGraphic { get; set; } = true;
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Graphic graphic { get { var g = GetComponents<Graphic>(); return g.Length > 0 ? g[0] : null; } }
     }
 
     public partial class RectMask2D : UIBehaviour
     {
         public Vector4 padding { get; set; }
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
     public abstract partial class BaseMeshEffect : UIBehaviour
     {
-        public Graphic graphic { get { var g = GetComponents<Graphic>(); return g.Length > 0 ? g[0] : null; } }
     }
 
     public partial class Shadow : BaseMeshEffect

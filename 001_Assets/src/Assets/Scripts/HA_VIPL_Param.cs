@@ -38,5 +38,4 @@ public class HA_VIPL_Param_Factory : TrainingParamFactory<HA_VIPL_Param, int>
 
 public class HA_VIPL_Param_Container : TrainingParamContainer<HA_VIPL_Param, HA_VIPL_Param_Factory, int>
 {
-    public HA_VIPL_Param GetParamForPatient(HA_Patient patient) { return GetParamForPatient(patient, 0); }
 }

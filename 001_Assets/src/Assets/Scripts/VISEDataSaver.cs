@@ -22,17 +22,6 @@ public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver, HA_VISE_Para
         return puzzleLevelStars[(int)aDifficulty, aLevel];
     }
 
-    public int CurrentPuzzleLevelStars
-    {
-        get { return GetPuzzleLevelStars(difficulty, level); }
-        set
-        {
-            if (GetPuzzleLevelStars(difficulty, level) != -1 || value >= 0)
-                if (difficulty >= VISEConst.VISE_Difficulty.Basics && difficulty < VISEConst.VISE_Difficulty.Unknown && level >= 0 && level < VISEConst.NUM_LEVELS_PER_DIFF)
-                    puzzleLevelStars.SetValue((int)difficulty, level, Math.Max(-1, value));
-        }
-    }
-
     public IEnumerator InitializeCurrentValues(Action onLoaded)
     {
         var patient = CurrentPatient;
@@ -59,37 +48,6 @@ public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver, HA_VISE_Para
     protected override HA_VISE_Param Param { get { return current_VISE_Param; } set { current_VISE_Param = value; } }
     protected override IEnumerator SaveParam(HA_VISE_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.VISE(), param, 0, markActive); }
     protected override IEnumerator SaveUnsaved(HA_VISE_Result_Container container, HA_VISE_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
-
-    public HA_VISE_Result CreateAndAppendResult(ObdaRo.IImgSet taskImg)
-    {
-        NoteSessionStart();
-        if (level < 0)
-            level = 0;
-        if (CurrentPuzzleLevelStars < 0)
-            CurrentPuzzleLevelStars = 0;
-        return results.CreateAndAppendResult(CurrentPatient, current_VISE_Param, new VISE_ResultConstructorArgs(difficulty, level, taskImg, puzzleLevelStars));
-    }
-
-    public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_VISE_Result result, bool trainingDurationIsOver, out float percentReached)
-    {
-        percentReached = result.GetCorrectPercent();
-        int stars = Math.Max(0, CurrentPuzzleLevelStars), lvl = level, diff = (int)difficulty;
-        var kind = StarLevelStep(ref stars, ref lvl, ref diff, current_VISE_Param.StarsPerLevel, VISEConst.NUM_LEVELS_PER_DIFF, VISEConst.NUM_PUZZ_DIFF,
-            percentReached, VISEConst.CORRECT_PERCENT_STAR_UP, VISEConst.CORRECT_PERCENT_STAR_DOWN);
-        if (lvl != level || diff != (int)difficulty)
-        {
-            CurrentPuzzleLevelStars = kind == HA_LevelChangeKind.lckLevelUpNum || kind == HA_LevelChangeKind.lckDiffUp ? current_VISE_Param.StarsPerLevel : 0;
-            difficulty = (VISEConst.VISE_Difficulty)diff;
-            level = lvl;
-            lastTimeOfLevelChange = DateTime.Now;
-        }
-        CurrentPuzzleLevelStars = stars;
-        result.SetPuzzleLevelStar(difficulty, level, stars);
-        result.IsResultBeforeLevelchange = IsLevelChange(kind);
-        GamePoints += result.GamePoints;
-        StartCoroutine(SaveResults());
-        return kind;
-    }
 
     public override void HandleLogout()
     {

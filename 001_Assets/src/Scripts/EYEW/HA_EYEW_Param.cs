@@ -43,5 +43,4 @@ public class HA_EYEW_Param_Factory : TrainingParamFactory<HA_EYEW_Param, int>
 
 public class HA_EYEW_Param_Container : TrainingParamContainer<HA_EYEW_Param, HA_EYEW_Param_Factory, int>
 {
-    public HA_EYEW_Param GetParamForPatient(HA_Patient patient) { return GetParamForPatient(patient, 0); }
 }

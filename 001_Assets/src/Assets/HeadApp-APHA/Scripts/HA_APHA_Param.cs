@@ -51,5 +51,4 @@ public class HA_APHA_Param_Factory : TrainingParamFactory<HA_APHA_Param, int>
 
 public class HA_APHA_Param_Container : TrainingParamContainer<HA_APHA_Param, HA_APHA_Param_Factory, int>
 {
-    public HA_APHA_Param GetParamForPatient(HA_Patient patient) { return GetParamForPatient(patient, 0); }
 }

@@ -34,5 +34,4 @@ public class HA_VIME_Param_Factory : TrainingParamFactory<HA_VIME_Param, int>
 
 public class HA_VIME_Param_Container : TrainingParamContainer<HA_VIME_Param, HA_VIME_Param_Factory, int>
 {
-    public HA_VIME_Param GetParamForPatient(HA_Patient patient) { return GetParamForPatient(patient, 0); }
 }

@@ -23,7 +23,6 @@ public class VIME_LevelAvailable
         set { if (level >= 0 && level < available.Length) available[level] = value; }
     }
 
-    public int Length() { return available.Length; }
 
     public bool SetAllValues(VIME_LevelAvailable other)
     {

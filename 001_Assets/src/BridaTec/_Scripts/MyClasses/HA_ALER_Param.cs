@@ -76,5 +76,4 @@ public class HA_ALER_Param_Factory : TrainingParamFactory<HA_ALER_Param, int>
 
 public class HA_ALER_Param_Container : TrainingParamContainer<HA_ALER_Param, HA_ALER_Param_Factory, int>
 {
-    public HA_ALER_Param GetParamForPatient(HA_Patient patient) { return GetParamForPatient(patient, 0); }
 }

@@ -32,8 +32,6 @@ namespace HAExtensionMethods
             l[j] = t;
         }
 
-        public static void Shuffle<T>(this List<T> list) => ShuffleAll<T, T, T>(list, null, null);
-
         public static List<string> TrimAndEraseEmpty(this List<string> list) => TextParser.TrimAndEraseEmpty(list);
 
         public static bool IsInBounds<T>(this T[] array, int index) => array != null && index >= 0 && index < array.Length;
@@ -135,11 +133,6 @@ namespace HAExtensionMethods
         {
             Vector2 size = rt.GlobalSize();
             return (Vector2)rt.position + new Vector2((0.5f - rt.pivot.x) * size.x, (0.5f - rt.pivot.y) * size.y);
-        }
-
-        public static void SetPositionX(this RectTransform rt, float x)
-        {
-            rt.anchoredPosition = new Vector2(x, rt.anchoredPosition.y);
         }
 
         public static Vector2 AnchorVector(TextAnchor anchor)

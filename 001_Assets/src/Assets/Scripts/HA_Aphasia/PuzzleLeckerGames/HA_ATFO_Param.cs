@@ -57,7 +57,6 @@ public class HA_ATFO_Param_Factory : TrainingParamFactory<HA_ATFO_Param, int>
 
 public class HA_ATFO_Param_Container : TrainingParamContainer<HA_ATFO_Param, HA_ATFO_Param_Factory, int>
 {
-    public HA_ATFO_Param GetParamForPatient(HA_Patient patient) { return GetParamForPatient(patient, 0); }
 }
 
 public class HA_ATFO_Result_Container : TrainingResultContainer<HA_ATFO_Result, HA_ATFO_Param, ATFO_ResultConstructorArgs, ATFO_ResultFactory,

@@ -51,5 +51,4 @@ public class HA_VIAT_Param_Factory : TrainingParamFactory<HA_VIAT_Param, int>
 
 public class HA_VIAT_Param_Container : TrainingParamContainer<HA_VIAT_Param, HA_VIAT_Param_Factory, int>
 {
-    public HA_VIAT_Param GetParamForPatient(HA_Patient patient) { return GetParamForPatient(patient, 0); }
 }

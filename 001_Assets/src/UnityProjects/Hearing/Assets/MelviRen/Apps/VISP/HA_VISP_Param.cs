@@ -34,5 +34,4 @@ public class HA_VISP_Param_Factory : TrainingParamFactory<HA_VISP_Param, int>
 
 public class HA_VISP_Param_Container : TrainingParamContainer<HA_VISP_Param, HA_VISP_Param_Factory, int>
 {
-    public HA_VISP_Param GetParamForPatient(HA_Patient patient) { return GetParamForPatient(patient, 0); }
 }

@@ -19,8 +19,8 @@ public class TextParser : MonoBehaviour
     public const string MULTI_LINE_END_MARKER = ">>>";
     public const string MULTI_VARIETY_DIVIDER = "|";
     public const string CHANGED_TEXT_MARKER = "(*)";
-    public const string DO_NOT_SCREEN_START_MARKER = "[";
-    public const string DO_NOT_SCREEN_END_MARKER = "]";
+    public const string DO_NOT_SCREEN_START_MARKER = "[[";
+    public const string DO_NOT_SCREEN_END_MARKER = "]]";
     public const string DO_NOT_SPEAK_START_MARKER = "«";
     public const string DO_NOT_SPEAK_END_MARKER = "»";
     public const string SPEECH_PAUSE_START_MARKER = "‹";
@@ -110,6 +110,8 @@ public class TextParser : MonoBehaviour
                 Debug.LogError($"text pool {sceneFile}.{locale}: {e.Message}");
                 pool = new TextPool(null, locale);
             }
+            // only en-US pools ship: a language without its own pool reads the en-US one
+            if (pool.scenes.Count == 0 && locale != GlobalConst.AVAILABLE_LANGUAGES[0]) pool = GetTextPool(sceneFile, GlobalConst.AVAILABLE_LANGUAGES[0]);
             pools[key] = pool;
         }
         return pool;
@@ -241,10 +243,14 @@ public class TextParser : MonoBehaviour
 
     // A marker of another scene's pool; areaMarker names the section in it (default: the scene's own section).
     public string GetValueModule(string scene, string marker, int variant = -1, string areaMarker = null)
-        => Variant(FindMarker(scene, areaMarker ?? scene, marker) ?? FindMarker(scene, null, marker), marker, variant);
+        => Variant(AreaMarker(scene, marker, areaMarker), marker, variant);
 
     public TextValueList GetValuesModule(string scene, string marker, string areaMarker = null)
-        => new TextValueList(AllVariants(FindMarker(scene, areaMarker ?? scene, marker) ?? FindMarker(scene, null, marker), marker));
+        => new TextValueList(AllVariants(AreaMarker(scene, marker, areaMarker), marker));
+
+    // a given area is looked up in that area only; without one, the scene's own section, then any section
+    TextMarker AreaMarker(string scene, string marker, string areaMarker)
+        => areaMarker != null ? FindMarker(scene, areaMarker, marker) : FindMarker(scene, scene, marker) ?? FindMarker(scene, null, marker);
 
     public bool MarkerExistsModule(string marker, string scene, string areaMarker = null)
         => FindMarker(scene, areaMarker ?? scene, marker) != null;

@@ -122,4 +122,22 @@ public class PatientScreensTests
             Assert.Contains("therapistNameInputField [input] \"Berg\"", screen);
         }
     }
+
+    // text look-up rules: a language without a shipped pool reads the en-US texts (a German patient keeps their disease through an
+    // unchanged save); a look-up in an area stays in that area; picture markers [[...]] are not shown
+    [Fact]
+    public void TextsOfAPatientLanguageWithoutPoolAndAreaLookUps()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            string edit = "click Patient Paul Patient;click OnEditPatButtonClicked;", save = "click OnContinueButtonClicked;wait 2;";
+            foreach (var step in (edit + "select diseaseDropdown 1;select speechDropdown 1;" + save + edit + save + edit).Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries))
+                s.Do(step);
+            Assert.Contains("diseaseDropdown [dropdown] 1 \"stroke\" of please choose|stroke|", s.Show());
+            Assert.Contains("speechDropdown [dropdown] 1 \"Deutsch\"", s.Last);
+            Assert.True(TextParser.Instance.MarkerExistsModule("Exercise8", "APHATrainingScene", "APHAArea1"));
+            Assert.False(TextParser.Instance.MarkerExistsModule("Exercise8", "APHATrainingScene", "APHAArea4"));
+            Assert.Equal("<b>bread</b>", TextParser.GetScreenText("<b>bread</b>[[bread]]"));
+        }
+    }
 }

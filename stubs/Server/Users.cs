@@ -37,6 +37,8 @@ public static partial class HeadAppServer
 
     // ---- helpers ----
     static UserRec Auth(Req r) { string uid; return loginTokens.TryGetValue(r.S("LoginToken"), out uid) && users.ContainsKey(uid) ? users[uid] : null; }
+    // for tests only: the user must confirm their e-mail address by this date (nothing else sets one)
+    public static void SetEmailConfirmDue(string email, DateTime due) { lock (gate) ByEmail(email).Json["UserEmailConfirmDate"] = due.ToUniversalTime().ToString("o"); }
     static UserRec ByEmail(string email) { email = (email ?? "").Trim().ToLowerInvariant(); return email == "" ? null : users.Values.FirstOrDefault(u => u.Email == email); }
     static UserRec ById(string id) { UserRec u; return users.TryGetValue(id ?? "", out u) ? u : null; }
     static UserRec OwnerOfPatient(string patId) { return string.IsNullOrEmpty(patId) ? null : users.Values.FirstOrDefault(u => string.Equals(u.PatientId, patId, StringComparison.OrdinalIgnoreCase)); }

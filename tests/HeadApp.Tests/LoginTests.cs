@@ -128,4 +128,21 @@ public class LoginTests
             Assert.Contains("This e-mail address is not known.", screen);
         }
     }
+
+    // a login whose e-mail confirmation is due shows the confirmation panel; resending the mail reaches the server
+    [Fact]
+    public void ADueEmailConfirmationCanBeResent()
+    {
+        string email;
+        using (LoggedInTherapist(out email)) { }
+        HeadAppServer.SetEmailConfirmDue(email, DateTime.Now.AddDays(-1));
+        using (var s = new Session())
+        {
+            ChooseServerAndVersion(s);
+            LogIn(s, email, "secret12");
+            Assert.Contains("emailRetypeInputField [input] \"" + email + "\"", s.Show());
+            s.Do("click OnResendEmailButton");
+            Assert.Contains(HeadAppServer.Recorded("mail"), m => (string)m["To"] == email && (string)m["Subject"] == "e-mail verification");
+        }
+    }
 }

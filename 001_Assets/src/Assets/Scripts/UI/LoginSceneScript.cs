@@ -319,6 +319,7 @@ maxTextureSize: {2}",
     {
         if (loggedinUser.userEmailConfirmDate > DateTime.MinValue && loggedinUser.userEmailConfirmDate < DateTime.Now && !string.IsNullOrEmpty(loggedinUser.userEmail) && !isSelfTrainingLogin)
         {
+            UserDataSaver.instance.loggedinUser = loggedinUser;
             AskForEmailConfirmation(loggedinUser.userEmail);
         }
         else

@@ -119,7 +119,7 @@ public class LearnStrategySceneScript : MonoBehaviour {
         currentPage = Mathf.Clamp(currentPage, -1 , pages.Length - 1);
         prevPageButton.SetActive((currentPage > 0));
         nextPageButton.SetActive((currentPage < pages.Length - 1));               
-        nextPageButton.GetComponentInChildren<TMPro.TMP_Text>().text = TP.GetValue("NextPage Button Text");
+        nextPageButton.GetComponentInChildren<TMPro.TMP_Text>(true).text = TP.GetValue("NextPage Button Text");
 
         //make only the current page active
         for (int i = 0; i < pages.Length; i++) {

@@ -238,6 +238,7 @@ public class VISCScreeningSceneContent : MonoBehaviour
         Transform finished = SceneContent.T(s, "taskFinishedPanel"), bottom = SceneContent.T(s, "bottomPanel");
 
         Transform tasks = SceneContent.Path(root, "screeningTasksPanel");
+        tasks.gameObject.AddComponent<CanvasGroup>();   // the word finder and the questionnaires fade it
         VISContent.Under(left, tasks);
         VISContent.Under(right, tasks);
         VISContent.Under(s, "screeningNameText", left);
@@ -263,6 +264,10 @@ public class VISCScreeningSceneContent : MonoBehaviour
         WordPairs(SceneContent.Get(s, "wordpairsPanel"));
         WorkingMemory(SceneContent.Get(s, "workingmemoryPanel"));
         TowerOfLondon(SceneContent.Get(s, "towerOfLondonPanel"));
+        PathFinder(SceneContent.Get(s, "pathfinderPanel"));
+        Mosaic(SceneContent.Get(s, "mosaictestPanel"));
+        WordFinder(SceneContent.Get(s, "wordfinderPanel"));
+        Questionnaires(SceneContent.Get(s, "questionariesPanel"));
 
         foreach (string name in Panels)
         {
@@ -271,6 +276,8 @@ public class VISCScreeningSceneContent : MonoBehaviour
             Share(p, "continueButton", cont);
             Share(p, "leftInstructionPanel", left.gameObject);
             Share(p, "speechButtonsPanel", speech.gameObject);
+            foreach (string text in new[] { "screeningNameText", "instructionHeadlineText", "instructionText" })
+                Share(p, text, (Component)SceneContent.Get(s, text));
             VISContent.Under(p, right);
         }
     }
@@ -357,6 +364,70 @@ public class VISCScreeningSceneContent : MonoBehaviour
             SceneContent.Set(p, "eventSystem", EventSystem.current);
             DestroyImmediate(es.gameObject);
         }
+    }
+
+    // the round button prefab: its number, and the Start and End labels of the first and last circle
+    static void PathFinder(object p)
+    {
+        if (p == null) return;
+        GameObject circle = SceneContent.GO(p, "pfRoundButtonPrefab");
+        VISContent.Comp(circle, "HeadAppButton");
+        VISContent.Shape(circle);
+        foreach (string text in new[] { "Number Text", "Start Text", "Finish Text" }) SceneContent.New<TextMeshProUGUI>(circle.transform, text);
+    }
+
+    // the tile prefab (a button with its picture as first child), the labels over the two grids, the screen's event system
+    static void Mosaic(object p)
+    {
+        if (p == null) return;
+        GameObject tile = SceneContent.GO(p, "mtImageFramePrefab");
+        VISContent.ButtonOn(tile);
+        SceneContent.New<Image>(tile.transform, "picture");
+        GameObject pieces = SceneContent.GO(p, "mtBuildingBlocksText");
+        VISContent.Under(pieces, SceneContent.Path(((Component)p).transform, "buildingBlocksFrame"));
+        pieces.AddComponent<TextMeshProUGUI>().text = "MT BuildingBlocks";
+        SceneContent.GO(p, "mtDestinationText").AddComponent<TextMeshProUGUI>().text = "MT Destination";
+        var es = SceneContent.Get(p, "eventSystem") as EventSystem;
+        if (es != null && EventSystem.current != null && es != EventSystem.current)
+        {
+            SceneContent.Set(p, "eventSystem", EventSystem.current);
+            DestroyImmediate(es.gameObject);
+        }
+    }
+
+    // the frames the script hides, the backspace key at the end of the letter row, the letter box and letter button prefabs
+    static void WordFinder(object p)
+    {
+        if (p == null) return;
+        Transform t = ((Component)p).transform;
+        foreach (string field in new[] { "wfExample1Text", "wfExample2Text", "wfLetterGrid", "wfTimebarRT", "circleImageRT" })
+            VISContent.Under(p, field, SceneContent.Path(t, field + "Frame"));
+        GameObject backspace = SceneContent.GO(p, "backspaceButton");
+        VISContent.Under(backspace, SceneContent.T(p, "wfLetterGrid"));
+        backspace.AddComponent<TextMeshProUGUI>();
+        VISContent.ButtonOn(backspace).onClick.AddListener(SceneContent.Call(p, "OnBackspaceButtonClicked"));
+        SceneContent.New<TextMeshProUGUI>(SceneContent.T(p, "wfLetterPrefab"), "letter");
+        GameObject letter = SceneContent.GO(p, "wfRoundButtonPrefab");
+        VISContent.Comp(letter, "HeadAppButton");
+        SceneContent.New<TextMeshProUGUI>(letter.transform, "label");
+    }
+
+    // the question and the four answer buttons (answer0..answer3, each coloured through its Image)
+    static void Questionnaires(object p)
+    {
+        if (p == null) return;
+        Transform t = ((Component)p).transform;
+        VISContent.Under(p, "qButtonHeadlineText", SceneContent.T(p, "qHeadlinePanel"));
+        VISContent.Under(p, "qQuestionText", SceneContent.Path(t, "questionPanel"));
+        var answers = new TextMeshProUGUI[4];
+        for (int i = 0; i < answers.Length; i++)
+        {
+            var b = SceneContent.New<Button>(SceneContent.Path(t, "answersPanel"), "answer" + i);
+            b.gameObject.AddComponent<Image>();
+            b.onClick.AddListener(SceneContent.Call(p, "OnAnswerButtonClicked"));
+            answers[i] = SceneContent.New<TextMeshProUGUI>(b.transform, "label");
+        }
+        SceneContent.Set(p, "qAnswerTexts", answers);
     }
 }
 

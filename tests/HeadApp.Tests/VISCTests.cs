@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Threading;
 using Xunit;
 
-// VISC: the click training and the screenings (word pairs, working memory, Tower of London) run to their ends; a second start the same day is refused.
+// VISC: the click training and the nine screenings run to their ends; a second start the same day is refused.
 public class VISCTests
 {
     static void Choose(Session s, params int[] screenings)
@@ -253,6 +253,85 @@ public class VISCTests
 
             s.Do("click continueButton");
             Assert.Contains("screeningToggle5 [toggle off (disabled)]", Reopened(s));
+        }
+    }
+
+    // types the word finder's word, or its letters backwards
+    static void Word(Session s, bool right)
+    {
+        string word = Field<string>(UnityEngine.Object.FindObjectOfType<VISCWordFinderScript>(), "wordToFind");
+        foreach (char c in right ? word : new string(word.Reverse().ToArray())) s.Do("click circleImageRT/" + c);
+        s.Do("wait 3");
+    }
+
+    // path finder, mosaic, word finder and both questionnaires, each with right and wrong answers: all five saved
+    [Fact]
+    public void PathFinderMosaicWordFinderAndQuestionnairesToTheirEndsAreSaved()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            StartScreenings(s, 1, 2, 4, 7, 8);
+            var log = new System.IO.StringWriter();     // no error while they run (the fades need the tasks panel's CanvasGroup)
+            var stderr = Console.Error;
+            Console.SetError(log);
+            s.Do("click continueButton");
+            Assert.Contains("pfTaskPanel/5 [button] \"6 | End\"", s.Show());
+            for (int round = 0; round < 2; round++)
+            {
+                s.Do("click continueButton");
+                if (round == 0) s.Do("click pfTaskPanel/7");
+                for (int i = 0; i < 20; i++) s.Do("click pfTaskPanel/" + i);
+                s.Do("wait 1");
+            }
+            Assert.Contains("\"You have finished the first test.\"", s.Show());
+
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            foreach (int pieces in new[] { 2, 6, 9 })
+                for (int i = 0; i < pieces; i++)
+                {
+                    s.Do("click mtSourceGridPanel/" + i);
+                    if (pieces == 2 && i == 0) s.Do("click mtDestinationGridPanel/1");
+                    s.Do("click mtDestinationGridPanel/" + i);
+                }
+            s.Do("wait 1");
+            Assert.Contains("\"You have finished the second test.\"", s.Show());
+
+            s.Do("click continueButton");
+            s.Do("click continueButton");
+            Assert.Contains("wfExample2Text \"Here it is BLUE.", s.Show());
+            s.Do("click continueButton");
+            Word(s, true);
+            Word(s, false);
+            Word(s, false);
+            Assert.Contains("\"You have finished the third test.\"", s.Show());
+
+            foreach (int count in new[] { 6, 17 })
+            {
+                s.Do("click continueButton");
+                s.Do("click continueButton");
+                s.Do("click continueButton");
+                for (int q = 0; q < count; q++)
+                {
+                    s.Do("wait 1");
+                    s.Do("click answer" + q % 4);
+                    s.Do("click continueButton");
+                }
+            }
+            Assert.Contains("\"You have finished all tests. Thank you!\"", s.Show());
+            Console.SetError(stderr);
+            Assert.DoesNotMatch("Exception|Error", log.ToString());
+
+            var saved = Saved().ToDictionary(r => (string)r["Screening"], r => r["ResultPayload"]);
+            Assert.Equal(new[] { 1, 0 }, saved["PathFinder"]["NumWrongClicks"].Select(x => (int)x));
+            Assert.Equal(new[] { 20, 20 }, saved["PathFinder"]["MsToFindItem"].Select(x => x.Count()));
+            Assert.Equal(new[] { 2, 6, 9 }, saved["Mosaic"]["CorrectInsertedPieces"].Select(x => (int)x));
+            Assert.Equal(new[] { 1, 0, 0 }, saved["Mosaic"]["WrongInsertedPieces"].Select(x => (int)x));
+            Assert.Equal(new[] { "CAT", "PEAR", "LION" }, saved["WordFinding"]["WordsToFind"].Select(x => (string)x));
+            Assert.Equal(new[] { -2, -2 }, saved["WordFinding"]["WordFindTime"].Skip(1).Select(x => (int)x));
+            Assert.Equal(new[] { 0, 1, 2, 3, 0, 1 }, saved["QuestionnaireFeelings"]["AnswerPoints"].Select(x => (int)x));
+            Assert.Equal(17, saved["QuestionnaireActivity"]["AnswerPoints"].Count());
         }
     }
 }

@@ -55,7 +55,10 @@ public static partial class HeadAppServer
         double turns = Num(r["NumTurns"]);
         if (turns > 0) return Math.Max(0, (turns - Num(r["NumWrongTurns"])) / turns);
         double items = Num(r["NumItems"]);
+        if (r["NumWrongWords"] != null) return items > 0 ? Math.Max(0, (items - Num(r["NumErrors"])) / items) : Num(r["NumErrors"]) == 0 ? 1 : 0;   // VISP
         if (items > 0) return Math.Max(0, (items - Num(r["NumErrorsWrongChoice"]) - Num(r["NumErrorsItemMissed"])) / items);
+        if (r["NumQuestionsSeen"] != null) return Num(r["NumQuestionsSeen"]) > 0 ? Num(r["NumCorrectAnswers"]) / Num(r["NumQuestionsSeen"]) : 0;   // EYEW
+        if (r["ModuleNo"] != null) return Num(r["CorrectPercent"]) / 100;   // APHA
         double stimuli = Num(r["NumStimuli"]);
         if (stimuli > 0) return Math.Max(0, (stimuli - Num(r["NumErrors"])) / stimuli);
         double errors = 0; bool any = false;
@@ -64,7 +67,7 @@ public static partial class HeadAppServer
             var t = r[key]; if (t == null) continue; any = true;
             errors += t is JArray a ? a.Sum(x => Num(x)) : Num(t);
         }
-        return any ? 1.0 / (1.0 + errors) : 1.0;
+        return any ? 1.0 / (1.0 + errors) : 0;
     }
 
     static JObject Overview(SessionRec s)

@@ -37,10 +37,9 @@ public static partial class HeadAppServer
 
     static IEnumerable<SessionRec> SessionsOf(string patId, string train)
     {
-        // the aphasia modules APH1..APH3 save under APHA; their results name the module
-        bool aph = System.Text.RegularExpressions.Regex.IsMatch(train, "^APH[1-3]$");
+        // the aphasia modules APH0..APH3 save under APHA; their results name the module
         return sessions.Values.Where(s => string.Equals(s.PatientId, patId, StringComparison.OrdinalIgnoreCase) && s.Results.Count > 0
-            && (train == "" || s.Train == train || (aph && s.Train == "APHA" && Str(s.Results[0]["Module"]) == train)));
+            && (train == "" || s.Train == ApiName(ModuleName(train)) && (s.Train != "APHA" || Str(s.Results[0]["Module"]) == ModuleName(train))));
     }
     static DateTime Start(SessionRec s) { return ToDT(s.Results[0]["StartDT"]); }
     static DateTime End(SessionRec s) { return ToDT(s.Results[s.Results.Count - 1]["EndDT"]); }

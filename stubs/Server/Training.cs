@@ -176,7 +176,7 @@ public static partial class HeadAppServer
             if (pid == "" && u.PatientId != "") pid = u.PatientId;
             if (!MayAccessPatient(u, pid)) return Err(403, "not your patient");
             var o = new JObject();
-            var ss = SessionsOf(pid, train).OrderBy(x => x.Seq).ToList();
+            var ss = SessionsOf(pid, r.S("Module") != "" ? r.S("Module") : train).OrderBy(x => x.Seq).ToList();
             if (ss.Count > 0) o["GamePoints"] = ss.Sum(Points);
             string paramId;
             if (!activeParams.TryGetValue(pid + "/" + train, out paramId) && ss.Count > 0) paramId = Str(ss.Last().Results.Last()["ParamID"]);

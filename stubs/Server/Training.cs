@@ -118,6 +118,9 @@ public static partial class HeadAppServer
         var j = (JObject)res.DeepClone(); j["ResultID"] = resultId; if (sessionId != null) j["SessionID"] = sessionId; return j;
     }
 
+    // the patient list shows when the patient last trained
+    static void Trained(string pid, JObject res) { JObject p; if (patients.TryGetValue(pid, out p)) p["LatestTherapySessionAt"] = Str(res["EndDT"]); }
+
     static void RegisterTraining()
     {
         RouteRx("api/save(\\w+)Param", Authed((r, u) => SaveParam(r, u, r.M.Groups[1].Value)));
@@ -135,7 +138,7 @@ public static partial class HeadAppServer
             int old = s.Results.FindIndex(x => Str(x["ResultID"]) == rid && rid != "");
             if (old >= 0) s.Results[old] = ResultWithIds(res, rid, s.Id);
             else s.Results.Add(ResultWithIds(res, rid = NewId(), s.Id));
-            sessions[s.Id] = s;
+            sessions[s.Id] = s; Trained(pid, res);
             return Ok(r, new JObject { ["SessionID"] = s.Id, ["ResultID"] = rid, ["BadParallelSession"] = Superseded(s) });
         }));
         RouteRx("api/saveNew(\\w+)Result", Authed((r, u) =>
@@ -150,7 +153,7 @@ public static partial class HeadAppServer
             int old = s.Results.FindIndex(x => Str(x["ResultID"]) == rid && rid != "");
             if (old >= 0) s.Results[old] = ResultWithIds(res, rid, s.Id);
             else s.Results.Add(ResultWithIds(res, rid = NewId(), s.Id));
-            s.ExtraPoints += r.I("AdditionalSessionGamePoints");
+            s.ExtraPoints += r.I("AdditionalSessionGamePoints"); Trained(s.PatientId, res);
             return Ok(r, new JObject { ["ResultID"] = rid, ["BadParallelSession"] = Superseded(s) });
         }));
         RouteRx("api/get(\\w*)SessionsOverview", Authed((r, u) =>

@@ -197,7 +197,7 @@ public static partial class HeadAppServer
             pj["PatientID"] = pid;
             JObject old;
             if (patients.TryGetValue(pid, out old))
-                foreach (var k in new[] { "UseTherapyPlan", "UsedTherapyPlanKind", "RepeatDayplanEndless" })
+                foreach (var k in new[] { "UseTherapyPlan", "UsedTherapyPlanKind", "RepeatDayplanEndless", "LatestTherapySessionAt" })
                     if (pj[k] == null && old[k] != null) pj[k] = old[k].DeepClone();
             patients[pid] = pj;
             u.PatientId = pid;

@@ -10,14 +10,16 @@ using Newtonsoft.Json.Linq;
 
 public static partial class HeadAppServer
 {
-    class Img { public string Id, De, En; public string[] Props; public int Tiles = 3; public Dictionary<string, double> Diffi = new Dictionary<string, double>(); public string Critical; }
+    class Img { public string Id, De, En; public string[] Props, Themes; public int Tiles = 3; public Dictionary<string, double> Diffi = new Dictionary<string, double>(); public string Critical; }
 
+    // German and English label, props, themes (numbered as the patient's theme choice, ThemeChoiceScene's TrainingThemes)
+    static readonly string[] themeNames = { "Animals", "Plants", "Food", "Sports", "Travel", "Music", "Art", "Cars", "Home", "Work", "Family", "Nature", "Cities", "Holidays", "Hobbies" };
     static readonly string[,] words =
     {
-        { "Apfel", "apple", "beautiful" }, { "Haus", "house", "" }, { "Hund", "dog", "beautiful" }, { "Katze", "cat", "beautiful VISE-can-be-rotated" },
-        { "Ball", "ball", "" }, { "Auto", "car", "VISE-can-be-rotated" }, { "Baum", "tree", "beautiful" }, { "Blume", "flower", "beautiful VISE-can-be-rotated" },
-        { "Tisch", "table", "" }, { "Stuhl", "chair", "VISE-can-be-rotated" }, { "Buch", "book", "" }, { "Brot", "bread", "" },
-        { "Fisch", "fish", "beautiful VISE-can-be-rotated" }, { "Vogel", "bird", "beautiful" }, { "Schuh", "shoe", "VISE-can-be-rotated" }, { "Uhr", "clock", "" },
+        { "Apfel", "apple", "beautiful", "Food Plants" }, { "Haus", "house", "", "Home Cities" }, { "Hund", "dog", "beautiful", "Animals" }, { "Katze", "cat", "beautiful VISE-can-be-rotated", "Animals" },
+        { "Ball", "ball", "", "Sports Hobbies" }, { "Auto", "car", "VISE-can-be-rotated", "Cars Travel" }, { "Baum", "tree", "beautiful", "Plants Nature" }, { "Blume", "flower", "beautiful VISE-can-be-rotated", "Plants Nature" },
+        { "Tisch", "table", "", "Home" }, { "Stuhl", "chair", "VISE-can-be-rotated", "Home Work" }, { "Buch", "book", "", "Hobbies Work" }, { "Brot", "bread", "", "Food" },
+        { "Fisch", "fish", "beautiful VISE-can-be-rotated", "Animals" }, { "Vogel", "bird", "beautiful", "Animals" }, { "Schuh", "shoe", "VISE-can-be-rotated", "Sports Travel" }, { "Uhr", "clock", "", "Home Work" },
     };
     static readonly Dictionary<string, string[]> pauseCats = new Dictionary<string, string[]>
     {
@@ -37,7 +39,7 @@ public static partial class HeadAppServer
         imgs = new Dictionary<string, Img>();
         for (int i = 0; i < words.GetLength(0); i++)
         {
-            var im = new Img { Id = "img" + (i + 1).ToString("D3") + words[i, 1], De = words[i, 0], En = words[i, 1], Props = words[i, 2].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) };
+            var im = new Img { Id = "img" + (i + 1).ToString("D3") + words[i, 1], De = words[i, 0], En = words[i, 1], Props = words[i, 2].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), Themes = words[i, 3].Split(' ') };
             foreach (var t in new[] { "ATFO", "SMEM", "VISE", "AMEM", "APH0" }) im.Diffi[t] = 0.1 * (1 + i % 8);
             imgs[im.Id] = im;
         }
@@ -148,7 +150,8 @@ public static partial class HeadAppServer
             string train = r.S("training");
             var req = (r.Body["requiredFreeTextImageProps"] as JArray ?? new JArray()).Select(Str).ToList();
             var dis = (r.Body["disallowedFreeTextImageProps"] as JArray ?? new JArray()).Select(Str).ToList();
-            var list = new JArray(imgs.Values.Where(i => i.Critical == null && req.All(i.Props.Contains) && !dis.Any(i.Props.Contains)).Select(i => new JObject
+            var themes = (r.Body["themes"] as JArray)?.Select(t => themeNames[(int)Num(t)]).ToList();   // no themes sent: all pictures
+            var list = new JArray(imgs.Values.Where(i => i.Critical == null && req.All(i.Props.Contains) && !dis.Any(i.Props.Contains) && (themes == null || i.Themes.Any(themes.Contains))).Select(i => new JObject
             {
                 ["id"] = i.Id, ["label"] = Label(i, r.S("lang")), ["props"] = new JArray(i.Props), ["tiles"] = i.Tiles,
                 ["difficulty"] = i.Diffi.ContainsKey(train) ? i.Diffi[train] : 0.5

@@ -66,5 +66,6 @@ namespace ObdaRo
         public bool child;
         public string[] requiredFreeTextImageProps;
         public string[] disallowedFreeTextImageProps;
+        public int[] themes; // the patient's chosen themes (HA_Patient.GetThemeChoice), none without a patient
     }
 }

@@ -184,6 +184,7 @@ namespace ObdaRo
             request.child = patient != null && patient.isChild();
             request.requiredFreeTextImageProps = param.requiredFreeTextImageProps != null ? param.requiredFreeTextImageProps.ToArray() : new string[0];
             request.disallowedFreeTextImageProps = param.disallowedFreeTextImageProps != null ? param.disallowedFreeTextImageProps.ToArray() : new string[0];
+            request.themes = patient != null ? Enumerable.Range(0, HA_Patient.NUM_THEMES).Where(patient.GetThemeChoice).ToArray() : null;
             JsonData list = null;
             bool failed;
             do

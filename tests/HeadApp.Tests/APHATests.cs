@@ -38,8 +38,11 @@ public class APHATests
     // the level change saved the session: the server holds it with its result and points (100 gift points included)
     static void SavedOnServer(string module, int points, int group, int exercise)
     {
-        var sessions = SessionsOnServer.Overview("APHA");
+        var sessions = SessionsOnServer.Overview(module == "APH0" ? "APHA" : module);
         Assert.Single(sessions);
+        // APH1-APH3 sessions are neither APH0's sessions nor its points
+        if (module != "APH0") Assert.Empty(SessionsOnServer.Overview("APHA"));
+        if (module != "APH0") Assert.Null(SessionsOnServer.Post("api/getAPHATrainingContinueData", new JObject { ["Module"] = "APH0" })["GamePoints"]);
         Assert.Equal(1, (int)sessions[0]["NumResultsOfSession"]);
         Assert.Equal(points, (int)sessions[0]["GamePoints"]);
         var cont = SessionsOnServer.Post("api/getAPHATrainingContinueData", new JObject { ["Module"] = module });
@@ -93,6 +96,7 @@ public class APHATests
             Assert.Equal("You solved 33% of the task and have 100 points now.\\n\\nLet us practise the group of exercises before.\\n\\nNext task:\\n\\nVocabulary", message);
             s.Do("wait 2");
             SavedOnServer("APH0", 100 + 26 - 13 - 13, 2, 0);
+            Assert.Equal(1 / 3.0, (double)SessionsOnServer.Overview("APHA")[0]["SumCorrectPercent"], 2);
         }
     }
 

@@ -18,7 +18,7 @@ public class EYEWTests
             Assert.StartsWith("scene EYEWQandAScene", s.Show());
             var qs = EYEWDataSaver.instance.questionsAndAnswers;
             Assert.True(qs.Count >= 2);
-            int score = 100;
+            int score = 100, rights = 0;
             string[] names = { "Yes Button", "No Button", "DontKnow Button" };
             for (int i = 0; i < qs.Count; i++)
             {
@@ -27,6 +27,7 @@ public class EYEWTests
                 int right = qs[i].correctAnswerNo, choice = i == 1 ? 1 - right : i == 2 ? 2 : right;
                 s.Do("click " + names[choice]);
                 score += choice == right ? 10 : choice == 2 ? -4 : -5;
+                if (choice == right) rights++;
                 Assert.Contains("PointsText \"" + (choice == right ? "+10" : choice == 2 ? "-4" : "-5") + "\"", s.Show());
                 s.Do("click continueButton");
                 Assert.Contains("scoreText \"" + score + "\"", s.Show());
@@ -37,6 +38,7 @@ public class EYEWTests
             var sessions = SessionsOnServer.Overview("EYEW");
             Assert.Single(sessions);
             Assert.Equal(score, (int)sessions[0]["GamePoints"]);
+            Assert.Equal(rights / (double)qs.Count, (double)sessions[0]["SumCorrectPercent"], 3);
         }
     }
 }

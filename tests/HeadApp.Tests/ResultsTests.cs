@@ -51,7 +51,7 @@ public class ResultsTests
         }
     }
 
-    // the high score lists the patient's best points among the others', in order
+    // the high score lists the patient's best points among the others', in order; the patient list tells when a patient last trained
     [Fact]
     public void HighScoreListsThePatientAmongTheOthers()
     {
@@ -59,6 +59,7 @@ public class ResultsTests
         {
             PutSession("VISE", 99150, DateTime.UtcNow.AddDays(-2));
             PatientScreensTests.NewPatient(s, "Eva Other", "1961");
+            Assert.Contains("PatientListItem(Clone) [button] \"Paul Patient (1950), last training ", s.Show());
             PutSession("VISE", 99140, DateTime.UtcNow.AddDays(-1));
             s.Do("click Patient Paul Patient");
             ToMenu(s);
@@ -69,6 +70,7 @@ public class ResultsTests
             Assert.Contains("headlineText \"High score\\n<size=75%>Visual search</size>\"", screen);
             var lines = screen.Split('\n').Where(l => l.Contains("HighScoreLine(Clone)/")).Select(l => l.Substring(l.IndexOf("HighScoreLine(Clone)/") + 21)).ToList();
             Assert.Equal(new[] { "Place Text \"Place 1\"", "Name Text \"Paul Patient\"", "Points Text \"99150 points\"" }, lines.Take(3));
+            Assert.Single(lines, l => l == "Points Text \"99150 points\"");
             int other = lines.IndexOf("Points Text \"99140 points\"");
             Assert.True(other > 2, screen);
             Assert.DoesNotContain("Paul Patient", lines[other - 1]);

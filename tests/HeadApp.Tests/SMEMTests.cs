@@ -28,9 +28,10 @@ public class SMEMTests
         return n;
     }
 
-    static Session Start(string module)
+    static Session Start(string module, string untickTheme = null)
     {
         var s = LoginTests.TherapistWithPatient();
+        if (untickTheme != null) foreach (var c in new[] { "scene ThemeChoiceScene", "click themeButtonsPanel/" + untickTheme, "click OnContinueButtonClicked", "wait 2" }) s.Do(c);
         s.Do("scene SMEMStartupScene " + module);
         s.Do("click AMode WordWord Toggle");
         s.Do("click Easy Button");
@@ -106,6 +107,27 @@ public class SMEMTests
             Assert.StartsWith("scene SMEMStartupScene", s.Show());
             Assert.Single(SessionsOnServer.Overview("CMEM"));
             Assert.Empty(SessionsOnServer.Overview("SMEM"));
+        }
+    }
+
+    // with Animals unticked in the theme choice, no animal comes among the cards of three rounds (Easy's first level has a dog among its six pictures)
+    [Fact]
+    public void NoAnimalCardAfterAnimalsUnticked()
+    {
+        using (var s = Start("SMEM", untickTheme: "0"))
+        {
+            var seen = new HashSet<string>();
+            for (int round = 0; round < 3; round++)
+            {
+                var cards = Cards(s.Show());
+                seen.UnionWith(cards);
+                s.Do("click continueButton");
+                FindAll(s, cards);
+                s.Do("click Message Panel Button");
+                s.Do("wait 3");
+            }
+            Assert.True(seen.Count >= 4, string.Join(" ", seen));
+            Assert.Empty(seen.Intersect(new[] { "dog", "cat", "fish", "bird" }));
         }
     }
 }

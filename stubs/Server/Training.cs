@@ -37,10 +37,9 @@ public static partial class HeadAppServer
 
     static IEnumerable<SessionRec> SessionsOf(string patId, string train)
     {
-        // the aphasia modules APH1..APH3 save under APHA; their results name the module
-        bool aph = System.Text.RegularExpressions.Regex.IsMatch(train, "^APH[1-3]$");
+        // the aphasia modules APH0..APH3 save under APHA; their results name the module
         return sessions.Values.Where(s => string.Equals(s.PatientId, patId, StringComparison.OrdinalIgnoreCase) && s.Results.Count > 0
-            && (train == "" || s.Train == train || (aph && s.Train == "APHA" && Str(s.Results[0]["Module"]) == train)));
+            && (train == "" || s.Train == ApiName(ModuleName(train)) && (s.Train != "APHA" || Str(s.Results[0]["Module"]) == ModuleName(train))));
     }
     static DateTime Start(SessionRec s) { return ToDT(s.Results[0]["StartDT"]); }
     static DateTime End(SessionRec s) { return ToDT(s.Results[s.Results.Count - 1]["EndDT"]); }
@@ -55,7 +54,10 @@ public static partial class HeadAppServer
         double turns = Num(r["NumTurns"]);
         if (turns > 0) return Math.Max(0, (turns - Num(r["NumWrongTurns"])) / turns);
         double items = Num(r["NumItems"]);
+        if (r["NumWrongWords"] != null) return items > 0 ? Math.Max(0, (items - Num(r["NumErrors"])) / items) : Num(r["NumErrors"]) == 0 ? 1 : 0;   // VISP
         if (items > 0) return Math.Max(0, (items - Num(r["NumErrorsWrongChoice"]) - Num(r["NumErrorsItemMissed"])) / items);
+        if (r["NumQuestionsSeen"] != null) return Num(r["NumQuestionsSeen"]) > 0 ? Num(r["NumCorrectAnswers"]) / Num(r["NumQuestionsSeen"]) : 0;   // EYEW
+        if (r["ModuleNo"] != null) return Num(r["CorrectPercent"]) / 100;   // APHA
         double stimuli = Num(r["NumStimuli"]);
         if (stimuli > 0) return Math.Max(0, (stimuli - Num(r["NumErrors"])) / stimuli);
         double errors = 0; bool any = false;
@@ -64,7 +66,7 @@ public static partial class HeadAppServer
             var t = r[key]; if (t == null) continue; any = true;
             errors += t is JArray a ? a.Sum(x => Num(x)) : Num(t);
         }
-        return any ? 1.0 / (1.0 + errors) : 1.0;
+        return any ? 1.0 / (1.0 + errors) : 0;
     }
 
     static JObject Overview(SessionRec s)
@@ -116,6 +118,9 @@ public static partial class HeadAppServer
         var j = (JObject)res.DeepClone(); j["ResultID"] = resultId; if (sessionId != null) j["SessionID"] = sessionId; return j;
     }
 
+    // the patient list shows when the patient last trained
+    static void Trained(string pid, JObject res) { JObject p; if (patients.TryGetValue(pid, out p)) p["LatestTherapySessionAt"] = Str(res["EndDT"]); }
+
     static void RegisterTraining()
     {
         RouteRx("api/save(\\w+)Param", Authed((r, u) => SaveParam(r, u, r.M.Groups[1].Value)));
@@ -133,7 +138,7 @@ public static partial class HeadAppServer
             int old = s.Results.FindIndex(x => Str(x["ResultID"]) == rid && rid != "");
             if (old >= 0) s.Results[old] = ResultWithIds(res, rid, s.Id);
             else s.Results.Add(ResultWithIds(res, rid = NewId(), s.Id));
-            sessions[s.Id] = s;
+            sessions[s.Id] = s; Trained(pid, res);
             return Ok(r, new JObject { ["SessionID"] = s.Id, ["ResultID"] = rid, ["BadParallelSession"] = Superseded(s) });
         }));
         RouteRx("api/saveNew(\\w+)Result", Authed((r, u) =>
@@ -148,7 +153,7 @@ public static partial class HeadAppServer
             int old = s.Results.FindIndex(x => Str(x["ResultID"]) == rid && rid != "");
             if (old >= 0) s.Results[old] = ResultWithIds(res, rid, s.Id);
             else s.Results.Add(ResultWithIds(res, rid = NewId(), s.Id));
-            s.ExtraPoints += r.I("AdditionalSessionGamePoints");
+            s.ExtraPoints += r.I("AdditionalSessionGamePoints"); Trained(s.PatientId, res);
             return Ok(r, new JObject { ["ResultID"] = rid, ["BadParallelSession"] = Superseded(s) });
         }));
         RouteRx("api/get(\\w*)SessionsOverview", Authed((r, u) =>
@@ -174,7 +179,7 @@ public static partial class HeadAppServer
             if (pid == "" && u.PatientId != "") pid = u.PatientId;
             if (!MayAccessPatient(u, pid)) return Err(403, "not your patient");
             var o = new JObject();
-            var ss = SessionsOf(pid, train).OrderBy(x => x.Seq).ToList();
+            var ss = SessionsOf(pid, r.S("Module") != "" ? r.S("Module") : train).OrderBy(x => x.Seq).ToList();
             if (ss.Count > 0) o["GamePoints"] = ss.Sum(Points);
             string paramId;
             if (!activeParams.TryGetValue(pid + "/" + train, out paramId) && ss.Count > 0) paramId = Str(ss.Last().Results.Last()["ParamID"]);
@@ -260,7 +265,7 @@ public static partial class HeadAppServer
             var lists = new JObject();
             foreach (var t in (r.Body["Trainings"] as JArray ?? new JArray()).Select(Str))
             {
-                var best = sessions.Values.Where(s => s.Train == ApiName(t) && s.Results.Count > 0).Select(s => new { s.PatientId, P = Points(s) }).OrderByDescending(x => x.P).Take(10).ToList();
+                var best = sessions.Values.Where(s => s.Train == ApiName(t) && s.Results.Count > 0 && !string.Equals(s.PatientId, r.S("PatientID"), StringComparison.OrdinalIgnoreCase)).Select(s => new { s.PatientId, P = Points(s) }).OrderByDescending(x => x.P).Take(10).ToList();
                 lists[t] = new JObject
                 {
                     ["Points"] = new JArray(best.Select(x => x.P)),

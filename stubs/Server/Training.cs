@@ -58,6 +58,8 @@ public static partial class HeadAppServer
         if (items > 0) return Math.Max(0, (items - Num(r["NumErrorsWrongChoice"]) - Num(r["NumErrorsItemMissed"])) / items);
         if (r["NumQuestionsSeen"] != null) return Num(r["NumQuestionsSeen"]) > 0 ? Num(r["NumCorrectAnswers"]) / Num(r["NumQuestionsSeen"]) : 0;   // EYEW
         if (r["ModuleNo"] != null) return Num(r["CorrectPercent"]) / 100;   // APHA
+        double cards = Num(r["NumCardsOnDeck"]);   // VIME
+        if (cards > 0) return Math.Max(0, (cards - Num(r["NumErrorsPlaceholder"]) - Num(r["NumErrorsCategoryMatch"]) - Num(r["NumErrorsSecondChoice"])) / cards);
         double stimuli = Num(r["NumStimuli"]);
         if (stimuli > 0) return Math.Max(0, (stimuli - Num(r["NumErrors"])) / stimuli);
         double errors = 0; bool any = false;

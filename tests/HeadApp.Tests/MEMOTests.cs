@@ -75,7 +75,7 @@ public class MEMOTests
     {
         s.Do("click MEMO Collection Button");
         s.Do("click OnStartTrainingButtonClicked");
-        Assert.Contains("Message Text \"GotGiftPoints\"", s.Show());
+        Assert.Contains("Message Text \"You got 100 gift points.\"", s.Show());
         s.Do("click Message Panel Button");
         s.Do("wait 1");
         s.Do("type numRoundsInputField 1");

@@ -151,6 +151,20 @@ public class APHATests
         }
     }
 
+    // odd one out (Connections): the word after "!" in the pool earns points, one of the words that belong loses them
+    [Fact]
+    public void OddOneOutRightThenWrong()
+    {
+        using (var s = Start("APH3", 2))
+        {
+            Assert.Equal("Connections", Text(s.Last, "HeadlineText"));
+            var odd = TextParser.Instance.GetValuesModule("APHATrainingScene", "Exercise5", "APHAArea4").SelectMany(e => e.Split('!')[1].Split(';')).Select(w => w.Trim()).ToList();
+            string Button(bool right) { return Regex.Matches(s.Show(), "(AnswerButton\\d) \\[button\\] \"([^\"]*)\"").Cast<Match>().First(m => odd.Contains(m.Groups[2].Value) == right).Groups[1].Value; }
+            Assert.Equal("", Finish(s, "click " + Button(true), "+24", "124"));
+            Assert.Equal("", Finish(s, "click " + Button(false), "-12", "112"));
+        }
+    }
+
     // leaving the training (back) sends what was trained since the last level change
     [Fact]
     public void LeavingTheTrainingSavesTheSession()

@@ -157,9 +157,10 @@ public class TIME_QandA
     {
         if (minutes < 60)
             return string.Format(Text("DurationMinutes"), minutes);
+        string hours = minutes / 60 == 1 ? "DurationHour" : "DurationHours";   // one hour has its own text
         if (minutes % 60 == 0)
-            return string.Format(Text("DurationHours"), minutes / 60);
-        return string.Format(Text("DurationHoursMinutes"), minutes / 60, minutes % 60);
+            return string.Format(Text(hours), minutes / 60);
+        return string.Format(Text(hours + "Minutes"), minutes / 60, minutes % 60);
     }
 
     // two different cities from the pool and the hours the second is ahead of the first

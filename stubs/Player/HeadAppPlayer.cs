@@ -154,8 +154,10 @@ public class HeadAppPlayer
     static void OpenScene(string rest)
     {
         var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        GlobalConst.HA_TrainModule module = default;
+        if (parts.Length > 1 && !Enum.TryParse(parts[1], true, out module)) throw new PlayerException("unknown module " + parts[1]);
         if (parts.Length > 1 && UserDataSaver.instance != null)
-            UserDataSaver.instance.currentTrainModule = (GlobalConst.HA_TrainModule)Enum.Parse(typeof(GlobalConst.HA_TrainModule), parts[1], true);
+            UserDataSaver.instance.currentTrainModule = module;
         if (SceneFader.instance != null) SceneFader.instance.LoadScene(parts[0]);
         else SceneManager.LoadScene(parts[0]);
     }

@@ -518,6 +518,10 @@ public class UserEditSceneContent : MonoBehaviour
     {
         var s = SceneContent.Script("UserEditSceneScript");
         if (s == null) return;
+        // the country dropdown's caption is the label the script reads the chosen country from
+        var country = SceneContent.Get<TMP_Dropdown>(s, "countryDropdown");
+        country.captionText = SceneContent.Get<TMP_Text>(s, "countryDropdownLabel");
+        country.captionText.transform.SetParent(country.transform, false);
         // the clinic logo panel: a print preview of the letter paper with the logo and the address; opened by the logo button
         var panel = SceneContent.Child(s.transform, "Load Logo Panel");
         var logo = panel.gameObject.AddComponent<LoadLogoScript>();

@@ -106,6 +106,7 @@ public class PatientScreensTests
             s.Do("type passwordRepeatInputField unchanged");
             s.Do("type facilityInputField Praxis Berg und Partner");
             s.Do("type therapistCityInputField Bern");
+            s.Do("select countryDropdown 1");
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 2");
             Assert.StartsWith("scene PatientListScene", s.Show());
@@ -120,6 +121,7 @@ public class PatientScreensTests
             Assert.Contains("facilityInputField [input] \"Praxis Berg und Partner\"", screen);
             Assert.Contains("therapistCityInputField [input] \"Bern\"", screen);
             Assert.Contains("therapistNameInputField [input] \"Berg\"", screen);
+            Assert.Contains("countryDropdown [dropdown] 1 \"Germany\"", screen);
         }
     }
 }

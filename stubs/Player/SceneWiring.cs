@@ -16,13 +16,19 @@ public static class SceneWiring
     public static void Wire(MonoBehaviour script)
     {
         var type = script.GetType();
-        // the keyboard navigation sits on the scene's EventSystem object, as in the scenes
+        // the keyboard navigation sits on the scene's EventSystem object, as in the scenes; the pause panel holds its two pictures
         foreach (var f in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
             if (f.FieldType == typeof(EvnorioInputModule) && UnityEngine.EventSystems.EventSystem.current != null)
             {
                 var es = UnityEngine.EventSystems.EventSystem.current.gameObject;
                 var cs = es.GetComponents<EvnorioInputModule>();
                 f.SetValue(script, cs.Length > 0 ? cs[0] : es.AddComponent<EvnorioInputModule>());
+            }
+            else if (f.GetValue(script) is UnsplashImageLoader pause && SceneContent.Get<RawImage[]>(pause, "unsplashImages").Length == 0)
+            {
+                SceneContent.Set(pause, "unsplashImages", new[] { 0, 1 }.Select(i =>
+                    { var r = SceneContent.New<RawImage>(pause.transform, "Unsplash Image " + i); r.gameObject.AddComponent<Animator>(); return r; }).ToArray());
+                SceneContent.Get<Button>(pause, "endPauseButton").onClick.AddListener(pause.OnEndPauseButtonClicked);
             }
         foreach (var m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
         {

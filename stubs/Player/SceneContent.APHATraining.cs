@@ -24,6 +24,16 @@ public class APHATrainingSceneContent : MonoBehaviour
             s.playArea.AddComponent<CanvasGroup>();
         s.leftGameContinueButton = ContinueButton(s.leftGameContinueButton, "leftGameContinueButton");
         s.rightGameContinueButton = ContinueButton(s.rightGameContinueButton, "rightGameContinueButton");
+        // the inspector's listeners of the visible side buttons; the continue buttons count down with their AutoContinueButton
+        foreach (var b in new[] { s.leftGameContinueButton, s.rightGameContinueButton })
+        {
+            b.onClick.AddListener(s.OnGameContinueButtonClicked);
+            TimeAlerAtfoContent.AutoContinue(s, b == s.leftGameContinueButton ? "leftGameContinueButton" : "rightGameContinueButton");
+        }
+        s.leftGameBackButton.onClick.AddListener(s.OnGameBackButtonClicked);
+        s.rightGameBackButton.onClick.AddListener(s.OnGameBackButtonClicked);
+        s.leftPauseButton.onClick.AddListener(s.OnPauseButtonClick);
+        s.rightPauseButton.onClick.AddListener(s.OnPauseButtonClick);
         foreach (Component c in new Component[] { s.leftGameBackButton, s.leftGameContinueButton, s.leftPauseButton, s.rightGameBackButton,
                      s.rightGameContinueButton, s.rightPauseButton, s.scoreTextLeft, s.scoreTextRight })
             c.transform.SetParent(Panels(s.myCanvas.transform, c.name + " Panel"), false);

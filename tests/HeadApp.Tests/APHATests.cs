@@ -80,6 +80,22 @@ public class APHATests
         }
     }
 
+    // a right answer goes on by itself: the visible continue button counts down and clicks
+    [Fact]
+    public void RightAnswerContinuesByItself()
+    {
+        using (var s = Start("APH0", 0))
+        {
+            var pool = TextParser.Instance.GetValuesModule("APHATrainingScene", "Exercise1", "APHAArea1").Select(e => e.Split(';').Select(p => p.Trim()).ToArray()).ToList();
+            string right = pool.Single(p => p[0] == Text(s.Last, "QuestionText"))[1];
+            s.Do("click " + Regex.Match(s.Last, "(AnswerButton\\d) \\[button\\] \"" + right + "\"").Groups[1].Value);
+            Assert.Contains("AnswerButton0 [button (disabled)]", s.Show());
+            s.Do("wait 4");
+            Assert.Contains("AnswerButton0 [button] ", s.Show());
+            Assert.Equal("112", Text(s.Last, "scoreTextRight"));
+        }
+    }
+
     // match pairs by drag (Word pairs): each word dragged onto the slot of its partner; wrong pairs lose points, twice wrong goes back to the group before
     [Fact]
     public void MatchPairsByDragRightThenTwiceWrong()

@@ -258,7 +258,8 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         m.hoverPanel = SceneContent.Child(p.transform, "Hover Panel").gameObject;
         m.hoverText = SceneContent.Text(m.hoverPanel.transform, "Hover Text", "");
         m.whyButtonPanel = SceneContent.Child(p.transform, "Why Button Panel").gameObject;
-        var why = SceneContent.Button(m.whyButtonPanel.transform, "Why Button", null, m.OnWhyButtonClicked);
+        var why = SceneContent.Button(m.whyButtonPanel.transform, "Why Button", null, null);
+        why.gameObject.AddComponent<WhyButtonListener>();
         m.whyButtonText = SceneContent.Text(why.transform, "Why Button Text", "");
         m.whyInfoText = SceneContent.Text(SceneContent.Child(p.transform, "Why Info Panel"), "Why Info Text", "");
         SceneContent.Set(m, "groupTabTextPanel", SceneContent.Child(p.transform, "Group Tab Text Panel").gameObject);
@@ -289,6 +290,12 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         SceneContent.Set(script, "frames", frames);
         return d;
     }
+}
+
+// the Why Button's persistent listener: on each module button (a clone of the prefab) it calls that button's own script
+public class WhyButtonListener : MonoBehaviour
+{
+    void Awake() { GetComponent<Button>().onClick.AddListener(GetComponentInParent<ModuleButtonScript>().OnWhyButtonClicked); }
 }
 
 // The day's event trigger in the scene: drop, click and scroll reach the day's script; the day is named after its date

@@ -71,6 +71,8 @@ public class VISCTests
             Assert.StartsWith("scene ShowScreeningResultsScene", s.Show());
             s.Do("scene ModuleChoiceScene");
             s.Do("wait 2");
+            s.Do("click CMEM/Why Button Panel/Why Button");
+            Assert.Contains("CMEM/Why Info Panel/Why Info Text", s.Show());
             s.Do("scene VISCSelectScreeningScene VISC");
             string screen = s.Show();
             Assert.Contains("screeningToggle3 [toggle off (disabled)]", screen);

@@ -95,7 +95,15 @@ public class MEMOEditContainerDescriptionContent : MonoBehaviour
             SceneContent.Text(t.transform, "Label", n);
             return t;
         }).ToArray());
+        // the album is for this patient or for all: one toggle group
+        var owner = SceneContent.Child(s.transform, "Owner Toggles").gameObject.AddComponent<ToggleGroup>();
+        foreach (var t in new[] { SceneContent.Get<Toggle>(s, "tglForOnePat"), SceneContent.Get<Toggle>(s, "tglForAllPat") })
+        {
+            t.transform.SetParent(owner.transform, false);
+            t.group = owner;
+        }
         var icon = SceneContent.T(s, "collectionIconButtonPrefab");
+        SceneContent.T(s, "iconChoicePanel").gameObject.AddComponent<NameClonesByPlace>().prefix = "Icon ";
         SceneContent.New<Image>(icon, "Collection Icon Image");
     }
 }
@@ -180,6 +188,7 @@ public class MEMOSortImagesContent : MonoBehaviour
     {
         var s = SceneContent.Script("MEMOSortImagesScript");
         if (s == null) return;
+        s.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
         MEMOSceneContent.Continue(s);
         ((Button)SceneContent.Get(s, "moveLeftButton")).onClick.AddListener(SceneContent.Call(s, "OnMoveLeftRigthButtonClicked"));
         ((Button)SceneContent.Get(s, "moveRightButton")).onClick.AddListener(SceneContent.Call(s, "OnMoveLeftRigthButtonClicked"));

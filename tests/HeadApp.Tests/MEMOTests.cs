@@ -114,6 +114,11 @@ public class MEMOTests
             s.Do("click OnEditModeButtonClicked");
             s.Do("click OnNewButtonClicked");
             s.Do("wait 2");
+            s.Do("click tglForAllPat");
+            Assert.Contains("tglForOnePat [toggle off]", s.Show());
+            s.Do("click OnChooseIconButtonClicked");
+            s.Do("click Icon 6");
+            Assert.Contains("collectionIconImage [image MEMO_Icons_05]", s.Show());
             s.Do("click OnSaveButtonClicked");
             string screen = s.Show();
             Assert.StartsWith("scene MEMOEditContainerDescription", screen);
@@ -247,6 +252,9 @@ public class MEMOTests
             StartTraining(s);
             s.Do("click SortImages Button");
             s.Do("wait 3");
+            string first = Regex.Match(s.Show(), "imageButtonListRT/1/Content1 \\[image MEMO photo (\\w+)\\]").Groups[1].Value;
+            s.Do("drag imageButtonListRT/1 imageButtonListRT/3");
+            Assert.Contains("imageButtonListRT/3/Content3 [image MEMO photo " + first + "]", s.Show());
             Sort(s, new[] { ids[1], ids[0], ids[2] });
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 3");

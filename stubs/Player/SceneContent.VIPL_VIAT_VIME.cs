@@ -105,7 +105,7 @@ static class VIModuleSceneLayout
 }
 
 
-// A select-level scene file's content: the level button prefab's parts; the Player names the buttons by place.
+// A select-level scene file's content: the level button prefab's parts, the duration slider's range; the Player names the buttons by place.
 public class SelectLevelSceneLayout<TScript> : MonoBehaviour where TScript : MonoBehaviour
 {
     TScript s;
@@ -117,6 +117,7 @@ public class SelectLevelSceneLayout<TScript> : MonoBehaviour where TScript : Mon
             return;
         LevelButtonTemplate(Get<Component>(s, "levelSelectButtonPrefab"));
         InstructionPanelParts(s.transform);
+        Range(Get(s, "durationSlider"), 1, 12);
     }
 
     void LateUpdate()

@@ -360,7 +360,7 @@ public class VISCScreeningSceneContent : MonoBehaviour
     }
 }
 
-// VISPSelectLevelScene: the level button grid and the level button prefab (number text, padlock).
+// VISPSelectLevelScene: the level button grid, the level button prefab (number text, padlock), the duration slider's range.
 public class VISPSelectLevelSceneContent : MonoBehaviour
 {
     void Awake()
@@ -368,6 +368,7 @@ public class VISPSelectLevelSceneContent : MonoBehaviour
         var s = VISContent.Script("VISPSelectLevelSceneScript");
         if (s == null) return;
         VISContent.InstructionPanels(s.transform);
+        SceneContent.Range(SceneContent.Get(s, "durationSlider"), 1, 12);
         GameObject panel = SceneContent.GO(s, "levelSelectButtonsPanel");
         var glg = panel.GetComponent<GridLayoutGroup>() ?? panel.AddComponent<GridLayoutGroup>();
         glg.constraint = GridLayoutGroup.Constraint.FixedRowCount;

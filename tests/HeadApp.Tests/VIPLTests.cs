@@ -27,6 +27,9 @@ public class VIPLTests
         using (var s = LoginTests.TherapistWithPatient())
         {
             s.Do("scene VIPLSelectLevelScene VIPL");
+            s.Do("click durationToggle");
+            s.Do("select durationSlider 4");
+            Assert.Contains("durationSlider [slider] 4", s.Show());
             s.Do("click Level 3");
             s.Do("wait 2");
             Assert.DoesNotContain("instructionEndButton", s.Show());

@@ -24,6 +24,9 @@ public class VISPTests
         using (var s = LoginTests.TherapistWithPatient())
         {
             s.Do("scene VISPSelectLevelScene VISP");
+            s.Do("click durationToggle");
+            s.Do("select durationSlider 4");
+            Assert.Contains("durationSlider [slider] 4", s.Show());
             s.Do("click Level2");
             string screen = s.Show();
             Assert.StartsWith("scene VISPSelectLevelScene", screen);

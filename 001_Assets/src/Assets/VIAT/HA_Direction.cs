@@ -1,6 +1,7 @@
-// Running direction of the VIAT items, as stored in HA_VIAT_Param.Direction (-1 there means: from the patient's neglect side).
+// Side the VIAT items come in from, as stored in HA_VIAT_Param.Direction (-1 there means: from the patient's neglect side):
+// dLeft (the select screen's "to right") runs them from the left to the right, dRight ("to left") the other way.
 public enum HA_Direction
 {
-    dRight = 0,
-    dLeft = 1
+    dLeft = 0,
+    dRight = 1
 }

@@ -108,9 +108,9 @@ static class VIModuleSceneLayout
 // A select-level scene file's content: the level button prefab's parts, the duration slider's range; the Player names the buttons by place.
 public class SelectLevelSceneLayout<TScript> : MonoBehaviour where TScript : MonoBehaviour
 {
-    TScript s;
+    protected TScript s;
 
-    void Awake()
+    protected virtual void Awake()
     {
         s = FindObjectOfType<TScript>();
         if (s == null)
@@ -210,7 +210,22 @@ public class VIPLTaskPanelEvents : MonoBehaviour, IPointerEnterHandler, IPointer
 }
 
 
-public class VIATSelectLevelSceneLayout : SelectLevelSceneLayout<VIATSelectLevelSceneScript> { }
+// VIATSelectLevelScene also holds the two direction boxes in one toggle group.
+public class VIATSelectLevelSceneLayout : SelectLevelSceneLayout<VIATSelectLevelSceneScript>
+{
+    protected override void Awake()
+    {
+        base.Awake();
+        if (s == null)
+            return;
+        var group = New<ToggleGroup>(s.transform, "directionToggles");
+        foreach (var t in new[] { s.toRightCheckbox, s.toLeftCheckbox })
+        {
+            t.transform.SetParent(group.transform, false);
+            t.group = group;
+        }
+    }
+}
 
 
 // The VIATTrainingScene file's content: score, coin and help panels; the centre panel with the band the items run on
@@ -258,9 +273,33 @@ public class VIATTrainingSceneLayout : MonoBehaviour
         Nest(Get<Component>(item, "buttonText"), itemButton.transform);
         itemButton.gameObject.SetActive(false);
         Get<GameObject>(item, "targetMarkText").SetActive(false);
+        // the items and the shape and pattern targets are drawn Shapes2D shapes: each says what it shows
+        item.gameObject.AddComponent<VIATItemReadout>();
+        s.targetImages[0].gameObject.AddComponent<VIATItemReadout>();
+        s.targetImages[2].gameObject.AddComponent<VIATItemReadout>();
 
         if (s.VIATFillTextures == null)
             s.VIATFillTextures = new Texture2D(600, 600);
+    }
+}
+
+
+// what a VIAT item's shape shows, as a text on the item: its shape, colour (the number of the target's colour splash) and pattern
+public class VIATItemReadout : MonoBehaviour
+{
+    TextMeshProUGUI text;
+
+    void LateUpdate()
+    {
+        var scripts = GetComponents<VIATItemScript>();
+        var item = scripts.Length > 0 ? Get<VIATItem>(scripts[0], "myItem") : null;
+        if (item == null)
+            return;
+        if (text == null)
+            text = New<TextMeshProUGUI>(transform, "shape");
+        string shape = item.shapeType == Shapes2D.ShapeType.Polygon ? item.polygonPreset.ToString() : item.shapeType.ToString();
+        string colour = item.fillColorIdx >= 0 && item.fillColorIdx < VIATConst.ItemColors.Length ? "colour " + item.fillColorIdx : "no colour";
+        text.text = shape + ", " + colour + ", " + (item.fillType == Shapes2D.FillType.SolidColor ? "plain" : item.fillType.ToString());
     }
 }
 

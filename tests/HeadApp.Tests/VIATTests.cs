@@ -32,4 +32,26 @@ public class VIATTests
             Assert.Equal(score, (int)sessions[0]["GamePoints"]);
         }
     }
+
+    // "to left" switches "to right" off, and the items run to the left; show tells each item's shape, colour and pattern
+    [Fact]
+    public void ItemsRunToTheLeftWhenChosen()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene VIATSelectLevelScene VIAT");
+            s.Do("click toLeftCheckbox");
+            Assert.Contains("toRightCheckbox [toggle off]", s.Show());
+            s.Do("click Level 1");
+            s.Do("click instructionEndButton");
+            s.Do("wait 2");
+            s.Do("click instructionEndButton");
+            var item = UnityEngine.GameObject.Find("Item0").transform;
+            float x = item.localPosition.x;
+            s.Do("wait 1");
+            Assert.True(item.localPosition.x < x);
+            var first = VIATDataSaver.instance.trainingTask.items[0];
+            Assert.Matches("Item0/shape \"\\w+, colour " + first.fillColorIdx + ", " + first.fillType + "\"", s.Show());
+        }
+    }
 }

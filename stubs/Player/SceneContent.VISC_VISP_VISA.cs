@@ -474,11 +474,10 @@ public class VISATrainingSceneContent : MonoBehaviour
         VISContent.HeadAppButtons(s.transform);
         VISContent.SideBars(s, "Continue Button Text");
 
-        // the screen-space canvas: its rect is the screen; positions are screen pixels counted from the top left
-        // (y downwards, as the RectTransform extension's AsChildOfCanvas and the piece drop test count them)
+        // the screen-space canvas: its rect is the screen; positions are screen pixels counted from the bottom left
+        // (y upwards, as the RectTransform extension's AsChildOfCanvas and the piece drop test count them)
         var canvasRT = (RectTransform)s.transform;
         canvasRT.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-        canvasRT.localScale = new Vector3(1, -1, 1);
         Transform board = SceneContent.Path(s.transform, "boardPanel");
         SceneContent.Stretch(board, 0, 0, 1, 1);
         GameObject map = SceneContent.GO(s, "cityMapPanel"), pieces = SceneContent.GO(s, "cityMapPiecesPanel");

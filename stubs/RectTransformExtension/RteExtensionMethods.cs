@@ -1,6 +1,7 @@
 // Stand-in for the "Rect Transform Extension" (RTE) package: positions and sizes ignoring anchors and pivot, on RectTransform's stored values.
 // Positions are of the top-left corner (or of the centre when rtePivotCentered), measured from the top-left of the parent
-// (AsChildOfCanvas: of the root canvas; ScreenSpacePixels: of the screen), with y growing downwards.
+// (ScreenSpacePixels: of the screen), with y growing downwards; AsChildOfCanvas: of the bottom-left corner (or the centre),
+// measured from the root canvas's bottom-left corner, with y growing upwards.
 using UnityEngine;
 
 namespace RectTransformExtension { internal class Placeholder { } }
@@ -51,6 +52,8 @@ public static partial class RteExtensionMethods
     public static Vector2 GetPosition(this RectTransform transform, CoordinateSystem coordinateSystem = CoordinateSystem.IgnoreAnchorsAndPivot, bool rtePivotCentered = false)
     {
         Frame(transform, coordinateSystem, out var min, out var max, out var tl);
+        if (coordinateSystem == CoordinateSystem.AsChildOfCanvas)
+            return (rtePivotCentered ? (min + max) / 2f : min) - GetCanvas(transform).rect.min;
         Vector2 pt = rtePivotCentered ? (min + max) / 2f : new Vector2(min.x, max.y);
         return new Vector2(pt.x - tl.x, tl.y - pt.y);
     }
@@ -58,7 +61,7 @@ public static partial class RteExtensionMethods
     public static void SetPosition(this RectTransform transform, Vector2 position, CoordinateSystem coordinateSystem = CoordinateSystem.IgnoreAnchorsAndPivot, bool rtePivotCentered = false)
     {
         var d = position - GetPosition(transform, coordinateSystem, rtePivotCentered);
-        var delta = new Vector3(d.x, -d.y, 0);
+        var delta = new Vector3(d.x, coordinateSystem == CoordinateSystem.AsChildOfCanvas ? d.y : -d.y, 0);
         if (coordinateSystem != CoordinateSystem.IgnoreAnchorsAndPivot)
         {
             if (coordinateSystem != CoordinateSystem.ScreenSpacePixels) delta = GetCanvas(transform).TransformVector(delta);

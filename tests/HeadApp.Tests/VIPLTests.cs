@@ -59,4 +59,22 @@ public class VIPLTests
             Assert.Equal(100 + points, (int)sessions[0]["GamePoints"]);
         }
     }
+
+    // from level 5 the hours are slots: a card dropped on the hour slot the user sees lands in that hour
+    [Fact]
+    public void ACardDroppedOnAnHourLandsInThatHour()
+    {
+        using (var s = LoginTests.TherapistWithPatient(openAllLevels: true))
+        {
+            s.Do("scene VIPLSelectLevelScene VIPL");
+            s.Do("click Level 5");
+            s.Do("click instructionEndButton");
+            s.Do("wait 3");
+            var card = UnityEngine.Object.FindObjectsOfType<VIPLTaskPanelScript>().First();
+            var places = UnityEngine.Object.FindObjectsOfType<VIPLPlaceholderHelper>().ToList();
+            int hour = Enumerable.Range(1, 12).First(h => places.Any(p => p.timeOX[h] == 'X'));
+            s.Do("drag " + card.name + " Tasks Slot Panel " + hour);
+            Assert.Equal('X', places.Single(p => p.AttachedTask == card.theTask).timeOX[hour]);
+        }
+    }
 }

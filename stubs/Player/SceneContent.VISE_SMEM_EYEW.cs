@@ -216,6 +216,8 @@ public class SMEMTrainingSceneContent : MonoBehaviour
     {
         var s = SceneContent.Script("SMEMTrainingSceneScript");
         if (s == null) return;
+        // the speech on/off text sits on its button in its panel (the script hides the button in image/image mode)
+        ((Component)SceneContent.Get(s, "speechOnOffButtonText")).transform.SetParent(SceneContent.Path(s.transform, "Speech Panel", "Speech Button"), false);
         SceneContent.Set(s, "currentDifficultyImages", SceneContent.Sprites("Card Back Easy", "Card Back Medium", "Card Back Hard", "Card Back Crazy"));
         var diffPanel = SceneContent.Child(s.transform, "Set Image Difficulty Buttons");
         SceneContent.Set(s, "setImgToDiffBtns", new[] { "E", "M", "H", "C" }.Select(n => SceneContent.Button(diffPanel, "Set Image " + n + " Button", n, null)).ToArray());

@@ -40,6 +40,22 @@ public class SMEMTests
         return s;
     }
 
+    // image/image, the default mode: the cards show their pictures, then the card to find is shown as its picture
+    [Fact]
+    public void ImageImageModeShowsThePictures()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene SMEMStartupScene SMEM");
+            s.Do("click Easy Button");
+            s.Do("click Message Panel Button");
+            s.Do("wait 3");
+            Assert.Contains("searchArea/0 [button] \"\" [image ", s.Show());
+            s.Do("click continueButton");
+            Assert.Matches("compareButton \\[button\\] \"\" \\[image \\w+", s.Show());
+        }
+    }
+
     // SMEM: memorise the cards, find the shown one after a wrong card, then a round all right earns a star; the session is saved as SMEM
     [Fact]
     public void FindTheMemorisedCardOnceWrongThenRightAndLeave()

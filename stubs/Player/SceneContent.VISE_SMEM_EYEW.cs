@@ -274,6 +274,19 @@ public class EYEWEnvironmentAllContent : MonoBehaviour
         SceneContent.Set(carMover, "CarPrefabs", prefabs);
         SceneContent.Set(s, "peopleSprites", SceneContent.Sprites("Person", "Two People", "Three People"));
         SceneContent.Set(s, "windowManPos", new[] { new Vector3(-300, 200, 0), new Vector3(-100, 200, 0), new Vector3(100, 200, 0), new Vector3(300, 200, 0) });
+        // the street's tagged objects in their places: the direction sign holding its text, the countdown text in its panel,
+        // the sun, the person at the window; the shop window's yellow lamp
+        var sign = SceneContent.New<Image>(transform, "Direction Panel").gameObject;
+        sign.tag = "DirectionPanel";
+        SceneContent.Text(sign.transform, "Direction Text", "").gameObject.tag = "DirectionText";
+        SceneContent.Text(SceneContent.T(s, "countdownPanel"), "Countdown Text", "").gameObject.tag = "CountdownText";
+        foreach (var (name, tag) in new[] { ("Sun", "SkySun"), ("Person", "WindowPerson") })
+        {
+            var img = SceneContent.New<Image>(transform, name);
+            img.sprite = Resources.Load<Sprite>(name);
+            img.gameObject.tag = tag;
+        }
+        SceneContent.New<Image>(SceneContent.T(s, "imageShopwindow"), "Yellow Lamp").sprite = Resources.Load<Sprite>("Yellow Lamp");
     }
 }
 

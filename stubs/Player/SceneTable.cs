@@ -40,7 +40,7 @@ public static class SceneTable
         "VISEStartupScene = " + ES + "VISEStartupSceneContent VISEStartupSceneScript",
         "SMEMStartupScene = " + ES + "SMEMStartupSceneContent SMEMStartupSceneScript",
         "SMEMTrainingScene = " + ES + "SMEMTrainingSceneContent SMEMTrainingSceneScript",
-        "EYEWStartupScene = " + ES + "EYEWStartupSceneContent EYEWStartupSceneScript",
+        "EYEWStartupScene = " + ES + "EYEWDataSaver EYEWStartupSceneContent EYEWStartupSceneScript", // its data saver, made anew after the Q&A scene ends EYEW
         "EYEWEnvironmentAll = " + ES + "EYEWEnvironmentAllContent EnvironmentAll",
         "EYEWQandAScene = " + ES + "EYEWQandASceneContent QandAScene",
         "VISCSelectScreeningScene = " + ES + "VISCSelectScreeningSceneContent VISCSelectScreeningSceneScript",

@@ -39,4 +39,31 @@ public class EYEWTests
             Assert.Equal(score, (int)sessions[0]["GamePoints"]);
         }
     }
+
+    // the direction sign counts as seen only when its panel shows it; after its last scene EYEW starts again
+    [Fact]
+    public void TheSignIsSeenWithItsPanelAndEYEWStartsAgainAfterItsLastScene()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene EYEWStartupScene EYEW");
+            s.Do("click limitDurationToggle");
+            s.Do("select durationSlider 1");
+            s.Do("click Easy Button");
+            s.Do("click Message Panel Button");
+            for (int scene = 0; scene < 4 && s.Show().StartsWith("scene EYEWEnvironmentAll"); scene++)
+            {
+                s.Do("wait 5");
+                bool sign = s.Show().Contains("Direction Panel/Direction Text");
+                s.Do("wait 35");
+                foreach (var q in EYEWDataSaver.instance.questionsAndAnswers)
+                    if (q.question.Contains("direction sign")) Assert.Equal(sign ? q.AnserYes : q.AnserNo, q.correctAnswerNo);
+                while (s.Show().Contains("questionNumText")) { s.Do("click DontKnow Button"); s.Do("click continueButton"); }
+            }
+            Assert.StartsWith("scene ModuleChoiceScene", s.Show());
+            s.Do("scene EYEWStartupScene EYEW");
+            s.Do("click Easy Button");
+            Assert.Contains("Message Panel Button", s.Show());
+        }
+    }
 }

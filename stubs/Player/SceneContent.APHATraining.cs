@@ -25,10 +25,10 @@ public class APHATrainingSceneContent : MonoBehaviour
         s.leftGameContinueButton = ContinueButton(s.leftGameContinueButton, "leftGameContinueButton");
         s.rightGameContinueButton = ContinueButton(s.rightGameContinueButton, "rightGameContinueButton");
         // the inspector's listeners of the visible side buttons; the continue buttons count down with their AutoContinueButton
-        foreach (var b in new[] { s.leftGameContinueButton, s.rightGameContinueButton })
+        foreach (var f in new[] { "leftGameContinueButton", "rightGameContinueButton" })
         {
-            b.onClick.AddListener(s.OnGameContinueButtonClicked);
-            TimeAlerAtfoContent.AutoContinue(s, b == s.leftGameContinueButton ? "leftGameContinueButton" : "rightGameContinueButton");
+            ((Button)SceneContent.Get(s, f)).onClick.AddListener(s.OnGameContinueButtonClicked);
+            TimeAlerAtfoContent.AutoContinue(s, f);
         }
         s.leftGameBackButton.onClick.AddListener(s.OnGameBackButtonClicked);
         s.rightGameBackButton.onClick.AddListener(s.OnGameBackButtonClicked);

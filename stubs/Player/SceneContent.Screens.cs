@@ -258,7 +258,8 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         m.hoverPanel = SceneContent.Child(p.transform, "Hover Panel").gameObject;
         m.hoverText = SceneContent.Text(m.hoverPanel.transform, "Hover Text", "");
         m.whyButtonPanel = SceneContent.Child(p.transform, "Why Button Panel").gameObject;
-        var why = SceneContent.Button(m.whyButtonPanel.transform, "Why Button", null, m.OnWhyButtonClicked);
+        var why = SceneContent.Button(m.whyButtonPanel.transform, "Why Button", null, null);
+        why.gameObject.AddComponent<WhyButtonListener>();
         m.whyButtonText = SceneContent.Text(why.transform, "Why Button Text", "");
         m.whyInfoText = SceneContent.Text(SceneContent.Child(p.transform, "Why Info Panel"), "Why Info Text", "");
         SceneContent.Set(m, "groupTabTextPanel", SceneContent.Child(p.transform, "Group Tab Text Panel").gameObject);
@@ -289,6 +290,12 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         SceneContent.Set(script, "frames", frames);
         return d;
     }
+}
+
+// the Why Button's persistent listener: on each module button (a clone of the prefab) it calls that button's own script
+public class WhyButtonListener : MonoBehaviour
+{
+    void Awake() { GetComponent<Button>().onClick.AddListener(GetComponentInParent<ModuleButtonScript>().OnWhyButtonClicked); }
 }
 
 // The day's event trigger in the scene: drop, click and scroll reach the day's script; the day is named after its date
@@ -518,6 +525,10 @@ public class UserEditSceneContent : MonoBehaviour
     {
         var s = SceneContent.Script("UserEditSceneScript");
         if (s == null) return;
+        // the country dropdown's caption is the label the script reads the chosen country from
+        var country = SceneContent.Get<TMP_Dropdown>(s, "countryDropdown");
+        country.captionText = SceneContent.Get<TMP_Text>(s, "countryDropdownLabel");
+        country.captionText.transform.SetParent(country.transform, false);
         // the clinic logo panel: a print preview of the letter paper with the logo and the address; opened by the logo button
         var panel = SceneContent.Child(s.transform, "Load Logo Panel");
         var logo = panel.gameObject.AddComponent<LoadLogoScript>();

@@ -35,13 +35,14 @@ public class ALERTests
         return s.Last;
     }
 
-    // Easy: level 1 (every card relevant) all in time moves up; level 2 (only red is relevant) with one reaction to a non-red card costs half a card's points; leaving saves both
+    // Easy: level 1 (every card relevant) all in time moves up; level 2 (only red is relevant) with one reaction to a non-red card costs half a card's points; leaving saves both; the next start offers Resume
     [Fact]
     public void RehearsalThenReactingToRelevantAndOneIrrelevantStimulusGivesTheResultAndSavesTheSession()
     {
         using (var s = LoginTests.TherapistWithPatient())
         {
             s.Do("scene ALERStartupScene ALER");
+            Assert.DoesNotContain("Resume", s.Show());
             s.Do("select numStimSlider 2");
             s.Do("click Easy Button");
             s.Do("click Message Panel Button");
@@ -60,6 +61,8 @@ public class ALERTests
             Assert.Single(sessions);
             Assert.Equal(302, (int)sessions[0]["GamePoints"]);
             Assert.Equal(2, (int)sessions[0]["NumResultsOfSession"]);
+            s.Do("scene ALERStartupScene ALER");
+            Assert.Contains("Resume Button [button] \"Resume\"", s.Show());
         }
     }
 }

@@ -13,6 +13,7 @@ public class APHATests
     {
         var s = LoginTests.TherapistWithPatient();
         s.Do("scene APHAStartupScene " + module);
+        Assert.DoesNotContain("Resume", s.Show());
         if (setting != null) s.Do(setting);
         s.Do("click Group" + group);
         s.Do("click Message Panel Button");
@@ -151,7 +152,7 @@ public class APHATests
         }
     }
 
-    // leaving the training (back) sends what was trained since the last level change
+    // leaving the training (back) sends what was trained since the last level change; the next start offers Resume
     [Fact]
     public void LeavingTheTrainingSavesTheSession()
     {
@@ -165,6 +166,8 @@ public class APHATests
             s.Do("wait 2");
             Assert.DoesNotContain("scene APHATrainingScene", s.Show());
             Assert.Single(SessionsOnServer.Overview("APHA"));
+            s.Do("scene APHAStartupScene APH0");
+            Assert.Contains("Resume Button [button] \"Resume\"", s.Show());
         }
     }
 }

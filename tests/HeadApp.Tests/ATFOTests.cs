@@ -13,10 +13,11 @@ public class ATFOTests
             .First(m => (m.Groups[2].Value == target || m.Groups[3].Value == target) == matching).Groups[1].Value;
     }
 
-    // in one aphasia mode: a wrong piece (-3, try again), then the right one (+6), then back to the start screen
+    // in one aphasia mode: Resume offered once there is a session, a wrong piece (-3, try again), then the right one (+6), then back to the start screen
     static void WrongThenRight(Session s, string mode, string instruction, int points)
     {
         s.Do("scene ATFOStartupScene ATFO");
+        Assert.Equal(points > 100, s.Show().Contains("Resume Button [button] \"Resume\""));
         s.Do("click AMode " + mode + " Toggle");
         s.Do("click Easy Button");
         if (s.Show().Contains("Message Panel Button")) s.Do("click Message Panel Button");

@@ -30,7 +30,7 @@ public class TIMETests
         s.Do("wait 1");
     }
 
-    // leaving saves the session with the points the screen showed
+    // leaving saves the session with the points the screen showed; the next start offers Resume
     static void LeaveAndCheckSaved(Session s)
     {
         string score = System.Text.RegularExpressions.Regex.Match(s.Show(), "scoreText \"(\\d+)\"").Groups[1].Value;
@@ -40,6 +40,9 @@ public class TIMETests
         var sessions = SessionsOnServer.Overview("TIME");
         Assert.Single(sessions);
         Assert.Equal(score, (string)sessions[0]["GamePoints"]);
+        s.Do("scene TIMEStartupScene TIME");
+        s.Do("wait 2");
+        Assert.Contains("Resume Button [button] \"Resume\"", s.Show());
     }
 
     // a locked level does not start; the countdown stopped at 0 gives a golden star and 6 points, stopped too early takes 3; leaving saves the session

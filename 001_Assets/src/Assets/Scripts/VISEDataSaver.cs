@@ -41,6 +41,7 @@ public partial class VISEDataSaver : ModuleDataSaver<VISEDataSaver, HA_VISE_Para
         }
         if (current_VISE_Param == null && patient != null)
             current_VISE_Param = new HA_VISE_Param(patient);
+        yield return LoadLastSession();
         if (onLoaded != null)
             onLoaded();
     }

@@ -69,6 +69,7 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver, HA_SMEM_Para
         }
         if (current_SMEM_Param == null && patient != null)
             current_SMEM_Param = new HA_SMEM_Param(patient, HA_SMEM_Param.TrainModule2SMEMGameMode(module));
+        yield return LoadLastSession();
         if (onLoaded != null)
             onLoaded();
     }

@@ -37,6 +37,7 @@ public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver, HA_EYEW_Para
         }
         if (CurrentParam == null && patient != null)
             CurrentParam = new HA_EYEW_Param(patient);
+        yield return LoadLastSession();
         if (onLoaded != null)
             onLoaded();
     }

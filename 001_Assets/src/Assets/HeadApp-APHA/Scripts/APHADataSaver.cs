@@ -73,6 +73,7 @@ public partial class APHADataSaver : ModuleDataSaver<APHADataSaver, HA_APHA_Para
         }
         if (current_APHA_Param == null && patient != null)
             current_APHA_Param = new HA_APHA_Param(patient);
+        yield return LoadLastSession();
         if (onLoaded != null)
             onLoaded();
     }

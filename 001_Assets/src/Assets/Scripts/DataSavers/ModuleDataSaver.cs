@@ -113,6 +113,14 @@ public abstract class ModuleDataSaver<TSelf> : MonoBehaviour where TSelf : Modul
 
     protected void ResetSessionStart() { sessionStartTime = DateTime.MinValue; }
 
+    // the module's newest session: its start screen offers Resume once there is one
+    protected static IEnumerator LoadLastSession()
+    {
+        var uds = UserDataSaver.instance;
+        uds.GetListSessionResults(uds.currentTrainModule).Clear();
+        yield return uds.LoadResults(uds.currentTrainModule, 1, 0);
+    }
+
     protected int TakePendingSessionGamePoints()
     {
         int p = pendingSessionGamePoints;

@@ -48,6 +48,7 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver, HA_TIME_Para
         }
         if (current_TIME_Param == null && patient != null)
             current_TIME_Param = new HA_TIME_Param(patient);
+        yield return LoadLastSession();
         if (onLoaded != null)
             onLoaded();
     }

@@ -36,6 +36,7 @@ public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver, HA_ALER_Para
         }
         if (current_ALER_Param == null && patient != null)
             current_ALER_Param = new HA_ALER_Param(patient);
+        yield return LoadLastSession();
         if (onLoaded != null)
             onLoaded();
     }

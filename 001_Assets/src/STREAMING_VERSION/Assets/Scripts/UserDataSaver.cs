@@ -405,6 +405,8 @@ public class UserDataSaver : MonoBehaviour
         {
             numSessionsOnServer[(int)whichModule] = numOnServer;
             listSessionResults[(int)whichModule].AddRange(sessionList);
+            if (skipSessions == 0 && sessionList.Count > 0) lastSessionResult[whichModule] = sessionList.Max();
+            else if (skipSessions == 0) lastSessionResult.Remove(whichModule);
         };
 
         switch (whichModule)

@@ -64,6 +64,7 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
         if (current_ATFO_Param == null && patient != null)
             current_ATFO_Param = new HA_ATFO_Param(patient);
         ResetTimeLimit(-1);
+        yield return LoadLastSession();
         if (onLoaded != null)
             onLoaded();
     }

@@ -48,6 +48,28 @@ public class VISPTests
         }
     }
 
+    // level 1 with 10 words right and 40 wrong: the errors count, the level stays
+    [Fact]
+    public void LevelOneWithManyErrorsStays()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene VISPSelectLevelScene VISP");
+            s.Do("click Level1");
+            s.Do("click instructionEndButton");
+            s.Do("wait 3");
+            for (int i = 0; i < 70 && !s.Show().Contains("Grading"); i++)
+            {
+                string right = RightButton();
+                bool ok = VISPDataSaver.instance.currentItemIndex < 10;
+                s.Do("click " + (ok ? right : right == "GroupBtn0" ? "GroupBtn1" : "GroupBtn0"));
+                s.Do(ok ? "wait 3" : "wait 10");
+            }
+            Assert.Contains("Let us practise this level once more.", s.Last);
+            Assert.Equal(0, VISPDataSaver.instance.level);
+        }
+    }
+
     // level 4 (all levels open for this patient): the word decoded with the letter keyboard is accepted and earns points
     [Fact]
     public void LevelFourDecodesAWordWithTheLetterKeyboard()

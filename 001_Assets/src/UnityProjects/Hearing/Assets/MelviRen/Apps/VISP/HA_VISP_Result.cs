@@ -7,7 +7,6 @@ public class HA_VISP_Result : TrainingResultBase<HA_VISP_Param, int>
     public int CurrentLevel { get; private set; }
     readonly VISP_LevelAvailable LevelAvailable;
     int numItems;
-    int numErrors;
     int numWrongWords;
     int numWrongLetters;
     int numWrongGroupErrors;
@@ -25,7 +24,7 @@ public class HA_VISP_Result : TrainingResultBase<HA_VISP_Param, int>
     }
 
     public int NumItems { get { return numItems; } set { Set(ref numItems, value); } }
-    public int NumErrors { get { return numErrors; } set { Set(ref numErrors, value); } }
+    public int NumErrors { get { return NumWrongGroupErrors + NumMissedGroupErrors + NumWrongLetters + NumWrongWords; } }
     public int NumWrongWords { get { return numWrongWords; } set { Set(ref numWrongWords, value); } }
     public int NumWrongLetters { get { return numWrongLetters; } set { Set(ref numWrongLetters, value); } }
     public int NumWrongGroupErrors { get { return numWrongGroupErrors; } set { Set(ref numWrongGroupErrors, value); } }

@@ -17,7 +17,7 @@ public class VISPTests
 
     static string Score(string screen) { return Regex.Match(screen, "scoreTextLeft \"(\\d+)").Groups[1].Value; }
 
-    // a locked level does not start; level 1 sorts words with one right and one wrong answer; the finished level is saved
+    // a locked level does not start; level 1 sorts words with one right and one wrong answer; the finished level is saved with the next level open
     [Fact]
     public void LockedLevelStaysAndLevelOneSortsWordsIntoGroups()
     {
@@ -45,6 +45,7 @@ public class VISPTests
             Assert.Single(sessions);
             Assert.Equal(100 + 49 * 2 - 1, (int)sessions[0]["GamePoints"]);
             Assert.Equal(0, (int)sessions[0]["Level"]);
+            Assert.True((bool)SessionsOnServer.Post("api/getVISPTrainingContinueData")["LevelAvailable"][1]);
         }
     }
 

@@ -31,6 +31,9 @@ public class HA_VISP_Result : TrainingResultBase<HA_VISP_Param, int>
     public int NumMissedGroupErrors { get { return numMissedGroupErrors; } set { Set(ref numMissedGroupErrors, value); } }
     public int NumUnusedLetters { get { return numUnusedLetters; } set { Set(ref numUnusedLetters, value); } }
 
+    // the levels opened by this result, taken after the level change it caused
+    public void SetLevelAvailableValues(VISP_LevelAvailable other) { LevelAvailable.SetAllValues(other); }
+
     public override int GetLevel() { return CurrentLevel; }
     public override float GetCorrectPercent() { return NumItems > 0 ? Math.Max(0f, 100f - 100f * NumErrors / NumItems) : (NumErrors == 0 ? 100f : 0f); }
 

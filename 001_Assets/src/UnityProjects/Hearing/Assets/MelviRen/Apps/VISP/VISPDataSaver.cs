@@ -55,6 +55,7 @@ public partial class VISPDataSaver : ModuleDataSaver<VISPDataSaver, HA_VISP_Para
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_VISP_Result result)
     {
         var kind = NextOrPreviousLevel(result.GetCorrectPercent(), NumLevels, () => levelAvailable[level] = true);
+        result.SetLevelAvailableValues(levelAvailable);
         return KeepResult(kind, result.GamePoints);
     }
 

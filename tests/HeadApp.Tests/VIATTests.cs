@@ -4,7 +4,7 @@ using Xunit;
 // VIAT (attention): level choice, clicking the moving items that match the target, points and the saved session.
 public class VIATTests
 {
-    // a locked level shakes and stays; level 1: all matching items clicked and one non-matching (-1), each non-matching leaving +2; the level is graded and saved
+    // a locked level shakes and stays; level 1: all matching items clicked and four non-matching (-1 each), each non-matching leaving +2; 4 of 64 wrong (6 %) lies between the level's level-up (5 %) and level-down (10 %) percents: the level stays; the result is saved
     [Fact]
     public void ClickingMatchingItemsAndOneWrongScoresAndSavesTheSession()
     {
@@ -20,11 +20,13 @@ public class VIATTests
             s.Do("wait 2");
             s.Do("click instructionEndButton");
             var items = VIATDataSaver.instance.trainingTask.items;
-            int wrong = Enumerable.Range(0, items.Count).First(i => !items[i].isTarget);
-            for (int i = 0; i < items.Count; i++) if (items[i].isTarget || i == wrong) s.Do("click Item" + i);
+            var wrong = Enumerable.Range(0, items.Count).Where(i => !items[i].isTarget).Take(4).ToList();
+            for (int i = 0; i < items.Count; i++) if (items[i].isTarget || wrong.Contains(i)) s.Do("click Item" + i);
             for (int t = 0; t < 30 && !s.Show().Contains("Grading"); t++) s.Do("wait 5");
-            int score = 100 + 2 * items.Count(x => !x.isTarget) - 1;
+            int score = 100 + 2 * items.Count(x => !x.isTarget) - 4;
             Assert.Contains("Grading", s.Last);
+            Assert.Contains("MsgDiffStay", s.Last);
+            Assert.Equal(0, VIATDataSaver.instance.level);
             Assert.Contains("scoreTextLeft \"" + score + " / ", s.Last);
 
             var sessions = SessionsOnServer.Overview("VIAT");

@@ -50,4 +50,23 @@ public class VIMETests
             Assert.Equal(107, (int)sessions[0]["GamePoints"]);
         }
     }
+
+    // level 2 (all levels open for this patient): a wrong card turned again twice is two errors, which the level table sends one level down
+    [Fact]
+    public void LevelTwoWithTwoErrorsGoesDown()
+    {
+        using (var s = LoginTests.TherapistWithPatient(openAllLevels: true))
+        {
+            s.Do("scene VIMESelectLevelScene VIME");
+            s.Do("click Level 2");
+            s.Do("click instructionEndButton");
+            s.Do("wait 2");
+            var wrong = CardOf(false);
+            Turn(s, wrong);
+            for (int i = 0; i < 2; i++) { s.Do("click " + wrong.name); s.Do("wait 2"); Turn(s, wrong); }
+            for (int i = 0; i < 6 && !s.Show().Contains("Grading"); i++) Turn(s, CardOf(true));
+            Assert.Contains("MsgDiffDownNV", s.Last);
+            Assert.Equal(0, VIMEDataSaver.instance.level);
+        }
+    }
 }

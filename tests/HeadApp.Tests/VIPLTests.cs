@@ -20,7 +20,7 @@ public class VIPLTests
                 yield return new[] { first }.Concat(rest).ToArray();
     }
 
-    // a locked level shakes and stays; level 1: one day planned with right and wrong appointments, points shown and saved
+    // a locked level shakes and stays; level 1: one day planned with right and wrong appointments, points shown and saved; the trial again all right counts once of the level's 4 repeats and stays
     [Fact]
     public void PlanningADayGivesPointsForRightAndTakesForWrongSlotsAndIsSaved()
     {
@@ -54,6 +54,17 @@ public class VIPLTests
             var sessions = SessionsOnServer.Overview("VIPL");
             Assert.Single(sessions);
             Assert.Equal(100 + points, (int)sessions[0]["GamePoints"]);
+
+            s.Do("click rightContinueButton");
+            s.Do("wait 3");
+            cards = UnityEngine.Object.FindObjectsOfType<VIPLTaskPanelScript>().ToList();
+            slots = Permutations(new[] { 0, 1, 2, 3 }).First(p => Enumerable.Range(0, 4).All(i => Fits(cards[i], p[i])));
+            for (int i = 0; i < 4; i++) s.Do("drag " + cards[i].name + " Tasks Slot Panel " + slots[i]);
+            s.Do("click rightContinueButton");
+            s.Do("wait 3");
+            Assert.Contains("feedbackText0 \"MsgDiffStay\"", s.Show());
+            Assert.Equal(0, VIPLDataSaver.instance.level);
+            Assert.Equal(1, (int)SessionsOnServer.Post("api/getVIPLTrainingContinueData")["FinishedLevel"][0]);
         }
     }
 }

@@ -46,10 +46,14 @@ public partial class VIPLDataSaver : ModuleDataSaver<VIPLDataSaver, HA_VIPL_Para
         return results.CreateAndAppendResult(CurrentPatient, current_VIPL_Param, new VIPL_ResultConstructorArgs(level, finishedLevel));
     }
 
-    // good runs open and go to the next level, bad ones go back one level
+    // good runs count on their level; the level's repeats of them open and go to the next level, bad ones go back one level
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_VIPL_Result result)
     {
-        var kind = NextOrPreviousLevel(result.GetCorrectPercent(), NumLevels, () => { if (finishedLevel[level] < 0) finishedLevel[level] = 0; });
+        float percent = result.GetCorrectPercent();
+        if (percent >= CORRECT_PERCENT_STAR_UP)
+            finishedLevel[level] = Math.Max(finishedLevel[level], 0) + 1;
+        var kind = NextOrPreviousLevel(percent >= CORRECT_PERCENT_STAR_UP && finishedLevel[level] >= LevelDescription.repeatsUntilLevelChange,
+            percent < CORRECT_PERCENT_STAR_DOWN, NumLevels, () => { if (finishedLevel[level] < 0) finishedLevel[level] = 0; });
         result.SetFinishedLevelValues(finishedLevel);
         return KeepResult(kind, result.GamePoints);
     }

@@ -50,10 +50,13 @@ public partial class VIMEDataSaver : ModuleDataSaver<VIMEDataSaver, HA_VIME_Para
         return results.CreateAndAppendResult(CurrentPatient, current_VIME_Param, new VIME_ResultConstructorArgs(level, levelAvailable));
     }
 
-    // good runs open and go to the next level, bad ones go back one level
+    // errors up to the level's levelUpErrors open and go to the next level, levelDownErrors or more go back one level (< 0: never)
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_VIME_Result result)
     {
-        var kind = NextOrPreviousLevel(result.GetCorrectPercent(), NumLevels, () => levelAvailable[level] = true);
+        var ld = LevelDescription;
+        int errors = result.NumErrorsPlaceholder + result.NumErrorsCategoryMatch + result.NumErrorsSecondChoice;
+        var kind = NextOrPreviousLevel(ld.levelUpErrors >= 0 && errors <= ld.levelUpErrors, ld.levelDownErrors >= 0 && errors >= ld.levelDownErrors,
+            NumLevels, () => levelAvailable[level] = true);
         result.SetLevelAvailableValues(levelAvailable);
         return KeepResult(kind, result.GamePoints);
     }

@@ -257,7 +257,13 @@ public abstract class ModuleDataSaver<TSelf, TParam, TResults> : ModuleDataSaver
     // good runs open (openLevel) and go to the next level, bad ones go back one level
     protected HA_LevelChangeKind NextOrPreviousLevel(float percent, int numLevels, Action openLevel)
     {
-        if (percent >= CORRECT_PERCENT_STAR_UP)
+        return NextOrPreviousLevel(percent >= CORRECT_PERCENT_STAR_UP, percent < CORRECT_PERCENT_STAR_DOWN, numLevels, openLevel);
+    }
+
+    // up opens (openLevel) and goes to the next level, down goes back one level
+    protected HA_LevelChangeKind NextOrPreviousLevel(bool up, bool down, int numLevels, Action openLevel)
+    {
+        if (up)
         {
             if (level >= numLevels - 1)
                 return HA_LevelChangeKind.lckMaxReached;
@@ -265,7 +271,7 @@ public abstract class ModuleDataSaver<TSelf, TParam, TResults> : ModuleDataSaver
             openLevel();
             return HA_LevelChangeKind.lckDiffUp;
         }
-        if (percent < CORRECT_PERCENT_STAR_DOWN)
+        if (down)
         {
             if (level <= 0)
                 return HA_LevelChangeKind.lckMinReached;

@@ -49,10 +49,11 @@ public partial class VIATDataSaver : ModuleDataSaver<VIATDataSaver, HA_VIAT_Para
         return results.CreateAndAppendResult(CurrentPatient, current_VIAT_Param, new VIAT_ResultConstructorArgs(level, levelAvailable));
     }
 
-    // good runs open and go to the next level, bad ones go back one level
+    // errors up to the level's level-up percent open and go to the next level, more than its level-down percent go back one level
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_VIAT_Result result)
     {
-        var kind = NextOrPreviousLevel(result.GetCorrectPercent(), NumLevels, () => levelAvailable[level] = true);
+        var ld = LevelDescription;
+        var kind = NextOrPreviousLevel(result.ErrorPercent <= ld.levelUpPercent, result.ErrorPercent > ld.levelDownPercent, NumLevels, () => levelAvailable[level] = true);
         result.SetLevelAvailableValues(levelAvailable);
         return KeepResult(kind, result.GamePoints);
     }

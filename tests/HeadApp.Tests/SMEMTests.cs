@@ -32,6 +32,7 @@ public class SMEMTests
     {
         var s = LoginTests.TherapistWithPatient();
         s.Do("scene SMEMStartupScene " + module);
+        Assert.DoesNotContain("Resume", s.Show());
         s.Do("click AMode WordWord Toggle");
         s.Do("click Easy Button");
         s.Do("click Message Panel Button");
@@ -40,7 +41,7 @@ public class SMEMTests
         return s;
     }
 
-    // SMEM: memorise the cards, find the shown one after a wrong card, then a round all right earns a star; the session is saved as SMEM
+    // SMEM: memorise the cards, find the shown one after a wrong card, then a round all right earns a star; leaving mid-round saves the session as SMEM with the points shown; the next start offers Resume
     [Fact]
     public void FindTheMemorisedCardOnceWrongThenRightAndLeave()
     {
@@ -68,16 +69,25 @@ public class SMEMTests
             Assert.Contains("starsPanel/star golden", s.Show());
             Assert.Equal((before + 8 * rights).ToString(), Score(s.Show()));
 
+            cards = Cards(s.Last);
+            s.Do("click continueButton");
+            target = Target(s.Show());
+            s.Do("click searchArea/" + (cards.IndexOf(target) == 0 ? 1 : 0));
+            s.Do("wait 3");
+            string score = Score(s.Show());
             s.Do("key Escape");
             Assert.StartsWith("scene SMEMStartupScene", s.Show());
             var sessions = SessionsOnServer.Overview("SMEM");
             Assert.Single(sessions);
-            Assert.Equal(2, (int)sessions[0]["NumResultsOfSession"]);
+            Assert.Equal(3, (int)sessions[0]["NumResultsOfSession"]);
+            Assert.Equal(score, (string)sessions[0]["GamePoints"]);
             Assert.Empty(SessionsOnServer.Overview("CMEM"));
+            s.Do("scene SMEMStartupScene SMEM");
+            Assert.Contains("Resume Button [button] \"Resume\"", s.Show());
         }
     }
 
-    // CMEM: a pair with an already seen card that does not match costs points, a matching pair earns them; the session is saved as CMEM
+    // CMEM: a pair with an already seen card that does not match costs points, a matching pair earns them; the session is saved as CMEM; the next start offers Resume
     [Fact]
     public void ClassicPairsOneWrongOneRightAndLeave()
     {
@@ -106,6 +116,8 @@ public class SMEMTests
             Assert.StartsWith("scene SMEMStartupScene", s.Show());
             Assert.Single(SessionsOnServer.Overview("CMEM"));
             Assert.Empty(SessionsOnServer.Overview("SMEM"));
+            s.Do("scene SMEMStartupScene CMEM");
+            Assert.Contains("Resume Button [button] \"Resume\"", s.Show());
         }
     }
 }

@@ -27,6 +27,7 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver, HA_SMEM_Para
 
     protected override int CurrentTrainDuration { get { return current_SMEM_Param != null ? current_SMEM_Param.TrainDuration : 0; } }
     public override DateTime FirstStartTime { get { return results.FirstStartTime_SMEM_CMEM(GameMode); } }
+    protected override string SaveWhenUnloaded { get { return "SMEMTrainingScene"; } }
 
     public int GetPuzzleLevelStars(SMEM_GameMode gameMode, int aDifficulty, int aLevel)
     {

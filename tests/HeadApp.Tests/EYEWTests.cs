@@ -3,13 +3,16 @@ using Xunit;
 // EYEW: watch a street scene, then answer its questions.
 public class EYEWTests
 {
-    // Easy: one street scene watched, its questions answered right, wrong and "don't know" with their points; the session is saved
+    // Easy, limited to the scenes the slider shows: one street scene watched, its questions answered right, wrong and "don't know" with their points; the session is saved, the next start offers Resume
     [Fact]
     public void WatchAStreetSceneAndAnswerItsQuestions()
     {
         using (var s = LoginTests.TherapistWithPatient())
         {
             s.Do("scene EYEWStartupScene EYEW");
+            Assert.DoesNotContain("Resume", s.Show());
+            s.Do("click limitDurationToggle");
+            Assert.Contains("limitDurationLabel \"4 scenes\"", s.Show());
             s.Do("click Easy Button");
             Assert.Contains("Message Panel Button", s.Show());
             s.Do("click Message Panel Button");
@@ -37,6 +40,9 @@ public class EYEWTests
             var sessions = SessionsOnServer.Overview("EYEW");
             Assert.Single(sessions);
             Assert.Equal(score, (int)sessions[0]["GamePoints"]);
+            Assert.Equal(4, (int)SessionsOnServer.Post("api/getEYEWTrainingContinueData")["Param"]["TrainDuration"]);
+            s.Do("scene EYEWStartupScene EYEW");
+            Assert.Contains("Resume Button [button] \"Resume\"", s.Show());
         }
     }
 }

@@ -6,7 +6,7 @@ public class HA_EYEW_Param : TrainingParamBase<HA_EYEW_Param, int>
     public bool AllowDontKnow { get; private set; }
     public bool WithSound { get; private set; }
 
-    public HA_EYEW_Param(HA_Patient aPatient) : base(aPatient, -5)
+    public HA_EYEW_Param(HA_Patient aPatient) : base(aPatient, -4)
     {
         AllowDontKnow = true;
         WithSound = true;

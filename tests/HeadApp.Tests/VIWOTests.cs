@@ -29,17 +29,18 @@ public class VIWOTests
         return Regex.Matches(screen, "(DropSlot\\d+)/cardsPanel/\\w+/Card Back/Back Colour \"back \\w+\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
     }
 
-    static Session Start(int game)
+    static Session Start(int game, string bar = "2 / 10", string setting = null)
     {
         var s = LoginTests.TherapistWithPatient();
         s.Do("scene VIWOStartupScene VIW" + game);
+        if (setting != null) s.Do(setting);
         s.Do("click Button0");
         s.Do("click Message Panel Button");
         s.Do("click OnInstructionPanelContinueClicked");
         s.Do("wait 3");
         string screen = s.Show();
         Assert.StartsWith("scene VIWOTrainingScene", screen);
-        Assert.Equal("2 / 10", Bar(screen));
+        Assert.Equal(bar, Bar(screen));
         Assert.Equal("100", Score(screen));
         return s;
     }
@@ -91,7 +92,26 @@ public class VIWOTests
         }
     }
 
-    // VerbAG: the stack asked for (most / fewest points or a suit on top) earns a star and points, another stack costs them
+    // VerbAG: goes on to the next question and returns the stack it asks for (most / fewest points or a suit on top)
+    static int AskedStack(Session s)
+    {
+        s.Do("click continueButton");
+        string question = "";
+        for (int i = 0; i < 30 && !question.StartsWith("Which stack"); i++)
+        {
+            s.Do("wait 1");
+            question = Regex.Match(s.Show(), "taskdescriptionText \"([^\"]*)\"").Groups[1].Value;
+        }
+        var tops = Slots().Select(Top).ToList();
+        var suits = new[] { "diamonds", "hearts", "spades", "clubs" };
+        int asked = question.Contains("most points") ? tops.IndexOf(tops.OrderByDescending(c => c.cardPoints).First())
+            : question.Contains("fewest points") ? tops.IndexOf(tops.OrderBy(c => c.cardPoints).First())
+            : tops.FindIndex(c => question.Contains(" " + suits[(int)c.cardColor] + " "));
+        Assert.True(asked >= 0, question);
+        return asked;
+    }
+
+    // VerbAG: the stack asked for earns a star and points, another stack costs them
     [Fact]
     public void VerbAGPickTheAskedStackThenAnotherOne()
     {
@@ -99,25 +119,56 @@ public class VIWOTests
         {
             foreach (bool right in new[] { true, false })
             {
-                s.Do("click continueButton");
-                string question = "";
-                for (int i = 0; i < 30 && !question.StartsWith("Which stack"); i++)
-                {
-                    s.Do("wait 1");
-                    question = Regex.Match(s.Show(), "taskdescriptionText \"([^\"]*)\"").Groups[1].Value;
-                }
-                var tops = Slots().Select(Top).ToList();
-                var suits = new[] { "diamonds", "hearts", "spades", "clubs" };
-                int asked = question.Contains("most points") ? tops.IndexOf(tops.OrderByDescending(c => c.cardPoints).First())
-                    : question.Contains("fewest points") ? tops.IndexOf(tops.OrderBy(c => c.cardPoints).First())
-                    : tops.FindIndex(c => question.Contains(" " + suits[(int)c.cardColor] + " "));
-                Assert.True(asked >= 0, question);
-                int pick = right ? asked : (asked + 1) % tops.Count;
+                int asked = AskedStack(s);
+                int pick = right ? asked : (asked + 1) % Slots().Length;
                 if (right) Answer(s, "DropSlot" + pick, "3 / 10", "106");
                 else Answer(s, "DropSlot" + pick, "2 / 10", "103");
                 s.Do("wait 6");
             }
             LeaveAndCheckSaved(s, 1);
+        }
+    }
+
+    // VerbAG at its first level with 5 stars a level: a wrong stack steps back to N-back, whose first right tap adds to the points shown;
+    // a VIW4 try after it in the same run stores its own session
+    [Fact]
+    public void VerbAGStepsBackToNBackWithItsPointsAndAVIW4TryAfterItStoresItsSession()
+    {
+        using (var s = Start(1, "1 / 5", "select numStarsSlider 1"))
+        {
+            s.Do("click DropSlot" + (AskedStack(s) + 1) % Slots().Length);
+            s.Do("wait 6");
+            Assert.Equal("97", Score(s.Show()));
+            s.Do("click continueButton");
+            Assert.Contains("areaText \"N-back\"", s.Show());
+            for (int i = 0; i < 60 && Score(s.Last) == "97"; i++)
+            {
+                s.Do("wait 1.5");
+                if (s.Show().Contains("transparentButton [button]") && Slot(0).GetTopmostCard().CardIsCurrentlyVisible && Top(Slot(0)).cardType == VIWOCardValueAndColor.CardType.ctTarget)
+                {
+                    s.Do("click transparentButton");
+                    s.Do("wait 2");
+                    s.Show();
+                }
+                else
+                    Thread.Sleep(2100);
+            }
+            Assert.Equal("99", Score(s.Last));
+            s.Do("key Escape");
+            s.Do("wait 2");
+
+            s.Do("scene VIWOStartupScene VIW4");
+            s.Do("click Button0");
+            s.Do("click Message Panel Button");
+            s.Do("click OnInstructionPanelContinueClicked");
+            s.Do("wait 3");
+            for (int game = 0; game < 12 && !Regex.IsMatch(s.Last, "DropSlot0/messageText \"\\d+ points: won!"); game++)
+            {
+                s.Do("click continueButton");
+                for (int i = 0; i < 60 && !s.Show().Contains("DropSlot0/messageText"); i++)
+                    s.Do(!s.Last.Contains("DropSlot0/nextCardButton [button]") ? "wait 0.5" : Slot(0).SumCardPoints() < 17 ? "click nextCardButton" : "click finishButton");
+            }
+            Assert.Single(SessionsOnServer.Overview("VIW4"));
         }
     }
 

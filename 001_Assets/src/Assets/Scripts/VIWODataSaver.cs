@@ -62,24 +62,22 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver, HA_VIWO_Para
         return all > 0 ? 100f * numCorrectAnswers / all : 0f;
     }
 
-    IEnumerator LoadModule(GlobalConst.HA_TrainModule module)
+    // newSession: a game started from its startup scene (its own session and points); otherwise the training switched games and goes on
+    IEnumerator LoadModule(GlobalConst.HA_TrainModule module, bool newSession)
     {
         var patient = CurrentPatient;
         HA_VIWO_Param param = null;
         int points = 0;
         VIWO_PuzzleLevelStars stars = null;
         yield return ObdaRo.VIWO.GetTrainingContinueData(module, patient, (p, gp, s) => { param = p; points = gp; stars = s; });
-        bool newPatient = NeedsLoading();
         current_VIWO_Param = param ?? new HA_VIWO_Param(patient, module);
         if (stars != null)
             puzzleLevelStars = stars;
-        if (newPatient)
+        if (newSession || NeedsLoading())
         {
             results = new HA_VIWO_Result_Container();
             MarkLoaded(points);
         }
-        else
-            GamePoints = points;   // the points of the game now played
         loadedModule = module;
     }
 
@@ -90,7 +88,7 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver, HA_VIWO_Para
             module = GameModule(difficulty);
         if (NeedsLoading() || module != loadedModule)
         {
-            yield return LoadModule(module);
+            yield return LoadModule(module, true);
             difficulty = GameOfModule(module);
             level = -1;   // the startup scene picks the start level
             ResetNumAnswers();
@@ -110,7 +108,7 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver, HA_VIWO_Para
     {
         var module = GameModule(difficulty);
         if (current_VIWO_Param == null || current_VIWO_Param.TrainModule != module)
-            yield return LoadModule(module);
+            yield return LoadModule(module, false);
         if (level < 0)
             level = 0;
         if (CurrentPuzzleLevelStars < 0)

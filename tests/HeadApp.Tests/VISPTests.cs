@@ -17,7 +17,7 @@ public class VISPTests
 
     static string Score(string screen) { return Regex.Match(screen, "scoreTextLeft \"(\\d+)").Groups[1].Value; }
 
-    // a locked level does not start; level 1 sorts words with one right and one wrong answer; the finished level is saved
+    // a locked level does not start; level 1 sorts words with one right and one wrong answer; the finished level is saved with the next level open
     [Fact]
     public void LockedLevelStaysAndLevelOneSortsWordsIntoGroups()
     {
@@ -48,6 +48,29 @@ public class VISPTests
             Assert.Single(sessions);
             Assert.Equal(100 + 49 * 2 - 1, (int)sessions[0]["GamePoints"]);
             Assert.Equal(0, (int)sessions[0]["Level"]);
+            Assert.True((bool)SessionsOnServer.Post("api/getVISPTrainingContinueData")["LevelAvailable"][1]);
+        }
+    }
+
+    // level 1 with 10 words right and 40 wrong: the errors count, the level stays
+    [Fact]
+    public void LevelOneWithManyErrorsStays()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene VISPSelectLevelScene VISP");
+            s.Do("click Level1");
+            s.Do("click instructionEndButton");
+            s.Do("wait 3");
+            for (int i = 0; i < 70 && !s.Show().Contains("Grading"); i++)
+            {
+                string right = RightButton();
+                bool ok = VISPDataSaver.instance.currentItemIndex < 10;
+                s.Do("click " + (ok ? right : right == "GroupBtn0" ? "GroupBtn1" : "GroupBtn0"));
+                s.Do(ok ? "wait 3" : "wait 10");
+            }
+            Assert.Contains("Let us practise this level once more.", s.Last);
+            Assert.Equal(0, VISPDataSaver.instance.level);
         }
     }
 

@@ -7,7 +7,6 @@ public class HA_VISP_Result : TrainingResultBase<HA_VISP_Param, int>
     public int CurrentLevel { get; private set; }
     readonly VISP_LevelAvailable LevelAvailable;
     int numItems;
-    int numErrors;
     int numWrongWords;
     int numWrongLetters;
     int numWrongGroupErrors;
@@ -25,12 +24,15 @@ public class HA_VISP_Result : TrainingResultBase<HA_VISP_Param, int>
     }
 
     public int NumItems { get { return numItems; } set { Set(ref numItems, value); } }
-    public int NumErrors { get { return numErrors; } set { Set(ref numErrors, value); } }
+    public int NumErrors { get { return NumWrongGroupErrors + NumMissedGroupErrors + NumWrongLetters + NumWrongWords; } }
     public int NumWrongWords { get { return numWrongWords; } set { Set(ref numWrongWords, value); } }
     public int NumWrongLetters { get { return numWrongLetters; } set { Set(ref numWrongLetters, value); } }
     public int NumWrongGroupErrors { get { return numWrongGroupErrors; } set { Set(ref numWrongGroupErrors, value); } }
     public int NumMissedGroupErrors { get { return numMissedGroupErrors; } set { Set(ref numMissedGroupErrors, value); } }
     public int NumUnusedLetters { get { return numUnusedLetters; } set { Set(ref numUnusedLetters, value); } }
+
+    // the levels opened by this result, taken after the level change it caused
+    public void SetLevelAvailableValues(VISP_LevelAvailable other) { LevelAvailable.SetAllValues(other); }
 
     public override int GetLevel() { return CurrentLevel; }
     public override float GetCorrectPercent() { return NumItems > 0 ? Math.Max(0f, 100f - 100f * NumErrors / NumItems) : (NumErrors == 0 ? 100f : 0f); }

@@ -82,7 +82,7 @@ public class VIPLTests
             s.Do("click instructionEndButton");
             s.Do("wait 3");
             var card = UnityEngine.Object.FindObjectsOfType<VIPLTaskPanelScript>().First();
-            var places = UnityEngine.Object.FindObjectsOfType<VIPLPlaceholderHelper>().ToList();
+            var places = UnityEngine.Object.FindObjectsOfType<VIPLPlaceholderHelper>().Where(p => !string.IsNullOrEmpty(p.timeOX)).ToList();   // the hour slots
             int hour = Enumerable.Range(1, 12).First(h => places.Any(p => p.timeOX[h] == 'X'));
             s.Do("drag " + card.name + " Tasks Slot Panel " + hour);
             Assert.Equal('X', places.Single(p => p.AttachedTask == card.theTask).timeOX[hour]);

@@ -358,6 +358,12 @@ public class VISCScreeningSceneContent : MonoBehaviour
             SceneContent.Set(p, field, glg);
             if (old != null) DestroyImmediate(old);
         }
+        SceneEventSystem(p);
+    }
+
+    // a panel's own event system gives way to the scene's
+    static void SceneEventSystem(object p)
+    {
         var es = SceneContent.Get(p, "eventSystem") as EventSystem;
         if (es != null && EventSystem.current != null && es != EventSystem.current)
         {
@@ -387,12 +393,7 @@ public class VISCScreeningSceneContent : MonoBehaviour
         VISContent.Under(pieces, SceneContent.Path(((Component)p).transform, "buildingBlocksFrame"));
         pieces.AddComponent<TextMeshProUGUI>().text = "MT BuildingBlocks";
         SceneContent.GO(p, "mtDestinationText").AddComponent<TextMeshProUGUI>().text = "MT Destination";
-        var es = SceneContent.Get(p, "eventSystem") as EventSystem;
-        if (es != null && EventSystem.current != null && es != EventSystem.current)
-        {
-            SceneContent.Set(p, "eventSystem", EventSystem.current);
-            DestroyImmediate(es.gameObject);
-        }
+        SceneEventSystem(p);
     }
 
     // the frames the script hides, the backspace key at the end of the letter row, the letter box and letter button prefabs

@@ -66,7 +66,8 @@ public static class SceneWiring
         var rest = ps.Skip(1).Select(p => p.DefaultValue).ToArray();
         string mk = Key(m.Name);
         if (mk.Length < 3) return;
-        foreach (var f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+        // a field of the handler's own name first (OnDurationSliderValueChanged <- durationSlider, not countdownDurationSlider)
+        foreach (var f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).OrderBy(f => Key(f.Name) != mk))
         {
             string fk = Key(f.Name);
             if (fk.Length < 3 || !(mk.Contains(fk) || fk.Contains(mk))) continue;

@@ -54,6 +54,7 @@ public class TIMETests
             s.Do("scene TIMEStartupScene TIME");
             s.Do("wait 2");
             s.Do("select countdownDurationSlider 3");
+            Assert.Contains("countdownDurationLabel \"Countdown: 3 seconds\"", s.Show());
             s.Do("click Anticipation Button");
             s.Do("click Message Panel Button");
             s.Do("click Level 3");

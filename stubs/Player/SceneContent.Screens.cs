@@ -211,6 +211,10 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         foreach (var f in new[] { "limitDurationToggle", "continueLevelToggle", "patChoiceLevelToggle", "theraChoiceLevelToggle", "limitDurationLabel", "pauseDurationLabel",
             "levelChoiceLabel", "durationSlider", "pauseSlider", "levelChoiceSlider", "theraChoiceSetupPanelCG", "difficultyChoicePanelCG", "difficultyChoiceDropdown", "screeningSetupPanel", "trainingsSetupPanel", "setupHeadline" })
             SceneContent.T(menu, f).SetParent(SceneContent.T(s, "therapyPlanPanelSetup"), false);
+        // the level choices are one toggle group; as saved in the scene, continuing the level is on
+        var levels = SceneContent.GO(s, "therapyPlanPanelSetup").AddComponent<ToggleGroup>();
+        SceneContent.Get<Toggle>(menu, "continueLevelToggle").SetIsOnWithoutNotify(true);
+        foreach (var f in new[] { "continueLevelToggle", "patChoiceLevelToggle", "theraChoiceLevelToggle" }) SceneContent.Get<Toggle>(menu, f).group = levels;
         // the screenings to plan: one toggle (with its label, on its own line) per VISC screening
         var screenings = (PlanScreeningSetupPanelScript)SceneContent.Get(menu, "screeningSetupPanel");
         SceneContent.Set(screenings, "screeningToggles", Enumerable.Range(0, VISCConst.NUM_SCREENINGS).Select(i =>

@@ -47,6 +47,10 @@ public class ModuleMenuTests
             s.Do("drag VISE;20 " + d1);
             s.Do("drag ALER;20 " + d2);
             Assert.Contains(d1 + "/0/Module Image [image VISE]", s.Show());
+            // the entry's setup: one level choice at a time
+            s.Do("click " + d1 + "/0");
+            s.Do("click patChoiceLevelToggle");
+            Assert.Contains("continueLevelToggle [toggle off]", s.Show());
             s.Do("click OnTherapyPlanButtonClicked");
             s.Do("wait 2");
 

@@ -95,8 +95,9 @@ public class MEMOEditContainerDescriptionContent : MonoBehaviour
             SceneContent.Text(t.transform, "Label", n);
             return t;
         }).ToArray());
-        // the album is for this patient or for all: one toggle group
+        // the album is for this patient or for all: one toggle group; as saved in the scene, for this patient is on
         var owner = SceneContent.Child(s.transform, "Owner Toggles").gameObject.AddComponent<ToggleGroup>();
+        SceneContent.Get<Toggle>(s, "tglForOnePat").SetIsOnWithoutNotify(true);
         foreach (var t in new[] { SceneContent.Get<Toggle>(s, "tglForOnePat"), SceneContent.Get<Toggle>(s, "tglForAllPat") })
         {
             t.transform.SetParent(owner.transform, false);

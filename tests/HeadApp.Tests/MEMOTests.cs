@@ -112,8 +112,13 @@ public class MEMOTests
             s.Do("scene MEMOStartupScene");
             s.Do("wait 2");
             s.Do("click OnEditModeButtonClicked");
+            var log = new StringWriter();     // the new album opens without an exception
+            var stderr = System.Console.Error;
+            System.Console.SetError(log);
             s.Do("click OnNewButtonClicked");
             s.Do("wait 2");
+            System.Console.SetError(stderr);
+            Assert.DoesNotContain("Exception", log.ToString());
             s.Do("click tglForAllPat");
             Assert.Contains("tglForOnePat [toggle off]", s.Show());
             s.Do("click OnChooseIconButtonClicked");

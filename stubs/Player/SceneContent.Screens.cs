@@ -7,6 +7,20 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
+// LoginScene: the self-training login's parts lie on its panel, saved hidden; the script shows it only on a self-training device
+public class LoginSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("LoginSceneScript");
+        if (s == null) return;
+        var panel = SceneContent.T(s, "rightSideSelftrainingPanel");
+        foreach (var f in new[] { "PatIDLabelText", "patIDInputField", "patIDInputFieldPlaceholder", "patIDErrorText", "patIDLoginButton", "SelfTrainingToTheraLoginButton" })
+            SceneContent.T(s, f).SetParent(panel, false);
+        panel.gameObject.SetActive(false);
+    }
+}
+
 public class PatientListSceneContent : MonoBehaviour
 {
     void Awake()

@@ -11,7 +11,7 @@ public static class SceneTable
 
     public static readonly string[] Lines =
     {
-        "LoginScene = " + ES + SINGLETONS + "TranslationOverlayContent LoginSceneScript",
+        "LoginScene = " + ES + SINGLETONS + "TranslationOverlayContent LoginSceneContent LoginSceneScript",
         "UserEditScene = " + ES + "UserEditSceneContent UserEditSceneScript",
         "PatientListScene = " + ES + "PatientListSceneContent PatientListSceneScript",
         "PatientEditScene = " + ES + "PatientEditSceneContent PatientEditSceneScript",

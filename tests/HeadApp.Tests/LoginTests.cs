@@ -74,6 +74,7 @@ public class LoginTests
             Assert.StartsWith("scene LoginScene", screen);
             Assert.Contains("emailInputField [input]", screen);
             Assert.Contains("passwordInputField [input]", screen);
+            Assert.DoesNotContain("patIDInputField", screen);
             Assert.Contains("rememberMeCheckbox [toggle", screen);
             Assert.Contains("OnLoginButtonClickedUI [button]", screen);
             Assert.Contains("API-Server: 127.0.0.1", screen);

@@ -237,7 +237,6 @@ public class TIMETrainingSceneContent : MonoBehaviour
         TimeAlerAtfoContent.Into(s, "timeToSetPanel", "timeToSetText");
         TimeAlerAtfoContent.Into(s, "instructionPanel", "instructionText");
         TimeAlerAtfoContent.Into(s, "questionPanel", "questionText");
-        TimeAlerAtfoContent.Into(s, "unsplashImageLoader", "endPauseButton");
 
         // the analog clock: face, hands, feedback hands, the dial's hour marks; hands follow a drag to a mark
         var clock = (MonoBehaviour)SceneContent.Get(s, "analogClockScript");
@@ -303,7 +302,6 @@ public class ALERTrainingSceneContent : MonoBehaviour
         SceneContent.Set(s, "whiteCircle", Resources.Load<Sprite>("whiteCircle"));
         ((RectTransform)((GameObject)SceneContent.Get(s, "reacTimeBarsPanel")).transform).sizeDelta = new Vector2(1400, 200);
         TimeAlerAtfoContent.Into(s, "messagePanel", "messageText");
-        TimeAlerAtfoContent.Into(s, "unsplashImageLoader", "endPauseButton");
         var readout = gameObject.AddComponent<StimulusReadout>();
         readout.playArea = (RectTransform)playArea.transform;
         readout.text = SceneContent.Text(transform, "Stimulus", "");
@@ -360,7 +358,6 @@ public class ATFOTrainingSceneContent : MonoBehaviour
         var compareReadout = frame.gameObject.AddComponent<PieceReadout>();
         compareReadout.image = (Image)SceneContent.Get(s, "compareImage");
         compareReadout.text = SceneContent.Text(frame, "Picture", "");
-        TimeAlerAtfoContent.Into(s, "unsplashImageLoader", "endPauseButton");
         TimeAlerAtfoContent.OnClick(s, "continueButton", "OnGameContinueButtonClicked", "Continue");
         TimeAlerAtfoContent.AutoContinue(s, "continueButton");
         TimeAlerAtfoContent.OnClick(s, "pauseButton", "OnPauseButtonClick", "Pause");

@@ -28,7 +28,14 @@ public static class SceneWiring
             {
                 SceneContent.Set(pause, "unsplashImages", new[] { 0, 1 }.Select(i =>
                     { var r = SceneContent.New<RawImage>(pause.transform, "Unsplash Image " + i); r.gameObject.AddComponent<Animator>(); return r; }).ToArray());
-                SceneContent.Get<Button>(pause, "endPauseButton").onClick.AddListener(pause.OnEndPauseButtonClicked);
+                var end = SceneContent.Get<Button>(pause, "endPauseButton");
+                end.onClick.AddListener(pause.OnEndPauseButtonClicked);
+                // the scene script's endPauseButton is the pause panel's one
+                if (SceneContent.Has(script, "endPauseButton"))
+                {
+                    UnityEngine.Object.Destroy(SceneContent.GO(script, "endPauseButton"));
+                    SceneContent.Set(script, "endPauseButton", end);
+                }
             }
         foreach (var m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
         {

@@ -97,6 +97,11 @@ public class APHATests
             s.Do("wait 4");
             Assert.Contains("AnswerButton0 [button] ", s.Show());
             Assert.Equal("112", Text(s.Last, "scoreTextRight"));
+            // a pause ends with its button
+            s.Do("click leftPauseButton");
+            Assert.Contains("unsplashImageLoader/endPauseButton [button]", s.Show());
+            s.Do("click endPauseButton");
+            Assert.DoesNotContain("endPauseButton", s.Show());
         }
     }
 

@@ -7,6 +7,20 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
+// LoginScene: the self-training login's parts lie on its panel, saved hidden; the script shows it only on a self-training device
+public class LoginSceneContent : MonoBehaviour
+{
+    void Awake()
+    {
+        var s = SceneContent.Script("LoginSceneScript");
+        if (s == null) return;
+        var panel = SceneContent.T(s, "rightSideSelftrainingPanel");
+        foreach (var f in new[] { "PatIDLabelText", "patIDInputField", "patIDInputFieldPlaceholder", "patIDErrorText", "patIDLoginButton", "SelfTrainingToTheraLoginButton" })
+            SceneContent.T(s, f).SetParent(panel, false);
+        panel.gameObject.SetActive(false);
+    }
+}
+
 public class PatientListSceneContent : MonoBehaviour
 {
     void Awake()
@@ -211,6 +225,10 @@ public class ModuleChoiceSceneContent : MonoBehaviour
         foreach (var f in new[] { "limitDurationToggle", "continueLevelToggle", "patChoiceLevelToggle", "theraChoiceLevelToggle", "limitDurationLabel", "pauseDurationLabel",
             "levelChoiceLabel", "durationSlider", "pauseSlider", "levelChoiceSlider", "theraChoiceSetupPanelCG", "difficultyChoicePanelCG", "difficultyChoiceDropdown", "screeningSetupPanel", "trainingsSetupPanel", "setupHeadline" })
             SceneContent.T(menu, f).SetParent(SceneContent.T(s, "therapyPlanPanelSetup"), false);
+        // the level choices are one toggle group; as saved in the scene, continuing the level is on
+        var levels = SceneContent.GO(s, "therapyPlanPanelSetup").AddComponent<ToggleGroup>();
+        SceneContent.Get<Toggle>(menu, "continueLevelToggle").SetIsOnWithoutNotify(true);
+        foreach (var f in new[] { "continueLevelToggle", "patChoiceLevelToggle", "theraChoiceLevelToggle" }) SceneContent.Get<Toggle>(menu, f).group = levels;
         // the screenings to plan: one toggle (with its label, on its own line) per VISC screening
         var screenings = (PlanScreeningSetupPanelScript)SceneContent.Get(menu, "screeningSetupPanel");
         SceneContent.Set(screenings, "screeningToggles", Enumerable.Range(0, VISCConst.NUM_SCREENINGS).Select(i =>

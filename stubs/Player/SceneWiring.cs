@@ -28,7 +28,14 @@ public static class SceneWiring
             {
                 SceneContent.Set(pause, "unsplashImages", new[] { 0, 1 }.Select(i =>
                     { var r = SceneContent.New<RawImage>(pause.transform, "Unsplash Image " + i); r.gameObject.AddComponent<Animator>(); return r; }).ToArray());
-                SceneContent.Get<Button>(pause, "endPauseButton").onClick.AddListener(pause.OnEndPauseButtonClicked);
+                var end = SceneContent.Get<Button>(pause, "endPauseButton");
+                end.onClick.AddListener(pause.OnEndPauseButtonClicked);
+                // the scene script's endPauseButton is the pause panel's one
+                if (SceneContent.Has(script, "endPauseButton"))
+                {
+                    UnityEngine.Object.Destroy(SceneContent.GO(script, "endPauseButton"));
+                    SceneContent.Set(script, "endPauseButton", end);
+                }
             }
         foreach (var m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
         {
@@ -66,7 +73,8 @@ public static class SceneWiring
         var rest = ps.Skip(1).Select(p => p.DefaultValue).ToArray();
         string mk = Key(m.Name);
         if (mk.Length < 3) return;
-        foreach (var f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+        // a field of the handler's own name first (OnDurationSliderValueChanged <- durationSlider, not countdownDurationSlider)
+        foreach (var f in script.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).OrderBy(f => Key(f.Name) != mk))
         {
             string fk = Key(f.Name);
             if (fk.Length < 3 || !(mk.Contains(fk) || fk.Contains(mk))) continue;

@@ -56,7 +56,7 @@ public class MEMOTests
         }
         s.Do("click OnSaveButtonClicked");
         s.Do("wait 1");
-        Assert.Contains("Message Text \"Empty Question\"", s.Show());
+        Assert.Contains("Message Text \"Question 1 of photo 2 has no text.\"", s.Show());
         s.Do("click Button Panel 0/Button 0");
         s.Do("wait 1");
         s.Do("click Button Panel 0/Button 0");
@@ -122,7 +122,7 @@ public class MEMOTests
             s.Do("click OnSaveButtonClicked");
             string screen = s.Show();
             Assert.StartsWith("scene MEMOEditContainerDescription", screen);
-            Assert.Contains("messagePanel/Text Panel/Message Text \"Empty Title Message\"", screen);
+            Assert.Contains("messagePanel/Text Panel/Message Text \"Please give the album a title.\"", screen);
             s.Do("click Message Panel Button");
             s.Do("click OnSaveNoButtonClicked");
             s.Do("wait 2");
@@ -196,11 +196,11 @@ public class MEMOTests
                 Assert.StartsWith("scene MEMOSlideShow", screen);
                 Assert.Contains("titleLabel \"" + Titles[i] + "\"", screen);
                 Assert.Contains("theImage [image MEMO photo " + ids[i] + "]", screen);
-                Assert.DoesNotContain("TrainingEnds", screen);
+                Assert.DoesNotContain("You have looked at all photos", screen);
                 s.Do("click OnContinueButtonClicked");
                 s.Do("wait 2");
             }
-            Assert.Contains("Message Text \"TrainingEnds\"", s.Show());
+            Assert.Contains("Message Text \"You have looked at all photos. Well done! (rounds: 1)\"", s.Show());
             s.Do("click Button Panel 1/Button 1");
             s.Do("wait 2");
             Assert.StartsWith("scene MEMOStartTraining", s.Show());
@@ -234,7 +234,7 @@ public class MEMOTests
                 s.Do("wait 3");
             }
             Assert.Equal(new[] { "106", "103", "109" }, scores);
-            Assert.Contains("Message Text \"SolutionWithErrors\\n\\nTrainingEnds\"", s.Show());
+            Assert.Contains("Message Text \"Tasks solved: 3. Errors: 1. Right: 67%.\\n\\nThe training is over. Well done!\"", s.Show());
             s.Do("click Button Panel 1/Button 1");
             s.Do("wait 2");
             var session = OnlySession();
@@ -258,14 +258,14 @@ public class MEMOTests
             Sort(s, new[] { ids[1], ids[0], ids[2] });
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 3");
-            Assert.Contains("headlineLabel \"Wrong Feedback\"", s.Show());
+            Assert.Contains("headlineLabel \"Not yet right: the red photos are in the wrong place.\"", s.Show());
             Assert.Equal("100", Score(s.Last));
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 3");
             Sort(s, ids);
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 3");
-            Assert.Contains("headlineLabel \"Correct Feedback\"", s.Show());
+            Assert.Contains("headlineLabel \"All photos are in the right order. Well done!\"", s.Show());
             Assert.Equal("130", Score(s.Last));
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 3");
@@ -295,7 +295,7 @@ public class MEMOTests
             Assert.Equal("108", Score(s.Show()));
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 2");
-            Assert.Contains("Message Text \"SolutionAllCorrect\\n\\nTrainingEnds\"", s.Show());
+            Assert.Contains("Message Text \"Tasks solved: 1, all of them right.\\n\\nThe training is over. Well done!\"", s.Show());
             s.Do("click Button Panel 0/Button 0");
             s.Do("wait 3");
             s.Do("click Wrong");
@@ -303,7 +303,7 @@ public class MEMOTests
             Assert.Equal("104", Score(s.Show()));
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 2");
-            Assert.Contains("Message Text \"SolutionWithErrors\\n\\nTrainingEnds\"", s.Show());
+            Assert.Contains("Message Text \"Tasks solved: 1. Errors: 1. Right: 0%.\\n\\nThe training is over. Well done!\"", s.Show());
             s.Do("click Button Panel 1/Button 1");
             s.Do("wait 2");
             var session = OnlySession();

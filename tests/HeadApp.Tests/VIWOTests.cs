@@ -111,7 +111,7 @@ public class VIWOTests
         return asked;
     }
 
-    // VerbAG: the stack asked for earns a star and points, another stack costs them
+    // VerbAG: the stack asked for earns a star and points, another stack costs them; the session holds the two answers, one of them right
     [Fact]
     public void VerbAGPickTheAskedStackThenAnotherOne()
     {
@@ -126,6 +126,9 @@ public class VIWOTests
                 s.Do("wait 6");
             }
             LeaveAndCheckSaved(s, 1);
+            var session = SessionsOnServer.Overview("VIW1")[0];
+            Assert.Equal(2, (int)session["NumResultsOfSession"]);
+            Assert.Equal(1.0, (double)session["SumCorrectPercent"], 3);
         }
     }
 

@@ -31,6 +31,8 @@ public class HA_VIWO_Result : TrainingResultBase<HA_VIWO_Param, GlobalConst.HA_T
 
     public override int GetLevel() { return CurrentLevel; }
     public override float GetCorrectPercent() { return wasCorrect ? 100f : 0f; }
+    // a task left without an answer is not sent
+    public override bool NeedsSaving() { return levelChange != HA_LevelChangeKind.lckStay && base.NeedsSaving(); }
     public override int GetSessionLevel()
     {
         int lvl = CurrentLevel;

@@ -12,6 +12,12 @@ public class APHATests
     static Session Start(string module, int group, string setting = null)
     {
         var s = LoginTests.TherapistWithPatient();
+        Open(s, module, group, setting);
+        return s;
+    }
+
+    static void Open(Session s, string module, int group, string setting = null)
+    {
         s.Do("scene APHAStartupScene " + module);
         Assert.DoesNotContain("Resume", s.Show());
         if (setting != null) s.Do(setting);
@@ -21,7 +27,6 @@ public class APHATests
         s.Do("wait 1");
         Assert.StartsWith("scene APHATrainingScene", s.Show());
         Assert.Equal("100", Text(s.Last, "scoreTextRight"));
-        return s;
     }
 
     // finishes a task with ACTION, checks the points shown and the score they lead to, then goes on; returns the evaluation message, if any
@@ -172,9 +177,10 @@ public class APHATests
         }
     }
 
-    // odd one out (Connections): the word after "!" in the pool earns points, one of the words that belong loses them
+    // odd one out (Connections): the word after "!" in the pool earns points, one of the words that belong loses them;
+    // after leaving, APH2 in the same login stores its own session beside APH3's
     [Fact]
-    public void OddOneOutRightThenWrong()
+    public void OddOneOutRightThenWrongThenAPH2()
     {
         using (var s = Start("APH3", 2))
         {
@@ -183,6 +189,14 @@ public class APHATests
             string Button(bool right) { return Regex.Matches(s.Show(), "(AnswerButton\\d) \\[button\\] \"([^\"]*)\"").Cast<Match>().First(m => odd.Contains(m.Groups[2].Value) == right).Groups[1].Value; }
             Assert.Equal("", Finish(s, "click " + Button(true), "+24", "124"));
             Assert.Equal("", Finish(s, "click " + Button(false), "-12", "112"));
+            s.Do("key Escape");
+            s.Do("wait 2");
+            Open(s, "APH2", 4);
+            Finish(s, DragAll(s, "DragImage_0_0 DropTargetImage_0_0", "DragImage_0_1 DropTargetImage_0_1", "DragImage_0_2 DropTargetImage_0_2"), "+24", "124");
+            s.Do("key Escape");
+            s.Do("wait 2");
+            Assert.Equal(112, (int)Assert.Single(SessionsOnServer.Overview("APH3"))["GamePoints"]);
+            Assert.Equal(124, (int)Assert.Single(SessionsOnServer.Overview("APH2"))["GamePoints"]);
         }
     }
 

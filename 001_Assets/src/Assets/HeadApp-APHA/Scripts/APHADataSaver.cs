@@ -63,8 +63,7 @@ public partial class APHADataSaver : ModuleDataSaver<APHADataSaver, HA_APHA_Para
             bool answered = false;
             yield return ObdaRo.APHA.GetTrainingContinueData(patient, currentModule, (p, gp, g, e) => { param = p; points = gp; group = g; exercise = e; answered = true; });
             current_APHA_Param = param ?? new HA_APHA_Param(patient);
-            if (NeedsLoading())
-                results = new HA_APHA_Result_Container();
+            results = new HA_APHA_Result_Container();
             currentGroup = answered ? group : -1;
             currentExercise = answered ? exercise : 0;
             CurrentStarsCount = 0;

@@ -45,7 +45,7 @@ public static partial class HeadAppServer
     static DateTime End(SessionRec s) { return ToDT(s.Results[s.Results.Count - 1]["EndDT"]); }
     static int Points(SessionRec s) { return (int)Math.Round(s.Results.Sum(x => Num(x["GamePoints"]))) + s.ExtraPoints; }
 
-    // share of correct answers of one result (0..1), from whatever counters the module's result carries
+    // share of correct answers of one result (0..1), as the module's result class computes its correct percent
     static double CorrectShare(JObject r)
     {
         double solved = Num(r["NumSolvedTasks"]);
@@ -62,14 +62,18 @@ public static partial class HeadAppServer
         if (cards > 0) return Math.Max(0, (cards - Num(r["NumErrorsPlaceholder"]) - Num(r["NumErrorsCategoryMatch"]) - Num(r["NumErrorsSecondChoice"])) / cards);
         double stimuli = Num(r["NumStimuli"]);
         if (stimuli > 0) return Math.Max(0, (stimuli - Num(r["NumErrors"])) / stimuli);
-        double errors = 0; bool any = false;
-        foreach (var key in new[] { "NumWrongChoices", "NumErrors", "NumWrongInsertedCards", "NumWrongRotatedCards" })
-        {
-            var t = r[key]; if (t == null) continue; any = true;
-            errors += t is JArray a ? a.Sum(x => Num(x)) : Num(t);
-        }
-        return any ? 1.0 / (1.0 + errors) : 0;
+        if (r["NumDates"] != null) return Share(Num(r["NumErrors"]), Num(r["NumDates"]), Num(r["NumErrors"]) == 0 ? 1 : 0);   // VIPL
+        if (r["BasicsNumDots"] != null)   // VISE: wrong choices of half the level's images; Basics: the more of its two runs' wrong choices of its dots
+            return Num(r["CurrentDifficulty"]) == 0 ? Share(Math.Max(Num(r["BasicsNumWrongChoicesNormal"]), Num(r["BasicsNumWrongChoicesMemorize"])), Num(r["BasicsNumDots"]), 0)
+                : Share(((JArray)r["NumWrongChoices"]).Sum(x => Num(x)), new[] { 4, 6, 8, 10, 12, 14, 16, 18 }[(int)Num(r["CurrentLevel"])] / 2.0, 0);
+        if (r["WantedFindtimeMS"] != null) return Share(Num(r["NumWrongChoices"]), new[] { 3, 4, 6, 8, 3, 4, 6, 8 }[(int)Num(r["CurrentLevel"])], 0);   // ATFO: of the level's images
+        double shortest = Num(r["NumStepsShortestWay"]);   // VISA: the larger error share of the inserted cards and of the steps beyond the shortest way
+        if (r["NumCardsToInsert"] != null) return Math.Min(Share(Num(r["NumWrongInsertedCards"]) + Num(r["NumWrongRotatedCards"]), Num(r["NumCardsToInsert"]), 1), Share(Math.Max(0, Num(r["NumStepsUserNeeded"]) - shortest), shortest, 1));
+        return 0;
     }
+
+    // 1 - errors / count, not below 0; none when there is no count
+    static double Share(double errors, double count, double none) { return count > 0 ? Math.Max(0, 1 - errors / count) : none; }
 
     static JObject Overview(SessionRec s)
     {

@@ -74,4 +74,24 @@ public class EYEWTests
             Assert.Contains("Message Panel Button", s.Show());
         }
     }
+
+    // Medium: the scrolling banner shows a saying with its author and the billboard its texts; the questions after the scene ask for that author
+    [Fact]
+    public void MediumShowsASayingAndAsksForItsAuthor()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene EYEWStartupScene EYEW");
+            s.Do("click Medium Button");
+            s.Do("click Message Panel Button");
+            string street = s.Show();
+            Assert.Contains("Scrolltext1 \"Saying of the day: ", street);
+            Assert.Contains("BillboardText1 \"", street);
+            s.Do("wait 50");
+            Assert.StartsWith("scene EYEWQandAScene", s.Show());
+            var author = EYEWDataSaver.instance.questionsAndAnswers.Find(q => q.question == "Who said the saying on the scrolling banner?");
+            Assert.Equal(5, author.answers.Count);
+            Assert.Contains("(" + author.answers[author.correctAnswerNo] + ")\"", street);
+        }
+    }
 }

@@ -25,7 +25,7 @@ public class VIATTests
             for (int t = 0; t < 30 && !s.Show().Contains("Grading"); t++) s.Do("wait 5");
             int score = 100 + 2 * items.Count(x => !x.isTarget) - 4;
             Assert.Contains("Grading", s.Last);
-            Assert.Contains("MsgDiffStay", s.Last);
+            Assert.Contains("Let us go on at this level.", s.Last);
             Assert.Equal(0, VIATDataSaver.instance.level);
             Assert.Contains("scoreTextLeft \"" + score + " / ", s.Last);
 

@@ -65,7 +65,7 @@ public class VIMETests
             Turn(s, wrong);
             for (int i = 0; i < 2; i++) { s.Do("click " + wrong.name); s.Do("wait 2"); Turn(s, wrong); }
             for (int i = 0; i < 6 && !s.Show().Contains("Grading"); i++) Turn(s, CardOf(true));
-            Assert.Contains("MsgDiffDownNV", s.Last);
+            Assert.Contains("Let us practise the level before.", s.Last);
             Assert.Equal(0, VIMEDataSaver.instance.level);
         }
     }

@@ -65,7 +65,7 @@ public class VIPLTests
             for (int i = 0; i < 4; i++) s.Do("drag " + cards[i].name + " Tasks Slot Panel " + slots[i]);
             s.Do("click rightContinueButton");
             s.Do("wait 3");
-            Assert.Contains("feedbackText0 \"MsgDiffStay\"", s.Show());
+            Assert.Contains("feedbackText0 \"Well done! Let us plan another day at this level.\"", s.Show());
             Assert.Equal(0, VIPLDataSaver.instance.level);
             Assert.Equal(1, (int)SessionsOnServer.Post("api/getVIPLTrainingContinueData")["FinishedLevel"][0]);
         }

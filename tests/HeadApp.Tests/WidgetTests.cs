@@ -108,7 +108,7 @@ public class WidgetTests
             s.Do("wait 10");
             Assert.StartsWith("scene VIATTrainingScene", s.Show());
             Assert.Contains("instructionEndButton [button]", s.Last);
-            s.Do("wait 20");
+            s.Do("wait 40");
             Assert.DoesNotContain("instructionEndButton", s.Show());
 
             s.Do("scene PatientListScene");

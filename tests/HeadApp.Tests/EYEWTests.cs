@@ -75,7 +75,7 @@ public class EYEWTests
         }
     }
 
-    // Medium: the scrolling banner shows a saying with its author and the billboard its texts; the questions after the scene ask for that author
+    // Medium: the scrolling banner shows a saying with its author; the questions after the scene ask for that author and for the billboard's news
     [Fact]
     public void MediumShowsASayingAndAsksForItsAuthor()
     {
@@ -86,10 +86,11 @@ public class EYEWTests
             s.Do("click Message Panel Button");
             string street = s.Show();
             Assert.Contains("Scrolltext1 \"Saying of the day: ", street);
-            Assert.Contains("BillboardText1 \"", street);
             s.Do("wait 50");
             Assert.StartsWith("scene EYEWQandAScene", s.Show());
-            var author = EYEWDataSaver.instance.questionsAndAnswers.Find(q => q.question == "Who said the saying on the scrolling banner?");
+            var qs = EYEWDataSaver.instance.questionsAndAnswers;
+            Assert.Contains(qs, q => q.question == "Which news did the billboard show?");
+            var author = qs.Find(q => q.question == "Who said the saying on the scrolling banner?");
             Assert.Equal(5, author.answers.Count);
             Assert.Contains("(" + author.answers[author.correctAnswerNo] + ")\"", street);
         }

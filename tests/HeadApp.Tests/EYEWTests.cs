@@ -74,4 +74,25 @@ public class EYEWTests
             Assert.Contains("Message Panel Button", s.Show());
         }
     }
+
+    // Medium: the scrolling banner shows a saying with its author; the questions after the scene ask for that author and for the billboard's news
+    [Fact]
+    public void MediumShowsASayingAndAsksForItsAuthor()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene EYEWStartupScene EYEW");
+            s.Do("click Medium Button");
+            s.Do("click Message Panel Button");
+            string street = s.Show();
+            Assert.Contains("Scrolltext1 \"Saying of the day: ", street);
+            s.Do("wait 50");
+            Assert.StartsWith("scene EYEWQandAScene", s.Show());
+            var qs = EYEWDataSaver.instance.questionsAndAnswers;
+            Assert.Contains(qs, q => q.question == "Which news did the billboard show?");
+            var author = qs.Find(q => q.question == "Who said the saying on the scrolling banner?");
+            Assert.Equal(5, author.answers.Count);
+            Assert.Contains("(" + author.answers[author.correctAnswerNo] + ")\"", street);
+        }
+    }
 }

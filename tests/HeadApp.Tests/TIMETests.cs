@@ -77,6 +77,10 @@ public class TIMETests
             s.Do("wait 1");
             Assert.Contains("scoreText \"103\"", s.Show());
             LeaveAndCheckSaved(s);
+            // each task has its own result: one right of two
+            var session = SessionsOnServer.Overview("TIME")[0];
+            Assert.Equal(2, (int)session["NumResultsOfSession"]);
+            Assert.Equal(1.0, (double)session["SumCorrectPercent"]);
         }
     }
 

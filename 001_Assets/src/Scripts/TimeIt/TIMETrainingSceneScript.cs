@@ -108,6 +108,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
     TIME_QandA QandA;
 
     private HA_TIME_Result currentResult;   // keeps track of successes and failures of a training segment
+    private bool currentResultHoldsAnswer;  // each task has its own result, made when its answer comes
     private ActivityMeasurementScript amScript;
 
     bool countdownIsRunning = false;        // anticipation
@@ -243,6 +244,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
         WriteDebugLog("LoadLevel");
         CalculateScreenObjectsPos();
         currentResult = DataSaver.CreateAndAppendResult();
+        currentResultHoldsAnswer = false;
         TrainingStartedMeasureTime();
         aktTaskNo = 0;
         lastCalType = TimeItCalendar.CalType.unset;
@@ -628,6 +630,9 @@ public class TIMETrainingSceneScript : MonoBehaviour
     private void TaskIsFinished(bool wasCorrect, Vector2 clickedPosition)
     {
         WriteDebugLog("TaskIsFinished, wasCorrect: " + wasCorrect);
+        if (currentResultHoldsAnswer)
+            currentResult = DataSaver.CreateAndAppendResult();
+        currentResultHoldsAnswer = true;
 
         currentResult.wasCorrect = wasCorrect;
         audioSource.Stop();

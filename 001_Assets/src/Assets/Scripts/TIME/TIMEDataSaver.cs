@@ -62,12 +62,12 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver, HA_TIME_Para
         NoteSessionStart();
         if (CurrentPuzzleLevelStars < 0)
             CurrentPuzzleLevelStars = 0;
-        return results.CreateAndAppendResult(CurrentPatient, current_TIME_Param, new TIME_ResultConstructorArgs(difficulty, level, puzzleLevelStars));
+        var result = results.CreateAndAppendResult(CurrentPatient, current_TIME_Param, new TIME_ResultConstructorArgs(difficulty, level, puzzleLevelStars));
+        result.StartDT = DateTime.Now;
+        return result;
     }
 
     // a right answer adds a star, a wrong one takes one; a full row opens the next level of the same area
-    readonly System.Collections.Generic.Dictionary<HA_TIME_Result, int> levelPoints = new System.Collections.Generic.Dictionary<HA_TIME_Result, int>();
-
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_TIME_Result result, bool trainingDurationIsOver)
     {
         int stars = Math.Max(0, CurrentPuzzleLevelStars), lvl = level, sameArea = 0;
@@ -82,10 +82,6 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver, HA_TIME_Para
         CurrentPuzzleLevelStars = stars;
         result.IsResultBeforeLevelchange = IsLevelChange(kind);
         GamePoints += result.GamePoints;
-        // one result serves all tasks of a level and is given each task's points change: it is sent with their sum
-        int levelSum;
-        levelPoints.TryGetValue(result, out levelSum);
-        result.GamePoints = levelPoints[result] = levelSum + result.GamePoints;
         if (IsLevelChange(kind) || trainingDurationIsOver)
             StartCoroutine(SaveResults());
         return kind;

@@ -20,7 +20,7 @@ public class VIPLTests
                 yield return new[] { first }.Concat(rest).ToArray();
     }
 
-    // a locked level shakes and stays; level 1: one day planned with right and wrong appointments, points shown and saved; the trial again all right counts once of the level's 4 repeats and stays
+    // a locked level shakes and stays; level 1: one day planned with right and wrong appointments, points shown and saved; the trial again all right counts once of the level's 4 repeats and stays; the next trial's new tasks are planned on a cleared board
     [Fact]
     public void PlanningADayGivesPointsForRightAndTakesForWrongSlotsAndIsSaved()
     {
@@ -68,6 +68,17 @@ public class VIPLTests
             Assert.Contains("feedbackText0 \"MsgDiffStay\"", s.Show());
             Assert.Equal(0, VIPLDataSaver.instance.level);
             Assert.Equal(1, (int)SessionsOnServer.Post("api/getVIPLTrainingContinueData")["FinishedLevel"][0]);
+
+            // the good trial is followed by a new set of tasks: only its four cards are on the board, and they can be planned
+            s.Do("click rightContinueButton");
+            s.Do("wait 3");
+            cards = UnityEngine.Object.FindObjectsOfType<VIPLTaskPanelScript>().ToList();
+            Assert.Equal(4, cards.Count);
+            slots = Permutations(new[] { 0, 1, 2, 3 }).First(p => Enumerable.Range(0, 4).All(i => Fits(cards[i], p[i])));
+            for (int i = 0; i < 4; i++) s.Do("drag " + cards[i].name + " Tasks Slot Panel " + slots[i]);
+            s.Do("click rightContinueButton");
+            s.Do("wait 3");
+            Assert.Contains("scoreTextLeft \"" + (100 + points + 2 * 16) + " / ", s.Show());
         }
     }
 

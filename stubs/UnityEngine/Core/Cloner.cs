@@ -60,7 +60,7 @@ namespace UnityEngine
         {
             var g = new GameObject(s.name);
             g.m_ActiveSelf = s.m_ActiveSelf; g.tag = s.tag; g.layer = s.layer; g.isStatic = s.isStatic;
-            g.m_Synthesized = s.m_Synthesized; g.m_SynthDepth = s.m_SynthDepth;
+            g.m_Synthesized = s.m_Synthesized; g.m_SynthDepth = s.m_SynthDepth; g.m_Clone = true;
             map[s] = g; map[s.m_Transform] = g.m_Transform;
             g.m_Transform.CopyFrom(s.m_Transform);
             foreach (var c in s.m_Components.ToArray())

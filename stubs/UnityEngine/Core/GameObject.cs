@@ -17,6 +17,7 @@ namespace UnityEngine
         internal bool m_IsAsset;          // prefab template: never active, not in the scene
         internal bool m_Synthesized;      // stands for a scene object whose content is unknown
         internal int m_SynthDepth;
+        internal bool m_Clone;            // made by Instantiate
         internal bool m_SceneRoot;        // made by a scene load from the scene table
         internal string m_SceneName;
         string m_Tag = "Untagged";
@@ -60,13 +61,15 @@ namespace UnityEngine
             foreach (var c in m_Components) if (!IsNull(c) && type.IsInstanceOfType(c)) return c;
             return null;
         }
+        // a prefab's clone that carries a script of the game is known by it: it gets no other script of the game on demand
         internal Component GetOrSynthesize(Type type)
         {
             var c = FindComponent(type);
             if (c is null && m_Synthesized && Synthesizer.Concrete(type) is Type ct)
-                c = (InAsset ? null : Synthesizer.ExistingRoot(ct, null)) ?? Engine.AddComponent(this, ct, true);
+                c = (InAsset ? null : Synthesizer.ExistingRoot(ct, null)) ?? (m_Clone && HasScriptOf(ct.Assembly) ? null : Engine.AddComponent(this, ct, true));
             return c;
         }
+        bool HasScriptOf(System.Reflection.Assembly game) => game != typeof(Object).Assembly && m_Components.Any(c => !IsNull(c) && c.GetType().Assembly == game);
         public T GetComponent<T>() => (T)(object)GetOrSynthesize(typeof(T));
         public Component GetComponent(Type type) => GetOrSynthesize(type);
         public Component GetComponent(string type) { foreach (var c in m_Components) if (!IsNull(c) && c.GetType().Name == type) return c; return null; }

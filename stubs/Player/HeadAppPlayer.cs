@@ -132,9 +132,17 @@ public class HeadAppPlayer
         d.pointerEnter = target;
         d.pointerPress = target;
         d.clickCount = 1;
-        var rt = Get<RectTransform>(target);
-        if (rt != null) { d.position = rt.position; d.pressPosition = rt.position; }
+        d.position = d.pressPosition = Over(target);
         return d;
+    }
+
+    // the point over an object: the centre of its rect (screen and world points coincide here)
+    static Vector3 Over(GameObject go)
+    {
+        var rt = Get<RectTransform>(go);
+        if (rt == null) return go.transform.position;
+        var r = rt.rect;
+        return rt.TransformPoint(new Vector3(r.x + r.width / 2, r.y + r.height / 2, 0));
     }
 
     static void Pointer<T>(GameObject go, ExecuteEvents.EventFunction<T> f) where T : IEventSystemHandler
@@ -145,6 +153,7 @@ public class HeadAppPlayer
     static void Click(GameObject go, bool right)
     {
         var d = Data(go, right);
+        Input.mousePosition = d.position;
         ExecuteEvents.ExecuteHierarchy(go, d, ExecuteEvents.pointerDownHandler);
         ExecuteEvents.ExecuteHierarchy(go, d, ExecuteEvents.pointerUpHandler);
         ExecuteEvents.ExecuteHierarchy(go, d, ExecuteEvents.pointerClickHandler);
@@ -206,13 +215,14 @@ public class HeadAppPlayer
             GameObject from, to;
             try { from = Find(string.Join(" ", parts.Take(i))); to = Find(string.Join(" ", parts.Skip(i))); }
             catch (PlayerException) { continue; }
+            // the pointer is over FROM when the drag begins, over TO during the drag and the drop
             var d = Data(from);
             d.pointerDrag = from;
+            Input.mousePosition = d.position;
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.initializePotentialDrag);
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.beginDragHandler);
-            var rt = Get<RectTransform>(to);
-            if (rt != null) d.position = rt.position;
+            d.position = Input.mousePosition = Over(to);
             d.pointerEnter = to;
             d.pointerCurrentRaycast = new RaycastResult { gameObject = to };
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.dragHandler);
@@ -221,12 +231,11 @@ public class HeadAppPlayer
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.pointerUpHandler);
             // scripts that poll the mouse (Input.GetMouseButtonDown/Up, EventSystem.RaycastAll): press over FROM, release over TO
             PlayerHost.PointerTarget = from;
-            var frt = Get<RectTransform>(from);
-            if (frt != null) Input.mousePosition = frt.position;
+            Input.mousePosition = Over(from);
             PlayerHost.SetKeyDown(KeyCode.Mouse0);
             PlayerHost.Frame();
             PlayerHost.PointerTarget = to;
-            if (rt != null) Input.mousePosition = rt.position;
+            Input.mousePosition = Over(to);
             PlayerHost.Frame();
             PlayerHost.PointerTarget = null;
             return;

@@ -196,6 +196,28 @@ public class MEMOSortImagesContent : MonoBehaviour
         var magnify = SceneContent.T(s, "magnifyPanel");
         SceneContent.Button(magnify, "Magnified Image Button", "Close", SceneContent.Call(s, "OnMagnifiedImageClicked"));
         ((Scrollbar)SceneContent.Get(s, "buttonListScrollbar")).onValueChanged.AddListener(SceneContent.Call<float>(s, "OnScrollbarValueChanged"));
+        // the strip of photos: its window's size, and its layout group's row of frames and drop places
+        SceneContent.Get<RectTransform>(s, "scrollWindowPanelRT").sizeDelta = new Vector2(1600, 300);
+        SceneContent.Get<RectTransform>(s, "imageButtonListRT").gameObject.AddComponent<RowLayout>();
+    }
+}
+
+// a HorizontalLayoutGroup's placing of its children while it is enabled (the engine stand-in does no layout):
+// side by side from the top left corner, each as wide as it is set
+public class RowLayout : MonoBehaviour
+{
+    void LateUpdate()
+    {
+        var hlg = GetComponent<HorizontalLayoutGroup>();
+        if (hlg == null || !hlg.enabled) return;
+        float x = 0;
+        foreach (Transform c in transform)
+        {
+            if (!c.gameObject.activeSelf || !(c is RectTransform crt)) continue;
+            crt.anchorMin = crt.anchorMax = new Vector2(0, 1);
+            crt.anchoredPosition = new Vector2(x + crt.pivot.x * crt.sizeDelta.x, -(1 - crt.pivot.y) * crt.sizeDelta.y);
+            x += crt.sizeDelta.x + hlg.spacing;
+        }
     }
 }
 

@@ -82,14 +82,14 @@ public class VIPLTests
         }
     }
 
-    // from level 5 the hours are slots: a card dropped on the hour slot the user sees lands in that hour
+    // from level 5 the hours are slots (here level 7): a card dropped on the hour slot the user sees lands in that hour, and dragged on from there lands in another hour
     [Fact]
     public void ACardDroppedOnAnHourLandsInThatHour()
     {
         using (var s = LoginTests.TherapistWithPatient(openAllLevels: true))
         {
             s.Do("scene VIPLSelectLevelScene VIPL");
-            s.Do("click Level 5");
+            s.Do("click Level 7");
             s.Do("click instructionEndButton");
             s.Do("wait 3");
             var card = UnityEngine.Object.FindObjectsOfType<VIPLTaskPanelScript>().First();
@@ -97,6 +97,9 @@ public class VIPLTests
             int hour = Enumerable.Range(1, 12).First(h => places.Any(p => p.timeOX[h] == 'X'));
             s.Do("drag " + card.name + " Tasks Slot Panel " + hour);
             Assert.Equal('X', places.Single(p => p.AttachedTask == card.theTask).timeOX[hour]);
+            int later = Enumerable.Range(hour + 2, 11 - hour).First(h => places.Any(p => p.timeOX[h] == 'X'));
+            s.Do("drag " + card.name + " Tasks Slot Panel " + later);
+            Assert.Equal('X', places.Single(p => p.AttachedTask == card.theTask).timeOX[later]);
         }
     }
 }

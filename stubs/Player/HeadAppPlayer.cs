@@ -111,17 +111,31 @@ public class HeadAppPlayer
         return string.Join("/", names);
     }
 
-    GameObject Find(string path)
+    static List<GameObject> Named(string path)
     {
         var active = AllActive().ToList();
         var exact = active.Where(g => PathOf(g) == path || PathOf(g).EndsWith("/" + path)).ToList();
         if (exact.Count == 0) exact = active.Where(g => g.name == path).ToList();
+        return exact;
+    }
+
+    GameObject Find(string path)
+    {
+        // PATH#N: the N-th of the objects that PATH names, in the order show lists them
+        int hash = path.LastIndexOf('#');
+        if (hash > 0 && int.TryParse(path.Substring(hash + 1), out int n))
+        {
+            var all = Named(path.Substring(0, hash));
+            if (n >= 1 && n <= all.Count) return all[n - 1];
+            throw new PlayerException("no active object " + path);
+        }
+        var exact = Named(path);
         if (exact.Count == 1) return exact[0];
         if (exact.Count == 0) throw new PlayerException("no active object " + path);
         // a path shared by several objects: prefer the one that handles input
         var handling = exact.Where(g => Get<Selectable>(g) != null).ToList();
         if (handling.Count == 1) return handling[0];
-        throw new PlayerException(path + " is not unique: " + string.Join(", ", exact.Select(PathOf)));
+        throw new PlayerException(path + " is not unique: " + string.Join(", ", exact.Select(PathOf)) + " (name one as " + path + "#N)");
     }
 
     // ---- input ----

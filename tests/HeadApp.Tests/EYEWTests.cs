@@ -74,4 +74,25 @@ public class EYEWTests
             Assert.Contains("Message Panel Button", s.Show());
         }
     }
+
+    // Medium: the answers of a question that is not yes/no are buttons of one name, told apart by their place; the right one earns 15 points
+    [Fact]
+    public void MediumAnswersAQuestionByItsButton()
+    {
+        using (var s = LoginTests.TherapistWithPatient())
+        {
+            s.Do("scene EYEWStartupScene EYEW");
+            s.Do("click Medium Button");
+            s.Do("click Message Panel Button");
+            s.Do("wait 50");
+            Assert.StartsWith("scene EYEWQandAScene", s.Show());
+            var qs = EYEWDataSaver.instance.questionsAndAnswers;
+            int i = qs.FindIndex(q => !q.answerYesNo);
+            for (int k = 0; k < i; k++) { s.Do("click DontKnow Button"); s.Do("click continueButton"); }
+            int right = qs[i].correctAnswerNo;
+            Assert.Contains("answerButtonPrefab(Clone) [button] \"" + qs[i].answers[right] + "\"", s.Show());
+            s.Do("click answerButtonPrefab(Clone)#" + (right + 1));
+            Assert.Contains("PointsText \"+15\"", s.Show());
+        }
+    }
 }

@@ -75,9 +75,10 @@ public class EYEWTests
         }
     }
 
-    // Medium: the scrolling banner shows a saying with its author; the questions after the scene ask for that author and for the billboard's news
+    // Medium: the scrolling banner shows a saying with its author; the questions after the scene ask for that author and for the billboard's news;
+    // the answers of a question that is not yes/no are buttons of one name, told apart by their place; the right one earns 15 points
     [Fact]
-    public void MediumShowsASayingAndAsksForItsAuthor()
+    public void MediumShowsASayingAsksForItsAuthorAndIsAnsweredByButton()
     {
         using (var s = LoginTests.TherapistWithPatient())
         {
@@ -93,6 +94,12 @@ public class EYEWTests
             var author = qs.Find(q => q.question == "Who said the saying on the scrolling banner?");
             Assert.Equal(5, author.answers.Count);
             Assert.Contains("(" + author.answers[author.correctAnswerNo] + ")\"", street);
+            int i = qs.FindIndex(q => !q.answerYesNo);
+            for (int k = 0; k < i; k++) { s.Do("click DontKnow Button"); s.Do("click continueButton"); }
+            int right = qs[i].correctAnswerNo;
+            Assert.Contains("answerButtonPrefab(Clone) [button] \"" + qs[i].answers[right] + "\"", s.Show());
+            s.Do("click answerButtonPrefab(Clone)#" + (right + 1));
+            Assert.Contains("PointsText \"+15\"", s.Show());
         }
     }
 }

@@ -20,7 +20,7 @@ public class VIPLTests
                 yield return new[] { first }.Concat(rest).ToArray();
     }
 
-    // a locked level shakes and stays; level 1: one day planned with right and wrong appointments, points shown and saved; the trial again all right counts once of the level's 4 repeats and stays
+    // a locked level shakes and stays; level 1: one day planned with right and wrong appointments, points shown and saved; the trial again all right counts once of the level's 4 repeats and stays; the next trial's new tasks are planned on a cleared board
     [Fact]
     public void PlanningADayGivesPointsForRightAndTakesForWrongSlotsAndIsSaved()
     {
@@ -68,17 +68,28 @@ public class VIPLTests
             Assert.Contains("feedbackText0 \"Well done! Let us plan another day at this level.\"", s.Show());
             Assert.Equal(0, VIPLDataSaver.instance.level);
             Assert.Equal(1, (int)SessionsOnServer.Post("api/getVIPLTrainingContinueData")["FinishedLevel"][0]);
+
+            // the good trial is followed by a new set of tasks: only its four cards are on the board, and they can be planned
+            s.Do("click rightContinueButton");
+            s.Do("wait 3");
+            cards = UnityEngine.Object.FindObjectsOfType<VIPLTaskPanelScript>().ToList();
+            Assert.Equal(4, cards.Count);
+            slots = Permutations(new[] { 0, 1, 2, 3 }).First(p => Enumerable.Range(0, 4).All(i => Fits(cards[i], p[i])));
+            for (int i = 0; i < 4; i++) s.Do("drag " + cards[i].name + " Tasks Slot Panel " + slots[i]);
+            s.Do("click rightContinueButton");
+            s.Do("wait 3");
+            Assert.Contains("scoreTextLeft \"" + (100 + points + 2 * 16) + " / ", s.Show());
         }
     }
 
-    // from level 5 the hours are slots: a card dropped on the hour slot the user sees lands in that hour
+    // from level 5 the hours are slots (here level 7): a card dropped on the hour slot the user sees lands in that hour, and dragged on from there lands in another hour
     [Fact]
     public void ACardDroppedOnAnHourLandsInThatHour()
     {
         using (var s = LoginTests.TherapistWithPatient(openAllLevels: true))
         {
             s.Do("scene VIPLSelectLevelScene VIPL");
-            s.Do("click Level 5");
+            s.Do("click Level 7");
             s.Do("click instructionEndButton");
             s.Do("wait 3");
             var card = UnityEngine.Object.FindObjectsOfType<VIPLTaskPanelScript>().First();
@@ -86,6 +97,9 @@ public class VIPLTests
             int hour = Enumerable.Range(1, 12).First(h => places.Any(p => p.timeOX[h] == 'X'));
             s.Do("drag " + card.name + " Tasks Slot Panel " + hour);
             Assert.Equal('X', places.Single(p => p.AttachedTask == card.theTask).timeOX[hour]);
+            int later = Enumerable.Range(hour + 2, 11 - hour).First(h => places.Any(p => p.timeOX[h] == 'X'));
+            s.Do("drag " + card.name + " Tasks Slot Panel " + later);
+            Assert.Equal('X', places.Single(p => p.AttachedTask == card.theTask).timeOX[later]);
         }
     }
 }

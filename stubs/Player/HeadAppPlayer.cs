@@ -236,7 +236,9 @@ public class HeadAppPlayer
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.initializePotentialDrag);
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.beginDragHandler);
-            d.position = Input.mousePosition = Over(to);
+            // the drop lands a touch past TO's centre, as a hand that moves FROM onto TO does
+            Vector3 at = Over(to), drop = at + (at - (Vector3)d.position).normalized;
+            d.position = Input.mousePosition = drop;
             d.pointerEnter = to;
             d.pointerCurrentRaycast = new RaycastResult { gameObject = to };
             ExecuteEvents.ExecuteHierarchy(from, d, ExecuteEvents.dragHandler);
@@ -249,7 +251,7 @@ public class HeadAppPlayer
             PlayerHost.SetKeyDown(KeyCode.Mouse0);
             PlayerHost.Frame();
             PlayerHost.PointerTarget = to;
-            Input.mousePosition = Over(to);
+            Input.mousePosition = drop;
             PlayerHost.Frame();
             PlayerHost.PointerTarget = null;
             return;

@@ -260,6 +260,8 @@ public class MEMOTests
             string first = Regex.Match(s.Show(), "imageButtonListRT/1/Content1 \\[image MEMO photo (\\w+)\\]").Groups[1].Value;
             s.Do("drag imageButtonListRT/1 imageButtonListRT/3");
             Assert.Contains("imageButtonListRT/3/Content3 [image MEMO photo " + first + "]", s.Show());
+            s.Do("drag imageButtonListRT/3 imageButtonListRT/1");
+            Assert.Contains("imageButtonListRT/1/Content1 [image MEMO photo " + first + "]", s.Show());
             Sort(s, new[] { ids[1], ids[0], ids[2] });
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 3");

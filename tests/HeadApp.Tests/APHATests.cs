@@ -186,7 +186,7 @@ public class APHATests
         }
     }
 
-    // leaving the training (back) sends what was trained since the last level change; the next start offers Resume
+    // leaving the training (back) sends what was trained since the last level change; the next start offers Resume, which shows the points sent
     [Fact]
     public void LeavingTheTrainingSavesTheSession()
     {
@@ -202,6 +202,9 @@ public class APHATests
             Assert.Single(SessionsOnServer.Overview("APHA"));
             s.Do("scene APHAStartupScene APH0");
             Assert.Contains("Resume Button [button] \"Continue where you stopped\"", s.Show());
+            s.Do("click Resume Button");
+            s.Do("wait 1");
+            Assert.Equal("112", Text(s.Show(), "scoreTextRight"));
         }
     }
 }

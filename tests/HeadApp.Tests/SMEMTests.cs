@@ -58,7 +58,7 @@ public class SMEMTests
         }
     }
 
-    // SMEM: memorise the cards, find the shown one after a wrong card, then a round all right earns a star; leaving mid-round saves the session as SMEM with the points shown; the next start offers Resume
+    // SMEM: memorise the cards, find the shown one after a wrong card, then a round all right earns a star; leaving mid-round saves the session as SMEM with the points shown; the next start offers Resume, which shows them again
     [Fact]
     public void FindTheMemorisedCardOnceWrongThenRightAndLeave()
     {
@@ -101,6 +101,9 @@ public class SMEMTests
             Assert.Empty(SessionsOnServer.Overview("CMEM"));
             s.Do("scene SMEMStartupScene SMEM");
             Assert.Contains("Resume Button [button] \"Continue where you stopped\"", s.Show());
+            s.Do("click Resume Button");
+            s.Do("wait 3");
+            Assert.Equal(score, Score(s.Show()));
         }
     }
 

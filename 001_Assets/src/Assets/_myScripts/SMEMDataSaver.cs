@@ -84,8 +84,10 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver, HA_SMEM_Para
         NoteSessionStart();
         if (CurrentPuzzleLevelStars < 0)
             CurrentPuzzleLevelStars = 0;
-        return results.CreateAndAppendResult(CurrentPatient, current_SMEM_Param,
+        var result = results.CreateAndAppendResult(CurrentPatient, current_SMEM_Param,
             new SMEM_ResultConstructorArgs(difficulty, level, taskImg, puzzleLevelStars, GameMode));
+        openResultPoints = () => result.GamePoints;
+        return result;
     }
 
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_SMEM_Result result, bool trainingDurationIsOver, out float percentReached)
@@ -107,6 +109,7 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver, HA_SMEM_Para
         result.SetPuzzleLevelStar(GameMode, difficulty, level, stars);
         result.IsResultBeforeLevelchange = IsLevelChange(kind);
         GamePoints += result.GamePoints;
+        openResultPoints = null;
         StartCoroutine(SaveResults());
         return kind;
     }

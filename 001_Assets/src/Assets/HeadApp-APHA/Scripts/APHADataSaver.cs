@@ -87,8 +87,10 @@ public partial class APHADataSaver : ModuleDataSaver<APHADataSaver, HA_APHA_Para
         NoteSessionStart();
         if (currentGroup < 0)
             currentGroup = 0;
-        return results.CreateAndAppendResult(CurrentPatient, current_APHA_Param,
+        var result = results.CreateAndAppendResult(CurrentPatient, current_APHA_Param,
             new APHA_ResultConstructorArgs(currentModule, currentModuleNo, currentGroup, currentExercise));
+        openResultPoints = () => result.GamePoints;
+        return result;
     }
 
     // the scene counts the stars; a full row of stars goes on to the next exercise, group or module, falling below zero goes back
@@ -136,6 +138,7 @@ public partial class APHADataSaver : ModuleDataSaver<APHADataSaver, HA_APHA_Para
         {
             // the result gathers the points of all tasks of its exercise: they count once, when it is closed (the scene adds the open result's points)
             GamePoints += result.GamePoints;
+            openResultPoints = null;
             StartCoroutine(Save_APHA_Result());
         }
         return kind;

@@ -304,8 +304,16 @@ public abstract class ModuleDataSaver<TSelf, TParam, TResults> : ModuleDataSaver
         base.OnDestroy();
     }
 
+    // points of the result the training has open (null: none): they join GamePoints when it is closed, or when the training scene unloads and sends it
+    protected Func<int> openResultPoints;
+
     void OnSceneUnloaded(Scene scene)
     {
+        if (scene.name == SaveWhenUnloaded && openResultPoints != null)
+        {
+            GamePoints += openResultPoints();
+            openResultPoints = null;
+        }
         if (scene.name == SaveWhenUnloaded && Param != null && CurrentPatient != null)
             StartCoroutine(SaveResults());
     }

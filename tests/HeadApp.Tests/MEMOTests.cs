@@ -24,8 +24,8 @@ public class MEMOTests
 
     static string PhotoId(string screen) { return Regex.Match(screen, "photoImage \\[image MEMO photo (\\w+)\\]").Groups[1].Value; }
 
-    // a therapist with a patient creates the album "Holiday 2026" with three photos (a question on the first) and all trainings on; returns the photo IDs
-    static Session WithAlbum(out List<string> ids)
+    // a therapist with a patient creates the album "Holiday 2026" (for this patient, or for all) with three photos (a question on the first) and all trainings on; returns the photo IDs
+    static Session WithAlbum(out List<string> ids, bool forAllPatients = false)
     {
         var s = LoginTests.TherapistWithPatient();
         s.Do("scene MEMOStartupScene");
@@ -35,6 +35,7 @@ public class MEMOTests
         s.Do("wait 2");
         s.Do("type ifTitle Holiday 2026");
         s.Do("type ifDescription Our summer trip");
+        if (forAllPatients) s.Do("click tglForAllPat");
         s.Do("click OnEditImagesButtonClicked");
         s.Do("wait 2");
         var colours = new[] { Color.Red, Color.Green, Color.Blue };
@@ -132,15 +133,16 @@ public class MEMOTests
         }
     }
 
-    // an album with three photos from files is saved; after a new start and login it opens again with titles, question and photos from the server
+    // an album for all patients with three photos from files is saved, and stays for all after its photos were edited; after a new start and login it opens again with titles, question and photos from the server
     [Fact]
     public void AnAlbumWithThreePhotosIsSavedAndReopened()
     {
         string email;
         List<string> ids;
-        using (var s = WithAlbum(out ids))
+        using (var s = WithAlbum(out ids, true))
         {
             Assert.Contains("buttonList/0/MEMO Collection Button [button] \"Holiday 2026\"", s.Show());
+            Assert.Contains("buttonList/0/Show To Patient Toggle [toggle on]", s.Last);
             Assert.DoesNotContain("buttonList/1/", s.Last);
             email = UserDataSaver.instance.loggedinUser.userEmail;
         }

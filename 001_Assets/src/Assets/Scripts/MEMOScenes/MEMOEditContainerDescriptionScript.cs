@@ -62,6 +62,8 @@ public class MEMOEditContainerDescriptionScript : MonoBehaviour
         debugText.gameObject.SetActive(Debug.isDebugBuild);
 
         if (MEMODataSaver.instance.editImageContainer.DatasetChanged) {
+            // the save reads the owner toggle: it shows the album's owner before FillEditElements runs
+            tglForAllPat.SetIsOnWithoutNotify(MEMODataSaver.instance.editImageContainer.Owner == ContainerOwnerKind.Therapist);
             SaveAllData(() => StartCoroutine(FillIconButtons()));
         }
         else {

@@ -80,12 +80,19 @@ public static partial class HeadAppServer
             ["NumResultsOfSession"] = s.Results.Count, ["SumCorrectPercent"] = s.Results.Sum(CorrectShare), ["SumActivity"] = s.Results.Sum(x => Num(x["Activity"]))
         };
         var lvl = last["CurrentLevel"] ?? last["Level"];
-        if (lvl != null && (lvl.Type == JTokenType.Integer || lvl.Type == JTokenType.Float)) o["Level"] = (int)Num(lvl);
+        if (lvl != null && (lvl.Type == JTokenType.Integer || lvl.Type == JTokenType.Float)) o["Level"] = (int)Num(lvl) + (last["SessionLevel"] == null ? LevelsBelow(s.Train, (int)Num(last["CurrentDifficulty"])) : 0);
         var rts = s.Results.Select(x => x["MedianReactionTime"] ?? x["GoodReactionTimeMs"] ?? x["FindtimeMS"]).Where(t => t != null && (t.Type == JTokenType.Integer || t.Type == JTokenType.Float)).ToList();
         if (rts.Count == s.Results.Count) o["SumMedianReactionTime"] = (int)Math.Round(rts.Sum(t => Num(t)));
         if (Str(last["TaskID"]) != "") o["TaskID"] = Str(last["TaskID"]);
         if (Str(last["TaskName"]) != "") o["TaskName"] = Str(last["TaskName"]);
         return o;
+    }
+
+    // a session's level counts the levels of the difficulties below, as the module's GetSessionLevel does (for results that send no SessionLevel)
+    static int LevelsBelow(string train, int difficulty)
+    {
+        if (train == "TIME") return new[] { 0, 4, 14 }[difficulty];
+        return difficulty * (train == "ALER" ? 18 : 8);   // ATFO, SMEM, CMEM, VISE: 8 levels a difficulty
     }
 
     static bool Superseded(SessionRec s) { return sessions.Values.Any(o => o != s && o.PatientId == s.PatientId && o.Train == s.Train && o.Seq > s.Seq); }

@@ -35,7 +35,7 @@ public class ALERTests
         return s.Last;
     }
 
-    // Easy: level 1 (every card relevant) all in time moves up; level 2 (only red is relevant) with one reaction to a non-red card costs half a card's points; leaving saves both; the next start offers Resume
+    // Easy: level 1 (every card relevant) all in time moves up; level 2 (only red is relevant) with one reaction to a non-red card costs half a card's points; leaving saves both; the next start offers Resume, after a new login at level 2
     [Fact]
     public void RehearsalThenReactingToRelevantAndOneIrrelevantStimulusGivesTheResultAndSavesTheSession()
     {
@@ -63,6 +63,13 @@ public class ALERTests
             Assert.Equal(2, (int)sessions[0]["NumResultsOfSession"]);
             s.Do("scene ALERStartupScene ALER");
             Assert.Contains("Resume Button [button] \"Continue where you stopped\"", s.Show());
+        }
+        using (var s = LoginTests.LogInAgainWithPatient())
+        {
+            s.Do("scene ALERStartupScene ALER");
+            s.Do("click Resume Button");
+            s.Do("wait 3");
+            Assert.Contains("React only to red objects.", s.Show());
         }
     }
 }

@@ -39,7 +39,7 @@ public class ATFOTests
         Assert.StartsWith("scene ATFOStartupScene", s.Show());
     }
 
-    // image/image then word/image: each a wrong piece then the right one; both answers saved in one session
+    // image/image then word/image: each a wrong piece then the right one; both answers saved in one session; then a right piece at medium, where Resume goes on after a new login
     [Fact]
     public void FindingTheMatchingPieceWrongThenRightInImageAndWordModesIsScoredAndSaved()
     {
@@ -51,6 +51,23 @@ public class ATFOTests
             Assert.Single(sessions);
             Assert.Equal(106, (int)sessions[0]["GamePoints"]);
             Assert.Equal(2, (int)sessions[0]["NumResultsOfSession"]);
+
+            s.Do("scene ATFOStartupScene ATFO");
+            s.Do("click Medium Button");
+            s.Do("click OnContinueButtonClicked");
+            s.Do("wait 3");
+            Assert.Contains("showLevelText \"Difficulty 2, level 1\"", s.Show());
+            s.Do("click searchArea/" + Piece(s.Last, true));
+            s.Do("wait 1");
+            s.Do("click backButton");
+            s.Do("wait 2");
+        }
+        using (var s = LoginTests.LogInAgainWithPatient())
+        {
+            s.Do("scene ATFOStartupScene ATFO");
+            s.Do("click Resume Button");
+            s.Do("wait 3");
+            Assert.Contains("showLevelText \"Difficulty 2, level 1\"", s.Show());
         }
     }
 }

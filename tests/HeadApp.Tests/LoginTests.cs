@@ -64,6 +64,18 @@ public class LoginTests
         return s;
     }
 
+    // the program started anew: the therapist logged in so far logs in again and chooses the patient Paul Patient
+    internal static Session LogInAgainWithPatient()
+    {
+        string email = UserDataSaver.instance.loggedinUser.userEmail;
+        var s = new Session();
+        ChooseServerAndVersion(s);
+        LogIn(s, email, "secret12");
+        s.Do("wait 2");
+        s.Do("click Patient Paul Patient");
+        return s;
+    }
+
     [Fact]
     public void StartShowsTheLoginScreenAndAnEmptyEmailIsRefused()
     {

@@ -79,7 +79,7 @@ public class TIMETests
         }
     }
 
-    // level 1: the time read right gives 12 points, wrong takes 6; level 7: hands set right by drag and buttons, then wrong; leaving saves the session
+    // level 1: the time read right gives 12 points, wrong takes 6; level 7: hands set right by drag and buttons, then wrong; leaving saves the session; after a new login Resume opens level 7 again
     [Fact]
     public void ClockReadAndSetRightAndWrong()
     {
@@ -114,6 +114,13 @@ public class TIMETests
             s.Do("wait 1");
             Assert.Contains("scoreText \"118\"", s.Show());
             LeaveAndCheckSaved(s);
+        }
+        using (var s = LoginTests.LogInAgainWithPatient())
+        {
+            s.Do("scene TIMEStartupScene TIME");
+            s.Do("wait 2");
+            s.Do("click Resume Button");
+            Assert.Contains("plusMinuteButton", s.Show());
         }
     }
 

@@ -121,6 +121,14 @@ public abstract class ModuleDataSaver<TSelf> : MonoBehaviour where TSelf : Modul
         yield return uds.LoadResults(uds.currentTrainModule, 1, 0);
     }
 
+    // the newest session's overview if it holds a level (else null): after a new login Resume goes on at its level
+    protected static Session_Result_Overview LastSessionWithLevel()
+    {
+        Session_Result_Overview last;
+        var uds = UserDataSaver.instance;
+        return uds.lastSessionResult.TryGetValue(uds.currentTrainModule, out last) && last.Level >= 0 ? last : null;
+    }
+
     protected int TakePendingSessionGamePoints()
     {
         int p = pendingSessionGamePoints;

@@ -33,7 +33,8 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver, HA_TIME_Para
     public IEnumerator InitializeCurrentValues(Action onLoaded)
     {
         var patient = CurrentPatient;
-        if (NeedsLoading())
+        bool reloaded = NeedsLoading();
+        if (reloaded)
         {
             HA_TIME_Param param = null;
             int points = 0;
@@ -49,6 +50,8 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver, HA_TIME_Para
         if (current_TIME_Param == null && patient != null)
             current_TIME_Param = new HA_TIME_Param(patient);
         yield return LoadLastSession();
+        var last = reloaded ? LastSessionWithLevel() : null;
+        if (last != null) TIMEConst.CalculateDiffucultyAndLevel(last.Level, out difficulty, out level);
         if (onLoaded != null)
             onLoaded();
     }

@@ -21,7 +21,8 @@ public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver, HA_ALER_Para
     public IEnumerator InitializeCurrentValues(Action onLoaded)
     {
         var patient = CurrentPatient;
-        if (NeedsLoading())
+        bool reloaded = NeedsLoading();
+        if (reloaded)
         {
             HA_ALER_Param param = null;
             int points = 0;
@@ -37,6 +38,8 @@ public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver, HA_ALER_Para
         if (current_ALER_Param == null && patient != null)
             current_ALER_Param = new HA_ALER_Param(patient);
         yield return LoadLastSession();
+        var last = reloaded ? LastSessionWithLevel() : null;
+        if (last != null) { difficulty = last.Level / ALERConst.NUM_LEVELS_PER_DIFF; level = last.Step; }
         if (onLoaded != null)
             onLoaded();
     }

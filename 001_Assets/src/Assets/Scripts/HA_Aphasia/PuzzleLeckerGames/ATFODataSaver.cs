@@ -47,7 +47,8 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
     public IEnumerator InitializeCurrentValues(Action onLoaded)
     {
         var patient = CurrentPatient;
-        if (NeedsLoading())
+        bool reloaded = NeedsLoading();
+        if (reloaded)
         {
             HA_ATFO_Param param = null;
             int points = 0;
@@ -63,8 +64,10 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
         }
         if (current_ATFO_Param == null && patient != null)
             current_ATFO_Param = new HA_ATFO_Param(patient);
-        ResetTimeLimit(-1);
         yield return LoadLastSession();
+        var last = reloaded ? LastSessionWithLevel() : null;
+        if (last != null) { difficulty = last.Level / ATFOConst.NUM_LEVELS_PER_DIFF; level = last.Step; }
+        ResetTimeLimit(-1);
         if (onLoaded != null)
             onLoaded();
     }

@@ -121,6 +121,14 @@ public abstract class ModuleDataSaver<TSelf> : MonoBehaviour where TSelf : Modul
         yield return uds.LoadResults(uds.currentTrainModule, 1, 0);
     }
 
+    // the newest session's overview if it holds a level (else null): after a new login Resume goes on at its level
+    protected static Session_Result_Overview LastSessionWithLevel()
+    {
+        Session_Result_Overview last;
+        var uds = UserDataSaver.instance;
+        return uds.lastSessionResult.TryGetValue(uds.currentTrainModule, out last) && last.Level >= 0 ? last : null;
+    }
+
     protected int TakePendingSessionGamePoints()
     {
         int p = pendingSessionGamePoints;
@@ -304,8 +312,16 @@ public abstract class ModuleDataSaver<TSelf, TParam, TResults> : ModuleDataSaver
         base.OnDestroy();
     }
 
+    // points of the result the training has open (null: none): they join GamePoints when it is closed, or when the training scene unloads and sends it
+    protected Func<int> openResultPoints;
+
     void OnSceneUnloaded(Scene scene)
     {
+        if (scene.name == SaveWhenUnloaded && openResultPoints != null)
+        {
+            GamePoints += openResultPoints();
+            openResultPoints = null;
+        }
         if (scene.name == SaveWhenUnloaded && Param != null && CurrentPatient != null)
             StartCoroutine(SaveResults());
     }

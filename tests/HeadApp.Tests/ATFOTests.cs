@@ -39,7 +39,7 @@ public class ATFOTests
         Assert.StartsWith("scene ATFOStartupScene", s.Show());
     }
 
-    // image/image then word/image: each a wrong piece then the right one; both answers saved in one session; then a right piece at medium, where Resume goes on after a new login
+    // image/image then word/image: each a wrong piece then the right one; both answers saved in one session; then a wrong piece at medium, where Resume shows the stored score and goes on after a new login
     [Fact]
     public void FindingTheMatchingPieceWrongThenRightInImageAndWordModesIsScoredAndSaved()
     {
@@ -57,8 +57,15 @@ public class ATFOTests
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 3");
             Assert.Contains("showLevelText \"Difficulty 2, level 1\"", s.Show());
-            s.Do("click searchArea/" + Piece(s.Last, true));
+            s.Do("click searchArea/" + Piece(s.Last, false));
             s.Do("wait 1");
+            s.Do("click backButton");
+            s.Do("wait 2");
+            // the score shown on return is the stored one, with the open task's wrong piece
+            s.Do("scene ATFOStartupScene ATFO");
+            s.Do("click Resume Button");
+            s.Do("wait 3");
+            Assert.Contains("scoreText \"" + (int)SessionsOnServer.Overview("ATFO")[0]["GamePoints"] + "\"", s.Show());
             s.Do("click backButton");
             s.Do("wait 2");
         }

@@ -81,8 +81,10 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
         NoteSessionStart();
         if (CurrentPuzzleLevelStars < 0)
             CurrentPuzzleLevelStars = 0;
-        return results.CreateAndAppendResult(CurrentPatient, current_ATFO_Param,
+        var result = results.CreateAndAppendResult(CurrentPatient, current_ATFO_Param,
             new ATFO_ResultConstructorArgs(difficulty, level, taskImg, puzzleLevelStars));
+        openResultPoints = () => result.GamePoints;
+        return result;
     }
 
     public HA_LevelChangeKind SwitchDifficulies_SaveResult(HA_ATFO_Result result, bool trainingDurationIsOver, out float percentReached, out int currentLevelStars)
@@ -113,6 +115,7 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
         result.SetPuzzleLevelStar(difficulty, level, stars);
         result.IsResultBeforeLevelchange = IsLevelChange(kind);
         GamePoints += result.GamePoints;
+        openResultPoints = null;
         StartCoroutine(SaveResults());
         return kind;
     }

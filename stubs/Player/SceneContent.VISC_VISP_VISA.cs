@@ -234,6 +234,8 @@ public class VISCScreeningSceneContent : MonoBehaviour
         var s = VISContent.Script("VISCScreeningScript");
         if (s == null) return;
         Transform root = s.transform;
+        // the screen-space canvas: its rect is the screen, so a click's mouse position is in screen pixels
+        root.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
         Transform left = SceneContent.T(s, "leftInstructionPanel"), right = SceneContent.T(s, "rightAllTasksPanel");
         Transform finished = SceneContent.T(s, "taskFinishedPanel"), bottom = SceneContent.T(s, "bottomPanel");
 

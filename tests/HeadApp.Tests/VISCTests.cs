@@ -329,6 +329,7 @@ public class VISCTests
             Assert.Equal(new[] { 1, 0 }, saved["PathFinder"]["NumWrongClicks"].Select(x => (int)x));
             Assert.Equal(new[] { 20, 20 }, saved["PathFinder"]["MsToFindItem"].Select(x => x.Count()));
             Assert.Equal(20, saved["PathFinder"]["ItemPos"][0].Select(p => p.ToString()).Distinct().Count());   // where each item was clicked
+            Assert.All(saved["PathFinder"]["ItemPos"][0].SelectMany(p => p), c => Assert.InRange((double)c, 0, 1));   // as shares of the screen
             Assert.Equal(new[] { 2, 6, 9 }, saved["Mosaic"]["CorrectInsertedPieces"].Select(x => (int)x));
             Assert.Equal(new[] { 1, 0, 0 }, saved["Mosaic"]["WrongInsertedPieces"].Select(x => (int)x));
             Assert.Equal(new[] { "CAT", "PEAR", "LION" }, saved["WordFinding"]["WordsToFind"].Select(x => (string)x));

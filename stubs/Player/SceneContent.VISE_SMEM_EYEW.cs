@@ -292,14 +292,41 @@ public class EYEWEnvironmentAllContent : MonoBehaviour
 
 public class EYEWQandASceneContent : MonoBehaviour
 {
+    MonoBehaviour s;
+
     void Awake()
     {
-        var s = SceneContent.Script("QandAScene");
+        s = SceneContent.Script("QandAScene");
         if (s == null) return;
         var holder = ((GameObject)SceneContent.Get(s, "yesNoAnswerButtonsHolder")).transform;
         SceneContent.Set(s, "yesNoButtons", new[] { "Yes", "No", "DontKnow" }.Select(n => SceneContent.Button(holder, n + " Button", n == "DontKnow" ? "Don't know" : n, null)).ToArray());
         var cheat = ((Component)SceneContent.Get(s, "cheatPanelLayout")).transform;
         SceneContent.Set(s, "screenShots", Enumerable.Range(0, 4).Select(i => SceneContent.Child(cheat, "Screenshot " + i).gameObject.AddComponent<RawImage>()).ToArray());
         ((Button)SceneContent.Get(s, "continueButton")).onClick.AddListener(SceneContent.Call(s, "ContinueButtonClick"));
+        // the screen's canvas, named Canvas (the keyboard navigation takes its buttons), over the screen's pixels as
+        // Unity places it: the answers below its middle, the continue button at the bottom right
+        ((RectTransform)s.transform).anchoredPosition = new Vector2(Screen.width, Screen.height) / 2;
+        var canvas = SceneContent.Panels(s.transform, "Canvas");
+        canvas.gameObject.AddComponent<Canvas>();
+        foreach (var h in new[] { "multipleChoiceAnswerButtonsHolder", "yesNoAnswerButtonsHolder" })
+        {
+            SceneContent.T(s, h).SetParent(canvas, false);
+            SceneContent.Stretch(SceneContent.T(s, h), 0, 0, 1, 0.5f);
+        }
+        SceneContent.T(s, "continueButton").SetParent(canvas, false);
+        SceneContent.Stretch(SceneContent.T(s, "continueButton"), 0.8f, 0, 1, 0.1f);
+    }
+
+    // the answer holders' vertical layout groups: their buttons one below the other
+    void LateUpdate()
+    {
+        if (s == null) return;
+        foreach (var h in new[] { "multipleChoiceAnswerButtonsHolder", "yesNoAnswerButtonsHolder" })
+            for (int i = 0; i < SceneContent.T(s, h).childCount; i++)
+            {
+                var b = (RectTransform)SceneContent.T(s, h).GetChild(i);
+                b.anchorMin = b.anchorMax = new Vector2(0.5f, 1);
+                b.anchoredPosition = new Vector2(0, -60 - 120 * i);
+            }
     }
 }

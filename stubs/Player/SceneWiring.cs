@@ -21,6 +21,9 @@ public static class SceneWiring
             if (f.FieldType == typeof(EvnorioInputModule) && UnityEngine.EventSystems.EventSystem.current != null)
             {
                 var es = UnityEngine.EventSystems.EventSystem.current.gameObject;
+                // the one made for the empty field is no part of the scene: it would read each key a second time
+                if (f.GetValue(script) is EvnorioInputModule made && made.transform.parent == script.transform) UnityEngine.Object.DestroyImmediate(made.gameObject);
+                if (UnityEngine.Object.FindObjectOfType<Camera>() == null) _ = Camera.main; // every scene has a camera: the module's Awake takes it
                 var cs = es.GetComponents<EvnorioInputModule>();
                 f.SetValue(script, cs.Length > 0 ? cs[0] : es.AddComponent<EvnorioInputModule>());
             }

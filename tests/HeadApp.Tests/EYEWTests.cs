@@ -76,7 +76,8 @@ public class EYEWTests
     }
 
     // Medium: the scrolling banner shows a saying with its author; the questions after the scene ask for that author and for the billboard's news;
-    // the answers of a question that is not yes/no are buttons of one name, told apart by their place; the right one earns 15 points
+    // the answers of a question that is not yes/no are buttons of one name, told apart by their place; the right one earns 15 points,
+    // clicked or chosen with the arrow keys and Return
     [Fact]
     public void MediumShowsASayingAsksForItsAuthorAndIsAnsweredByButton()
     {
@@ -99,6 +100,16 @@ public class EYEWTests
             int right = qs[i].correctAnswerNo;
             Assert.Contains("answerButtonPrefab(Clone) [button] \"" + qs[i].answers[right] + "\"", s.Show());
             s.Do("click answerButtonPrefab(Clone)#" + (right + 1));
+            Assert.Contains("PointsText \"+15\"", s.Show());
+            // by keys: once a key is pressed each question selects its first answer, DownArrow the next below, Return answers;
+            // a second later the continue button is selected, and Return goes on
+            s.Do("key UpArrow");
+            s.Do("click continueButton");
+            int j = qs.FindIndex(i + 1, q => !q.answerYesNo && q.correctAnswerNo > 0);
+            for (int k = i + 1; k < j; k++) { s.Do("key Return"); s.Do("wait 1"); s.Do("key Return"); }
+            for (int k = 0; k < qs[j].correctAnswerNo; k++) s.Do("key DownArrow");
+            Assert.DoesNotContain("PointsText", s.Show());
+            s.Do("key Return");
             Assert.Contains("PointsText \"+15\"", s.Show());
         }
     }

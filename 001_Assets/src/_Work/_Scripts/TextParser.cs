@@ -203,7 +203,6 @@ public class TextParser : MonoBehaviour
         if (m == null || m.variantsCount == 0)
         {
             missingTexts.Add(marker ?? string.Empty);
-            System.IO.File.AppendAllText("/tmp/A/missing.txt", CurrentScene + "\t" + marker + "\t" + new System.Diagnostics.StackTrace().GetFrame(2)?.GetMethod()?.DeclaringType?.Name + "\n");
             return marker ?? string.Empty;
         }
         string v = variant < 0 ? m.RandomVariant : m.Variants[Math.Min(variant, m.variantsCount - 1)];
@@ -216,7 +215,6 @@ public class TextParser : MonoBehaviour
         if (m == null || m.variantsCount == 0)
         {
             missingTexts.Add(marker ?? string.Empty);
-            System.IO.File.AppendAllText("/tmp/A/missing.txt", CurrentScene + "\t" + marker + "\t" + new System.Diagnostics.StackTrace().GetFrame(2)?.GetMethod()?.DeclaringType?.Name + "\n");
             list.Add(marker ?? string.Empty);
             return list;
         }

@@ -32,6 +32,11 @@ public class SMEMTests
     {
         var s = LoginTests.TherapistWithPatient();
         if (untickTheme != null) foreach (var c in new[] { "scene ThemeChoiceScene", "click themeButtonsPanel/" + untickTheme, "click OnContinueButtonClicked", "wait 2" }) s.Do(c);
+        return Open(s, module);
+    }
+
+    static Session Open(Session s, string module)
+    {
         s.Do("scene SMEMStartupScene " + module);
         Assert.DoesNotContain("Resume", s.Show());
         s.Do("click AMode WordWord Toggle");
@@ -137,6 +142,21 @@ public class SMEMTests
             Assert.Single(SessionsOnServer.Overview("CMEM"));
             Assert.Empty(SessionsOnServer.Overview("SMEM"));
             s.Do("scene SMEMStartupScene CMEM");
+            Assert.Contains("Resume Button [button] \"Continue where you stopped\"", s.Show());
+
+            // SMEM next in the same run: a wrong pick is saved in SMEM's own session, CMEM's stays as it was
+            string cmemPoints = (string)SessionsOnServer.Overview("CMEM")[0]["GamePoints"];
+            s.Do("scene ModuleChoiceScene");
+            Open(s, "SMEM");
+            var cards = Cards(s.Show());
+            s.Do("click continueButton");
+            s.Do("click searchArea/" + (cards.IndexOf(Target(s.Show())) == 0 ? 1 : 0));
+            s.Do("wait 3");
+            string score = Score(s.Show());
+            s.Do("key Escape");
+            Assert.Equal(score, (string)Assert.Single(SessionsOnServer.Overview("SMEM"))["GamePoints"]);
+            Assert.Equal(cmemPoints, (string)Assert.Single(SessionsOnServer.Overview("CMEM"))["GamePoints"]);
+            s.Do("scene SMEMStartupScene SMEM");
             Assert.Contains("Resume Button [button] \"Continue where you stopped\"", s.Show());
         }
     }

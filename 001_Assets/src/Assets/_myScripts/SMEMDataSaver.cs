@@ -58,9 +58,9 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver, HA_SMEM_Para
             yield return ObdaRo.SMEM_CMEM.GetTrainingContinueData(patient, module, (p, gp, s) => { param = p; points = gp; stars = s; });
             current_SMEM_Param = param ?? new HA_SMEM_Param(patient, HA_SMEM_Param.TrainModule2SMEMGameMode(module));
             puzzleLevelStars = stars ?? new SMEM_PuzzleLevelStars();
+            results = new HA_SMEM_Result_Container();
             if (NeedsLoading())
             {
-                results = new HA_SMEM_Result_Container();
                 imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
             }
             difficulty = 0;

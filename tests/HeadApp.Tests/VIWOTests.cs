@@ -132,7 +132,25 @@ public class VIWOTests
         }
     }
 
-    // VerbAG at its first level with 5 stars a level: a wrong stack steps back to N-back, whose first right tap adds to the points shown;
+    // N-back: waits for a card that repeats the one before (target) or for another one, and taps it
+    static void TapNBack(Session s, bool target)
+    {
+        string score = Score(s.Show());
+        for (int i = 0; i < 60 && Score(s.Last) == score; i++)
+        {
+            s.Do("wait 1.5");
+            if (s.Show().Contains("transparentButton [button]") && Slot(0).GetTopmostCard().CardIsCurrentlyVisible && (Top(Slot(0)).cardType == VIWOCardValueAndColor.CardType.ctTarget) == target)
+            {
+                s.Do("click transparentButton");
+                s.Do("wait 2");
+                s.Show();
+            }
+            else
+                Thread.Sleep(2100);
+        }
+    }
+
+    // VerbAG at its first level with 5 stars a level: a wrong stack steps back to N-back, whose taps (right, wrong, right) add to the points shown, each its own result;
     // a VIW4 try after it in the same run stores its own session
     [Fact]
     public void VerbAGStepsBackToNBackWithItsPointsAndAVIW4TryAfterItStoresItsSession()
@@ -144,21 +162,17 @@ public class VIWOTests
             Assert.Equal("97", Score(s.Show()));
             s.Do("click continueButton");
             Assert.Contains("areaText \"N-back\"", s.Show());
-            for (int i = 0; i < 60 && Score(s.Last) == "97"; i++)
-            {
-                s.Do("wait 1.5");
-                if (s.Show().Contains("transparentButton [button]") && Slot(0).GetTopmostCard().CardIsCurrentlyVisible && Top(Slot(0)).cardType == VIWOCardValueAndColor.CardType.ctTarget)
-                {
-                    s.Do("click transparentButton");
-                    s.Do("wait 2");
-                    s.Show();
-                }
-                else
-                    Thread.Sleep(2100);
-            }
+            TapNBack(s, true);
             Assert.Equal("99", Score(s.Last));
+            TapNBack(s, false);
+            TapNBack(s, true);
+            Assert.Equal("100", Score(s.Last));
             s.Do("key Escape");
             s.Do("wait 2");
+            // one result for each of the four answers, with the points shown
+            var session = Assert.Single(SessionsOnServer.Overview("VIW1"));
+            Assert.Equal(100, (int)session["GamePoints"]);
+            Assert.Equal(4, (int)session["NumResultsOfSession"]);
 
             s.Do("scene VIWOStartupScene VIW4");
             s.Do("click Button0");

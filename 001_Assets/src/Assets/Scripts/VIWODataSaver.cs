@@ -78,7 +78,8 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver, HA_VIWO_Para
             results = new HA_VIWO_Result_Container();
             MarkLoaded(points);
         }
-        loadedModule = module;
+        // the game played is the current module: after a switch the training makes the next results in it
+        loadedModule = UserDataSaver.instance.currentTrainModule = module;
     }
 
     public IEnumerator InitializeCurrentValues(Action onLoaded)

@@ -312,8 +312,8 @@ public static partial class HeadAppServer
             var recs = new JArray();
             foreach (var res in mine.GroupBy(x => Str(x["Screening"])).Select(g => g.Last()))
             {
-                string module; double pr = PercentageRank(res["ResultPayload"] as JObject);
-                if (!map.TryGetValue(Str(res["Screening"]), out module) || pr >= 50) continue;
+                string module; double pr = PercentageRank(Str(res["Screening"]), (JObject)res["ResultPayload"]);
+                if (!map.TryGetValue(Str(res["Screening"]), out module) || pr >= 0.5) continue;
                 recs.Add(new JObject
                 {
                     ["Recommended"] = module, ["RecommendedByScreening"] = new JArray(Str(res["Screening"])), ["RecommendedByNorm"] = new JArray("stand-in"),
@@ -324,17 +324,19 @@ public static partial class HeadAppServer
         }));
     }
 
-    // percentage of correct parts of a VISC result payload: counts named *Error*/*Wrong* are mistakes, *Correct*/*Points* are hits
-    static double PercentageRank(JObject payload)
+    // share of right items of a VISC result payload (0..1), as the screening fills it: each part's items less its errors; 1 where it counts none
+    static double PercentageRank(string screening, JObject p)
     {
-        if (payload == null) return 50;
-        double good = 0, bad = 0;
-        foreach (var p in payload.Properties())
+        Func<string, double[]> nums = k => p[k] is JArray a ? a.Select(Num).ToArray() : new[] { Num(p[k]) };
+        double[] items, right;
+        switch (screening)
         {
-            double v = p.Value is JArray a ? a.Sum(x => x is JArray b ? b.Count : Num(x)) : Num(p.Value);
-            if (p.Name.Contains("Error") || p.Name.Contains("Wrong")) bad += v;
-            else if (p.Name.Contains("Correct") || p.Name.Contains("Points")) good += v;
+            case "WordPairs1": case "WordPairs2": right = nums("NumErrors").Select(e => 6 - e).ToArray(); items = right.Select(x => 6.0).ToArray(); break;   // six pairs a round
+            case "PathFinder": items = p["MsToFindItem"].Select(x => (double)x.Count()).ToArray(); right = p["MsToFindItem"].Select((x, i) => x.Count(t => Num(t) >= 0) - nums("NumWrongClicks")[i]).ToArray(); break;   // an item not found (-1) is not right
+            case "Mosaic": items = new double[] { 2, 6, 9 }; right = nums("CorrectInsertedPieces").Zip(nums("WrongInsertedPieces"), (c, w) => c - w).ToArray(); break;   // the pieces of its three puzzles
+            case "WorkingMemory": items = nums("NumberCounts"); right = items.Zip(nums("ErrorCounts"), (n, e) => n - e).ToArray(); break;   // the digits of each task
+            default: return 1;
         }
-        return good + bad == 0 ? 50 : Math.Round(100 * good / (good + bad), 1);
+        return items.Sum() > 0 ? right.Sum(x => Math.Max(0, x)) / items.Sum() : 1;
     }
 }

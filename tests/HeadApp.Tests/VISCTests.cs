@@ -29,7 +29,7 @@ public class VISCTests
         foreach (int d in digits) { Thread.Sleep(200); s.Do("click wmGrid/" + d); }
     }
 
-    // click training, then working memory: one round right, two wrong end the test; the result is saved and the test is refused again the same day
+    // click training, then working memory: one round right, two wrong end the test; the result is saved, the menu's Why text gives its share, and the test is refused again the same day
     [Fact]
     public void ClickTrainingThenWorkingMemoryToItsEndIsSavedAndRefusedTheSameDay()
     {
@@ -56,8 +56,7 @@ public class VISCTests
             for (int round = 0; round < 2; round++)
             {
                 digits = Digits();
-                digits.Reverse();
-                Tap(s, digits);
+                Tap(s, digits.Skip(1).Concat(digits.Take(1)));   // each digit in a wrong place
                 s.Do("wait 15");
             }
             Assert.Contains("taskFinishedPanel", s.Show());
@@ -65,7 +64,7 @@ public class VISCTests
             Assert.Single(saved);
             Assert.Equal("WorkingMemory", (string)saved[0]["Screening"]);
             Assert.Equal(new[] { 2, 3, 3 }, saved[0]["ResultPayload"]["NumberCounts"].Select(x => (int)x));
-            Assert.Equal(new[] { 0, 2, 2 }, saved[0]["ResultPayload"]["ErrorCounts"].Select(x => (int)x));
+            Assert.Equal(new[] { 0, 3, 3 }, saved[0]["ResultPayload"]["ErrorCounts"].Select(x => (int)x));
 
             s.Do("click continueButton");
             Assert.StartsWith("scene ShowScreeningResultsScene", s.Show());
@@ -73,6 +72,7 @@ public class VISCTests
             s.Do("wait 2");
             s.Do("click CMEM/Why Button Panel/Why Button");
             Assert.Contains("CMEM/Why Info Panel/Why Info Text", s.Show());
+            Assert.Contains("correct answers: <color=#7FFF00>25%</color>", s.Last);   // 2 of the 8 digits right
             s.Do("scene VISCSelectScreeningScene VISC");
             string screen = s.Show();
             Assert.Contains("screeningToggle3 [toggle off (disabled)]", screen);

@@ -153,6 +153,8 @@ public class HA_TIME_Result : TrainingResult<HA_TIME_Param, int>
 	private TherapyPlanData.TherapyPlanEntry therapyPlanEntry;
 
 	public bool wasCorrect;
+	// the task's answer came: a result made for a task left unanswered is not sent
+	public bool wasAnswered;
 
 	static HA_TIME_Result()
 	{
@@ -461,7 +463,7 @@ public class HA_TIME_Result : TrainingResult<HA_TIME_Param, int>
 
 	public bool NeedsSaving()
 	{
-		return DataSetChanged;
+		return DataSetChanged && wasAnswered;
 	}
 	public bool IsAssociatedWithPatient(HA_Patient patient)
 	{

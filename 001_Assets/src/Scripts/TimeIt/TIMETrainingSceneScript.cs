@@ -107,8 +107,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
     TrainingState currentTrainingState;   // state of the training SM
     TIME_QandA QandA;
 
-    private HA_TIME_Result currentResult;   // keeps track of successes and failures of a training segment
-    private bool currentResultHoldsAnswer;  // each task has its own result, made when its answer comes
+    private HA_TIME_Result currentResult;   // keeps track of successes and failures of a training segment; each answered task has its own
     private ActivityMeasurementScript amScript;
 
     bool countdownIsRunning = false;        // anticipation
@@ -244,7 +243,6 @@ public class TIMETrainingSceneScript : MonoBehaviour
         WriteDebugLog("LoadLevel");
         CalculateScreenObjectsPos();
         currentResult = DataSaver.CreateAndAppendResult();
-        currentResultHoldsAnswer = false;
         TrainingStartedMeasureTime();
         aktTaskNo = 0;
         lastCalType = TimeItCalendar.CalType.unset;
@@ -630,9 +628,9 @@ public class TIMETrainingSceneScript : MonoBehaviour
     private void TaskIsFinished(bool wasCorrect, Vector2 clickedPosition)
     {
         WriteDebugLog("TaskIsFinished, wasCorrect: " + wasCorrect);
-        if (currentResultHoldsAnswer)
+        if (currentResult.wasAnswered)
             currentResult = DataSaver.CreateAndAppendResult();
-        currentResultHoldsAnswer = true;
+        currentResult.wasAnswered = true;
 
         currentResult.wasCorrect = wasCorrect;
         audioSource.Stop();

@@ -51,7 +51,14 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver, HA_TIME_Para
             current_TIME_Param = new HA_TIME_Param(patient);
         yield return LoadLastSession();
         var last = reloaded ? LastSessionWithLevel() : null;
-        if (last != null) TIMEConst.CalculateDiffucultyAndLevel(last.Level, out difficulty, out level);
+        if (last != null)
+        {
+            TIMEConst.CalculateDiffucultyAndLevel(last.Level, out difficulty, out level);
+            // the newest answer's level was left if its row of stars is full (passed) or empty with the level below at half (failed)
+            int per = current_TIME_Param.StarsPerLevel;
+            if (CurrentPuzzleLevelStars >= per) level++;
+            else if (level > 0 && CurrentPuzzleLevelStars == 0 && GetPuzzleLevelStars(difficulty, level - 1) == per / 2) level--;
+        }
         if (onLoaded != null)
             onLoaded();
     }

@@ -35,7 +35,7 @@ public class ALERTests
         return s.Last;
     }
 
-    // Easy: level 1 (every card relevant) all in time moves up; level 2 (only red is relevant) with one reaction to a non-red card costs half a card's points; leaving saves both; the next start offers Resume, after a new login at level 2
+    // Easy: level 1 (every card relevant) all in time moves up; level 2 (only red is relevant) with one reaction to a non-red card costs half a card's points; leaving saves both; the next start offers Resume at level 3, which level 2 opened, after a new login too
     [Fact]
     public void RehearsalThenReactingToRelevantAndOneIrrelevantStimulusGivesTheResultAndSavesTheSession()
     {
@@ -63,13 +63,19 @@ public class ALERTests
             Assert.Equal(2, (int)sessions[0]["NumResultsOfSession"]);
             s.Do("scene ALERStartupScene ALER");
             Assert.Contains("Resume Button [button] \"Continue where you stopped\"", s.Show());
+            s.Do("click Resume Button");
+            s.Do("wait 3");
+            Assert.Contains("React only when a card shows one object.", s.Show());
+            s.Do("click leftGameBackButton");
+            s.Do("wait 2");
+            Assert.Equal(2, (int)SessionsOnServer.Overview("ALER")[0]["NumResultsOfSession"]);
         }
         using (var s = LoginTests.LogInAgainWithPatient())
         {
             s.Do("scene ALERStartupScene ALER");
             s.Do("click Resume Button");
             s.Do("wait 3");
-            Assert.Contains("React only to red objects.", s.Show());
+            Assert.Contains("React only when a card shows one object.", s.Show());
         }
     }
 }

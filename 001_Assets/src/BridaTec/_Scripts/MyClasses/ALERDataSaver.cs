@@ -39,7 +39,13 @@ public partial class ALERDataSaver : ModuleDataSaver<ALERDataSaver, HA_ALER_Para
             current_ALER_Param = new HA_ALER_Param(patient);
         yield return LoadLastSession();
         var last = reloaded ? LastSessionWithLevel() : null;
-        if (last != null) { difficulty = last.Level / ALERConst.NUM_LEVELS_PER_DIFF; level = last.Step; }
+        if (last != null)
+        {
+            // the newest result's level, or the next one if it was finished (passed), as the same login goes on
+            int next = Math.Min(last.Level + (finishedLevel[last.Level / ALERConst.NUM_LEVELS_PER_DIFF] >= last.Step ? 1 : 0), ALERConst.NUM_RESULT_LEVELS - 1);
+            difficulty = next / ALERConst.NUM_LEVELS_PER_DIFF;
+            level = next % ALERConst.NUM_LEVELS_PER_DIFF;
+        }
         if (onLoaded != null)
             onLoaded();
     }

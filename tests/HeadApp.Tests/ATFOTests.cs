@@ -39,7 +39,8 @@ public class ATFOTests
         Assert.StartsWith("scene ATFOStartupScene", s.Show());
     }
 
-    // image/image then word/image: each a wrong piece then the right one; both answers saved in one session; then a wrong piece at medium, where Resume shows the stored score and goes on after a new login
+    // image/image then word/image: each a wrong piece then the right one; both answers saved in one session; then a wrong piece at medium, where Resume shows the stored score and goes on after a new login;
+    // there five stars a level, five right pieces pass medium level 1: back, Resume opens level 2, in the same login and after a new one
     [Fact]
     public void FindingTheMatchingPieceWrongThenRightInImageAndWordModesIsScoredAndSaved()
     {
@@ -72,9 +73,35 @@ public class ATFOTests
         using (var s = LoginTests.LogInAgainWithPatient())
         {
             s.Do("scene ATFOStartupScene ATFO");
+            s.Do("select numStarsSlider 1");
             s.Do("click Resume Button");
             s.Do("wait 3");
             Assert.Contains("showLevelText \"Difficulty 2, level 1\"", s.Show());
+            for (int i = 0; i < 5; i++)
+            {
+                if (i > 0) s.Do("click continueButton");
+                s.Do("wait 1");
+                s.Do("click searchArea/" + Piece(s.Show(), true));
+                s.Do("wait 1");
+            }
+            Assert.Contains("Message Text \"100 % right, you have 147 points.\\n\\nWell done! More pictures now.\"", s.Show());
+            s.Do("click backButton");
+            s.Do("wait 2");
+            int results = (int)SessionsOnServer.Overview("ATFO")[0]["NumResultsOfSession"];
+            s.Do("scene ATFOStartupScene ATFO");
+            s.Do("click Resume Button");
+            s.Do("wait 3");
+            Assert.Contains("showLevelText \"Difficulty 2, level 2\"", s.Show());
+            s.Do("click backButton");
+            s.Do("wait 2");
+            Assert.Equal(results, (int)SessionsOnServer.Overview("ATFO")[0]["NumResultsOfSession"]);
+        }
+        using (var s = LoginTests.LogInAgainWithPatient())
+        {
+            s.Do("scene ATFOStartupScene ATFO");
+            s.Do("click Resume Button");
+            s.Do("wait 3");
+            Assert.Contains("showLevelText \"Difficulty 2, level 2\"", s.Show());
         }
     }
 }

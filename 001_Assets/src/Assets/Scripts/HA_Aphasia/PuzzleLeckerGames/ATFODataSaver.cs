@@ -66,7 +66,13 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
             current_ATFO_Param = new HA_ATFO_Param(patient);
         yield return LoadLastSession();
         var last = reloaded ? LastSessionWithLevel() : null;
-        if (last != null) { difficulty = last.Level / ATFOConst.NUM_LEVELS_PER_DIFF; level = last.Step; }
+        if (last != null)
+        {
+            // the newest result's level, or the next one if its row of stars is full (passed), as the same login goes on
+            int next = last.Level + (GetPuzzleLevelStars(last.Level / ATFOConst.NUM_LEVELS_PER_DIFF, last.Step) >= current_ATFO_Param.StarsPerLevel ? 1 : 0);
+            difficulty = next / ATFOConst.NUM_LEVELS_PER_DIFF;
+            level = next % ATFOConst.NUM_LEVELS_PER_DIFF;
+        }
         ResetTimeLimit(-1);
         if (onLoaded != null)
             onLoaded();

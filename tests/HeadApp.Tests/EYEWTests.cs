@@ -48,7 +48,7 @@ public class EYEWTests
         }
     }
 
-    // the direction sign counts as seen only when its panel shows it; after its last scene EYEW starts again
+    // the direction sign counts as seen only when its panel shows it; after its last scene EYEW starts again, where a street scene left before its questions is not counted as watched
     [Fact]
     public void TheSignIsSeenWithItsPanelAndEYEWStartsAgainAfterItsLastScene()
     {
@@ -72,12 +72,28 @@ public class EYEWTests
             s.Do("scene EYEWStartupScene EYEW");
             s.Do("click Easy Button");
             Assert.Contains("Message Panel Button", s.Show());
+
+            // one scene and its questions, then a street scene left before its questions: the next scene answered is the last of two
+            s.Do("click Message Panel Button");
+            s.Do("wait 40");
+            while (!s.Show().Contains("Scenes watched")) { s.Do("click DontKnow Button"); s.Do("click continueButton"); }
+            Assert.Contains("Scenes watched: 1\\n", s.Last);
+            Assert.Contains("One scene is left.", s.Last);
+            s.Do("click continueButton");
+            Assert.StartsWith("scene EYEWEnvironmentAll", s.Show());
+            s.Do("scene EYEWStartupScene EYEW");
+            s.Do("click Easy Button");
+            s.Do("click Message Panel Button");
+            s.Do("wait 40");
+            while (!s.Show().Contains("Scenes watched")) { s.Do("click DontKnow Button"); s.Do("click continueButton"); }
+            Assert.Contains("Scenes watched: 2\\n", s.Last);
+            Assert.Contains("That was the last scene.", s.Last);
         }
     }
 
     // Medium: the scrolling banner shows a saying with its author; the questions after the scene ask for that author and for the billboard's news;
     // the answers of a question that is not yes/no are buttons of one name, told apart by their place; the right one earns 15 points,
-    // clicked or chosen with the arrow keys and Return
+    // clicked or chosen with the arrow keys and Return; after a new login Resume plays Medium again
     [Fact]
     public void MediumShowsASayingAsksForItsAuthorAndIsAnsweredByButton()
     {
@@ -111,6 +127,19 @@ public class EYEWTests
             Assert.DoesNotContain("PointsText", s.Show());
             s.Do("key Return");
             Assert.Contains("PointsText \"+15\"", s.Show());
+            // the other questions answered "don't know" (or by their first button), then leaving: the session is saved at Medium
+            while (!s.Show().Contains("Scenes watched"))
+                s.Do(s.Last.Contains("Canvas/continueButton [button]") ? "click continueButton" : s.Last.Contains("DontKnow Button [button]") ? "click DontKnow Button" : "click answerButtonPrefab(Clone)#1");
+            s.Do("key Escape");
+            Assert.Equal(1, (int)SessionsOnServer.Overview("EYEW")[0]["Level"]);
+            Assert.StartsWith("scene EYEWStartupScene", s.Show());
+        }
+        using (var s = LoginTests.LogInAgainWithPatient())
+        {
+            s.Do("scene EYEWStartupScene EYEW");
+            s.Do("click Resume Button");
+            s.Do("click Message Panel Button");
+            Assert.Contains("Scrolltext1 \"Saying of the day: ", s.Show());
         }
     }
 }

@@ -23,7 +23,8 @@ public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver, HA_EYEW_Para
     public IEnumerator InitializeCurrentValues(Action onLoaded)
     {
         var patient = CurrentPatient;
-        if (NeedsLoading())
+        bool reloaded = NeedsLoading();
+        if (reloaded)
         {
             HA_EYEW_Param param = null;
             int points = 0;
@@ -38,6 +39,9 @@ public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver, HA_EYEW_Para
         if (CurrentParam == null && patient != null)
             CurrentParam = new HA_EYEW_Param(patient);
         yield return LoadLastSession();
+        // after a new login Resume goes on at the newest session's difficulty
+        var last = reloaded ? LastSessionWithLevel() : null;
+        if (last != null) difficulty = last.Level;
         if (onLoaded != null)
             onLoaded();
     }
@@ -46,8 +50,8 @@ public partial class EYEWDataSaver : ModuleDataSaver<EYEWDataSaver, HA_EYEW_Para
     protected override IEnumerator SaveParam(HA_EYEW_Param param, bool markActive) { return SaveAndActivateParam(new ObdaRo.EYEW(), param, 0, markActive); }
     protected override IEnumerator SaveUnsaved(HA_EYEW_Result_Container container, HA_EYEW_Param param) { return container.SaveAlleUnsaved(TakePendingSessionGamePoints(), 0); }
 
-    // scenes shown in this session (one result each)
-    public int NumEYEWScenesSeen() { return results.Count(); }
+    // scenes of this session whose questions were reached (a scene left before them has a result that is never sent)
+    public int NumEYEWScenesSeen() { return results.NumWithQuestionsSeen(); }
 
     // a new scene of that difficulty (the same scene again if repeat), then the environment scene
     public void LoadRandomEnvironment(int aDifficulty, bool repeat)

@@ -58,4 +58,5 @@ public class EYEW_ResultFactory : TrainingResultFactory<HA_EYEW_Result, HA_EYEW_
 public class HA_EYEW_Result_Container : TrainingResultContainer<HA_EYEW_Result, HA_EYEW_Param, EYEW_ResultConstructorArgs, EYEW_ResultFactory,
     ObdaRo.EYEW, int, ObdaRo.EYEWTrainNameReturner, int>
 {
+    public int NumWithQuestionsSeen() { return Results.FindAll(r => r.NumQuestionsSeen > 0).Count; }
 }

@@ -40,7 +40,7 @@ public class ATFOTests
     }
 
     // image/image then word/image: each a wrong piece then the right one; both answers saved in one session; then a wrong piece at medium, where Resume shows the stored score and goes on after a new login;
-    // there five stars a level, five right pieces pass medium level 1: back, Resume opens level 2, in the same login and after a new one
+    // there five stars a level, five right pieces pass medium level 1: back, Resume opens level 2, in the same login and after a new one; a piece found after three wrong ones there goes back to level 1, where Resume goes on after a new login
     [Fact]
     public void FindingTheMatchingPieceWrongThenRightInImageAndWordModesIsScoredAndSaved()
     {
@@ -102,6 +102,24 @@ public class ATFOTests
             s.Do("click Resume Button");
             s.Do("wait 3");
             Assert.Contains("showLevelText \"Difficulty 2, level 2\"", s.Show());
+            for (int i = 0; i < 3; i++)
+            {
+                s.Do("click searchArea/" + Piece(s.Show(), false));
+                s.Do("wait 1");
+                s.Do("click continueButton");
+            }
+            s.Do("click searchArea/" + Piece(s.Show(), true));
+            s.Do("wait 1");
+            Assert.Contains("\\n\\nThe next level is easier.\"", s.Show());
+            s.Do("click backButton");
+            s.Do("wait 2");
+        }
+        using (var s = LoginTests.LogInAgainWithPatient())
+        {
+            s.Do("scene ATFOStartupScene ATFO");
+            s.Do("click Resume Button");
+            s.Do("wait 3");
+            Assert.Contains("showLevelText \"Difficulty 2, level 1\"", s.Show());
         }
     }
 }

@@ -68,8 +68,10 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
         var last = reloaded ? LastSessionWithLevel() : null;
         if (last != null)
         {
-            // the newest result's level, or the next one if its row of stars is full (passed), as the same login goes on
-            int next = last.Level + (GetPuzzleLevelStars(last.Level / ATFOConst.NUM_LEVELS_PER_DIFF, last.Step) >= current_ATFO_Param.StarsPerLevel ? 1 : 0);
+            // the newest result's level, or the next one if its row of stars is full (passed), the one below if its row is empty and the row below at half (failed), as the same login goes on
+            int per = current_ATFO_Param.StarsPerLevel, stars = GetPuzzleLevelStars(last.Level / ATFOConst.NUM_LEVELS_PER_DIFF, last.Step);
+            int next = last.Level + (stars >= per ? 1 : 0);
+            if (stars == 0 && last.Step > 0 && GetPuzzleLevelStars(last.Level / ATFOConst.NUM_LEVELS_PER_DIFF, last.Step - 1) == per / 2) next--;
             difficulty = next / ATFOConst.NUM_LEVELS_PER_DIFF;
             level = next % ATFOConst.NUM_LEVELS_PER_DIFF;
         }

@@ -129,6 +129,13 @@ public abstract class ModuleDataSaver<TSelf> : MonoBehaviour where TSelf : Modul
         return uds.lastSessionResult.TryGetValue(uds.currentTrainModule, out last) && last.Level >= 0 ? last : null;
     }
 
+    // after a new login, from the newest result's level to where the same login goes on: its row of stars full (passed) one up,
+    // empty with the row below at half (failed) one down
+    protected static int LeftLevelStep(int stars, int starsBelow, int starsPerLevel)
+    {
+        return stars >= starsPerLevel ? 1 : stars == 0 && starsBelow == starsPerLevel / 2 ? -1 : 0;
+    }
+
     protected int TakePendingSessionGamePoints()
     {
         int p = pendingSessionGamePoints;

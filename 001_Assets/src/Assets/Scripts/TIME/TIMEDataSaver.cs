@@ -54,10 +54,8 @@ public partial class TIMEDataSaver : ModuleDataSaver<TIMEDataSaver, HA_TIME_Para
         if (last != null)
         {
             TIMEConst.CalculateDiffucultyAndLevel(last.Level, out difficulty, out level);
-            // the newest answer's level was left if its row of stars is full (passed) or empty with the level below at half (failed)
-            int per = current_TIME_Param.StarsPerLevel;
-            if (CurrentPuzzleLevelStars >= per) level++;
-            else if (level > 0 && CurrentPuzzleLevelStars == 0 && GetPuzzleLevelStars(difficulty, level - 1) == per / 2) level--;
+            // the newest answer's level, or the one the same login went on at after it
+            level += LeftLevelStep(CurrentPuzzleLevelStars, GetPuzzleLevelStars(difficulty, level - 1), current_TIME_Param.StarsPerLevel);
         }
         if (onLoaded != null)
             onLoaded();

@@ -68,10 +68,9 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
         var last = reloaded ? LastSessionWithLevel() : null;
         if (last != null)
         {
-            // the newest result's level, or the next one if its row of stars is full (passed), the one below if its row is empty and the row below at half (failed), as the same login goes on
-            int per = current_ATFO_Param.StarsPerLevel, stars = GetPuzzleLevelStars(last.Level / ATFOConst.NUM_LEVELS_PER_DIFF, last.Step);
-            int next = last.Level + (stars >= per ? 1 : 0);
-            if (stars == 0 && last.Step > 0 && GetPuzzleLevelStars(last.Level / ATFOConst.NUM_LEVELS_PER_DIFF, last.Step - 1) == per / 2) next--;
+            // the newest result's level, or the one the same login went on at after it
+            int diff = last.Level / ATFOConst.NUM_LEVELS_PER_DIFF;
+            int next = last.Level + LeftLevelStep(GetPuzzleLevelStars(diff, last.Step), GetPuzzleLevelStars(diff, last.Step - 1), current_ATFO_Param.StarsPerLevel);
             difficulty = next / ATFOConst.NUM_LEVELS_PER_DIFF;
             level = next % ATFOConst.NUM_LEVELS_PER_DIFF;
         }

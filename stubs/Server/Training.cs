@@ -278,7 +278,7 @@ public static partial class HeadAppServer
             var lists = new JObject();
             foreach (var t in (r.Body["Trainings"] as JArray ?? new JArray()).Select(Str))
             {
-                var best = sessions.Values.Where(s => s.Train == ApiName(t) && s.Results.Count > 0 && !string.Equals(s.PatientId, r.S("PatientID"), StringComparison.OrdinalIgnoreCase)).Select(s => new { s.PatientId, P = Points(s) }).OrderByDescending(x => x.P).Take(10).ToList();
+                var best = sessions.Values.Where(s => s.Train == ApiName(t) && s.Results.Count > 0 && !string.Equals(s.PatientId, r.S("PatientID"), StringComparison.OrdinalIgnoreCase)).GroupBy(s => s.PatientId, StringComparer.OrdinalIgnoreCase).Select(g => new { PatientId = g.Key, P = g.Max(Points) }).OrderByDescending(x => x.P).Take(10).ToList();
                 lists[t] = new JObject
                 {
                     ["Points"] = new JArray(best.Select(x => x.P)),

@@ -51,7 +51,7 @@ public class ResultsTests
         }
     }
 
-    // the high score lists the patient's best points among the others', in order; the patient list tells when a patient last trained
+    // the high score lists the patient's best points among the others' (each once, with his best), in order; the patient list tells when a patient last trained
     [Fact]
     public void HighScoreListsThePatientAmongTheOthers()
     {
@@ -61,6 +61,7 @@ public class ResultsTests
             PatientScreensTests.NewPatient(s, "Eva Other", "1961");
             Assert.Contains("PatientListItem(Clone) [button] \"Paul Patient (1950), last training ", s.Show());
             PutSession("VISE", 99140, DateTime.UtcNow.AddDays(-1));
+            PutSession("VISE", 99130, DateTime.UtcNow.AddHours(-20));
             s.Do("click Patient Paul Patient");
             ToMenu(s);
             s.Do("click OnHighscoreButtonClicked");
@@ -74,6 +75,7 @@ public class ResultsTests
             int other = lines.IndexOf("Points Text \"99140 points\"");
             Assert.True(other > 2, screen);
             Assert.DoesNotContain("Paul Patient", lines[other - 1]);
+            Assert.DoesNotContain("Points Text \"99130 points\"", lines);
         }
     }
 

@@ -113,9 +113,14 @@ public abstract class ModuleDataSaver<TSelf> : MonoBehaviour where TSelf : Modul
 
     protected void ResetSessionStart() { sessionStartTime = DateTime.MinValue; }
 
-    // the module's newest session: its start screen offers Resume once there is one
-    protected static IEnumerator LoadLastSession()
+    // the send that leaving the training started (null: none)
+    protected Coroutine unloadSend;
+
+    // the module's newest session, once leaving the training has sent it: its start screen offers Resume once there is one
+    protected IEnumerator LoadLastSession()
     {
+        if (unloadSend != null)
+            yield return unloadSend;
         var uds = UserDataSaver.instance;
         uds.GetListSessionResults(uds.currentTrainModule).Clear();
         yield return uds.LoadResults(uds.currentTrainModule, 1, 0);
@@ -330,7 +335,7 @@ public abstract class ModuleDataSaver<TSelf, TParam, TResults> : ModuleDataSaver
             openResultPoints = null;
         }
         if (scene.name == SaveWhenUnloaded && Param != null && CurrentPatient != null)
-            StartCoroutine(SaveResults());
+            unloadSend = StartCoroutine(SaveResults());
     }
 
     public override void HandleLogout()

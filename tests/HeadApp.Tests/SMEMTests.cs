@@ -144,7 +144,7 @@ public class SMEMTests
             s.Do("scene SMEMStartupScene CMEM");
             Assert.Contains("Resume Button [button] \"Continue where you stopped\"", s.Show());
 
-            // SMEM next in the same run: a wrong pick is saved in SMEM's own session, CMEM's stays as it was
+            // SMEM next in the same run: a wrong pick is saved in SMEM's own session, CMEM's stays as it was; the start screen that leaving leads to offers Resume
             string cmemPoints = (string)SessionsOnServer.Overview("CMEM")[0]["GamePoints"];
             s.Do("scene ModuleChoiceScene");
             Open(s, "SMEM");
@@ -156,8 +156,12 @@ public class SMEMTests
             s.Do("key Escape");
             Assert.Equal(score, (string)Assert.Single(SessionsOnServer.Overview("SMEM"))["GamePoints"]);
             Assert.Equal(cmemPoints, (string)Assert.Single(SessionsOnServer.Overview("CMEM"))["GamePoints"]);
-            s.Do("scene SMEMStartupScene SMEM");
             Assert.Contains("Resume Button [button] \"Continue where you stopped\"", s.Show());
+
+            // another patient in the same run gets his own pictures: SMEM starts for him
+            s.Do("scene PatientListScene");
+            PatientScreensTests.NewPatient(s, "Eva Other", "1961");
+            Open(s, "SMEM");
         }
     }
 

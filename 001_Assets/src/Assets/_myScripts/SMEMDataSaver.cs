@@ -55,14 +55,15 @@ public partial class SMEMDataSaver : ModuleDataSaver<SMEMDataSaver, HA_SMEM_Para
             HA_SMEM_Param param = null;
             int points = 0;
             SMEM_PuzzleLevelStars stars = null;
-            yield return ObdaRo.SMEM_CMEM.GetTrainingContinueData(patient, module, (p, gp, s) => { param = p; points = gp; stars = s; });
-            current_SMEM_Param = param ?? new HA_SMEM_Param(patient, HA_SMEM_Param.TrainModule2SMEMGameMode(module));
-            puzzleLevelStars = stars ?? new SMEM_PuzzleLevelStars();
-            results = new HA_SMEM_Result_Container();
+            // before the first yield: the start screen loads the new patient's pictures right after starting this
             if (NeedsLoading())
             {
                 imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
             }
+            yield return ObdaRo.SMEM_CMEM.GetTrainingContinueData(patient, module, (p, gp, s) => { param = p; points = gp; stars = s; });
+            current_SMEM_Param = param ?? new HA_SMEM_Param(patient, HA_SMEM_Param.TrainModule2SMEMGameMode(module));
+            puzzleLevelStars = stars ?? new SMEM_PuzzleLevelStars();
+            results = new HA_SMEM_Result_Container();
             difficulty = 0;
             level = 0;
             loadedModule = module;

@@ -53,11 +53,12 @@ public partial class ATFODataSaver : ModuleDataSaver<ATFODataSaver, HA_ATFO_Para
             HA_ATFO_Param param = null;
             int points = 0;
             ATFO_PuzzleLevelStars stars = null;
+            // before the first yield: the start screen loads the new patient's pictures right after starting this
+            imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
             yield return ObdaRo.ATFO.GetTrainingContinueData(patient, (p, gp, s) => { param = p; points = gp; stars = s; });
             current_ATFO_Param = param ?? new HA_ATFO_Param(patient);
             puzzleLevelStars = stars ?? new ATFO_PuzzleLevelStars();
             results = new HA_ATFO_Result_Container();
-            imgPool = new ObdaRo.ImgPool_SMEM_CMEM_ATFO_VISE[2];
             difficulty = 0;
             level = 0;
             MarkLoaded(points);

@@ -17,8 +17,8 @@ namespace ObdaRo
         }
     }
 
-    // Used after a network error: accepts a server certificate that parses and is within its validity period,
-    // without the platform's chain check (devices with outdated root certificates).
+    // Used after a network error: accepts a server certificate that parses, is within its validity period
+    // and builds a trusted chain in the runtime's own check instead of the platform's (devices with outdated root certificates).
     public class AlternativeCertificateCheck : CertificateHandler
     {
         protected override bool ValidateCertificate(byte[] certificateData)
@@ -27,7 +27,11 @@ namespace ObdaRo
             {
                 var cert = new X509Certificate2(certificateData);
                 DateTime now = DateTime.Now;
-                return now >= cert.NotBefore && now <= cert.NotAfter;
+                if (now < cert.NotBefore || now > cert.NotAfter)
+                    return false;
+                var chain = new X509Chain();
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                return chain.Build(cert);
             }
             catch (Exception)
             {

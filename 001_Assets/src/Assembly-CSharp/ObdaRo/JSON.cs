@@ -98,6 +98,8 @@ namespace ObdaRo {
 
 					if (!string.IsNullOrEmpty (txt)) {
 						successCallback (txt);
+					} else if (failCallback != null) {
+						failCallback (new ConnectionError (url, resp));
 					}
 				},
 				failCallback,
@@ -112,14 +114,22 @@ namespace ObdaRo {
 			Action<JsonData> successCallback,
 			Action<ConnectionError> failCallback = null
 		) {
-			yield return wwwJSONRequestTxtResponse (
+			yield return wwwJSONRequestHandleResponseObj (
 				url, postDataJSONObj,
-				(string txt) => {
+				(UnityWebRequest resp) => {
+					string txt = resp.downloadHandler.text;
+					if (string.IsNullOrEmpty (txt)) {
+						if (failCallback != null)
+							failCallback (new ConnectionError (url, resp));
+						return;
+					}
 					JsonData json = null;
 					try {
 						json = JsonMapper.ToObject (txt);
 					} catch (Exception e) { 
 						Debug.LogError ("error: DeJSON(" + url + ") failed: " + e.Message);
+						if (failCallback != null)
+							failCallback (new ConnectionError (url, resp));
 						return;
 					}
 					successCallback (json);

@@ -89,7 +89,7 @@ public class PatientScreensTests
         }
     }
 
-    // the therapist's data: unequal passwords are refused; a change is saved and read back at the next login
+    // the therapist's data: unequal passwords are refused; a change is saved and read back at the next login; a deleted account cannot log in
     [Fact]
     public void TherapistDataIsSavedAndReadBack()
     {
@@ -122,6 +122,15 @@ public class PatientScreensTests
             Assert.Contains("therapistCityInputField [input] \"Bern\"", screen);
             Assert.Contains("therapistNameInputField [input] \"Berg\"", screen);
             Assert.Contains("countryDropdown [dropdown] 1 \"Germany\"", screen);
+
+            s.Do("click OnDeleteUserButtonClicked");
+            Assert.Contains("Message Text \"Do you really want to delete your account with all its data?\"", s.Show());
+            s.Do("click Button 0");
+            s.Do("wait 2");
+            Assert.StartsWith("scene LoginScene", s.Show());
+            LoginTests.LogIn(s, email, "secret12");
+            Assert.StartsWith("scene LoginScene", s.Show());
+            Assert.Contains("Message Text \"This e-mail address is not known.\"", s.Last);
         }
     }
 

@@ -1431,7 +1431,11 @@ namespace ObdaRo
 	{
 		yield return JSON.wwwJSONRequestJSONResponse(
 			APIServerAddrs.UserDataServer() + "api/DelteHeadAppUser",
-			new object(),
+			new ReadUserByserIDRequestHelper {
+				LoginToken = General.LoginToken,
+				UserID = (user != null) ? user.userID.ToJsonValue() : "",
+				clientVer = ClientVer.v
+			},
 			//On Success:
 			(jsonData) => {
 				General.UpdateLoginDataAfterAPICall(jsonData);

@@ -395,6 +395,12 @@ public class VIMECardScript : MonoBehaviour {
         OnRoundBtnPointerExit(null); // return round button to normal (necessary in case it was OnMouseOver)
 
         card = newCard;
+        if (colorFrame != null) {
+            colorFrame.SetActive(false);
+            if (card.category > -1) {
+                colorFrameImg.color = VIMEConst.GroupColors[card.category];
+            }
+        }
         numTurns = 0;
         // first child to panel GLG
         transform.SetParent(panelAtGLG);

@@ -373,7 +373,7 @@ public class MEMOEditImageDataScript : MonoBehaviour
     /// </summary>
     public void OnCutDoButtonClicked()
     {
-        SetCurrentImageTex(CutTextureToLines(cutImage.sprite.texture));
+        SetCurrentImageTex(previewMode ? cutImage.sprite.texture : CutTextureToLines(cutImage.sprite.texture));
         cutImagePanel.SetActive(false);
     }
 

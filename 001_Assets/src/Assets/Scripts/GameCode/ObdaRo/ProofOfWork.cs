@@ -21,23 +21,23 @@ namespace ObdaRo {
 					writer.WriteObjectStart();
 					
 					writer.WritePropertyName("DiscreteLog");
-					writer.WriteArrayStart(); foreach (var val in resp.DiscreteLog)	writer.Write(val); writer.WriteArrayEnd();
+					writer.WriteArrayStart(); foreach (var val in resp.DiscreteLog ?? new string[0])	writer.Write(val); writer.WriteArrayEnd();
 					
 					writer.WritePropertyName("sha256");
-					writer.WriteArrayStart(); foreach (var val in resp.sha256)	writer.Write(val); writer.WriteArrayEnd();
+					writer.WriteArrayStart(); foreach (var val in resp.sha256 ?? new string[0])	writer.Write(val); writer.WriteArrayEnd();
 					
 					writer.WritePropertyName("sha1");
-					writer.WriteArrayStart(); foreach (var val in resp.sha1)	writer.Write(val); writer.WriteArrayEnd();
+					writer.WriteArrayStart(); foreach (var val in resp.sha1 ?? new string[0])	writer.Write(val); writer.WriteArrayEnd();
 					
 					writer.WritePropertyName("md5");
-					writer.WriteArrayStart(); foreach (var val in resp.md5)		writer.Write(val); writer.WriteArrayEnd();
+					writer.WriteArrayStart(); foreach (var val in resp.md5 ?? new string[0])		writer.Write(val); writer.WriteArrayEnd();
 					
 					writer.WritePropertyName("ripemd160");
-					writer.WriteArrayStart(); foreach (var val in resp.ripemd160) writer.Write(val); writer.WriteArrayEnd();
+					writer.WriteArrayStart(); foreach (var val in resp.ripemd160 ?? new string[0]) writer.Write(val); writer.WriteArrayEnd();
 					
 					writer.WritePropertyName("Primes");
 					writer.WriteArrayStart();
-					for (var i = 0; i < resp.Primes.GetLength(0); ++i) {
+					for (var i = 0; resp.Primes != null && i < resp.Primes.GetLength(0); ++i) {
 						writer.WriteArrayStart();
 						for (var j = 0; j < resp.Primes.GetLength(1); ++j) {
 							var val = resp.Primes[i, j];

@@ -106,10 +106,15 @@ namespace ObdaRo
             {
                 imagesInCategories.TryGetValue(category, out opts);
             }
-            while (opts == null || opts.Count <= 0)
+            if (opts == null || opts.Count <= 0)
             {
-                int newCategory = UnityEngine.Random.Range(0, imageCats.Count);
-                category = imageCats[newCategory];
+                List<string> nonEmptyCats = imageCats.FindAll(c => imagesInCategories[c].Count > 0);
+                if (nonEmptyCats.Count <= 0)
+                {
+                    return null;
+                }
+                int newCategory = UnityEngine.Random.Range(0, nonEmptyCats.Count);
+                category = nonEmptyCats[newCategory];
                 opts = imagesInCategories[category];
             }
 
@@ -130,6 +135,10 @@ namespace ObdaRo
             yield return downloadCategoryList(user, () =>
             {
                 string imgName = chooseRandomImg(category);
+                if (imgName == null)
+                {
+                    return;
+                }
                 coroutineStarter.StartCoroutine(getPauseImgUrl(imgName, coroutineStarter, callback));
             });
         }

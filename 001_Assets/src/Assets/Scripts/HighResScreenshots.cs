@@ -38,6 +38,7 @@ public class HighResScreenshots : MonoBehaviour
 				Destroy(rt);
 				byte[] bytes = screenShot.EncodeToPNG();
 				string filename = ScreenShotName(resWidth, resHeight);
+				Directory.CreateDirectory(Path.GetDirectoryName(filename));
 				System.IO.File.WriteAllBytes(filename, bytes);
 				Debug.Log(string.Format("Took screenshot to: {0}", filename));
 			}

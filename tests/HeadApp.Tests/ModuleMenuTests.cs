@@ -12,6 +12,10 @@ public class ModuleMenuTests
         {
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 2");
+            // a patient with no screening is asked for one first, and not again once that is switched off
+            Assert.Contains("Message Text \"Would you like to start with a short screening?", s.Show());
+            s.Do("click Checkbox Panel/Toggle");
+            s.Do("click Button Panel 1/Button 1");
             string menu = s.Show();
             Assert.StartsWith("scene ModuleChoiceScene", menu);
             Assert.Contains("headlineText \"Paul Patient (1950), ID ", menu);
@@ -25,6 +29,9 @@ public class ModuleMenuTests
             s.Do("click Message Panel Button");
             s.Do("wait 2");
             Assert.StartsWith("scene SubscriptionsManagerScene", s.Show());
+            s.Do("scene ModuleChoiceScene");
+            s.Do("wait 2");
+            Assert.DoesNotContain("short screening", s.Show());
         }
     }
 
@@ -40,6 +47,7 @@ public class ModuleMenuTests
             PatientScreensTests.NewPatient(s, "Paul Patient", "1950");
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 2");
+            s.Do("click Button Panel 1/Button 1");  // no screening now
             s.Do("click OnTherapyPlanButtonClicked");
             s.Do("wait 2");
             Assert.Contains("headlineText \"Therapy plan of Paul Patient", s.Show());
@@ -68,6 +76,7 @@ public class ModuleMenuTests
             s.Do("click Patient Paul Patient");
             s.Do("click OnContinueButtonClicked");
             s.Do("wait 2");
+            s.Do("click Button Panel 1/Button 1");  // no screening now
             s.Do("click OnTherapyPlanButtonClicked");
             s.Do("wait 2");
             s.Do("click plusOneMonthButton");

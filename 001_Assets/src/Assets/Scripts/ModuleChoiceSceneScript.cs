@@ -746,7 +746,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
                 switchToGroupsButtonText.text = TP.GetValue("Switch To Groups Button");
                 switchToAllButtonText.text = TP.GetValue("Switch To All Button");
 
-                if (ScreeingMessageSwithOffDate < DateTime.MinValue && !atleastOneScreening && !choosenUser.patient.UseTherapyPlan && (!limitedModuleAccess || choosenUser.patient.IsInAccessibleModules(HA_TrainModule.VISC)))
+                if (ScreeingMessageSwithOffDate == DateTime.MinValue && !atleastOneScreening && !choosenUser.patient.UseTherapyPlan && (!limitedModuleAccess || choosenUser.patient.IsInAccessibleModules(HA_TrainModule.VISC)))
                 {
                     completeScreenPanel.SetActive(false);
                     var btnList = new HeadAppButton.ButtonDescription[] {
@@ -1476,7 +1476,7 @@ public class ModuleChoiceSceneScript : MonoBehaviour
         else
         {
             limitDurationLabel.text = TP.GetValueModuleGlobal("Limit Duration Label");
-            calendarModuleDurationValue = -calendarModuleDurationValue;
+            calendarModuleDurationValue = -Mathf.Abs(calendarModuleDurationValue);
         }
     }
 

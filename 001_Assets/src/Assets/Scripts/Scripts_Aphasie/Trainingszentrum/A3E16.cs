@@ -48,7 +48,7 @@ public class Area3Exercise16Script : CommonAreaExerciseScript
                 sentences.AddRange(LoadSentences(markerParts[0], markerParts[1]));
             }
 
-            int minSentenceParts = 1;
+            int minSentenceParts = 2;
             int maxSentenceParts = 5;
             if (scriptExerciseNo == 17) { minSentenceParts = 6; maxSentenceParts = 10; }
             if (scriptExerciseNo == 18) { minSentenceParts = 11; maxSentenceParts = 15; }

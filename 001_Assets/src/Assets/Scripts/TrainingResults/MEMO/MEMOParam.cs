@@ -18,6 +18,8 @@ public class HA_MEMO_Param : TrainingParam<int>
       writer.WriteObjectStart();
       writer.WritePropertyName("ParamID");
       writer.Write(param.ParamID.ToJsonValue());
+      writer.WritePropertyName("TrainDuration");
+      writer.Write(param.TrainDuration);
       writer.WritePropertyName("NumLearningRounds");
       writer.Write(param.NumLearningRounds);
       writer.WritePropertyName("TrainingUsage");

@@ -507,7 +507,8 @@ public class Area3Exercise13Script : CommonAreaExerciseScript
                 for (int j = 0; j < CurrentVariant.completeWords.Count; j++)
                 {
                     // if solution word exists and its not been placed yet
-                    if (orderedIndexes[i] == -1 && orderedIndexes.IndexOf(j) == -1)
+                    if (orderedIndexes[i] == -1 && orderedIndexes.IndexOf(j) == -1
+                        && CurrentVariant.completeWords[j].Length == userInput[i].Length)
                     {
                         // i.e.: userinput[3] = rope, completewords[0] = house
                         gl2.Add(CountMatchingLetters(CurrentVariant.completeWords[j], userInput[i]));

@@ -107,6 +107,31 @@ public class LoginTests
             Assert.Equal(email, UserDataSaver.instance.loggedinUser.userEmail);
     }
 
+    // a registration first sent without the facility, then completed, logs the new therapist in, remembered at the next start
+    [Fact]
+    public void RegisteringAfterAMissingFacilityLogsIn()
+    {
+        using (var s = new Session())
+        {
+            ChooseServerAndVersion(s);
+            s.Do("click OnRegisterButtonClicked");
+            s.Do("type emailInputField " + NewEmail());
+            s.Do("type passwordInputField secret12");
+            s.Do("type passwordRepeatInputField secret12");
+            s.Do("type therapistFirstnameInputField Anna");
+            s.Do("type therapistNameInputField Berg");
+            s.Do("click acceptToogle");
+            s.Do("click OnContinueButtonClicked");
+            Assert.Contains("Please enter at least your first name, your name and your facility.", s.Show());
+            s.Do("click Message Panel Button");
+            s.Do("type facilityInputField Praxis Berg");
+            s.Do("click OnContinueButtonClicked");
+            Assert.StartsWith("scene PatientListScene", s.Show());
+            using (var again = new Session(s.DataDir))
+                Assert.StartsWith("scene PatientListScene", again.Show());
+        }
+    }
+
     [Fact]
     public void LoginWithPasswordAndRememberMeLogsInAgainAtTheNextStart()
     {

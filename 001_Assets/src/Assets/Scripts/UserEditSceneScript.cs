@@ -219,6 +219,10 @@ public class UserEditSceneScript : MonoBehaviour
       if (String.IsNullOrEmpty(inputField.text))
       {
         var localIF = inputField;
+        if (creatingNewUser)
+        {
+          UserDataSaver.instance.loggedinUser = null;
+        }
         DisplayMessage(TP.GetValue("ProvideMinimumData"), null, () =>
         {
           localIF.Select();
@@ -250,7 +254,7 @@ public class UserEditSceneScript : MonoBehaviour
     {
       SelfTrainingPrefs.Set(user, SelfTrainingTherapistTokenToSet);
     }
-    else
+    else if (!selfTrainingToggle.isOn)
     {
       SelfTrainingPrefs.Unset();
     }

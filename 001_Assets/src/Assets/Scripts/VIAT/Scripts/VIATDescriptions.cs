@@ -327,9 +327,12 @@ public class VIATTask {
             Shapes2D.FillType helper_fillTypeTarget = fillTypeTarget;
             //=====
             for (int i = 0; i < numItemChanges; i++) {
+                if (!CanChangeKind(0) && !CanChangeKind(1) && !CanChangeKind(2)) {
+                    break;
+                }//if
                 int rnd = UnityEngine.Random.Range(0, 3);
-                // find an changing kind where targets are used and not unmatched
-                while (!useTarget[rnd] || unmatchTarget[rnd]) {
+                // find an changing kind where targets are used, not unmatched and have something to exchange
+                while (!CanChangeKind(rnd)) {
                     rnd = UnityEngine.Random.Range(0, 3);
                 }//while
                 //=========
@@ -401,6 +404,19 @@ public class VIATTask {
         }//i
         Debug.Log(x);
     }//constructor
+    //==============================================================
+    private bool CanChangeKind(int kind) {
+        if (!useTarget[kind] || unmatchTarget[kind]) {
+            return false;
+        }//if
+        if (kind == 0) {
+            return shapesToExchange.Count > 0;
+        }//if
+        if (kind == 2) {
+            return fillTypesToExchange.Count > 0;
+        }//if
+        return true;
+    }//CanChangeKind
     //==============================================================
 	List<VIATItem> CreateItems(int count) {
 		List<VIATItem> items = new List<VIATItem>();

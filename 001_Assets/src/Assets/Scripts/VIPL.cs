@@ -993,6 +993,7 @@ public class VIPL_FinishedLevel
     public VIPL_FinishedLevel(string jsonStr)
     {
         data = new int[VIPLConst.NUM_RESULT_LEVELS];
+        SetToDefault();
         JsonData jsonData = JsonMapper.ToObject(jsonStr);
         FillFromJsonData(jsonData);
     }

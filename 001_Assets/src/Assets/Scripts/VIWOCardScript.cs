@@ -300,7 +300,7 @@ public class VIWOCardScript : MonoBehaviour {
 		if (posFromTop == 0) {		// move to top
 			transform.SetAsLastSibling ();
 		} else {			// move down
-			transform.SetSiblingIndex (transform.childCount - posFromTop);
+			transform.SetSiblingIndex (transform.parent.childCount - 1 - posFromTop);
 		}
 		moveEndPosPixel = moveStartPosPixel;
 		moveStartPosPixel = cardRT.GetPosition(CoordinateSystem.AsChildOfCanvas) + cardSize / 2.0f;

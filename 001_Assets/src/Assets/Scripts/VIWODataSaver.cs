@@ -79,7 +79,9 @@ public partial class VIWODataSaver : ModuleDataSaver<VIWODataSaver, HA_VIWO_Para
             MarkLoaded(points);
         }
         // the game played is the current module: after a switch the training makes the next results in it
-        loadedModule = UserDataSaver.instance.currentTrainModule = module;
+        loadedModule = module;
+        if (UserDataSaver.instance != null)
+            UserDataSaver.instance.currentTrainModule = module;
     }
 
     public IEnumerator InitializeCurrentValues(Action onLoaded)

@@ -310,6 +310,7 @@ public class AnalogClockScript : MonoBehaviour
         }
         isDragging = true;
         beginDragHour = hour;
+        beginDragMinute = minute;
         Debug.Log("OnHourHandBeginDrag");
     }
     public void OnHourHandDrag(PointerEventData data)
@@ -349,7 +350,7 @@ public class AnalogClockScript : MonoBehaviour
         isDragging = false;
         if (OnTimeChanged != null)
         {
-            if (beginDragHour != hour)
+            if (beginDragHour != hour || beginDragMinute != minute)
             {
                 OnTimeChanged();
             }

@@ -282,7 +282,12 @@ public class MEMOSortImagesScript : MEMOAllTrainingScript {
                         SceneFader.instance.HideLoadingPanel();
                     }
                 },
-                () => { Debug.LogError(string.Format("Image download failed, ID: {0}; title: {1}", data.ImageFileID, data.ImageTitle)); }
+                () => {
+                    Debug.LogError(string.Format("Image download failed, ID: {0}; title: {1}", data.ImageFileID, data.ImageTitle));
+                    if (isLastImg) {
+                        SceneFader.instance.HideLoadingPanel();
+                    }
+                }
             );
             if (i == markedImgIdx) {
                 MarkedFrameImage = contentImages[i].transform.parent.gameObject.GetComponent<Image>();

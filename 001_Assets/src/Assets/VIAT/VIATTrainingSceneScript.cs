@@ -139,8 +139,8 @@ public class VIATTrainingSceneScript : MonoBehaviour
             neglectSide = CurrentPatient.neglectSide;
         }
 
-        coinLeft.transform.parent.parent.gameObject.SetActive(neglectSide != HA_NeglectSide.nsRight && CurrentPatient.UseGamepoints); // left
-        coinRight.transform.parent.parent.gameObject.SetActive(neglectSide == HA_NeglectSide.nsRight && CurrentPatient.UseGamepoints); // right
+        coinLeft.transform.parent.parent.gameObject.SetActive(neglectSide != HA_NeglectSide.nsRight && CurrentPatient != null && CurrentPatient.UseGamepoints); // left
+        coinRight.transform.parent.parent.gameObject.SetActive(neglectSide == HA_NeglectSide.nsRight && CurrentPatient != null && CurrentPatient.UseGamepoints); // right
         leftPauseButtonPanel.SetActive(neglectSide == HA_NeglectSide.nsRight);
         rightPauseButtonPanel.SetActive(neglectSide != HA_NeglectSide.nsRight);
 
@@ -274,6 +274,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
         catch
         {
             currentResult = null;
+            throw;
         }
 
         DS.trainingTask = new VIATTask(levelDescription.numItems, levelDescription.numItemChanges, levelDescription.numItemsOnScreen);

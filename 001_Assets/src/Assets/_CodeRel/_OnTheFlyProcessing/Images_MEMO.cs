@@ -179,6 +179,10 @@ namespace ObdaRo
 
 			Dictionary<MEMOImageData.ImageFormat, String> urls = null;
 			yield return GetImgUrls(imageID, biggestSize, (Dictionary<MEMOImageData.ImageFormat, string> downloadedURLs) => urls = downloadedURLs);
+			if (urls == null) {
+				UnityEngine.Debug.LogError("error: Aborting Images_MEMO.DownloadAndSave due to failed URL request");
+				yield break;
+			}
 
 			bool gotRequestedSize = false;
 			int biggestTxtSize = -1;

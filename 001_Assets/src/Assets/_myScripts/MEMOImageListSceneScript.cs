@@ -101,7 +101,9 @@ public class MEMOImageListSceneScript : MonoBehaviour
                 mcbs.collectionButton.onClick.AddListener(() => { OnListButtonClicked(localListIdx); });
             }
 
+            lastClickTime = DateTime.MinValue;
             OnListButtonClicked(LastChoosenButtonInList);
+            lastClickTime = DateTime.MinValue;
         }
         EnableContinueButtons();
     }
@@ -188,8 +190,6 @@ public class MEMOImageListSceneScript : MonoBehaviour
 
     public void OnDeleteYesButtonClicked()
     {
-        ++todayDeletedItemsCount;
-
         List<MEMOImageData> MEMOImageDatas = MEMODataSaver.instance.editImageContainer.MEMOImageDatas;
         MEMOImageData deleteImageData = MEMODataSaver.instance.currentImageData;
         MEMOImageDatas.Remove(deleteImageData);
@@ -200,6 +200,8 @@ public class MEMOImageListSceneScript : MonoBehaviour
         }
 
         FillButtonList();
+        ++todayDeletedItemsCount;
+        EnableContinueButtons();
 
         deleteCollectionPanel.SetActive(false);
         dataHasBeenChanged = true;

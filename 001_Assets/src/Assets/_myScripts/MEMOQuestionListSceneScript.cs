@@ -91,7 +91,9 @@ public class MEMOQuestionListSceneScript : MonoBehaviour
                 mcbs.collectionButton.onClick.AddListener(() => { OnListButtonClicked(localListIdx); });
             }
 
+            lastClickTime = DateTime.MinValue;
             OnListButtonClicked(LastChoosenButtonInList);
+            lastClickTime = DateTime.MinValue;
         }
         EnableContinueButtons();
     }

@@ -52,7 +52,7 @@ public class VerbVisAG_Task
                 {
                     return vc0.cardPoints - vc1.cardPoints;
                 }
-                return 0;
+                return (vc0 == null ? 1 : 0) - (vc1 == null ? 1 : 0);
             });
         }
         else
@@ -63,7 +63,7 @@ public class VerbVisAG_Task
                 {
                     return vc1.cardPoints - vc0.cardPoints;
                 }
-                return 0;
+                return (vc0 == null ? 1 : 0) - (vc1 == null ? 1 : 0);
             });
         }
 

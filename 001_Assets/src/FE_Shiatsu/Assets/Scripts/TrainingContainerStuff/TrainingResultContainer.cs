@@ -17,6 +17,7 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
 
   bool InSaveAll;
   HA_DataID sessionID = new HA_DataID();
+  Dictionary<ResultType, HA_DataID> savedSessionIDs = new Dictionary<ResultType, HA_DataID>();
   HA_Patient patient;
 
   public IEnumerator SaveAlleUnsaved(int currentSessionsTotalGamePoints, TrainAPIApiNameHintType trainAPIApiNameHint)
@@ -31,23 +32,28 @@ public class TrainingResultContainer<ResultType, ParamType, ConstructorExtraArgs
     {
       if (!res.NeedsSaving())
         continue;
-      if (sessionID.IsUnset()) 
+      if (sessionID.IsUnset() && !savedSessionIDs.ContainsKey(res)) 
       {
         yield return new WWWHelperType().SaveNewSession(res, currentSessionsTotalGamePoints, 
           patient, trainAPIApiNameHint, (HA_DataID newSessionID, HA_DataID newResultID, bool BadParallelSessionDetected) => 
           {
             sessionID = newSessionID;
+            savedSessionIDs[res] = newSessionID;
             res.SetIDAfterSave(newResultID, sessionID);
           });
       }
       else
       {
         // the result names its session; one changed after its save still names itself and is updated
-        res.SetSessionID(sessionID);
+        HA_DataID resSessionID;
+        if (!savedSessionIDs.TryGetValue(res, out resSessionID))
+          resSessionID = sessionID;
+        res.SetSessionID(resSessionID);
         yield return new WWWHelperType().SaveResult(res, patient, trainAPIApiNameHint,
           (HA_DataID newResultID, bool BadParallelSessionDetected) =>
           {
-            res.SetIDAfterSave(newResultID, sessionID);
+            savedSessionIDs[res] = resSessionID;
+            res.SetIDAfterSave(newResultID, resSessionID);
           });
       }
     }

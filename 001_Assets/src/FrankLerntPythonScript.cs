@@ -182,6 +182,7 @@ public class FrankLerntPythonScript : MonoBehaviour
     public void OnDownloadPoolButtonClicked()
     {
         StartCoroutine(DownloadPool(new DownloadPoolRequestData(), (string poolJson) => {
+            if (poolJson == "Textpool not found") { Debug.Log(poolJson); resultText.text = poolJson; return; }
             MinimumTextPool Pool = LitJson.JsonMapper.ToObject<MinimumTextPool>(new LitJson.JsonReader(poolJson));
             Debug.Log("download finished, sceneFile: " + Pool.sceneFile);
             resultText.text = LitJson.JsonMapper.ToJson(Pool);

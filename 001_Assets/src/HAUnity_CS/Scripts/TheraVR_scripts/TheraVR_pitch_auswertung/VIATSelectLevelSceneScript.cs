@@ -135,7 +135,7 @@ public class VIATSelectLevelSceneScript : MonoBehaviour
         levelButtons = new List<Button>();
         padLocks = new List<GameObject>();
         levelTexts = new List<GameObject>();
-        btnToPreselectIdx = -1;
+        btnToPreselectIdx = 0;
         for (int i = 0; i < 14; i++)
         {
             var tempButton = Instantiate(levelSelectButtonPrefab);

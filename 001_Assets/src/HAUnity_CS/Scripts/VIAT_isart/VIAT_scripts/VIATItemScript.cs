@@ -365,10 +365,10 @@ public class VIATItemScript : MonoBehaviour
                 {
                     if (!isTarget)
                     {
-                        onItemAction(4, 0, myItem);
+                        onItemAction?.Invoke(4, 0, myItem);
                     }
 
-                    onItemAction(5,
+                    onItemAction?.Invoke(5,
                         isTarget && outLineColor == Color.green
                             ? (itemClickedTime - itemBecomesVisibleTime).TotalMilliseconds
                             : 0, myItem);

@@ -230,7 +230,7 @@ public class PatientListSceneScript : MonoBehaviour {
 			if (user.userID == this.localLastTreatedPatientUserID) {
 				newPatientListButton.image.color = ColorCalc.SetSaturation(GlobalConst.HACOLOR_GOLD, 0.25f);
 				this.ChoosenUser = user;
-				TP.SetTextToValue(this.currentPatientLabelText, string.Format(TP.GetValue("Current Patient Label"), user.userCode), false);
+				TP.SetTextToValue(this.currentPatientLabelText, string.Format(TP.GetValue("Current Patient Label"), user.GetUserCode(this.toggleDataprotection.isOn)), false);
 				FillIADLInfo();
 				LastPatClickedIndex = u;
 			}
@@ -418,7 +418,7 @@ public class PatientListSceneScript : MonoBehaviour {
 		ChoosenUser = user;
 		localLastTreatedPatientUserID = user.userID;
 
-		TP.SetTextToValue(this.currentPatientLabelText, string.Format(TP.GetValue("Current Patient Label"), user.userCode), false);
+		TP.SetTextToValue(this.currentPatientLabelText, string.Format(TP.GetValue("Current Patient Label"), user.GetUserCode(this.toggleDataprotection.isOn)), false);
 		FillIADLInfo();
 
 		// Clear Color Last Patient
@@ -700,6 +700,7 @@ public class PatientListSceneScript : MonoBehaviour {
 		if (!rgutils.IsValidEmail(email)) {
 			this.sharePatExplanationText.color = new Color32(128, 0, 0, 255);
 			this.sharePatExplanationText.text = TP.GetValue("Share Pat Error Format");
+			this.sharePatLocalButton.interactable = true;
 			return;
 		}
 		StartCoroutine(ObdaRo.General.ConnectClientToTherapist(this.ChoosenUser, email, delegate () {

@@ -25,6 +25,9 @@ public class InstructionPanelScript : MonoBehaviour
     private List<string> instrList;
     private HeadlineKind headlineKind;
     private int currentInstructionLine;
+    private Coroutine waitCoroutine;
+    private MonoBehaviour waitCoroutineStarter;
+    private bool scrollingDeactivated;
     private TextParser TP { get { return TextParser.Instance; } }
     private readonly string PREFABNAME = "Instr_Sound_Enabled_";
 
@@ -71,6 +74,16 @@ public class InstructionPanelScript : MonoBehaviour
             headlineFormat = headlineFormat.Replace("40", "30");
             CoroutineStarter.StartCoroutine(DeActivateScrolling());
         }
+        else if (scrollingDeactivated)
+        {
+            scrollingDeactivated = false;
+            ScrollRect sr = instructionText.transform.parent.gameObject.GetComponent<ScrollRect>();
+            sr.verticalScrollbar.gameObject.SetActive(true);
+            sr.enabled = true;
+            sr.gameObject.GetComponent<Mask>().enabled = true;
+            instructionText.gameObject.GetComponent<ContentSizeFitter>().enabled = true;
+            instructionText.enableAutoSizing = false;
+        }
 
         OnRepeatButtonClicked();
         CoroutineStarter.StartCoroutine(RedrawAllShapes());
@@ -93,6 +106,9 @@ public class InstructionPanelScript : MonoBehaviour
         if (TP != null)
         {
             TP.Silence();
+            if (waitCoroutine != null && waitCoroutineStarter != null)
+                waitCoroutineStarter.StopCoroutine(waitCoroutine);
+            waitCoroutine = null;
             instructionText.richText = true;
             switch (headlineKind)
             {
@@ -203,7 +219,8 @@ public class InstructionPanelScript : MonoBehaviour
         }
         else
         {
-            cs.StartCoroutine(WaitAndSpeakNextLine(line));
+            waitCoroutineStarter = cs;
+            waitCoroutine = cs.StartCoroutine(WaitAndSpeakNextLine(line));
         }
     }
 
@@ -372,6 +389,7 @@ public class InstructionPanelScript : MonoBehaviour
         instructionPanelScrollRect.enabled = false;
         instructionPanelScrollRect.gameObject.GetComponent<Mask>().enabled = false;
         instructionText.gameObject.GetComponent<ContentSizeFitter>().enabled = false;
+        scrollingDeactivated = true;
 
         instructionTextRT.SetSize(instructionPanelScrollRectRT.GetSize(CoordinateSystem.IgnoreAnchorsAndPivot), CoordinateSystem.IgnoreAnchorsAndPivot, false);
         instructionTextRT.SetPosition(instructionPanelScrollRectRT.GetPosition(CoordinateSystem.IgnoreAnchorsAndPivot, false), CoordinateSystem.IgnoreAnchorsAndPivot, false);

@@ -389,9 +389,9 @@ public class Area3Exercise2Script : CommonAreaExerciseScript
         {
             // check to swap rows
             bool swap = false;
-            if (!(CurrentVariant.completeWords[0] == syllRows[0] || CurrentVariant.completeWords[1] == syllRows[1]))
+            if (!(string.Join("", CurrentVariant.syllables[0]) == syllRows[0] || string.Join("", CurrentVariant.syllables[1]) == syllRows[1]))
             {
-                swap = CurrentVariant.completeWords[0] == syllRows[1] || CurrentVariant.completeWords[1] == syllRows[0];
+                swap = string.Join("", CurrentVariant.syllables[0]) == syllRows[1] || string.Join("", CurrentVariant.syllables[1]) == syllRows[0];
                 if (!swap )
                 {
                     // if swapping increases stared row syllables -> swap;  
@@ -405,7 +405,7 @@ public class Area3Exercise2Script : CommonAreaExerciseScript
                             {
                                 matchStraight++;
                             }
-                            if (syll[i == 0 ? 1 : 0][j] == CurrentVariant.syllables[i == 1 ? 0 : 1][j])
+                            if (syll[i == 0 ? 1 : 0][j] == CurrentVariant.syllables[i][j])
                             {
                                 matchCross++;
                             }

@@ -96,4 +96,24 @@ public class VISPTests
             Assert.Equal((100 + 2 * word.Length).ToString(), Score(s.Show()));
         }
     }
+
+    // a Korean patient (speech set on the edit screen) sees no levels 5 and 6; level 7 after them starts level 7
+    [Fact]
+    public void KoreanPatientStartsALevelAfterTheHiddenOnes()
+    {
+        using (var s = LoginTests.TherapistWithPatient(openAllLevels: true))
+        {
+            foreach (var step in "click Patient Paul Patient;click OnEditPatButtonClicked;select speechDropdown 10;click OnContinueButtonClicked;wait 2".Split(';'))
+                s.Do(step);
+            s.Do("scene VISPSelectLevelScene VISP");
+            string screen = s.Show();
+            Assert.Contains("Level4 [button] \"4\"", screen);
+            Assert.Contains("Level8 [button] \"8\"", screen);
+            Assert.DoesNotContain("Level5", screen);
+            s.Do("click Level7");
+            s.Do("click instructionEndButton");
+            s.Do("wait 3");
+            Assert.Contains("scoreTextLeft \"100 / Level 7\"", s.Show());
+        }
+    }
 }

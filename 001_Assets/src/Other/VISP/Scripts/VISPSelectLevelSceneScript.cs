@@ -40,6 +40,7 @@ public class VISPSelectLevelSceneScript : MonoBehaviour
   private List<GameObject> padLocks;
   private List<GameObject> levelTexts;
   private int btnToPreselectIdx;
+  private List<int> buttonLevels;
   
   #endregion
   
@@ -137,6 +138,7 @@ public class VISPSelectLevelSceneScript : MonoBehaviour
     levelButtons = new List<Button>();
     padLocks = new List<GameObject>();
     levelTexts = new List<GameObject>();
+    buttonLevels = new List<int>();
 
     // load the difficulties to hide
     List<int> difficultiesToHide = HA.StartupInfos.DifficultiesToHide(UserDataSaver.instance.choosenUser.patient.speech, GlobalConst.HA_TrainModule.VISP);
@@ -162,6 +164,7 @@ public class VISPSelectLevelSceneScript : MonoBehaviour
 
       // add button to button collection
       levelButtons.Add(btn);
+      buttonLevels.Add(i);
 
       TextMeshProUGUI levelTextMesh = btn.GetComponentInChildren<TextMeshProUGUI>();
       levelTextMesh.text = (i + 1).ToString();
@@ -175,24 +178,25 @@ public class VISPSelectLevelSceneScript : MonoBehaviour
 
       bool therapistCanStartAllDifficulties = UserDataSaver.instance.TherapistCanStartAllDifficulties;
       bool levelIsActive = VISPDataSaver.instance.levelAvailable[i] || therapistCanStartAllDifficulties;
-      levelTexts[i].SetActive(levelIsActive);
-      padLocks[i].SetActive(!levelIsActive);
+      levelTextMesh.gameObject.SetActive(levelIsActive);
+      padlockText.gameObject.SetActive(!levelIsActive);
       if (levelIsActive)
       {
-        btnToPreselectIdx = i;
+        btnToPreselectIdx = levelButtons.Count - 1;
       }
     }
 
     // preselect not locked button
-    keyboardInput.SelectButton(levelButtons[btnToPreselectIdx]);
+    if (btnToPreselectIdx >= 0) keyboardInput.SelectButton(levelButtons[btnToPreselectIdx]);
   }
 
   void OnLevelButtonClicked(int buttonIdx)
   {
-    if (padLocks[buttonIdx].activeInHierarchy && !Debug.isDebugBuild)
+    int listIdx = buttonLevels.IndexOf(buttonIdx);
+    if (listIdx >= 0 && padLocks[listIdx].activeInHierarchy && !Debug.isDebugBuild)
     {
       // button is locked
-      StartCoroutine(ShakeButtonAndJumpButton(levelButtons[buttonIdx]));
+      StartCoroutine(ShakeButtonAndJumpButton(levelButtons[listIdx]));
       return;
     }
     // unlocked
@@ -245,7 +249,7 @@ public class VISPSelectLevelSceneScript : MonoBehaviour
       }
     }
 
-    yield return JumpButton(levelButtons[btnToPreselectIdx]);
+    if (btnToPreselectIdx >= 0) yield return JumpButton(levelButtons[btnToPreselectIdx]);
     levelSelectButtonsPanelGLG.enabled = true;
   }
 

@@ -32,6 +32,7 @@ public class ReadAddresslistScript : MonoBehaviour {
         {
             string line = lines[0];
             lines.RemoveAt(0);
+            if (line.Length == 0) continue;
             line = line.Remove(line.Length - 1); //remove last character because it is '\r'
 
             switch (currentLine) {

@@ -49,7 +49,11 @@ public class MEMOStartTrainingScript : MonoBehaviour
 
     public void OnStartTaskButtonClicked()
     {
-        int numLearningRounds = Int32.Parse(numRoundsInputField.text);
+        int numLearningRounds;
+        if (!Int32.TryParse(numRoundsInputField.text, out numLearningRounds))
+        {
+            numLearningRounds = MEMODataSaver.instance.current_MEMO_Param.NumLearningRounds;
+        }
         HA_MEMO_Param currentMEMOParam = MEMODataSaver.instance.current_MEMO_Param.CloneAndChangeNumLearningRounds(numLearningRounds);
         currentMEMOParam = currentMEMOParam.CloneAndChangeSortEasyQuestions(sortEasyQuestionsToggle.isOn);
         currentMEMOParam = currentMEMOParam.CloneAndChangeSortAllQuestions(sortAllQuestionsToggle.isOn);

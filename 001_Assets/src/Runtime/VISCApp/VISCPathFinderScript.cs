@@ -279,6 +279,7 @@ public class VISCPathFinderScript : MonoBehaviour
                         if(currentState != PFState.PFInstruction && errorsInARow >= 3)
                         {
                             DS.currentResult.pathFinderResult.testAborted[roundNo] = true;
+                            nextCorrectBtnIdx = VISCConst.NUM_PATHFINDER_ITEMS;
                             while (DS.currentResult.pathFinderResult.msToFindItem[roundNo].Count < VISCConst.NUM_PATHFINDER_ITEMS)
                             {
                                 DS.currentResult.pathFinderResult.msToFindItem[roundNo].Add(-1);

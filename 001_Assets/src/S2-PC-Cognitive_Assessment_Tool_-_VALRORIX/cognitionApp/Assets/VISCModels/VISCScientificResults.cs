@@ -482,7 +482,7 @@ public class TowerOfLondonResult
 		{
 			int[] valuePerMinMoveCnt = new int[] { 2, 1, 4, 3, 6, 5, 8, 7, 10, 9, 12, 11 };
 			int retVal = 0;
-			int firstStart4 = 0;
+			int firstStart4 = -1;
 			// look for first 4 start
 			for (int i = 0; i < noMinMovesToSolution.Count; i++)
 			{
@@ -493,7 +493,7 @@ public class TowerOfLondonResult
 				}
 			}
 			// not found ?
-			if (firstStart4 == 0)
+			if (firstStart4 < 0)
 			{
 				return 0;
 			}

@@ -86,6 +86,17 @@ public class APHATests
             Assert.Contains("AnswerButton0 [button (disabled)]", s.Last);
             s.Do("wait 2");
             SavedOnServer("APH0", 100 + 12 - 6 - 6, 0, 0);
+            // a pause over the message ends in the next level's new task, whose result is a new one
+            s.Do("click leftPauseButton");
+            s.Do("click endPauseButton");
+            s.Do("wait 1");
+            Assert.Equal("", Text(s.Show(), "messageText"));
+            Assert.Equal("Synonyms", Text(s.Last, "HeadlineText"));
+            right = pool.Single(p => p[0] == Text(s.Last, "QuestionText"))[1];
+            Assert.Equal("", Finish(s, "click " + Regex.Match(s.Last, "(AnswerButton\\d) \\[button\\] \"" + right + "\"").Groups[1].Value, "+12", "112"));
+            s.Do("key Escape");
+            s.Do("wait 2");
+            Assert.Equal(2, (int)Assert.Single(SessionsOnServer.Overview("APHA"))["NumResultsOfSession"]);
         }
     }
 

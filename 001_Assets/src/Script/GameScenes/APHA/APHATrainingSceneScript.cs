@@ -147,10 +147,18 @@ public class APHATrainingSceneScript : MonoBehaviour
 
 	public void OnPauseFinished()
 	{
+		bool evaluationShown = messagePanel.activeSelf && !trainingDurationIsOver;
 		currentResult.pauseDuration += Convert.ToInt32(DateTime.Now.Subtract(pauseStartTime).TotalSeconds);
 		pauseStartTime = DateTime.MinValue;
 		keyboardInput.SelectButton(buttonBeforePause);
-		StartCoroutine(ShowTask());
+		if (evaluationShown)
+		{
+			// The evaluation message was shown, next step is to start next task
+			EndAutoContinue();
+			LoadLevel();
+		}
+		else
+			StartCoroutine(ShowTask());
 		WriteDebugLog("Pause ended");
 	}
 

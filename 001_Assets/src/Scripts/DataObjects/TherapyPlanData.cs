@@ -234,7 +234,7 @@ public class TherapyPlanData
         if (dayOfWeek == 0)
             dayOfWeek = 7;
         CultureInfo culture = CultureInfo.CreateSpecificCulture(GlobalConst.GetSystemUnityLocale());
-        int day = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek;
+        int day = (int)culture.DateTimeFormat.FirstDayOfWeek;
         var num = -dayOfWeek + day;
         var num2 = num + 6;
         for (int i = num; i <= num2; i++)

@@ -172,7 +172,10 @@ public class TranslationPanelScript : MonoBehaviour
             {
                 TextPool poolDebrief = new TextPool("EYEWEnvironmentAll", locale);
                 poolDictionaries[lang].Add("EYEWEnvironmentAll", poolDebrief);
-                sceneDictionaries[lang].Add("EYEWEnvironmentAll", poolDebrief.scenes[0]);
+                if (poolDebrief.scenes.Count > 0)
+                {
+                    sceneDictionaries[lang].Add("EYEWEnvironmentAll", poolDebrief.scenes[0]);
+                }
                 if (lang == 0)
                 {
                     actualSceneNames.Add("EYEWEnvironmentAll");
@@ -234,7 +237,7 @@ public class TranslationPanelScript : MonoBehaviour
     public IEnumerator CloseAndDestroyAfterUpload()
     {
         int loop = 0;
-        while (loop++ < 5)
+        while (loop++ < 100)
         {
             if (UploadWaiting <= 0)
             {
@@ -329,7 +332,7 @@ public class TranslationPanelScript : MonoBehaviour
         for (int iMarker = 0; iMarker < markerDropdown.options.Count; iMarker++)
         {
             string markerName = markerDropdown.options[iMarker].text;
-            TextMarker marker = currentScenes[2].GetMarker(markerName);
+            TextMarker marker = currentScenes[2] != null ? currentScenes[2].GetMarker(markerName) : null;
 
             if (marker != null)
             {

@@ -232,6 +232,10 @@ public class TextPool
         {
           do
           {
+            if (i + 1 >= lines.Count)
+            {
+              break;
+            }
             i++;
             if (lines[i].Length > 0 && lines[i][0] != ';')
             {

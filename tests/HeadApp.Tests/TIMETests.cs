@@ -146,6 +146,12 @@ public class TIMETests
             s.Do("click gameContinueButton");
             SetHandsWrong(s);
             Assert.Contains("scoreText \"118\"", s.Show());
+            // the answered clock's hands no longer move, so the task cannot be answered again
+            s.Do("drag minuteHand Dial " + ((Task().hourMinute.Minute / 5 + 5) % 12 + 1));
+            s.Do("click finishedButton");
+            s.Do("wait 1");
+            Assert.Contains("scoreText \"118\"", s.Show());
+            Assert.Contains("finishedButton [button (disabled)] \"Wrong", s.Last);
             LeaveAndCheckSaved(s);
 
             Open(s, "Clock", 6);

@@ -281,7 +281,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
                 horizontalSplitter.InitializeSplitter(playRightPanel, playLeftPanel);
         }
 
-        if (!CurrentPatient.UseGamepoints)
+        if (CurrentPatient != null && !CurrentPatient.UseGamepoints)
         {
             coin.parent.gameObject.SetActive(false);
             scoreText.transform.parent.gameObject.SetActive(false);
@@ -569,6 +569,7 @@ public class TIMETrainingSceneScript : MonoBehaviour
 
                         WriteDebugLog("Clock: " + analogClockScript.dateTime + "; Start: " + QandA.hourMinute.dateTime + "; End: " + QandA.hourMinuteEnd.dateTime + "; Correct: " + wasCorrect + "; MarkAmPm: " + correctButWrongAmPm);
 
+                        analogClockScript.SetChangeTime(false); // make the hands uneditable
                         Vector2 centerPos = finishedButton.gameObject.GetComponent<RectTransform>().GlobalCenterCenter();
                         finishedButton.interactable = false;
 

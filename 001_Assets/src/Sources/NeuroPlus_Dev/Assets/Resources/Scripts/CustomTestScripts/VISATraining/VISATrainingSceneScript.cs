@@ -150,6 +150,7 @@ public class VISATrainingSceneScript : MonoBehaviour {
        // neues Ergebnis erstellen (und stornieren falls der vorige Task nicht abgeschlossen wurde)
        try {
            currentResult = DS.CreateAndAppendResult();
+           currentResultSaved = false;
        } catch {
            currentResult = null;
        }
@@ -503,6 +504,7 @@ public class VISATrainingSceneScript : MonoBehaviour {
     	instructionPanel.gameObject.SetActive(false);
     	currentResult.activity.Set(amScript.GetAndResetActionsPerMinute());
     	var differenceLevelChange = DS.SwitchDifficulies_SaveResult(currentResult);
+    	currentResultSaved = true;
     	var marker = LEVELCHANGE_MARKER_NAMES[(int)differenceLevelChange];
     	ShowFeedbackText(marker);
     }
@@ -552,7 +554,10 @@ public class VISATrainingSceneScript : MonoBehaviour {
     		yield return new WaitForSeconds(1);
     	WriteDebugLog("training duration: time is over");
     	trainingDurationIsOver = true;
-    	EvaluateAndSaveResult();
+    	if (currentResultSaved)
+    		ShowFeedbackText(null);
+    	else
+    		EvaluateAndSaveResult();
     }
 
     // Animation um Punkte-Gewinn deutlicher sichtbar zu machen
@@ -774,6 +779,7 @@ public class VISATrainingSceneScript : MonoBehaviour {
      // Backend-Variablen
     VISATask currentTask;
     HA_VISA_Result currentResult;
+    bool currentResultSaved;
     ActivityMeasurementScript amScript;
     VISA_LevelDescription levelDescription;
 

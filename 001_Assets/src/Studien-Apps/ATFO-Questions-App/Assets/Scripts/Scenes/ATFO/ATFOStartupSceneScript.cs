@@ -211,7 +211,7 @@ public class ATFOStartupSceneScript : MonoBehaviour
         {
             // display loading panel, while stimuli pool is not available
             SceneFader.instance.ShowLoadingPanel();
-            while (ATFODataSaver.instance.imgPool == null || ATFODataSaver.instance.imgPool[1] == null)
+            while (ATFODataSaver.instance.imgPool[0] == null || ATFODataSaver.instance.imgPool[1] == null)
             {
                 yield return new WaitForSeconds(0.01f);
             }

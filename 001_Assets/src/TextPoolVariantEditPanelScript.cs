@@ -83,10 +83,11 @@ public class TextPoolVariantEditPanelScript : MonoBehaviour
 	{
 		bool costfreeTranslation = true;
 
-		if (String.IsNullOrEmpty (sourceText.text) || sourceText.text [0] == '@' || sourceText.text.IndexOf ("http") != -1) {
+		string sourceVariant = source.Variants [variantId];
+		if (String.IsNullOrEmpty (sourceVariant) || sourceVariant [0] == '@' || sourceVariant.IndexOf ("http") != -1) {
 			yield break;
 		}
-		string[] sArr = sourceText.text.Split (';');
+		string[] sArr = sourceVariant.Split (';');
 		string translation = string.Empty;
 		for (int i = 0; i < sArr.Length; i++) {
 			if (costfreeTranslation) {

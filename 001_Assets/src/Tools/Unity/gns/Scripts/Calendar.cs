@@ -148,7 +148,7 @@ namespace TimeItCalendar {
             return new Color32(255, 192, 203, 255);
           default:
             Color fontColor = Color.black;
-            if (cs[0] == '#') {
+            if (cs[0] == '#' && cs.Length >= 7) {
               string red = cs.Substring(1, 2);
               string green = cs.Substring(3, 2);
               string blue = cs.Substring(5, 2);
@@ -550,7 +550,7 @@ namespace TimeItCalendar {
       placeHolder = "{CWSFOR";
       int ibeg = tUpper.IndexOf(placeHolder);
       if (ibeg > -1) {
-        int iend = tUpper.IndexOf('}');
+        int iend = tUpper.IndexOf('}', ibeg);
         int dayNo = int.Parse(tUpper.Substring(ibeg + placeHolder.Length, iend - ibeg - placeHolder.Length));
         s = SubstitutePlaceholder(s, tUpper.Substring(ibeg, iend - ibeg + 1), CalendarWeeksAround(new DateTime(this.year, this.month, dayNo)));
       }
@@ -656,7 +656,7 @@ namespace TimeItCalendar {
 
     private string MonthsAround(int month, int count = 4) {
       List<string> months = new List<string>();
-      for (int n = 1; n < 11; n++) { //January..
+      for (int n = 1; n < 13; n++) { //January..
         if (n != month) {
           months.Add(dateTimeFormat.GetMonthName(n));
         }
@@ -697,12 +697,12 @@ namespace TimeItCalendar {
       List<DateTime> startTimes = new List<DateTime>();
       double diffTime = (endTime - startTime).TotalMinutes;
       DateTime sTime = startTime;
-      while (sTime.AddMinutes(-diffTime).TimeOfDay >= minTimeEntry) {
+      while (diffTime > 0 && sTime.AddMinutes(-diffTime).TimeOfDay >= minTimeEntry) {
         sTime = sTime.AddMinutes(-diffTime);
         startTimes.Add(sTime);
       }
       sTime = endTime;
-      while (sTime.AddMinutes(diffTime).TimeOfDay <= maxTimeEntry && sTime.AddMinutes(diffTime).TimeOfDay > minTimeEntry) {
+      while (diffTime > 0 && sTime.AddMinutes(diffTime).TimeOfDay <= maxTimeEntry && sTime.AddMinutes(diffTime).TimeOfDay > minTimeEntry) {
         startTimes.Add(sTime);
         sTime = sTime.AddMinutes(diffTime);
       }

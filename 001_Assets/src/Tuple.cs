@@ -17,7 +17,7 @@ namespace HA
 
         public override int GetHashCode()
         {
-            return (a.GetHashCode() << 1 ^ b.GetHashCode()) << 1 ^ c.GetHashCode();
+            return ((a == null ? 0 : a.GetHashCode()) << 1 ^ (b == null ? 0 : b.GetHashCode())) << 1 ^ (c == null ? 0 : c.GetHashCode());
         }
 
         public override bool Equals(object obj)
@@ -85,7 +85,7 @@ namespace HA
 
         public override int GetHashCode()
         {
-            return a.GetHashCode() << 1 ^ b.GetHashCode();
+            return (a == null ? 0 : a.GetHashCode()) << 1 ^ (b == null ? 0 : b.GetHashCode());
         }
 
         public override bool Equals(object obj)

@@ -28,7 +28,8 @@ public class UiNavigation : MonoBehaviour {
 	{
 		Selectable selectable = null;
 
-		while (selectable == null){
+		int attempts = 0;
+		while (selectable == null && attempts++ < NavigationPath.Length){
 			
 			if(shiftKeyIsDown){
 				selectable = startIndex == 0 ? NavigationPath[NavigationPath.Length - 1] : NavigationPath[startIndex - 1];

@@ -400,6 +400,10 @@ public class VISCWordFinderScript : MonoBehaviour
 
     public void ContinueBottonClicked()
     {
+        if (fadeScreenOut || fadeScreenIn)
+        {
+            return;
+        }
 
         SetWorkingMemoryStatus(++currentState);
     }
@@ -409,6 +413,7 @@ public class VISCWordFinderScript : MonoBehaviour
     {
         //TextToSpeech
         TP.Silence();
+        timerIsRunning = false;
 
         fadeScreenOut = true;
         do

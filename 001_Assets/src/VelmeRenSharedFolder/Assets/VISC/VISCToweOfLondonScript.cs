@@ -128,7 +128,7 @@ public class VISCTowerOfLondonScript : MonoBehaviour
         break;
 
       case TLState.TLSolveTower:
-        StartCoroutine(SetupTowers());
+        towerRoutine = StartCoroutine(SetupTowers());
         break;
       case TLState.TLEnd:
         DS.currentResult.MarkSceeningTaskAsCompleted();
@@ -329,6 +329,7 @@ public class VISCTowerOfLondonScript : MonoBehaviour
     return String.Join(";", items);
   }
 
+  Coroutine towerRoutine;
   int numClicks = 0;
   public void OnRestartButtonClicked()
   {
@@ -338,7 +339,11 @@ public class VISCTowerOfLondonScript : MonoBehaviour
       wantedMoveCount++;
       numClicks = 0;
     }
-    StartCoroutine(SetupTowers());
+    if (towerRoutine != null)
+      StopCoroutine(towerRoutine);
+    fadeScreenIn = false;
+    currentFade = -1;
+    towerRoutine = StartCoroutine(SetupTowers());
   }
 
   bool understandButtonClicked = false;

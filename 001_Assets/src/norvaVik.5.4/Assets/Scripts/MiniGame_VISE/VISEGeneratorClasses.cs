@@ -135,7 +135,7 @@ public class VISEMoneyTask
                     }
                     break;
                 case 1:
-                    if (alternateBankNotes.Count < (VISEConst.MAX_NUM_NOTES[(int)curr] - 1))
+                    if (alternateBankNotes.Count < (VISEConst.MAX_NUM_NOTES[(int)curr] - ((curr == VISEConst.Currencies.cWon) ? 3 : 1)))
                     {
                         noteToChange = indexOfAlternateNotes(50);
                         if (noteToChange > -1)
@@ -174,7 +174,7 @@ public class VISEMoneyTask
                     }
                     break;
                 case 4:
-                    if (alternateBankNotes.Count < (VISEConst.MAX_NUM_NOTES[(int)curr] - 1))
+                    if (alternateBankNotes.Count < (VISEConst.MAX_NUM_NOTES[(int)curr] - ((curr == VISEConst.Currencies.cWon) ? 3 : 1)))
                     {
                         noteToChange = indexOfAlternateNotes(5);
                         if (noteToChange > -1)

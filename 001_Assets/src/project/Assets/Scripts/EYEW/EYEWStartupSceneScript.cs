@@ -136,6 +136,7 @@ public class EYEWStartupSceneScript : MonoBehaviour {
 	}
 
 	private void ShowStartInstruction() {
+		ESCpressed = false;
 		string instr;
 		if (EYEWDataSaver.instance.showGiftPoints && UserDataSaver.instance.choosenUser.patient.UseGamepoints) {
 			instr = string.Format (tp.GetValueModuleGlobal ("GotGiftPoints") + "\n\n", EYEWDataSaver.instance.GiftGamePoints);

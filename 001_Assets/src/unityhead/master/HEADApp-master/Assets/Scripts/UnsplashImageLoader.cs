@@ -92,6 +92,8 @@ public class UnsplashImageLoader : MonoBehaviour {
 
         if ((unsplashCategoryList == null) || (unsplashCategoryNameList == null) || (unsplashCategoryList.Count != unsplashCategoryNameList.Count)) {
             Debug.LogError("UnsplashCategoryNames and PauseCategoryNames don't match in translation");
+            unsplashCategoryList = unsplashCategoryList ?? new List<string>();
+            unsplashCategoryNameList = unsplashCategoryNameList ?? new List<string>();
             if (unsplashCategoryList.Count > unsplashCategoryNameList.Count) {
                 unsplashCategoryList.RemoveRange(unsplashCategoryNameList.Count, unsplashCategoryList.Count - unsplashCategoryNameList.Count);
             } else {
@@ -154,7 +156,7 @@ public class UnsplashImageLoader : MonoBehaviour {
         StopCoroutine("ShowPauseInfo");
         StartCoroutine("ShowPauseInfo", true);
         onCloseAction = onHideAction;
-        StartCoroutine(EndPauseByTime(latestEndPauseTime));
+        StartCoroutine("EndPauseByTime", latestEndPauseTime);
 
     }
 

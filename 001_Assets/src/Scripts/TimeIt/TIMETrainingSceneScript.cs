@@ -215,10 +215,14 @@ public class TIMETrainingSceneScript : MonoBehaviour
     /// </summary>
     public void OnPauseFinished()
     {
+        bool evaluationShown = messagePanel.gameObject.activeSelf && !trainingDurationIsOver;
         currentResult.pauseDuration += Convert.ToInt32((DateTime.Now.Subtract(pauseStartTime)).TotalSeconds);
         pauseStartTime = DateTime.MinValue;
         keyboardInput.SelectButton(buttonBeforePause);
-        ShowTask();
+        if (evaluationShown)
+            LoadLevel();  // the evaluation message was shown, next step is to start the next level
+        else
+            ShowTask();
         WriteDebugLog("Pause ended");
     }
 

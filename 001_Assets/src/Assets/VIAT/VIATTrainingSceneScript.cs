@@ -64,6 +64,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
     GameObject coinCurrent;
     GameObject currentHelpButton;
     HA_VIAT_Result currentResult;
+    bool currentResultSaved;
 
     Sprite hookSprite;
     Sprite crossSprite;
@@ -270,6 +271,7 @@ public class VIATTrainingSceneScript : MonoBehaviour
         try
         {
             currentResult = DS.CreateAndAppendResult();
+            currentResultSaved = false;
         }
         catch
         {
@@ -593,8 +595,13 @@ public class VIATTrainingSceneScript : MonoBehaviour
         instructionPanel.gameObject.SetActive(false);
 
         int level = DS.level;
-        currentResult.Activity = amScript.GetAndResetActionsPerMinute();
-        HA_LevelChangeKind lc = DS.SwitchDifficulies_SaveResult(currentResult);
+        HA_LevelChangeKind lc = HA_LevelChangeKind.lckStay;
+        if (!currentResultSaved)
+        {
+            currentResult.Activity = amScript.GetAndResetActionsPerMinute();
+            lc = DS.SwitchDifficulies_SaveResult(currentResult);
+            currentResultSaved = true;
+        }
         string textToShow = LEVELCHANGE_MARKER_NAMES[(int)lc];
         string endOfTrainingButtonText = TP.GetValueModule("VIPLTrainingScene", "New Task Button Text");
 

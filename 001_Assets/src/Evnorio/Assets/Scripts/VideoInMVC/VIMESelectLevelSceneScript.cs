@@ -106,7 +106,7 @@ public class VIMESelectLevelSceneScript : MonoBehaviour
         padLocks = new List<GameObject>();
         levelTexts = new List<GameObject>();
 
-        btnToPreselectIdx = -1;
+        btnToPreselectIdx = 0;
         for (int btnNum = 0; btnNum < VIMEConst.NUM_RESULT_LEVELS; btnNum++)
         {
             // Create

@@ -273,6 +273,7 @@ public class VISPTrainingSceneScript : MonoBehaviour
         catch
         {
             currentResult = null;
+            throw;
         }
 
         DS.trainingTask = new List<VISPTask>();

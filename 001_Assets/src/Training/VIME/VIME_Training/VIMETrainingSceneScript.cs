@@ -181,6 +181,7 @@ public class VIMETrainingSceneScript : MonoBehaviour
       catch
       {
          currentResult = null;
+         throw;
       }
 
       DS.trainingTask = new VIMETask();     // braucht DS.LevelDescription

@@ -153,6 +153,7 @@ public class VISATrainingSceneScript : MonoBehaviour {
            currentResultSaved = false;
        } catch {
            currentResult = null;
+           throw;
        }
        
        // alte Panels löschen

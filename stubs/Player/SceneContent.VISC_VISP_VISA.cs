@@ -77,6 +77,7 @@ static class VISContent
             var text = Get<TextMeshProUGUI>(p, "instructionText");
             Transform view = Path(T(p, "innerInstructionPanel"), "scrollView");
             var scroll = view.gameObject.AddComponent<ScrollRect>();
+            view.gameObject.AddComponent<Mask>();
             Under(text, view);
             scroll.content = text.rectTransform;
             scroll.verticalScrollbar = Get<Scrollbar>(p, "instructionTextScrollbar");

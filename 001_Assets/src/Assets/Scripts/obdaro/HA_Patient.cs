@@ -282,7 +282,7 @@ public partial class HA_Patient
         HA_JsonRead.Prop(w, "YearOfBirth", yearOfBirth);
         HA_JsonRead.Prop(w, "Gender", gender.ToString());
         HA_JsonRead.Prop(w, "NeglectSide", neglectSide.ToString());
-        HA_JsonRead.Prop(w, "OksSpeed", (double)oksSpeed);
+        HA_JsonRead.Prop(w, "OksSpeed", oksSpeed);
         HA_JsonRead.Prop(w, "TherapyReason", therapyReason.ToString());
         HA_JsonRead.Prop(w, "ICDCode", iCDCode);
         HA_JsonRead.Prop(w, "InformedConsentGDPR", informedConsentGDPR);

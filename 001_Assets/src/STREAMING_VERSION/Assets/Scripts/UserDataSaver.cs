@@ -412,10 +412,10 @@ public class UserDataSaver : MonoBehaviour
         switch (whichModule)
         {
             case HA_TrainModule.ATFO:
-                yield return ObdaRo.ATFO.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.ATFO.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.EYEW:
-                yield return ObdaRo.EYEW.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.EYEW.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.SMEM:
                 yield return ObdaRo.SMEM_CMEM.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, SMEM_GameMode.gmStandard, fillList);
@@ -424,16 +424,16 @@ public class UserDataSaver : MonoBehaviour
                 yield return ObdaRo.SMEM_CMEM.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, SMEM_GameMode.gmClassic, fillList);
                 break;
             case HA_TrainModule.VISE:
-                yield return ObdaRo.VISE.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.VISE.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.ALER:
-                yield return ObdaRo.ALER.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.ALER.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.MEMO:
-                yield return ObdaRo.MEMO.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.MEMO.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.TIME:
-                yield return ObdaRo.TIME.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.TIME.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.APH0:
             case HA_TrainModule.APH1:
@@ -445,19 +445,19 @@ public class UserDataSaver : MonoBehaviour
                 yield return null;
                 break;
             case HA_TrainModule.VIME:
-                yield return ObdaRo.VIME.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.VIME.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.VIPL:
-                yield return ObdaRo.VIPL.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.VIPL.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.VIAT:
-                yield return ObdaRo.VIAT.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.VIAT.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.VISP:
-                yield return ObdaRo.VISP.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.VISP.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.VISA:
-                yield return ObdaRo.VISA.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, (int)0, fillList);
+                yield return ObdaRo.VISA.GetSessionsOverview(choosenUser.patient, numSessions, skipSessions, whichModule, 0, fillList);
                 break;
             case HA_TrainModule.VIW0:
             case HA_TrainModule.VIW1:

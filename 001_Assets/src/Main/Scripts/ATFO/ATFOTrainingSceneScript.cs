@@ -490,7 +490,7 @@ public class ATFOTrainingSceneScript: MonoBehaviour
             for (int i = 0; i < CurrentParam.StarsPerLevel; i++)
             {
                 Image theStar = Instantiate(starImagePrefab);
-                theStar.name = "star gray";
+                theStar.name = STAR_GRAY;
                 theStar.gameObject.SetActive(true);
                 theStar.transform.SetParent(rt, false);
                 theStar.canvasRenderer.SetAlpha(0.01f);

@@ -129,8 +129,7 @@ public class ShortestPaths
 
         public override int GetHashCode()
         {
-            int hash = endNodeIdx.GetHashCode() << 1 ^ visitedNodeIndices.GetHashCode();
-            return hash;
+            return endNodeIdx.GetHashCode() << 1 ^ visitedNodeIndices.GetHashCode();
         }
         public override bool Equals(object obj)
         {

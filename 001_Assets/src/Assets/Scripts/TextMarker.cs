@@ -118,8 +118,7 @@ public class TextMarker {
     }
 
     public static string EraseImageTags(string s) {
-        string result = DeleteEverythingBetween(s, TextParser.DO_NOT_SCREEN_START_MARKER, TextParser.DO_NOT_SCREEN_END_MARKER);
-        return result;
+        return DeleteEverythingBetween(s, TextParser.DO_NOT_SCREEN_START_MARKER, TextParser.DO_NOT_SCREEN_END_MARKER);
     }
 
     public static string GetSpeech(string variant, bool removeNewLineFromSpokenText = false) {

@@ -35,6 +35,8 @@ public class HeadAppPlayer
     {
         // the button prefab that message panels and dialogs build their buttons from holds its icon and label texts
         APHAStartupSceneContent.HeadAppButtonParts(Resources.Load(APHAStartupSceneContent.BUTTON_PREFAB) as GameObject);
+        // the message panel's checkbox prefab holds its background image beside the toggle and its text
+        (Resources.Load("Prefabs/Main/Checkbox Panel") as GameObject).transform.Find("Background").GetComponent<Image>();
         SceneManager.LoadScene(FIRST_SCENE);
         PlayerHost.Run(1f);
         return TakeOutput();

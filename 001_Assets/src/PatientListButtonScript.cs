@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Networking;
 
-public class PatienListButtonScript : MonoBehaviour { 
+public class PatientListButtonScript : MonoBehaviour { 
 
 	public HA_User patient;
 

@@ -30,7 +30,7 @@ public class PatientListSceneContent : MonoBehaviour
         // a patient's line: name text, licence count text, licence image; named after the patient once filled
         var item = SceneContent.Prefab(transform, "PatientListItem").AddComponent<Button>();
         item.gameObject.AddComponent<Image>();
-        item.gameObject.AddComponent(Type.GetType("PatienListButtonScript, Assembly-CSharp"));
+        item.gameObject.AddComponent(Type.GetType("PatientListButtonScript, Assembly-CSharp"));
         item.gameObject.AddComponent<PatientListItemSpot>();
         SceneContent.Text(item.transform, "Name Text", "");
         SceneContent.Text(item.transform, "License Text", "");
@@ -69,7 +69,7 @@ public class PatientListItemSpot : MonoBehaviour
 
     void LateUpdate()
     {
-        var p = GetComponent("PatienListButtonScript");
+        var p = GetComponent("PatientListButtonScript");
         var user = p == null ? null : (HA_User)p.GetType().GetField("patient").GetValue(p);
         if (user == null) return;
         if (spot == null) spot = SceneContent.Child(transform, "spot");

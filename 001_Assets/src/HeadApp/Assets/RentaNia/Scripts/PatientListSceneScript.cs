@@ -220,7 +220,7 @@ public class PatientListSceneScript : MonoBehaviour {
 			}
 			Button newPatientListButton = Instantiate<Button>(this.patientListboxElementPrefab);
 			this.patButtonList.Add(newPatientListButton);
-			newPatientListButton.GetComponentInChildren<PatienListButtonScript>().patient = user;
+			newPatientListButton.GetComponentInChildren<PatientListButtonScript>().patient = user;
 			// color
 			ColorBlock colorBlock = newPatientListButton.colors;
 			colorBlock.highlightedColor = GlobalConst.HACOLOR_GOLD_BTNHIGHLIGHT;
@@ -293,7 +293,7 @@ public class PatientListSceneScript : MonoBehaviour {
 		if (this.patButtonList.Count > 0 && LastPatClickedIndex == -1) {
 			LastPatClickedIndex = 0;
 			this.patButtonList[LastPatClickedIndex].image.color = ColorCalc.SetSaturation(GlobalConst.HACOLOR_GOLD, 0.25f);
-			this.ChoosenUser = this.patButtonList[LastPatClickedIndex].GetComponentInChildren<PatienListButtonScript>().patient;
+			this.ChoosenUser = this.patButtonList[LastPatClickedIndex].GetComponentInChildren<PatientListButtonScript>().patient;
 			TP.SetTextToValue(this.currentPatientLabelText, string.Format(TP.GetValue("Current Patient Label"), this.ChoosenUser.GetUserCode(toggleDataprotection.isOn)), false);
 		}
 		Canvas.ForceUpdateCanvases();
@@ -405,7 +405,7 @@ public class PatientListSceneScript : MonoBehaviour {
 
 	// Patient List Button Event
 	void OnPatientListButtonClicked(Button clickedButton) {
-		HA_User user = clickedButton.GetComponentInChildren<PatienListButtonScript>().patient;
+		HA_User user = clickedButton.GetComponentInChildren<PatientListButtonScript>().patient;
 		if (user == lastPatClicked) { // here 2nd click
 			if ((DateTime.Now - lastPatClickedTime).TotalMilliseconds < 300) {
 				this.OnContinueButtonClicked();

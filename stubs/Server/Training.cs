@@ -104,13 +104,13 @@ public static partial class HeadAppServer
     static JObject PlanDayWithCompletion(string pid, JObject day)
     {
         int n = (day["Modules"] as JArray)?.Count ?? 0;
-        var starts = new JArray(); var ends = day["TrainingEndTimes"] as JArray ?? new JArray();
+        var starts = day["TrainingStartTimes"] as JArray ?? new JArray(); var ends = day["TrainingEndTimes"] as JArray ?? new JArray();
         for (int i = 0; i < n; i++)
         {
             var s = sessions.Values.Where(x => x.PatientId == pid && x.TPDate == Str(day["Date"]) && x.TPOrder == i && x.Results.Count > 0).OrderBy(x => x.Seq).LastOrDefault();
-            starts.Add(s != null ? Str(s.Results[0]["StartDT"]) : DateTime.MinValue.ToString("o"));
+            while (starts.Count <= i) starts.Add(DateTime.MinValue.ToString("o"));
             while (ends.Count <= i) ends.Add(DateTime.MinValue.ToString("o"));
-            if (s != null) ends[i] = Str(s.Results[s.Results.Count - 1]["EndDT"]);
+            if (s != null) { starts[i] = Str(s.Results[0]["StartDT"]); ends[i] = Str(s.Results[s.Results.Count - 1]["EndDT"]); }
         }
         day["TrainingStartTimes"] = starts; day["TrainingEndTimes"] = ends;
         return day;

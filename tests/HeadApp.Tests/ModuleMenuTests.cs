@@ -35,6 +35,20 @@ public class ModuleMenuTests
         }
     }
 
+    // a plan entry trained before is still trained, with its duration, when the plan is saved and read back
+    [Fact]
+    public void ATrainedPlanEntryKeepsItsTimesWhenSaved()
+    {
+        var day = new TherapyPlanData.TherapyPlanDayEntry(DateTime.Today);
+        var start = DateTime.Today.AddHours(9);
+        day.AddTherapyPlanEntry(new TherapyPlanData.TherapyPlanEntry(GlobalConst.HA_TrainModule.VISE, 20, -2, null, 0, 1f, start, start.AddMinutes(20)));
+        var plan = new TherapyPlanData();
+        plan.therapyPlanDays.Add(day);
+        var entry = new TherapyPlanData(LitJson.JsonMapper.ToObject(LitJson.JsonMapper.ToJson(plan)), new HA_Patient(), null).therapyPlanDays[0].GetTherapyPlanEntry(0);
+        Assert.True(entry.Executed);
+        Assert.Equal(20, entry.ExecutedTrainDuration);
+    }
+
     // a plan with two modules on two days is saved, read back after logout and login again
     [Fact]
     public void TherapyPlanIsSavedAndReadBackAfterLoggingInAgain()

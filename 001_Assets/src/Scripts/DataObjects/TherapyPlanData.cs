@@ -347,6 +347,10 @@ public class TherapyPlanData
                 foreach (var entry in planEntry) writer.Write(entry.PauseAfterDuration);
                 writer.WriteArrayEnd();
 
+                writer.WritePropertyName("TrainingStartTimes"); writer.WriteArrayStart();
+                foreach (var entry in planEntry) writer.Write(entry.TrainingStartTime.ToString("o"));
+                writer.WriteArrayEnd();
+
                 writer.WritePropertyName("TrainingEndTimes"); writer.WriteArrayStart();
                 foreach (var entry in planEntry) writer.Write(entry.TrainingEndTime.ToString("o"));
                 writer.WriteArrayEnd();

@@ -36,6 +36,13 @@ public class TranslationTests
             var upload = HeadAppServer.Recorded("poolDebugStr").Single(r => ((string)r["Pool"]).Contains(changed));
             Assert.Equal("LoginScene", (string)upload["SceneFile"]);
             Assert.Equal("en-US", (string)upload["Locale"]);
+
+            // German chosen as the source, then a scene with no German text: its English text is shown
+            s.Do("key F12");
+            s.Do("click OnGermanButtonClicked");
+            Assert.Contains("Source Version Question Text0/variantInputField [input (disabled)] \"Trainieren Sie zu Hause", s.Show());
+            s.Do("select sceneDropdown 1");
+            Assert.Contains("Source Level_No0/variantInputField [input (disabled)] \"Level {0}\"", s.Show());
         }
     }
 }

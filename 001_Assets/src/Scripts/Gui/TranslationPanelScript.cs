@@ -503,6 +503,10 @@ public class TranslationPanelScript : MonoBehaviour
 
     void LoadSourceLanguage()
     {
+        if (currentMarkers[currentShownSourceLanguage] == null)
+        {
+            currentShownSourceLanguage = 0; // no text in the chosen source language: the English one is shown
+        }
         currentSourceMarker = currentMarkers[currentShownSourceLanguage];
         currentDestMarker = currentMarkers[2];
 

@@ -107,6 +107,20 @@ public class LoginTests
             Assert.Equal(email, UserDataSaver.instance.loggedinUser.userEmail);
     }
 
+    // the password's key sent to the server is salted with the e-mail address: the same password gives two users different keys
+    [Fact]
+    public void TheSamePasswordGivesTwoUsersDifferentKeys()
+    {
+        Func<string, string> key = email =>
+        {
+            var user = new HA_User(HA_UserKind.ukTherapist);
+            user.SetUserEmail(email);
+            user.SetUserPassword("secret12");
+            return (string)LitJson.JsonMapper.ToObject(LitJson.JsonMapper.ToJson(user))["UserPassSASL"];
+        };
+        Assert.NotEqual(key("anna@example.org"), key("bert@example.org"));
+    }
+
     // a registration first sent without the facility, then completed, logs the new therapist in, remembered at the next start
     [Fact]
     public void RegisteringAfterAMissingFacilityLogsIn()

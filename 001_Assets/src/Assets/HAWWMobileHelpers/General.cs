@@ -481,7 +481,7 @@ namespace ObdaRo
 		{
 			string _UserPassSASL;
 			string _UserPass;
-			HA_User.PasswordHash(plainTextUserPass, out _UserPass, out _UserPassSASL);
+			HA_User.PasswordHash(userEMail, plainTextUserPass, out _UserPass, out _UserPassSASL);
 			PreLoginRequestHelper initialPost = new PreLoginRequestHelper {
 				UserEmail = userEMail,
 				UserPass = _UserPass,

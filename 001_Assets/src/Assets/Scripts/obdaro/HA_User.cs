@@ -170,8 +170,8 @@ public partial class HA_User
         if (!EqualityComparer<T>.Default.Equals(field, value)) { field = value; dataSetChanged = true; }
     }
 
-    // Two hashes of the password go to the server, never the password: hex SHA-256 of it, and a salted PBKDF2 (SASL style) key.
-    public static void PasswordHash(string plainTextPassword, out string userPass, out string userPassSASL)
+    // Two hashes of the password go to the server, never the password: hex SHA-256 of it, and a PBKDF2 (SASL style) key salted with the e-mail address.
+    public static void PasswordHash(string email, string plainTextPassword, out string userPass, out string userPassSASL)
     {
         byte[] pw = Encoding.UTF8.GetBytes(plainTextPassword ?? "");
         using (var sha = SHA256.Create())
@@ -180,14 +180,14 @@ public partial class HA_User
             foreach (byte b in sha.ComputeHash(pw)) sb.Append(b.ToString("x2"));
             userPass = sb.ToString();
         }
-        using (var kdf = new Rfc2898DeriveBytes(pw, Encoding.UTF8.GetBytes("HeadApp-SASL-salt"), 4096))
+        using (var kdf = new Rfc2898DeriveBytes(pw, Encoding.UTF8.GetBytes("HeadApp-SASL-salt" + (email ?? "").Trim().ToLower()), 4096))
             userPassSASL = Convert.ToBase64String(kdf.GetBytes(32));
     }
 
     public void SetUserEmail(string s) { Change(ref userEmail, (s ?? "").Trim().ToLower()); }
     public void SetUserPassword(string plainText)
     {
-        PasswordHash(plainText, out newUserPass, out newUserPassSASL);
+        PasswordHash(userEmail, plainText, out newUserPass, out newUserPassSASL);
         dataSetChanged = true;
     }
     public void SetUserCode(string s) { Change(ref userCode, s ?? ""); }
